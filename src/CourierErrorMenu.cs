@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Contains no members.
+/// </summary>
+public class CourierErrorMenu : MonoBehaviour
+{
+}
