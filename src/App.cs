@@ -1,0 +1,165 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Clicker.Core;
+using MelriLor.Core.Storage;
+using UnityEngine;
+
+/// <summary>
+/// The game's start: creates every manager on its own GameObject, then runs the load steps
+/// (data, profile, initialisation) and starts the update loop.
+/// </summary>
+public class App : MonoBehaviour, IProfileDelegate
+{
+    public enum LoadStep
+    {
+        None,
+        CreateManagers,
+        LoadData,
+        LoadProfile,
+        Initialise,
+        Complete
+    }
+
+    private const string LastSeenKey = "App.LastSeen";
+
+    /// <summary>
+    /// The managers App makes, in the order they load.
+    /// </summary>
+    private static readonly Type[] s_managerTypes =
+    {
+        typeof(UpdatableManager),
+        typeof(Profile),
+        typeof(RemoteSettingsManager),
+        typeof(CreditsManager),
+    };
+
+    private readonly List<object> m_managers = new List<object>();
+    private double m_lastSeenTimestamp;
+    private DateTime m_focusLostTime;
+
+    public static LoadStep CurrentLoadStep { get; private set; }
+
+    public static T Get<T>()
+    {
+        return ManagerCollection.Get<T>();
+    }
+
+    void Awake()
+    {
+        CurrentLoadStep = LoadStep.None;
+        ManagerCollection.Clear();
+        ManagerCollection.Register(this);
+    }
+
+    IEnumerator Start()
+    {
+        SetLoadStep(LoadStep.CreateManagers);
+        for (int i = 0; i < s_managerTypes.Length; i++)
+        {
+            m_managers.Add(CreateManager(s_managerTypes[i]));
+        }
+        yield return null;
+
+        SetLoadStep(LoadStep.LoadData);
+        var loader = new ResourcesDataLoader();
+        foreach (var loadable in Managers<IDataLoadable>())
+        {
+            loadable.LoadData(loader);
+        }
+        yield return null;
+
+        SetLoadStep(LoadStep.LoadProfile);
+        var profile = Get<Profile>();
+        profile.Register(this);
+        foreach (var profileDelegate in Managers<IProfileDelegate>())
+        {
+            profile.Register(profileDelegate);
+        }
+        profile.Load();
+        yield return null;
+
+        SetLoadStep(LoadStep.Initialise);
+        foreach (var initialised in Managers<IInitialised>())
+        {
+            initialised.Initialise();
+        }
+        var updatableManager = Get<UpdatableManager>();
+        foreach (var updatable in Managers<IUpdatable>())
+        {
+            updatableManager.Register(updatable);
+        }
+        updatableManager.StartUpdating();
+        if (m_lastSeenTimestamp > 0)
+        {
+            updatableManager.AddTime(DKCTime.UtcNowTimestamp - m_lastSeenTimestamp);
+        }
+        SetLoadStep(LoadStep.Complete);
+    }
+
+    /// <summary>
+    /// Makes a manager on a GameObject named after its type, with its serialized fields read from
+    /// Resources/Settings/&lt;Type&gt; when that file exists, before it wakes.
+    /// </summary>
+    static Component CreateManager(Type type)
+    {
+        var holder = new GameObject(type.Name);
+        holder.SetActive(false);
+        var manager = holder.AddComponent(type);
+        var settings = Resources.Load<TextAsset>("Settings/" + type.Name);
+        if (settings != null)
+        {
+            JsonUtility.FromJsonOverwrite(settings.text, manager);
+        }
+        holder.SetActive(true);
+        ManagerCollection.Register(manager);
+        return manager;
+    }
+
+    IEnumerable<T> Managers<T>()
+    {
+        foreach (var manager in m_managers)
+        {
+            if (manager is T typed)
+            {
+                yield return typed;
+            }
+        }
+    }
+
+    static void SetLoadStep(LoadStep step)
+    {
+        CurrentLoadStep = step;
+        DKCLog.Log("App load step: " + step);
+    }
+
+    /// <summary>
+    /// Time spent in the background is paid to the updatables when focus returns.
+    /// </summary>
+    void OnApplicationFocus(bool focus)
+    {
+        if (!focus)
+        {
+            m_focusLostTime = DateTime.UtcNow;
+        }
+        else if (m_focusLostTime != default(DateTime) && CurrentLoadStep == LoadStep.Complete)
+        {
+            Get<UpdatableManager>().AddTime((DateTime.UtcNow - m_focusLostTime).TotalSeconds);
+            m_focusLostTime = default(DateTime);
+        }
+    }
+
+    public void SaveProfile()
+    {
+        KeyValueStorage.SetValue(LastSeenKey, DKCTime.UtcNowTimestamp);
+    }
+
+    public void LoadProfile()
+    {
+        m_lastSeenTimestamp = (double)KeyValueStorage.GetValue(LastSeenKey, 0.0);
+    }
+
+    public void PostLoadProfile()
+    {
+    }
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// The game's currencies; NumCurrencies counts them and marks an unset currency.
+/// </summary>
+public enum Currency
+{
+    SoftCurrency,
+    PremiumCurrency,
+    PrestigeCurrency,
+    RaidKeyCurrency,
+    NumCurrencies
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Lets a number call the currency format directly.
+/// </summary>
+public static class NumberFormatterExtensions
+{
+    public static string CurrencyToString(this double value, int precision = 2, bool trimTrailingZeros = false, bool useSuffix = true)
+    {
+        return NumberFormatter.NumberToString(value, precision, trimTrailingZeros, useSuffix);
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Player;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Starts the game as player/ does, in a save folder of its own, and keeps what it logs.
+    /// </summary>
+    public sealed class GameRun : IDisposable
+    {
+        public readonly Driver Driver = new Driver();
+        public readonly string SaveFolder;
+        public readonly List<string> Log = new List<string>();
+
+        public GameRun(string saveFolder = null)
+        {
+            SaveFolder = saveFolder ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            Debug.OnLog += Record;
+            Driver.Start(SaveFolder);
+        }
+
+        void Record(LogType type, string line) { Log.Add(line); }
+
+        public void Type(params string[] lines)
+        {
+            foreach (var line in lines) Driver.Execute(line);
+        }
+
+        /// <summary>Quits, then starts again on the same save folder.</summary>
+        public GameRun Restart()
+        {
+            Dispose();
+            return new GameRun(SaveFolder);
+        }
+
+        public void Dispose()
+        {
+            Driver.Quit();
+            Debug.OnLog -= Record;
+        }
+    }
+}
