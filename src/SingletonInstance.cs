@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class SingletonInstance<T> : MonoBehaviour where T : MonoBehaviour
 {
-    private static T s_instance;
+    protected static T s_instance;
 
     public static T Instance
     {
