@@ -1,0 +1,43 @@
+/// <summary>
+/// Every popup and section that SceneTransitionManager can show; each one's scene, UI state and
+/// sorting come from its table (Settings/SceneTransitionManager). Tutorial data names them by number.
+/// </summary>
+public enum PopupType
+{
+    None = 0,
+    Debug,
+    Settings,
+    Store,
+    Mission,
+    PlayerLevel,
+    MonsterManagement,
+    DefenderSelect,
+    CollectableInfo,
+    ConfirmCollectablePurchase,
+    ChestSummary,
+    RaidSummary,
+    CloudConflict,
+    ExitConfirmation,
+    ErrorMessage,
+    EnableNotifications,
+    PlayServices,
+    RateGame,
+    ThankYou,
+    WelcomeBackMessage,
+    NotEnoughGold,
+    NotEnoughRaidKeys,
+    EnergyBonus,
+    LimitedTimeEvent,
+    LimitedTimeOffer,
+    CourierIVI,
+    SuperCharger,
+    SocialShare,
+    PvPHub,
+    PvPMatchmaking,
+    PvPConflict,
+    PvPReviveParty,
+    PvPBattlePause,
+    PvPAttackResults,
+    PvPDefenseResults,
+    PvPTournamentResults,
+}
