@@ -32,6 +32,8 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(Profile),
         typeof(RemoteSettingsManager),
         typeof(CreditsManager),
+        typeof(RemoteConfigManager),
+        typeof(OnlineServiceManager),
     };
 
     private readonly List<object> m_managers = new List<object>();
@@ -39,6 +41,11 @@ public class App : MonoBehaviour, IProfileDelegate
     private DateTime m_focusLostTime;
 
     public static LoadStep CurrentLoadStep { get; private set; }
+
+    public static OnlineServiceManager OnlineServiceManager
+    {
+        get { return Get<OnlineServiceManager>(); }
+    }
 
     public static T Get<T>()
     {
@@ -62,7 +69,9 @@ public class App : MonoBehaviour, IProfileDelegate
         yield return null;
 
         SetLoadStep(LoadStep.LoadData);
-        var loader = new ResourcesDataLoader();
+        var remoteConfigManager = Get<RemoteConfigManager>();
+        yield return OnlineServiceManager.LoadRemoteConfig(remoteConfigManager);
+        var loader = new RemoteConfigDataLoader(remoteConfigManager);
         foreach (var loadable in Managers<IDataLoadable>())
         {
             loadable.LoadData(loader);
@@ -147,6 +156,14 @@ public class App : MonoBehaviour, IProfileDelegate
             Get<UpdatableManager>().AddTime((DateTime.UtcNow - m_focusLostTime).TotalSeconds);
             m_focusLostTime = default(DateTime);
         }
+    }
+
+    /// <summary>
+    /// Gives the crash reports the player's backend id.
+    /// </summary>
+    public static void SetPCubedIdTracker()
+    {
+        Fabric.Crashlytics.Crashlytics.SetUserIdentifier(AppServer.PCubedLoginRequest.LoadPCubedId().ToString());
     }
 
     public void SaveProfile()

@@ -1090,7 +1090,7 @@ public class EventService : AppServer.OnlineService
 			if (request.ResponseData.TryGetValue("user_state", out obj))
 			{
 				IDictionary<string, object> userState = obj as IDictionary<string, object>;
-				LeaderboardEntry userData = LeaderboardEntry.Parse<LeaderboardEntry>(userState);
+				LeaderboardEntry userData = LeaderboardEntry.Parse(userState);
 				returnValue.UserState = userData;
 			}
 		}

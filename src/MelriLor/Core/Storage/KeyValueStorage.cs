@@ -127,7 +127,7 @@ public class KeyValueStorage
         Journal(key, Command.List.BulkSet, items.ToArray());
     }
 
-    public static void SetDictionary(string key, List<KeyValuePair<string, Value>> items)
+    public static void SetDictionary(string key, IEnumerable<KeyValuePair<string, Value>> items)
     {
         var dictionary = new DictionaryValue(items) { Key = key };
         Instance.m_values[key] = dictionary;

@@ -1,0 +1,56 @@
+using System.Collections;
+using UnityEngine;
+
+namespace AppServer
+{
+    /// <summary>
+    /// Waits on a sent request; a coroutine yields it, or its Wait, until the request completes.
+    /// </summary>
+    public class BasicAsyncOperation : CustomYieldInstruction
+    {
+        private readonly Request m_request;
+
+        public BasicAsyncOperation(RequestManager requestManager, Request request)
+        {
+            m_request = request;
+            m_request.Completed += OnCompleted;
+        }
+
+        public Request Request
+        {
+            get { return m_request; }
+        }
+
+        public RequestStatus Status
+        {
+            get { return m_request.Status; }
+        }
+
+        public bool IsDone
+        {
+            get { return m_request.IsDone; }
+        }
+
+        public bool IsSuccessful
+        {
+            get { return m_request.IsSuccessful; }
+        }
+
+        public override bool keepWaiting
+        {
+            get { return !IsDone; }
+        }
+
+        public IEnumerator Wait()
+        {
+            while (!IsDone)
+            {
+                yield return null;
+            }
+        }
+
+        protected virtual void OnCompleted(Request request)
+        {
+        }
+    }
+}

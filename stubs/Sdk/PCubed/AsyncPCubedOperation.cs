@@ -1,0 +1,27 @@
+// Part of the PCubed backend client stand-in: a backend call's result. The stand-in makes the call
+// when the operation is created, so it is done at once; waiting on it resumes on the next frame.
+using System.Collections;
+using UnityEngine;
+
+namespace MelriLor.PCubed
+{
+    public class AsyncPCubedOperation<T> : CustomYieldInstruction
+    {
+        public AsyncPCubedOperation(T data, Error error)
+        {
+            Data = data;
+            Error = error;
+        }
+
+        public T Data { get; private set; }
+        public Error Error { get; private set; }
+        public bool IsDone { get { return true; } }
+        public bool IsSuccessful { get { return Error == Error.None; } }
+        public override bool keepWaiting { get { return !IsDone; } }
+
+        public IEnumerator Wait()
+        {
+            yield return null;
+        }
+    }
+}

@@ -1,0 +1,36 @@
+// Part of the PCubed backend client stand-in: the component that holds the backend's services.
+using System;
+using System.Collections.Generic;
+using MelriLor.PCubed.Services;
+using UnityEngine;
+
+namespace MelriLor.PCubed
+{
+    public class PCubedManager : MonoBehaviour
+    {
+        private readonly List<object> m_services = new List<object>();
+
+        public bool IsReady { get { return m_services.Count > 0; } }
+
+        void Awake()
+        {
+            var timeService = new TimeService();
+            m_services.Add(timeService);
+            m_services.Add(new UserService(timeService));
+            m_services.Add(new RemoteConfigService(this));
+            m_services.Add(new ReceiptService(this));
+        }
+
+        public T GetService<T>() where T : class
+        {
+            foreach (var service in m_services)
+            {
+                if (service is T typed)
+                {
+                    return typed;
+                }
+            }
+            return null;
+        }
+    }
+}

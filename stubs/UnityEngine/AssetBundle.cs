@@ -1,0 +1,55 @@
+// Stand-in for Unity's AssetBundle: a bundle is JSON text, one entry per asset name holding that
+// asset's fields; LoadAsset makes the asset from them as Resources.Load does from a data file.
+using System.Collections.Generic;
+using System.Text;
+using System.Text.Json.Nodes;
+
+namespace UnityEngine
+{
+    public class AssetBundle : Object
+    {
+        private readonly Dictionary<string, string> m_assets = new Dictionary<string, string>();
+
+        /// <summary>The bundle in bytes, or null when they are not a bundle.</summary>
+        internal static AssetBundle FromBytes(byte[] bytes)
+        {
+            JsonObject assets;
+            try
+            {
+                assets = JsonNode.Parse(Encoding.UTF8.GetString(bytes)) as JsonObject;
+            }
+            catch (System.Text.Json.JsonException)
+            {
+                return null;
+            }
+            if (assets == null)
+            {
+                return null;
+            }
+            var bundle = new AssetBundle();
+            foreach (var asset in assets)
+            {
+                bundle.m_assets[asset.Key] = asset.Value == null ? "{}" : asset.Value.ToJsonString();
+            }
+            return bundle;
+        }
+
+        public T LoadAsset<T>(string name) where T : Object
+        {
+            string json;
+            if (!m_assets.TryGetValue(name, out json) || !typeof(ScriptableObject).IsAssignableFrom(typeof(T)))
+            {
+                return null;
+            }
+            var asset = ScriptableObject.CreateInstance(typeof(T));
+            JsonUtility.FromJsonOverwrite(json, asset);
+            asset.name = name;
+            return (T)(Object)asset;
+        }
+
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            m_assets.Clear();
+        }
+    }
+}
