@@ -1,5 +1,5 @@
 // Part of the PCubed backend client stand-in: a backend call's result. The stand-in makes the call
-// when the operation is created, so it is done at once; waiting on it resumes on the next frame.
+// when the operation is created, so it is done at once and waiting on it goes straight on.
 using System.Collections;
 using UnityEngine;
 
@@ -21,7 +21,10 @@ namespace MelriLor.PCubed
 
         public IEnumerator Wait()
         {
-            yield return null;
+            while (!IsDone)
+            {
+                yield return null;
+            }
         }
     }
 }

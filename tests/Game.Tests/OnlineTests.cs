@@ -1,0 +1,137 @@
+using System;
+using System.Linq;
+using AppServer;
+using MelriLor.Core.Storage;
+using UnityEngine;
+using VALVANIA.Online;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The game against the server stand-in, started in-process on a free loopback port.
+    /// </summary>
+    public sealed class OnlineTests : IDisposable
+    {
+        private readonly GameServer.Server m_server = new GameServer.Server(GameServer.Server.FreePort());
+
+        public OnlineTests()
+        {
+            m_server.Start();
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", m_server.Url);
+        }
+
+        public void Dispose()
+        {
+            m_server.Dispose();
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
+        }
+
+        static GameRun Start(GameRun run = null)
+        {
+            run = run ?? new GameRun();
+            run.Type("wait 0.5");
+            return run;
+        }
+
+        static void WaitFor(GameRun run, BasicAsyncOperation operation)
+        {
+            for (int i = 0; i < 30 && !operation.IsDone; i++) run.Type("wait 0.1");
+        }
+
+        [Fact]
+        public void FirstStartCreatesAnAnonymousUserAndTheNextStartReusesIt()
+        {
+            var run = Start();
+            Assert.Contains(run.Log, line => line.EndsWith("Logged in with user 1000"));
+            Assert.Equal(1000, PCubedLoginRequest.LoadPCubedId());
+            Assert.Equal("guid", (string)KeyValueStorage.GrabDictionary("PCubedUser")["type"]);
+            Assert.Equal(OnlineServiceManager.OnlineState.Online, App.OnlineServiceManager.State);
+            using (run = Start(run.Restart()))
+            {
+                Assert.Contains(run.Log, line => line.EndsWith("Logged in with user 1000"));
+                Assert.Equal(1000, App.OnlineServiceManager.GetPCubedService<MelriLor.PCubed.Services.UserService>().CurrentUser.PCubedID);
+            }
+        }
+
+        [Fact]
+        public void DailyLoginDataComesBackParsedAndANewCalendarStartsOnlyOnce()
+        {
+            using (var run = Start())
+            {
+                var events = App.OnlineServiceManager.GetService<EventService>();
+                var first = events.GetDailyLoginData();
+                WaitFor(run, first);
+                Assert.True(first.IsSuccessful);
+                Assert.True(first.Data.IsNewCalendar);
+                Assert.InRange(first.Data.UnlockTimestamp - (long)DKCTime.UtcNowTimestamp, 7 * 86400 - 5, 7 * 86400 + 5);
+
+                var second = events.GetDailyLoginData();
+                WaitFor(run, second);
+                Assert.False(second.Data.IsNewCalendar);
+                Assert.Equal(first.Data.UnlockTimestamp, second.Data.UnlockTimestamp);
+            }
+        }
+
+        [Fact]
+        public void AServerThatIsDownGivesAnErrorResultAndTheGameGoesOn()
+        {
+            using (var run = Start())
+            {
+                m_server.Dispose();
+                var operation = App.OnlineServiceManager.GetService<EventService>().GetDailyLoginData();
+                WaitFor(run, operation);
+                Assert.True(operation.IsDone);
+                Assert.False(operation.IsSuccessful);
+                Assert.Equal(Error.UnknownError, operation.Status.Error);
+                Assert.False(operation.Data.IsNewCalendar);
+                Assert.False(App.OnlineServiceManager.IsDedicatedServerConnected());
+                run.Type("UpdatableManager AddTime 60", "wait 1");
+                Assert.Equal(App.LoadStep.Complete, App.CurrentLoadStep);
+            }
+        }
+
+        [Fact]
+        public void TheGameClockFollowsTheServerOnceSynced()
+        {
+            m_server.ClockOffset = TimeSpan.FromHours(3);
+            using (var run = Start())
+            {
+                Assert.True(DKCTime.ShouldTrustServerTime());
+                Assert.InRange((DKCTime.UtcNow - DateTime.UtcNow).TotalMinutes, 179, 181);
+            }
+            DKCTime.SyncServerTime(DateTime.UtcNow);
+        }
+
+        [Fact]
+        public void SupportMessagesAndGlobalGiftsAreClaimedOnceAndUnknownOnesFail()
+        {
+            m_server.AddSupportMessage(1000, 7);
+            m_server.AddGlobalGift("gift-1");
+            using (var run = Start())
+            {
+                var inbox = App.OnlineServiceManager.GetService<InboxService>();
+                Func<BasicAsyncOperation, BasicAsyncOperation> done = op => { WaitFor(run, op); return op; };
+                Assert.True(done(inbox.ClaimSupportMessage(7)).IsSuccessful);
+                Assert.Equal(Error.AlreadyClaimed, done(inbox.ClaimSupportMessage(7)).Status.Error);
+                Assert.Equal(Error.NotFound, done(inbox.ClaimSupportMessage(8)).Status.Error);
+                Assert.True(done(inbox.ClaimGlobalGiftMessage("gift-1")).IsSuccessful);
+                Assert.Equal(Error.AlreadyClaimed, done(inbox.ClaimGlobalGiftMessage("gift-1")).Status.Error);
+                Assert.Equal(Error.NotFound, done(inbox.ClaimGlobalGiftMessage("gift-2")).Status.Error);
+            }
+        }
+
+        [Fact]
+        public void RemoteSettingsFromTheBackendReplaceTheShippedOnes()
+        {
+            m_server.SetRemoteConfig(12, "RemoteSettings", "{\"m_androidSettings\": {\"m_saveProfileBackup\": false, \"m_submitProfileLoss\": true}}");
+            using (var run = Start())
+            {
+                var settings = App.Get<RemoteSettingsManager>().RemoteSettings.Settings;
+                Assert.False(settings.IsSavingProfileBackup);
+                Assert.True(settings.IsReportingProfileUpdatesEnabled);
+                Assert.Contains("RemoteConfigLoading | RemoteSettings from remote config", run.Log);
+            }
+        }
+    }
+}
