@@ -138,7 +138,7 @@ public class OnlineServiceManager : MonoBehaviour, IInitialised, IRequestErrorHa
 
     /// <summary>
     /// A request that got no answer from the server marks it unreachable; an answer marks it
-    /// reachable. A rejected session asks for a new login.
+    /// reachable.
     /// </summary>
     public void HandleErrors(Request request)
     {
@@ -149,9 +149,5 @@ public class OnlineServiceManager : MonoBehaviour, IInitialised, IRequestErrorHa
             return;
         }
         DKCLog.Warning("OnlineServiceManager | {0} failed: {1}", request.URL, status);
-        if (status.Error == AppServer.Error.InvalidSession)
-        {
-            m_refresher.RefreshNow();
-        }
     }
 }

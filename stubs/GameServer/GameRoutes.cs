@@ -151,7 +151,7 @@ namespace GameServer
                 }
                 case "/admin/event/claim_daily_reward":
                 {
-                    var reward = new JsonObject { ["day"] = (long)args["day"], ["tier"] = (long)args["tier"], ["chest_id"] = "leaderboard_tier_" + (long)args["tier"], ["rank"] = 0, ["final"] = false };
+                    var reward = new JsonObject { ["day"] = (long)args["day"], ["tier"] = (long)args["tier"], ["chest_id"] = "leaderboard_tier_" + (long)args["tier"], ["rank"] = 0L, ["final"] = false };
                     Rewards(target, eventId).Add(reward);
                     return Ok(new JsonObject { ["rewards"] = new JsonArray(reward.DeepClone()) });
                 }
@@ -254,7 +254,7 @@ namespace GameServer
             JsonNode score;
             if (!m_keys.TryGetValue(key, out score))
             {
-                score = new JsonObject { ["score"] = 0, ["raided_count"] = 0, ["monster_id"] = "", ["power"] = 0 };
+                score = new JsonObject { ["score"] = 0L, ["raided_count"] = 0L, ["monster_id"] = "", ["power"] = 0L };
                 m_keys[key] = score;
             }
             return (JsonObject)score;
@@ -316,16 +316,19 @@ namespace GameServer
                 var bot = pair.Value;
                 candidates.Add(((long)bot["power"], new JsonObject
                 {
-                    ["id"] = (long)bot["id"], ["alias"] = (string)bot["alias"], ["score"] = 0, ["bot_type"] = (string)bot["bot_type"],
-                    ["monster_id"] = (string)bot["monster_id"], ["raided_count"] = 0
+                    ["id"] = (long)bot["id"], ["alias"] = (string)bot["alias"], ["score"] = 0L, ["bot_type"] = (string)bot["bot_type"],
+                    ["monster_id"] = (string)bot["monster_id"], ["raided_count"] = 0L
                 }));
             }
             return new JsonArray(candidates.OrderBy(c => Math.Abs(c.power - attackPower)).Take(3).Select(c => (JsonNode)c.entry).ToArray());
         }
 
+        /// <summary>A user's keys: those naming the id, and its sessions and account.</summary>
         List<string> KeysOf(string userId)
         {
-            return m_keys.Keys.Where(k => k.Split(':').Contains(userId) && !k.StartsWith("bot:")).ToList();
+            return m_keys.Where(p => (p.Key.Split(':').Contains(userId) && !p.Key.StartsWith("bot:"))
+                || (p.Key.StartsWith("session:") && p.Value.ToString() == userId)
+                || (p.Key.StartsWith("account:") && p.Value["pcubed_id"].ToString() == userId)).Select(p => p.Key).ToList();
         }
 
         static bool InRange(long id, JsonObject args)
@@ -364,7 +367,7 @@ namespace GameServer
             var boards = new JsonArray();
             if (entry != null)
             {
-                boards.Add(new JsonObject { ["day"] = 0, ["rank"] = (long)entry["rank"], ["tier"] = 0, ["score"] = (long)entry["score"] });
+                boards.Add(new JsonObject { ["day"] = 0L, ["rank"] = (long)entry["rank"], ["tier"] = 0L, ["score"] = (long)entry["score"] });
             }
             var claimed = new JsonArray(Rewards(userId, eventId).Select(r => (JsonNode)r["day"].ToString()).ToArray());
             return Ok(new JsonObject { ["scoreboards"] = boards, ["claimed_rewards"] = claimed, ["user_state"] = entry?.DeepClone() });

@@ -39,7 +39,7 @@ namespace GameServer
             string[] bots = { "Easy", "Medium", "Hard" };
             for (int i = 0; i < bots.Length; ++i)
             {
-                m_keys["bot:" + (i + 1)] = new JsonObject { ["id"] = i + 1, ["alias"] = bots[i] + " Bot", ["bot_type"] = bots[i], ["power"] = (long)(100 * Math.Pow(5, i)), ["monster_id"] = "" };
+                m_keys["bot:" + (i + 1)] = new JsonObject { ["id"] = (long)(i + 1), ["alias"] = bots[i] + " Bot", ["bot_type"] = bots[i], ["power"] = (long)(100 * Math.Pow(5, i)), ["monster_id"] = "" };
             }
         }
 

@@ -92,6 +92,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OpponentsAndScoresParseIntoLeaderboardEntries()
+        {
+            using (var run = Start())
+            {
+                var events = App.OnlineServiceManager.GetService<EventService>();
+                var opponents = events.GetOpponents(5, 0, 600);
+                WaitFor(run, opponents);
+                Assert.Equal(new[] { BotType.Medium, BotType.Easy, BotType.Hard }, opponents.Data.Matches.Select(m => m.bot_type));
+                Assert.All(opponents.Data.Matches, m => Assert.Equal(5, m.EventID));
+
+                var score = events.UpdateScore(5, opponents.Data.Matches[0].id, 40, 1, 600, 500, 3, 2, 3, 2, 0, "doof");
+                WaitFor(run, score);
+                score = events.UpdateScore(5, opponents.Data.Matches[0].id, 2, 1, 600, 500, 3, 2, 3, 2, 0, "doof");
+                WaitFor(run, score);
+                Assert.Equal(42, score.Data.UserScore.score);
+                Assert.Equal(1, score.Data.UserScore.rank);
+
+                var refreshed = events.RefreshEvents(new long[] { 5, 6 });
+                WaitFor(run, refreshed);
+                Assert.Equal(new long[] { 5, 6 }, refreshed.Data.Select(e => e.id));
+                Assert.Equal("doof", refreshed.Data[0].lb.Single().monster_id);
+                Assert.Equal(0, refreshed.Data[1].us.score);
+            }
+        }
+
+        [Fact]
         public void TheGameClockFollowsTheServerOnceSynced()
         {
             m_server.ClockOffset = TimeSpan.FromHours(3);
