@@ -1,6 +1,7 @@
 // Stand-in for the game server and the PCubed backend: dotnet run --project stubs/GameServer [port]
-// serves on 127.0.0.1 (default port 8470) until standard input ends.
+// serves on 127.0.0.1 (default port 8470) until it is stopped.
 using System;
+using System.Threading;
 
 namespace GameServer
 {
@@ -13,9 +14,7 @@ namespace GameServer
             {
                 server.Start();
                 Console.WriteLine("Game server stand-in on " + server.Url);
-                while (Console.ReadLine() != null)
-                {
-                }
+                Thread.Sleep(Timeout.Infinite);
             }
             return 0;
         }
