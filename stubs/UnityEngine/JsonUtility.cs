@@ -49,7 +49,7 @@ namespace UnityEngine
             foreach (var t in chain)
                 foreach (var f in t.GetFields(Fields))
                 {
-                    if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute)) || f.IsDefined(typeof(System.NonSerializedAttribute))) continue;
+                    if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(System.NonSerializedAttribute))) continue;
                     if (f.IsPublic || f.IsDefined(typeof(SerializeField))) yield return f;
                 }
         }
