@@ -1,6 +1,9 @@
-// Stand-in for Unity's AssetBundle: a bundle is JSON text, one entry per asset name holding that
-// asset's fields; LoadAsset makes the asset from them as Resources.Load does from a data file.
+// Stand-in for the Unity engine's AssetBundle: a bundle is JSON text, one entry per asset name
+// holding that asset's fields; LoadAsset makes the asset from them as Resources.Load does from a
+// data file. No bundle is written, so loading one from a missing file gives null, as Unity does.
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
 
@@ -9,6 +12,14 @@ namespace UnityEngine
     public class AssetBundle : Object
     {
         private readonly Dictionary<string, string> m_assets = new Dictionary<string, string>();
+
+        public static AssetBundle LoadFromFile(string path)
+        {
+            if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
+            var bundle = FromBytes(File.ReadAllBytes(path)) ?? new AssetBundle();
+            bundle.name = Path.GetFileName(path);
+            return bundle;
+        }
 
         /// <summary>The bundle in bytes, or null when they are not a bundle.</summary>
         internal static AssetBundle FromBytes(byte[] bytes)
@@ -34,6 +45,10 @@ namespace UnityEngine
             return bundle;
         }
 
+        public bool Contains(string name) { return m_assets.ContainsKey(name); }
+        public string[] GetAllAssetNames() { return m_assets.Keys.ToArray(); }
+        public Object LoadAsset(string name) { return LoadAsset<ScriptableObject>(name); }
+
         public T LoadAsset<T>(string name) where T : Object
         {
             string json;
@@ -50,6 +65,7 @@ namespace UnityEngine
         public void Unload(bool unloadAllLoadedObjects)
         {
             m_assets.Clear();
+            m_destroyed = true;
         }
     }
 }
