@@ -8,7 +8,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         private static readonly Dictionary<string, Func<object[], object>> s_factories = new Dictionary<string, Func<object[], object>>();
         private static readonly List<object> s_raw = new List<object> { null };
@@ -29,25 +29,8 @@ namespace UnityEngine
 
         internal AndroidJavaObject(object target) { m_target = target; m_className = target?.GetType().Name; }
 
-        /// <summary>The C# object behind this Java object.</summary>
-        public object Target { get { return m_target; } }
-
         public void Call(string methodName, params object[] args) { Invoke(methodName, args); }
         public T Call<T>(string methodName, params object[] args) { return Wrap<T>(Invoke(methodName, args)); }
-
-        public T Get<T>(string fieldName)
-        {
-            var f = m_target?.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-            if (f != null) return Wrap<T>(f.GetValue(m_target));
-            return Wrap<T>(Invoke("get_" + fieldName, new object[0]));
-        }
-
-        public void Set<T>(string fieldName, T value)
-        {
-            var f = m_target?.GetType().GetField(fieldName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-            if (f != null) f.SetValue(m_target, value);
-            else Invoke("set_" + fieldName, new object[] { value });
-        }
 
         /// <summary>A handle to the object for AndroidJNIHelper, as Unity's raw JNI pointer.</summary>
         public IntPtr GetRawObject()
@@ -56,8 +39,6 @@ namespace UnityEngine
         }
 
         internal static object FromRaw(IntPtr raw) { lock (s_raw) return s_raw[(int)raw]; }
-
-        public void Dispose() { }
 
         object Invoke(string methodName, object[] args)
         {

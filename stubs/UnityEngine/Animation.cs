@@ -1,6 +1,7 @@
-// Stand-in for the Unity engine's animation: Animator keeps the parameters and triggers set on it
-// and the state it was told to play (a state lasts one second of simulated time, its
-// normalizedTime counting from 0 to 1 and on); Animation and AnimationCurve are plain holders.
+// Stand-in for the Unity engine's animation. No controller or clip is written, so Animator keeps
+// the parameters and triggers set on it and the state it was told to play (a state lasts one
+// second of simulated time, its normalizedTime counting from 0 up past 1); Animation plays its
+// clip for the clip's length; AnimationCurve runs straight lines between its keys.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,46 +13,39 @@ namespace UnityEngine
         internal float m_Length;
         internal float m_Speed;
 
-        public bool IsName(string name) { return m_Name != null && (m_Name == name || m_Name.EndsWith("." + name) || name.EndsWith("." + m_Name)); }
-        public int shortNameHash { get { return Animator.StringToHash(m_Name ?? ""); } }
-        public int fullPathHash { get { return shortNameHash; } }
-        public float length { get { return m_Length; } }
+        public bool IsName(string name) { return m_Name != null && m_Name == name; }
+        /// <summary>Zero when no state has been played (and for "no next state").</summary>
+        public int fullPathHash { get { return m_Name == null ? 0 : Animator.StringToHash(m_Name); } }
+        public bool loop { get { return false; } }
         public float normalizedTime { get { return m_Length > 0f ? (Time.time - m_StartTime) * m_Speed / m_Length : 0f; } }
     }
-
-    public class RuntimeAnimatorController : Object { }
 
     public class Animator : Behaviour
     {
         private readonly Dictionary<int, object> m_Parameters = new Dictionary<int, object>();
-        private readonly Dictionary<int, string> m_Names = new Dictionary<int, string>();
         private AnimatorStateInfo m_State;
 
-        [SerializeField] private RuntimeAnimatorController m_Controller;
-        public RuntimeAnimatorController runtimeAnimatorController { get { return m_Controller; } set { m_Controller = value; } }
         public float speed { get; set; } = 1f;
 
-        public static int StringToHash(string name) { return name.GetHashCode(); }
+        private static readonly Dictionary<int, string> s_Names = new Dictionary<int, string>();
 
-        int Key(string name) { int id = StringToHash(name); m_Names[id] = name; return id; }
-        T Get<T>(int id) { object v; return m_Parameters.TryGetValue(id, out v) && v is T t ? t : default(T); }
+        /// <summary>A stable hash of the name (remembered, so a state played by hash keeps its name).</summary>
+        public static int StringToHash(string name)
+        {
+            int hash = 0;
+            foreach (char c in name) hash = unchecked(hash * 31 + c);
+            lock (s_Names) s_Names[hash] = name;
+            return hash;
+        }
 
-        public void SetTrigger(string name) { m_Parameters[Key(name)] = true; }
+        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public void SetTrigger(int id) { m_Parameters[id] = true; }
-        public void ResetTrigger(string name) { m_Parameters[Key(name)] = false; }
-        public void ResetTrigger(int id) { m_Parameters[id] = false; }
-        public void SetBool(string name, bool value) { m_Parameters[Key(name)] = value; }
-        public void SetBool(int id, bool value) { m_Parameters[id] = value; }
-        public bool GetBool(string name) { return Get<bool>(StringToHash(name)); }
-        public bool GetBool(int id) { return Get<bool>(id); }
-        public void SetFloat(string name, float value) { m_Parameters[Key(name)] = value; }
-        public void SetFloat(int id, float value) { m_Parameters[id] = value; }
-        public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
-        public float GetFloat(int id) { return Get<float>(id); }
-        public void SetInteger(string name, int value) { m_Parameters[Key(name)] = value; }
-        public void SetInteger(int id, int value) { m_Parameters[id] = value; }
-        public int GetInteger(string name) { return Get<int>(StringToHash(name)); }
-        public int GetInteger(int id) { return Get<int>(id); }
+        public void ResetTrigger(string name) { m_Parameters[StringToHash(name)] = false; }
+        public void SetBool(string name, bool value) { m_Parameters[StringToHash(name)] = value; }
+        public void SetFloat(string name, float value) { m_Parameters[StringToHash(name)] = value; }
+        /// <summary>A bool or trigger parameter, as Unity reads both.</summary>
+        public bool GetBool(string name) { object v; return m_Parameters.TryGetValue(StringToHash(name), out v) && v is bool b && b; }
+        public float GetFloat(string name) { object v; return m_Parameters.TryGetValue(StringToHash(name), out v) && v is float f ? f : 0f; }
 
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
         {
@@ -60,22 +54,24 @@ namespace UnityEngine
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f)
         {
             string name;
-            Play(m_Names.TryGetValue(stateNameHash, out name) ? name : stateNameHash.ToString(), layer, normalizedTime);
+            lock (s_Names) if (!s_Names.TryGetValue(stateNameHash, out name)) name = stateNameHash.ToString();
+            Play(name, layer, normalizedTime);
         }
-        public void CrossFade(string stateName, float transitionDuration, int layer = -1) { Play(stateName, layer); }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return m_State; }
-        public void Rebind() { m_Parameters.Clear(); m_State = default(AnimatorStateInfo); }
-        public void Update(float deltaTime) { }
+        /// <summary>States change at once here, so there is never a transition to a next state.</summary>
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return default(AnimatorStateInfo); }
+        /// <summary>Whether the animator has woken on an active object, as Unity initialises it then.</summary>
+        public bool isInitialized { get { return m_awoken; } }
+        /// <summary>State machine behaviours live in a controller's states; none are written here.</summary>
+        public T GetBehaviour<T>() where T : StateMachineBehaviour { return null; }
+        public void StopPlayback() { }
     }
 
     public abstract class StateMachineBehaviour : ScriptableObject
     {
-        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
-
-    public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
 
     public sealed class AnimationClip : Object
     {
@@ -83,46 +79,32 @@ namespace UnityEngine
         public float length { get { return m_Length; } }
     }
 
-    /// <summary>The legacy Animation component: remembers the clip it is playing, for a clip's length.</summary>
+    /// <summary>The legacy Animation component: Play runs its clip for the clip's length.</summary>
     public sealed class Animation : Behaviour
     {
         [SerializeField] private AnimationClip m_Clip;
-        private string m_Playing;
-        private float m_Until;
+        private float m_Until = float.NegativeInfinity;
 
-        public AnimationClip clip { get { return m_Clip; } set { m_Clip = value; } }
-        public WrapMode wrapMode { get; set; }
-        public bool isPlaying { get { return m_Playing != null && (wrapMode == WrapMode.Loop || Time.time < m_Until); } }
-        public bool Play() { return Play(m_Clip != null ? m_Clip.name : ""); }
-        public bool Play(string animation)
+        public bool isPlaying { get { return Time.time < m_Until; } }
+        public bool Play()
         {
-            m_Playing = animation;
-            m_Until = Time.time + (m_Clip != null ? m_Clip.length : 0f);
+            if (m_Clip == null) return false;
+            m_Until = Time.time + m_Clip.length;
             return true;
         }
-        public bool IsPlaying(string name) { return isPlaying && m_Playing == name; }
-        public void Stop() { m_Playing = null; }
     }
 
+    [System.Serializable]
     public struct Keyframe
     {
         public float time, value;
-        public Keyframe(float time, float value) { this.time = time; this.value = value; }
     }
 
-    /// <summary>A curve of keys, evaluated by straight lines between them.</summary>
     [System.Serializable]
     public class AnimationCurve
     {
         public Keyframe[] keys = new Keyframe[0];
-        public AnimationCurve() { }
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-        public int length { get { return keys.Length; } }
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) { return Linear(timeStart, valueStart, timeEnd, valueEnd); }
+
         public float Evaluate(float time)
         {
             if (keys.Length == 0) return 0f;

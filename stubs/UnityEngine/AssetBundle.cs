@@ -11,10 +11,8 @@ namespace UnityEngine
             if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
             return new AssetBundle { name = Path.GetFileName(path) };
         }
-        public bool Contains(string name) { return false; }
+        /// <summary>The bundle is empty: every asset is missing.</summary>
         public T LoadAsset<T>(string name) where T : Object { return null; }
-        public Object LoadAsset(string name) { return null; }
-        public string[] GetAllAssetNames() { return new string[0]; }
         public void Unload(bool unloadAllLoadedObjects) { m_destroyed = true; }
     }
 }

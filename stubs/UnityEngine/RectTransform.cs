@@ -12,9 +12,28 @@ namespace UnityEngine
         public Vector2 offsetMax { get; set; }
         public Rect rect { get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); } }
         public enum Axis { Horizontal, Vertical }
+        public enum Edge { Left, Right, Top, Bottom }
+        /// <summary>Anchors the rectangle to one edge of its parent, inset from it, with the given size along that axis.</summary>
+        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+        {
+            bool horizontal = edge == Edge.Left || edge == Edge.Right;
+            bool far = edge == Edge.Right || edge == Edge.Top;
+            int axis = horizontal ? 0 : 1;
+            float anchor = far ? 1f : 0f;
+            Vector2 min = anchorMin, max = anchorMax, size2 = sizeDelta, pos = anchoredPosition;
+            if (axis == 0) { min.x = max.x = anchor; size2.x = size; pos.x = far ? -inset - size * (1f - pivot.x) : inset + size * pivot.x; }
+            else { min.y = max.y = anchor; size2.y = size; pos.y = far ? -inset - size * (1f - pivot.y) : inset + size * pivot.y; }
+            anchorMin = min; anchorMax = max; sizeDelta = size2; anchoredPosition = pos;
+        }
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {
             sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
+        }
+        public void GetLocalCorners(Vector3[] corners)
+        {
+            Rect r = rect;
+            corners[0] = new Vector3(r.xMin, r.yMin); corners[1] = new Vector3(r.xMin, r.yMax);
+            corners[2] = new Vector3(r.xMax, r.yMax); corners[3] = new Vector3(r.xMax, r.yMin);
         }
         public void GetWorldCorners(Vector3[] corners)
         {

@@ -1,60 +1,56 @@
 // Stand-in for the Unity engine's art and renderers: Sprite, Texture, Texture2D, RenderTexture,
 // Material, Shader and Mesh are blank placeholders with a name; Renderer and SpriteRenderer are
 // plain holders of their state. Nothing is drawn.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class Texture : Object
     {
         [SerializeField] private int m_Width = 1;
         [SerializeField] private int m_Height = 1;
-        public virtual int width { get { return m_Width; } set { m_Width = value; } }
-        public virtual int height { get { return m_Height; } set { m_Height = value; } }
+        public int width { get { return m_Width; } protected set { m_Width = value; } }
+        public int height { get { return m_Height; } protected set { m_Height = value; } }
     }
 
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
 
     public class Texture2D : Texture
     {
-        public Texture2D() { }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
-        public bool LoadImage(byte[] data) { return data != null && data.Length > 0; }
-        public byte[] EncodeToPNG() { return new byte[0]; }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; }
+        internal Texture2D() { }
+        /// <summary>Copies pixels from the active RenderTexture; both are blank here.</summary>
+        public void ReadPixels(Rect source, int destX, int destY) { }
         public void Apply() { }
+        /// <summary>A blank texture encodes to no bytes.</summary>
+        public byte[] EncodeToPNG() { return new byte[0]; }
     }
 
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
         public static RenderTexture active { get; set; }
-        public bool Create() { return true; }
-        public void Release() { }
     }
 
-    public class Sprite : Object
-    {
-        [SerializeField] private Texture2D m_Texture;
-        public Texture2D texture { get { return m_Texture; } }
-        public Rect rect { get { return m_Texture == null ? new Rect(0, 0, 1, 1) : new Rect(0, 0, m_Texture.width, m_Texture.height); } }
-        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width, rect.height, 0)); } }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { m_Texture = texture, name = texture?.name }; }
-    }
-
-    public class Shader : Object
-    {
-        public static Shader Find(string name) { return new Shader { name = name }; }
-    }
+    public class Sprite : Object { }
+    public class Shader : Object { }
+    public class Mesh : Object { }
 
     public class Material : Object
     {
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; color = source.color; name = source.name; }
-        internal Material() { }
-        public Shader shader { get; set; }
-        public Color color { get; set; } = Color.white;
-    }
+        private readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
+        [SerializeField] private Shader m_Shader;
+        [SerializeField] private Color m_Color = Color.white;
 
-    public class Mesh : Object { }
+        internal Material() { }
+        public Material(Material source)
+        {
+            name = source.name; m_Shader = source.m_Shader; m_Color = source.m_Color;
+            foreach (var pair in source.m_Colors) m_Colors[pair.Key] = pair.Value;
+        }
+        public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
+        public Color color { get { return m_Color; } set { m_Color = value; } }
+        public void SetColor(string name, Color value) { if (name == "_Color") m_Color = value; else m_Colors[name] = value; }
+    }
 
     public struct Bounds
     {
@@ -64,28 +60,35 @@ namespace UnityEngine
         public Vector3 extents { get { return size * 0.5f; } }
         public Vector3 min { get { return center - extents; } }
         public Vector3 max { get { return center + extents; } }
+        public void SetMinMax(Vector3 min, Vector3 max) { size = max - min; center = min + size * 0.5f; }
+        public bool Contains(Vector3 p)
+        {
+            Vector3 a = min, b = max;
+            return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z;
+        }
+        public bool Intersects(Bounds other)
+        {
+            return min.x <= other.max.x && max.x >= other.min.x && min.y <= other.max.y && max.y >= other.min.y && min.z <= other.max.z && max.z >= other.min.z;
+        }
     }
 
     public class Renderer : Component
     {
         [SerializeField] private Material m_Material;
-        private bool m_Enabled = true;
+        [SerializeField] private bool m_Enabled = true;
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public Material material { get { return m_Material; } set { m_Material = value; } }
-        public Material sharedMaterial { get { return m_Material; } set { m_Material = value; } }
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+        /// <summary>The renderer's materials; one slot, the material.</summary>
+        public Material[] materials
+        {
+            get { return m_Material == null ? new Material[0] : new[] { m_Material }; }
+            set { m_Material = value != null && value.Length > 0 ? value[0] : null; }
+        }
     }
 
     public sealed class SpriteRenderer : Renderer
     {
         [SerializeField] private Sprite m_Sprite;
-        [SerializeField] private Color m_Color = Color.white;
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-        public Color color { get { return m_Color; } set { m_Color = value; } }
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's value types: Vector2, Vector3, Quaternion, Color, Color32.
+// Stand-in for the Unity engine's value types: Vector2, Vector3, Quaternion, Color, Color32, Ray,
+// Plane, and ColorUtility.
 using System;
 
 namespace UnityEngine
@@ -63,6 +64,8 @@ namespace UnityEngine
             return m <= maxDelta || m == 0f ? target : current + d / m * maxDelta;
         }
         public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
+        public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
+        public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
         public override bool Equals(object o) { return o is Vector3 v && v == this; }
         public override int GetHashCode() { return HashCode.Combine(x, y, z); }
@@ -117,6 +120,47 @@ namespace UnityEngine
         public static implicit operator Color32(Color c)
         {
             return new Color32((byte)Mathf.RoundToInt(c.r * 255), (byte)Mathf.RoundToInt(c.g * 255), (byte)Mathf.RoundToInt(c.b * 255), (byte)Mathf.RoundToInt(c.a * 255));
+        }
+    }
+
+    public struct Ray
+    {
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+        public Vector3 origin { get; set; }
+        public Vector3 direction { get; set; }
+        public Vector3 GetPoint(float distance) { return origin + direction * distance; }
+    }
+
+    public struct Plane
+    {
+        private Vector3 m_Normal;
+        private float m_Distance;
+        public Plane(Vector3 inNormal, Vector3 inPoint)
+        {
+            m_Normal = inNormal.normalized;
+            m_Distance = -(m_Normal.x * inPoint.x + m_Normal.y * inPoint.y + m_Normal.z * inPoint.z);
+        }
+        public Vector3 normal { get { return m_Normal; } }
+        public float distance { get { return m_Distance; } }
+
+        /// <summary>Where the ray meets the plane: false when it runs parallel or the plane lies behind it.</summary>
+        public bool Raycast(Ray ray, out float enter)
+        {
+            Vector3 n = m_Normal, d = ray.direction, o = ray.origin;
+            float along = n.x * d.x + n.y * d.y + n.z * d.z;
+            float from = -(n.x * o.x + n.y * o.y + n.z * o.z) - m_Distance;
+            if (Mathf.Approximately(along, 0f)) { enter = 0f; return false; }
+            enter = from / along;
+            return enter > 0f;
+        }
+    }
+
+    public static class ColorUtility
+    {
+        public static string ToHtmlStringRGB(Color color)
+        {
+            Color32 c = color;
+            return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2");
         }
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's UI ScrollRect and Mask: plain holders of their state.
+// Stand-in for the Unity engine's UI ScrollRect: a plain holder of its state; setting the
+// position fires onValueChanged, as a scroll does.
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -19,22 +20,15 @@ namespace UnityEngine.UI
         public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
         public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
-        public Vector2 velocity { get; set; }
         public Vector2 normalizedPosition
         {
             get { return m_NormalizedPosition; }
             set { if (m_NormalizedPosition == value) return; m_NormalizedPosition = value; onValueChanged.Invoke(value); }
-        }
-        public float horizontalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.x; }
-            set { normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
         }
         public float verticalNormalizedPosition
         {
             get { return m_NormalizedPosition.y; }
             set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
         }
-        public void StopMovement() { velocity = Vector2.zero; }
     }
 }
