@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Clicker.Core;
+using MelriLor.Analytics;
+using MelriLor.AppsFlyerCore;
 using MelriLor.Core.Storage;
 using UnityEngine;
 
@@ -32,6 +34,8 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(Profile),
         typeof(RemoteSettingsManager),
         typeof(CreditsManager),
+        typeof(Analytics),
+        typeof(AppsFlyerMelriLorCallbacks),
     };
 
     private readonly List<object> m_managers = new List<object>();
@@ -59,6 +63,8 @@ public class App : MonoBehaviour, IProfileDelegate
         {
             m_managers.Add(CreateManager(s_managerTypes[i]));
         }
+        // The analytics providers, assets with their fields in Resources/Settings/<Type>.
+        Get<Analytics>().Providers.Add(Resources.Load<AppsFlyerAnalyticsProvider>("Settings/AppsFlyerAnalyticsProvider"));
         yield return null;
 
         SetLoadStep(LoadStep.LoadData);
