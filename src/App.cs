@@ -5,6 +5,7 @@ using Clicker.Core;
 using MelriLor.Analytics;
 using MelriLor.AppsFlyerCore;
 using MelriLor.Core.Storage;
+using MelriLor.Notifications.Component;
 using UnityEngine;
 
 /// <summary>
@@ -36,6 +37,9 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(CreditsManager),
         typeof(Analytics),
         typeof(AppsFlyerMelriLorCallbacks),
+        typeof(LocalNotificationsComponent),
+        typeof(PushNotificationsComponent),
+        typeof(NotificationsManager),
     };
 
     private readonly List<object> m_managers = new List<object>();
