@@ -40,6 +40,7 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(LocalNotificationsComponent),
         typeof(PushNotificationsComponent),
         typeof(NotificationsManager),
+        typeof(SessionTracking),
     };
 
     private readonly List<object> m_managers = new List<object>();
