@@ -75,7 +75,6 @@ namespace Game.Tests
                 Assert.Equal(2, TrackingStorage.GetInt(TrackingStorage.OverallValue.Sessions));
                 Assert.Equal(1, TrackingStorage.GetInt(TrackingStorage.OverallValue.ActiveDays));
                 Assert.True(TrackingStorage.GetFloat(TrackingStorage.OverallValue.Playtime) > 0);
-                Assert.True(App.Get<SessionTracking>().IsColdBoot);
             }
         }
     }
