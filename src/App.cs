@@ -2,7 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Clicker.Core;
+using MelriLor.Analytics;
+using MelriLor.AppsFlyerCore;
 using MelriLor.Core.Storage;
+using MelriLor.Notifications.Component;
 using UnityEngine;
 
 /// <summary>
@@ -34,6 +37,12 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(CreditsManager),
         typeof(RemoteConfigManager),
         typeof(OnlineServiceManager),
+        typeof(Analytics),
+        typeof(AppsFlyerMelriLorCallbacks),
+        typeof(LocalNotificationsComponent),
+        typeof(PushNotificationsComponent),
+        typeof(NotificationsManager),
+        typeof(SessionTracking),
     };
 
     private readonly List<object> m_managers = new List<object>();
@@ -66,6 +75,8 @@ public class App : MonoBehaviour, IProfileDelegate
         {
             m_managers.Add(CreateManager(s_managerTypes[i]));
         }
+        // The analytics providers, assets with their fields in Resources/Settings/<Type>.
+        Get<Analytics>().Providers.Add(Resources.Load<AppsFlyerAnalyticsProvider>("Settings/AppsFlyerAnalyticsProvider"));
         yield return null;
 
         SetLoadStep(LoadStep.LoadData);
