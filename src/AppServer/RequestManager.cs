@@ -451,9 +451,8 @@ namespace AppServer
         private string CreateRequestHash(string body, Dictionary<string, string> headers, Request.Type requestType)
         {
             string nonce;
-            // The hash reads "cf-n", but the nonce is stored under "dkc-n", so the nonce part of
-            // the hashed string is empty here.
-            if (!headers.TryGetValue("cf-n", out nonce))
+            // A GET carries its nonce in the "dkc-n" header; a POST has it in the body instead.
+            if (!headers.TryGetValue("dkc-n", out nonce))
             {
                 nonce = string.Empty;
             }

@@ -180,10 +180,10 @@ namespace GameServer
                 return Fail(404, NotFound, "no route " + path);
             }
 
-            // RequestManager hashes the body, then the session id, then the value of a "cf-n"
-            // header (which it never sets); the nonce travels in the body as "dkc-n".
+            // RequestManager hashes the body, then the session id, then the "dkc-n" header (a
+            // GET's nonce; a POST carries its nonce in the body as "dkc-n").
             string session = request.Headers["session-id"] ?? string.Empty;
-            string expected = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(body + session + (request.Headers["cf-n"] ?? string.Empty)))).ToLowerInvariant();
+            string expected = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(body + session + (request.Headers["dkc-n"] ?? string.Empty)))).ToLowerInvariant();
             if (request.Headers["dkc-rh"] != expected)
             {
                 return Fail(400, InvalidHash, "request hash does not match");
