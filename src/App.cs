@@ -46,6 +46,8 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(InputManager),
         typeof(FullScreenDarkenator),
         typeof(HitAreaRegistry),
+        typeof(Cameras),
+        typeof(UserInterfaceManager),
     };
 
     private readonly List<object> m_managers = new List<object>();

@@ -702,10 +702,9 @@ public sealed class SceneTransitionManager : SingletonInstance<SceneTransitionMa
             // shows no bars.
             if (m_currentSectionType == PopupType.PvPHub)
             {
-                PVPHubPopupNew pvpPopup = GetCurrentPopup<PVPHubPopupNew>();
+                PvPHubPopup pvpPopup = GetCurrentPopup<PvPHubPopup>();
                 if (pvpPopup != null &&
-                    pvpPopup.CurrentPage != null &&
-                    pvpPopup.CurrentPage.Type == PVPHubPopupNew.PageType.AttackerPicker)
+                    pvpPopup.CurrentPage == PvPHubPopup.Page.AttackerPicker)
                 {
                     return UIState.ShowNoBars;
                 }

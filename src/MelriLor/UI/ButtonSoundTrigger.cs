@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace MelriLor.UI
+{
+    /// <summary>
+    /// Marks a button whose presses play the UI button sound.
+    /// </summary>
+    public class ButtonSoundTrigger : MonoBehaviour
+    {
+    }
+}

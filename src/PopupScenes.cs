@@ -1,0 +1,55 @@
+// Stand-in for the content of the popup and section scenes, which are not written.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// Stands in for the content of the popup and section scenes, which are not written: when a scene
+/// named in SceneTransitionManager's table loads, it gets one root object holding a Canvas and the
+/// Popup class named like the scene, or a plain Popup when there is no such class.
+/// </summary>
+public static class PopupScenes
+{
+    [Serializable]
+    private class Table
+    {
+        public List<SceneTransitionManager.PopupName> m_popups = new List<SceneTransitionManager.PopupName>();
+        public List<SceneTransitionManager.PopupName> m_sections = new List<SceneTransitionManager.PopupName>();
+    }
+
+    private static Table s_table = new Table();
+
+    /// <summary>
+    /// Reads the table from SceneTransitionManager's settings and fills its scenes as they load.
+    /// </summary>
+    public static void Register()
+    {
+        s_table = new Table();
+        TextAsset settings = Resources.Load<TextAsset>("Settings/" + nameof(SceneTransitionManager));
+        if (settings != null)
+        {
+            JsonUtility.FromJsonOverwrite(settings.text, s_table);
+        }
+        SceneManager.sceneLoaded -= Fill;
+        SceneManager.sceneLoaded += Fill;
+    }
+
+    private static void Fill(Scene scene, LoadSceneMode mode)
+    {
+        Predicate<SceneTransitionManager.PopupName> named = row => row.Name == scene.name;
+        if (!s_table.m_popups.Exists(named) && !s_table.m_sections.Exists(named))
+        {
+            return;
+        }
+        Type type = typeof(Popup).Assembly.GetType(scene.name);
+        if (type == null || !typeof(Popup).IsAssignableFrom(type))
+        {
+            type = typeof(Popup);
+        }
+        var root = new GameObject(scene.name);
+        SceneManager.MoveGameObjectToScene(root, scene);
+        root.AddComponent<Canvas>();
+        root.AddComponent(type);
+    }
+}
