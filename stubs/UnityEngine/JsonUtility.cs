@@ -100,7 +100,7 @@ namespace UnityEngine
             }
             if (node is JsonObject obj)
             {
-                object target = existing ?? Activator.CreateInstance(type, true);
+                object target = existing ?? (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type));
                 Overwrite(obj, target);
                 return target;
             }
