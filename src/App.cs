@@ -32,6 +32,8 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(Profile),
         typeof(RemoteSettingsManager),
         typeof(CreditsManager),
+        typeof(MelriLor.Localisation.Localisation),
+        typeof(MelriLor.Localisation.LocalisationCultureInfo),
     };
 
     private readonly List<object> m_managers = new List<object>();
