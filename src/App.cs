@@ -2,7 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Clicker.Core;
+using MelriLor.Analytics;
+using MelriLor.AppsFlyerCore;
 using MelriLor.Core.Storage;
+using MelriLor.Notifications.Component;
 using UnityEngine;
 
 /// <summary>
@@ -32,6 +35,14 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(Profile),
         typeof(RemoteSettingsManager),
         typeof(CreditsManager),
+        typeof(RemoteConfigManager),
+        typeof(OnlineServiceManager),
+        typeof(Analytics),
+        typeof(AppsFlyerMelriLorCallbacks),
+        typeof(LocalNotificationsComponent),
+        typeof(PushNotificationsComponent),
+        typeof(NotificationsManager),
+        typeof(SessionTracking),
         typeof(MelriLor.Localisation.Localisation),
         typeof(MelriLor.Localisation.LocalisationCultureInfo),
     };
@@ -41,6 +52,11 @@ public class App : MonoBehaviour, IProfileDelegate
     private DateTime m_focusLostTime;
 
     public static LoadStep CurrentLoadStep { get; private set; }
+
+    public static OnlineServiceManager OnlineServiceManager
+    {
+        get { return Get<OnlineServiceManager>(); }
+    }
 
     public static T Get<T>()
     {
@@ -61,10 +77,14 @@ public class App : MonoBehaviour, IProfileDelegate
         {
             m_managers.Add(CreateManager(s_managerTypes[i]));
         }
+        // The analytics providers, assets with their fields in Resources/Settings/<Type>.
+        Get<Analytics>().Providers.Add(Resources.Load<AppsFlyerAnalyticsProvider>("Settings/AppsFlyerAnalyticsProvider"));
         yield return null;
 
         SetLoadStep(LoadStep.LoadData);
-        var loader = new ResourcesDataLoader();
+        var remoteConfigManager = Get<RemoteConfigManager>();
+        yield return OnlineServiceManager.LoadRemoteConfig(remoteConfigManager);
+        var loader = new RemoteConfigDataLoader(remoteConfigManager);
         foreach (var loadable in Managers<IDataLoadable>())
         {
             loadable.LoadData(loader);
@@ -149,6 +169,14 @@ public class App : MonoBehaviour, IProfileDelegate
             Get<UpdatableManager>().AddTime((DateTime.UtcNow - m_focusLostTime).TotalSeconds);
             m_focusLostTime = default(DateTime);
         }
+    }
+
+    /// <summary>
+    /// Gives the crash reports the player's backend id.
+    /// </summary>
+    public static void SetPCubedIdTracker()
+    {
+        Fabric.Crashlytics.Crashlytics.SetUserIdentifier(AppServer.PCubedLoginRequest.LoadPCubedId().ToString());
     }
 
     public void SaveProfile()
