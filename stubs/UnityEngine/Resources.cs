@@ -24,6 +24,7 @@ namespace UnityEngine
             Object asset = null;
             if (file != null)
             {
+                if (type == typeof(Object) && file.EndsWith(".json")) type = ScriptType(file) ?? type;
                 if (type == typeof(TextAsset) || (type == typeof(Object) && !file.EndsWith(".json")))
                     asset = new TextAsset(File.ReadAllText(file)) { bytes = File.ReadAllBytes(file) };
                 else if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -39,6 +40,14 @@ namespace UnityEngine
             }
             if (asset != null) { asset.name = Path.GetFileName(path); s_cache[(path, type)] = asset; }
             return asset;
+        }
+
+        /// <summary>The ScriptableObject type a JSON asset names in "m_Script", as Unity's asset files name their script.</summary>
+        static Type ScriptType(string file)
+        {
+            var script = (System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file)) as System.Text.Json.Nodes.JsonObject)?["m_Script"];
+            var type = script == null ? null : JsonUtility.FindType((string)script);
+            return type != null && typeof(ScriptableObject).IsAssignableFrom(type) ? type : null;
         }
 
         static string FindFile(string path)
