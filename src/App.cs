@@ -45,6 +45,8 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(SessionTracking),
         typeof(MelriLor.Localisation.Localisation),
         typeof(MelriLor.Localisation.LocalisationCultureInfo),
+        typeof(MelriLor.Localisation.LocalisationImage),
+        typeof(MelriLor.Localisation.LocalisationMaterial),
     };
 
     private readonly List<object> m_managers = new List<object>();

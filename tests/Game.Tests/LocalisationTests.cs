@@ -1,5 +1,6 @@
 using MelriLor.Localisation;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -15,9 +16,48 @@ namespace Game.Tests
                 Assert.Equal("english", localisation.CurrentLanguage);
                 Assert.Equal("Rank #5", localisation.TranslateWithParameter("PVP_TIER_RANK", 5));
                 Assert.Equal("Crypt", localisation.Translate(LocalisationStrings.GetLocationName(0)));
+                var text = new GameObject("Rank").AddComponent<Text>();
+                text.SetLocalisedText("PVP_TIER_RANK", 3);
+                Assert.Equal("Rank #3", text.text);
                 run.Type("Localisation SetLanguage german");
                 Assert.Equal("Rang #5", localisation.TranslateWithParameter("PVP_TIER_RANK", 5));
                 Assert.Equal("Waffenkammer", localisation.Translate(LocalisationStrings.GetRoomName(0, 1)));
+                Assert.Equal("Rang #3", text.text);
+                text.SetLocalisedTextParams(4);
+                Assert.Equal("Rang #4", text.text);
+            }
+        }
+
+        [Fact]
+        public void ChangingLanguageSwapsArtAndCultureAndIsKept()
+        {
+            var run = new GameRun();
+            var holder = new GameObject("Logo");
+            holder.SetActive(false);
+            var image = holder.AddComponent<Image>();
+            holder.AddComponent<LocaliseImage>().Key = "Logo";
+            var sprite = new GameObject("LogoSprite").AddComponent<SpriteRenderer>();
+            sprite.transform.SetParent(holder.transform);
+            sprite.gameObject.AddComponent<LocaliseSpriteRenderer>().Key = "Logo";
+            var renderer = new GameObject("LogoMesh").AddComponent<Renderer>();
+            renderer.transform.SetParent(holder.transform);
+            renderer.material = Resources.Load<Material>("Localisation/Art/logo_material_english");
+            renderer.gameObject.AddComponent<LocaliseMaterial>().Key = "Logo";
+            holder.SetActive(true);
+            run.Type("wait 0.1");
+            Assert.Equal("logo_english", image.sprite.name);
+            Assert.Equal("en-US", LocalisationCultureInfo.CultureInfo.Name);
+            run.Type("Localisation SetLanguage german");
+            Assert.Equal("logo_german", image.sprite.name);
+            Assert.Equal("logo_german", sprite.sprite.name);
+            Assert.Equal("logo_material_german", sprite.material.name);
+            Assert.Equal("logo_material_german", renderer.material.name);
+            Assert.Equal("de-DE", LocalisationCultureInfo.CultureInfo.Name);
+            using (run = run.Restart())
+            {
+                Assert.Equal("german", Localisation.Instance.CurrentLanguage);
+                Assert.Equal("logo_german", LocalisationImage.Instance.Translate("Logo").name);
+                Assert.Equal("de-DE", LocalisationCultureInfo.CultureInfo.Name);
             }
         }
 
