@@ -52,6 +52,9 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(HitAreaRegistry),
         typeof(Cameras),
         typeof(UserInterfaceManager),
+        typeof(ChestManager),
+        typeof(RewardManager),
+        typeof(ChestRewardManager),
     };
 
     private readonly List<object> m_managers = new List<object>();
@@ -63,6 +66,11 @@ public class App : MonoBehaviour, IProfileDelegate
     public static OnlineServiceManager OnlineServiceManager
     {
         get { return Get<OnlineServiceManager>(); }
+    }
+
+    public static ChestManager ChestManager
+    {
+        get { return Get<ChestManager>(); }
     }
 
     public static T Get<T>()

@@ -7,5 +7,6 @@ public enum Currency
     PremiumCurrency,
     PrestigeCurrency,
     RaidKeyCurrency,
+    PoisonCurrency,
     NumCurrencies
 }

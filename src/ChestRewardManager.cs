@@ -1,0 +1,94 @@
+using System.Collections;
+using System.Collections.Generic;
+using Clicker.Core;
+using UnityEngine;
+
+/// <summary>
+/// Opens chests: rolls a chest's contents from its reward (PrepareChest), grants them and saves
+/// (CollectChestRewards).
+/// </summary>
+public class ChestRewardManager : MonoBehaviour
+{
+    public void ObtainChest(Chest chest, EconomyTracking.Context context)
+    {
+        StartCoroutine(ObtainChestRoutine(chest, context));
+    }
+
+    /// <summary>
+    /// A missing chest (an id the table lacks) is reported and grants nothing.
+    /// </summary>
+    public IEnumerator ObtainChestRoutine(Chest chest, EconomyTracking.Context context)
+    {
+        if (chest == null)
+        {
+            DKCLog.Error("ChestRewardManager::ObtainChestRoutine | No chest to obtain");
+            yield break;
+        }
+        PrepareChest(chest, context);
+        CollectChestRewards(chest);
+    }
+
+    /// <summary>
+    /// Rolls the chest's contents from its definition's reward, tracked under the context; a chest
+    /// that has contents already (a FakeChest, or one prepared before) keeps them.
+    /// </summary>
+    public void PrepareChest(Chest chest, EconomyTracking.Context context)
+    {
+        if (chest.Contents.Count > 0)
+        {
+            return;
+        }
+        RewardContent content = ManagerCollection.Get<RewardManager>().CreateRewardContents(chest.Definition.RewardID, MultiplierTypes.OnlineSpellOrTrophy);
+        if (content == null)
+        {
+            DKCLog.Error("ChestRewardManager::PrepareChest | Chest '{0}' has no reward '{1}'", chest.Definition.ID, chest.Definition.RewardID);
+            return;
+        }
+        chest.AddContent(content, context);
+    }
+
+    /// <summary>
+    /// Grants each of the chest's contents under its context, keeps what was granted in
+    /// chest.Rewards, and saves when the chest is saveable.
+    /// </summary>
+    public void CollectChestRewards(Chest chest)
+    {
+        var rewardManager = ManagerCollection.Get<RewardManager>();
+        foreach (Chest.Content content in chest.Contents)
+        {
+            rewardManager.GrantRewardContents(content.Rewards, content.Context, chest.Definition.ID, chest.Rewards);
+        }
+        DKCLog.Log("ChestRewardManager | Chest '{0}' gave {1} rewards", chest.Definition.ID, chest.Rewards.Count);
+        if (chest.IsSaveable)
+        {
+            SingletonInstance<Profile>.Instance.ProcessSaveQueueNow();
+        }
+    }
+
+    /// <summary>
+    /// Obtains the chest of each daily reward from startIndex on; a chest id the table lacks is
+    /// reported and skipped.
+    /// </summary>
+    public IEnumerator ObtainDailyRewardsRoutine(List<LeaderboardDailyReward> rewards, EconomyTracking.Context context, int startIndex)
+    {
+        var chestManager = ManagerCollection.Get<ChestManager>();
+        for (int i = startIndex; i < rewards.Count; i++)
+        {
+            Chest chest = chestManager.MakeChest(rewards[i].ChestID);
+            if (chest != null)
+            {
+                yield return ObtainChestRoutine(chest, context);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Grants the inbox claim's combined chest (each part under its own context). The other two
+    /// arguments are what the claim summary shows: the non-monthly totals and one payout per
+    /// monthly card message.
+    /// </summary>
+    public void ObtainInboxMultipleRewards(FakeChest chest, List<RewardContent> monthlyRewards, Chest fakeChest)
+    {
+        CollectChestRewards(chest);
+    }
+}

@@ -1,0 +1,183 @@
+using System.Collections.Generic;
+using Clicker.Core;
+using UnityEngine;
+
+/// <summary>
+/// Holds the reward table; rolls a reward row into its contents (currency amounts within the
+/// row's ranges, collectables by its rarity chances) and grants contents to the wallets and the
+/// collections.
+/// </summary>
+public class RewardManager : MonoBehaviour, IDataLoadable, IInitialised
+{
+    private RewardDatabase m_rewards;
+
+    private ICollectableManager m_characters;
+    private ICollectableManager m_traps;
+    private ICollectableManager m_spellCards;
+
+    public void LoadData(IDataLoader loader)
+    {
+        loader.Load(RewardDatabase.ResourcesDataFile, ref m_rewards);
+    }
+
+    public void Initialise()
+    {
+        m_characters = ManagerCollection.Get<CharacterManager>();
+        m_traps = ManagerCollection.Get<TrapManager>();
+    }
+
+    /// <summary>
+    /// Null when the table has no reward of that id.
+    /// </summary>
+    public RewardDefinition FindReward(string rewardId)
+    {
+        return m_rewards.GetDefinitionByStringId(rewardId);
+    }
+
+    /// <summary>
+    /// Rolls the reward of that id; an id the table lacks is reported and gives null.
+    /// </summary>
+    public RewardContent CreateRewardContents(string rewardId, MultiplierTypes multipliers)
+    {
+        RewardDefinition reward = FindReward(rewardId);
+        if (reward == null)
+        {
+            DKCLog.Error("RewardManager::CreateRewardContents | No reward with id '{0}'", rewardId);
+            return null;
+        }
+        return CreateRewardContents(reward, multipliers);
+    }
+
+    /// <summary>
+    /// Soft currency is the fixed range plus minutes of the rooms' income under the multipliers;
+    /// the other currencies are whole numbers within their ranges, both ends included.
+    /// </summary>
+    public RewardContent CreateRewardContents(RewardDefinition reward, MultiplierTypes multipliers)
+    {
+        double softCurrency = RandomRange(reward.SoftCurrencyMin, reward.SoftCurrencyMax);
+        double minutes = RandomRange(reward.SoftCurrencyMinutesMin, reward.SoftCurrencyMinutesMax);
+        if (minutes > 0.0)
+        {
+            softCurrency += minutes * 60.0 * SingletonInstance<CurrencyGeneratorManager>.Instance.CalculateTotalMultipliedOutputPerSecond(multipliers);
+        }
+
+        return new RewardContent(
+            softCurrency,
+            Random.Range(reward.PremiumCurrencyMin, reward.PremiumCurrencyMax + 1),
+            Random.Range(reward.PrestigeCurrencyMin, reward.PrestigeCurrencyMax + 1),
+            Random.Range(reward.RaidKeysCurrencyMin, reward.RaidKeysCurrencyMax + 1),
+            Random.Range(reward.PoisonCurrencyMin, reward.PoisonCurrencyMax + 1),
+            RollCollectables(reward.CreateListOfCharacterRewardOptions(), m_characters),
+            RollCollectables(reward.CreateListOfTrapRewardOptions(), m_traps),
+            RollCollectables(reward.CreateListOfSpellRewardOptions(), m_spellCards));
+    }
+
+    /// <summary>
+    /// Rolls the reward and grants it under the context, then saves.
+    /// </summary>
+    public void ApplyReward(RewardDefinition reward, MultiplierTypes multipliers, EconomyTracking.Context context)
+    {
+        GrantRewardContents(CreateRewardContents(reward, multipliers), context, reward.ID, new List<PendingReward>());
+        SingletonInstance<Profile>.Instance.ProcessSaveQueueNow();
+    }
+
+    /// <summary>
+    /// Adds the currencies to the wallets and the collectables to their collections: one not owned
+    /// yet is adopted and its other copies become duplicates. Each grant is added to granted.
+    /// </summary>
+    public void GrantRewardContents(RewardContent content, EconomyTracking.Context context, string contextId, List<PendingReward> granted)
+    {
+        GrantCurrency(Currency.SoftCurrency, content.SoftCurrency, PendingRewardType.SoftCurrency, context, contextId, granted);
+        GrantCurrency(Currency.PremiumCurrency, content.PremiumCurrency, PendingRewardType.PremiumCurrency, context, contextId, granted);
+        GrantCurrency(Currency.PrestigeCurrency, content.PrestigeCurrency, PendingRewardType.PrestigeCurrency, context, contextId, granted);
+        GrantCurrency(Currency.RaidKeyCurrency, content.RaidKeysCurrency, PendingRewardType.RaidKeyCurrency, context, contextId, granted);
+        GrantCurrency(Currency.PoisonCurrency, content.PoisonCurrency, PendingRewardType.PoisonCurrency, context, contextId, granted);
+        GrantCollectables(content.Characters, m_characters, PendingRewardType.NewCharacter, PendingRewardType.DuplicateCharacter, granted);
+        GrantCollectables(content.Traps, m_traps, PendingRewardType.NewTrap, PendingRewardType.DuplicateTrap, granted);
+        GrantCollectables(content.Spells, m_spellCards, PendingRewardType.NewSpellCard, PendingRewardType.DuplicateSpellCard, granted);
+    }
+
+    private static double RandomRange(double min, double max)
+    {
+        return min + (max - min) * Random.value;
+    }
+
+    /// <summary>
+    /// A chance's whole part is the number of sure draws and its fraction the chance of one more;
+    /// each draw gives its option's collectable (or one of that rarity, unlocked and not limited)
+    /// with duplicates within the option's range.
+    /// </summary>
+    private static List<CharacterReward> RollCollectables(List<RewardDefinition.CharacterRewardOption> options, ICollectableManager manager)
+    {
+        var rewards = new List<CharacterReward>();
+        foreach (RewardDefinition.CharacterRewardOption option in options)
+        {
+            int draws = Mathf.FloorToInt(option.Chance);
+            if (Random.value < option.Chance - draws)
+            {
+                draws++;
+            }
+            for (int i = 0; i < draws; i++)
+            {
+                string id = option.HasSpecifiedCharacter ? option.ID : PickCollectable(manager, option.Rarity);
+                int duplicates = Random.Range(option.MinDuplicates, option.MaxDuplicates + 1);
+                if (id != null && duplicates > 0)
+                {
+                    rewards.Add(new CharacterReward(id) { Duplicates = duplicates });
+                }
+            }
+        }
+        return rewards;
+    }
+
+    private static string PickCollectable(ICollectableManager manager, Rarity rarity)
+    {
+        if (manager == null)
+        {
+            return null;
+        }
+        List<ICollectable> candidates = manager.Collectables.FindAll(c => c.Rarity == rarity && c.IsUnlocked && !c.IsLimitedEdition);
+        if (candidates.Count == 0)
+        {
+            DKCLog.Warning("RewardManager | No {0} collectable to give", rarity);
+            return null;
+        }
+        return candidates[Random.Range(0, candidates.Count)].Id;
+    }
+
+    private static void GrantCurrency(Currency currency, double amount, PendingRewardType type, EconomyTracking.Context context, string contextId, List<PendingReward> granted)
+    {
+        if (amount > 0.0)
+        {
+            SingletonInstance<Profile>.Instance.GetWallet(currency).Add(amount, context, contextId);
+            granted.Add(new PendingReward(type, null, amount));
+        }
+    }
+
+    private static void GrantCollectables(List<CharacterReward> rewards, ICollectableManager manager, PendingRewardType newType, PendingRewardType duplicateType, List<PendingReward> granted)
+    {
+        foreach (CharacterReward reward in rewards)
+        {
+            ICollectable collectable = manager != null ? manager.GetCollectableById(reward.ID) : null;
+            if (collectable == null)
+            {
+                DKCLog.Error("RewardManager | No collectable '{0}' to grant", reward.ID);
+                continue;
+            }
+            bool isNew = !collectable.IsOwned;
+            if (isNew)
+            {
+                collectable.Adopt();
+                if (reward.Duplicates > 1)
+                {
+                    collectable.AddDuplicates(reward.Duplicates - 1);
+                }
+            }
+            else
+            {
+                collectable.AddDuplicates(reward.Duplicates);
+            }
+            granted.Add(new PendingReward(isNew ? newType : duplicateType, reward, 0.0));
+        }
+    }
+}
