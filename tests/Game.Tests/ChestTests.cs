@@ -1,0 +1,104 @@
+using System.Linq;
+using Clicker.Core;
+using MelriLor.Core.Storage;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class ChestTests
+    {
+        static double Value(Currency currency) { return Profile.Instance.GetWallet(currency).Value; }
+        static ICollectable Monster(string id) { return App.Get<CharacterManager>().GetCollectableById(id); }
+        static ICollectable TrapById(string id) { return App.Get<TrapManager>().GetCollectableById(id); }
+
+        /// <summary>The wallet's value as the profile file holds it now.</summary>
+        static double Saved(Currency currency)
+        {
+            KeyValueStorage.Load();
+            return (double)KeyValueStorage.GetValue("wallet:" + currency, 0.0);
+        }
+
+        static Chest Obtain(string chestId)
+        {
+            Chest chest = App.ChestManager.MakeChest(chestId);
+            App.Get<ChestRewardManager>().ObtainChest(chest, EconomyTracking.Context.Calendar_Reward);
+            return chest;
+        }
+
+        [Fact]
+        public void ObtainingAChestGrantsItsRolledCurrenciesAndCollectablesAndSaves()
+        {
+            var run = new GameRun();
+            Chest gold = Obtain("chest_gold");
+            Assert.InRange(Value(Currency.SoftCurrency), 100, 200);
+            Assert.InRange(Value(Currency.PremiumCurrency), 5, 10);
+            Assert.Equal(1, Value(Currency.RaidKeyCurrency));
+            Assert.InRange(Value(Currency.PoisonCurrency), 2, 3);
+            Assert.Equal(new[] { PendingRewardType.SoftCurrency, PendingRewardType.PremiumCurrency, PendingRewardType.RaidKeyCurrency, PendingRewardType.PoisonCurrency },
+                gold.Rewards.Select(r => r.Type));
+
+            // Chance 2 of commons: two sure draws among the unlocked commons; the rare (ogre) is
+            // still locked, so its half chance gives nothing; the named dragon is adopted.
+            Chest monsters = Obtain("chest_monsters");
+            var commons = monsters.Rewards.Where(r => r.CharacterReward != null && r.CharacterReward.ID != "dragon").ToList();
+            Assert.Equal(2, commons.Count);
+            Assert.All(commons, r => Assert.Contains(r.CharacterReward.ID, new[] { "imp", "goblin_archer" }));
+            Assert.All(commons, r => Assert.InRange(r.CharacterReward.Duplicates, 1, 3));
+            Assert.Contains(monsters.Rewards, r => r.Type == PendingRewardType.NewCharacter && r.CharacterReward.ID == "dragon");
+            Assert.False(Monster("ogre").IsOwned);
+            Assert.True(Monster("imp").IsOwned || Monster("goblin_archer").IsOwned);
+
+            Chest again = Obtain("chest_monsters");
+            Assert.Contains(again.Rewards, r => r.Type == PendingRewardType.DuplicateCharacter && r.CharacterReward.ID == "dragon");
+            Assert.Equal(1, Monster("dragon").Duplicates);
+            double premium = Value(Currency.PremiumCurrency);
+            Assert.Equal(premium, Saved(Currency.PremiumCurrency));
+
+            run = run.Restart();
+            using (run)
+            {
+                Assert.True(Monster("dragon").IsOwned);
+                Assert.Equal(1, Monster("dragon").Duplicates);
+                Assert.Equal(premium, Value(Currency.PremiumCurrency));
+            }
+        }
+
+        [Fact]
+        public void AnUnknownChestOrRewardIsReportedAndGrantsNothing()
+        {
+            using (var run = new GameRun())
+            {
+                Chest chest = App.ChestManager.MakeChest("no_such_chest");
+                Assert.Null(chest);
+                Assert.Contains(run.Log, l => l.Contains("No chest with id 'no_such_chest'"));
+                App.Get<ChestRewardManager>().ObtainChest(chest, EconomyTracking.Context.Calendar_Reward);
+                Assert.Null(App.Get<RewardManager>().CreateRewardContents("no_such_reward", MultiplierTypes.OnlineSpellOrTrophy));
+                Assert.Contains(run.Log, l => l.Contains("No reward with id 'no_such_reward'"));
+                Assert.Equal(0, Value(Currency.SoftCurrency) + Value(Currency.PremiumCurrency) + Value(Currency.RaidKeyCurrency));
+                Assert.DoesNotContain(App.Get<CharacterManager>().Collectables, c => c.IsOwned);
+            }
+        }
+
+        [Fact]
+        public void ApplyingARewardGrantsItsRowAndSaves()
+        {
+            var run = new GameRun();
+            var rewards = App.Get<RewardManager>();
+            rewards.ApplyReward(rewards.FindReward("reward_traps_spells"), MultiplierTypes.AllOnline, EconomyTracking.Context.IAP);
+            Assert.InRange(Value(Currency.PrestigeCurrency), 1, 4);
+            // The sure common trap (spike_pit, the only common) comes with two cards: one adopts it.
+            Assert.True(TrapById("spike_pit").IsOwned);
+            Assert.Equal(1, TrapById("spike_pit").Duplicates);
+            Assert.True(TrapById("boulder").IsOwned);
+            Assert.InRange(TrapById("boulder").Duplicates, 0, 1);
+            Assert.Equal(Value(Currency.PrestigeCurrency), Saved(Currency.PrestigeCurrency));
+
+            run = run.Restart();
+            using (run)
+            {
+                Assert.True(TrapById("boulder").IsOwned);
+                Assert.Equal(1, TrapById("spike_pit").Duplicates);
+            }
+        }
+    }
+}
