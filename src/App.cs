@@ -32,6 +32,9 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(Profile),
         typeof(RemoteSettingsManager),
         typeof(CreditsManager),
+        typeof(CurrencyGeneratorManager),
+        typeof(EnvironmentManager),
+        typeof(GameAreaManager),
     };
 
     private readonly List<object> m_managers = new List<object>();

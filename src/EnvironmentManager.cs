@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using Clicker.Core;
+using UnityEngine;
+
+/// <summary>
+/// The dungeon view: which location is shown, its floors, and whether it is the player's own
+/// dungeon or an opponent's.
+/// </summary>
+public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitialised
+{
+    /// <summary>
+    /// The floors of the shown location, the entrance floor (room -1) first, then one per room.
+    /// </summary>
+    [SerializeField] private List<AFloor> m_floors = new List<AFloor>();
+
+    private readonly EnvironmentContext m_context = new EnvironmentContext();
+    private int m_currentEnvironmentIndex;
+    private bool m_isInitialised;
+    private bool m_isInOwnDungeon = true;
+
+    public event System.Action OnEnvironmentIndexChanged;
+
+    public static int CurrentEnvironmentIndex { get { return Instance.m_currentEnvironmentIndex; } }
+    public static bool IsInitialised { get { return Instance.m_isInitialised; } }
+    public static bool IsInOwnDungeon { get { return Instance.m_isInOwnDungeon; } }
+    public static EnvironmentContext Context { get { return Instance.m_context; } }
+
+    /// <summary>
+    /// The defence location is no longer chosen: -1 lets an attacker meet the strongest one.
+    /// </summary>
+    public static int PvPDefenseLocationIndex { get { return -1; } }
+
+    /// <summary>
+    /// The rooms of the shown location.
+    /// </summary>
+    public static CurrencyGeneratorGroup CurrencyGeneratorList
+    {
+        get { return CurrencyGeneratorManager.Instance.GetCurrencyGeneratorGroup(CurrentEnvironmentIndex); }
+    }
+
+    /// <summary>
+    /// The floor of roomIndex (-1 for the entrance) in the shown location; null where there is none.
+    /// </summary>
+    public static IFloor GetFloor(int roomIndex)
+    {
+        var floors = Instance.m_floors;
+        return roomIndex + 1 >= 0 && roomIndex + 1 < floors.Count ? floors[roomIndex + 1] : null;
+    }
+
+    public void Initialise()
+    {
+        m_isInitialised = true;
+        ChangeEnvironment(m_currentEnvironmentIndex);
+    }
+
+    /// <summary>
+    /// Shows the location at index, taken round the locations when outside them.
+    /// </summary>
+    public void ChangeEnvironment(int index)
+    {
+        int count = CurrencyGeneratorManager.Instance.MaxGeneratorGroups;
+        m_currentEnvironmentIndex = count > 0 ? (index % count + count) % count : 0;
+        if (OnEnvironmentIndexChanged != null)
+        {
+            OnEnvironmentIndexChanged();
+        }
+    }
+
+    /// <summary>
+    /// What a room's purchase button does: buys the multi-buy amount of that room in the shown
+    /// location.
+    /// </summary>
+    public bool PurchaseRoom(int roomIndex)
+    {
+        var generator = CurrencyGeneratorList.GetGenerator(roomIndex);
+        return generator != null && CurrencyGeneratorManager.Instance.PurchaseGenerator(generator, m_context.MultiBuyValue);
+    }
+}
