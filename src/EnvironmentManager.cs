@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Clicker.Core;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The dungeon view: which location is shown, its floors, and whether it is the player's own
@@ -13,12 +14,19 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
     /// </summary>
     [SerializeField] private List<AFloor> m_floors = new List<AFloor>();
 
+    /// <summary>
+    /// Scrolls the floors up and down; absent where no dungeon view is shown.
+    /// </summary>
+    [SerializeField] private ScrollRect m_scrollRect;
+
     private readonly EnvironmentContext m_context = new EnvironmentContext();
     private int m_currentEnvironmentIndex;
     private bool m_isInitialised;
     private bool m_isInOwnDungeon = true;
 
     public event System.Action OnEnvironmentIndexChanged;
+
+    public ScrollRect ScrollRect { get { return m_scrollRect; } }
 
     public static int CurrentEnvironmentIndex { get { return Instance.m_currentEnvironmentIndex; } }
     public static bool IsInitialised { get { return Instance.m_isInitialised; } }
@@ -63,6 +71,29 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
         if (OnEnvironmentIndexChanged != null)
         {
             OnEnvironmentIndexChanged();
+        }
+    }
+
+    /// <summary>
+    /// Lets the player scroll the floors, or stops it.
+    /// </summary>
+    public void SetScrollEnabled(bool enabled)
+    {
+        if (m_scrollRect != null)
+        {
+            m_scrollRect.vertical = enabled;
+        }
+    }
+
+    /// <summary>
+    /// Scrolls the floors to roomIndex, -1 being the entrance at the top.
+    /// </summary>
+    public void JumpToRoom(int roomIndex)
+    {
+        int rooms = CurrencyGeneratorManager.Instance.MaxGeneratorsPerGroup;
+        if (m_scrollRect != null && rooms > 0)
+        {
+            m_scrollRect.verticalNormalizedPosition = 1f - Mathf.Clamp01((roomIndex + 1) / (float)rooms);
         }
     }
 
