@@ -18,20 +18,18 @@ namespace Clicker.Core
         public int GroupCount { get { return Count / m_generatorsPerGroup; } }
 
         /// <summary>
-        /// The highest level whose count is reached; each level learns the next one's count.
+        /// The highest level whose count is reached, told the count of the level after it.
         /// </summary>
         public CurrencyGeneratorLevelDefinition GetLevelForCount(int count)
         {
-            CurrencyGeneratorLevelDefinition found = m_levels[0];
-            for (int i = 0; i < m_levels.Count; i++)
+            int found = 0;
+            for (int i = 1; i < m_levels.Count && m_levels[i].Count <= count; i++)
             {
-                m_levels[i].NextCount = i + 1 < m_levels.Count ? m_levels[i + 1].Count : m_levels[i].Count;
-                if (m_levels[i].Count <= count)
-                {
-                    found = m_levels[i];
-                }
+                found = i;
             }
-            return found;
+            var level = m_levels[found];
+            level.NextCount = found + 1 < m_levels.Count ? m_levels[found + 1].Count : level.Count;
+            return level;
         }
     }
 }
