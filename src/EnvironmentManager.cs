@@ -21,6 +21,7 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
 
     private readonly EnvironmentContext m_context = new EnvironmentContext();
     private int m_currentEnvironmentIndex;
+    private int m_localEnvironmentIndex;
     private bool m_isInitialised;
     private bool m_isInOwnDungeon = true;
 
@@ -95,6 +96,38 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
         {
             m_scrollRect.verticalNormalizedPosition = 1f - Mathf.Clamp01((roomIndex + 1) / (float)rooms);
         }
+    }
+
+    /// <summary>
+    /// Shows an opponent's dungeon at the location the raid is set up in; false when that is no
+    /// location.
+    /// </summary>
+    public bool LoadRemoteDungeon(AppServer.UserState opponent, PvPRaidSetup raidSetup)
+    {
+        if (CurrencyGeneratorManager.Instance.GetCurrencyGeneratorGroup(raidSetup.EnvironmentIndex) == null)
+        {
+            return false;
+        }
+        if (m_isInOwnDungeon)
+        {
+            m_localEnvironmentIndex = m_currentEnvironmentIndex;
+        }
+        m_isInOwnDungeon = false;
+        ChangeEnvironment(raidSetup.EnvironmentIndex);
+        return true;
+    }
+
+    /// <summary>
+    /// Back from an opponent's dungeon to the location shown before it.
+    /// </summary>
+    public void RestoreLocalDungeon()
+    {
+        if (m_isInOwnDungeon)
+        {
+            return;
+        }
+        m_isInOwnDungeon = true;
+        ChangeEnvironment(m_localEnvironmentIndex);
     }
 
     /// <summary>
