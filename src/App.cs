@@ -38,6 +38,7 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(CurrencyGeneratorManager),
         typeof(EnvironmentManager),
         typeof(GameAreaManager),
+        typeof(EnvironmentTransitionAnimator),
         typeof(RemoteConfigManager),
         typeof(OnlineServiceManager),
         typeof(Analytics),
@@ -46,6 +47,15 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(PushNotificationsComponent),
         typeof(NotificationsManager),
         typeof(SessionTracking),
+        typeof(MelriLor.Localisation.Localisation),
+        typeof(MelriLor.Localisation.LocalisationCultureInfo),
+        typeof(MelriLor.Localisation.LocalisationImage),
+        typeof(MelriLor.Localisation.LocalisationMaterial),
+        typeof(InputManager),
+        typeof(FullScreenDarkenator),
+        typeof(HitAreaRegistry),
+        typeof(Cameras),
+        typeof(UserInterfaceManager),
     };
 
     private readonly List<object> m_managers = new List<object>();

@@ -5,3 +5,5 @@ namespace MelriLor.Core.Analytics { }
 namespace MelriLor.Core.Extensions { }
 namespace MelriLor.Core.Settings { }
 namespace MelriLor.Logging.Api { }
+namespace IAP { }
+namespace Clicker.Core.Localisation { }

@@ -56,20 +56,32 @@ namespace Game.Tests
             }
         }
 
+        static void FinishTransition(string state)
+        {
+            var animator = new UnityEngine.GameObject().AddComponent<UnityEngine.Animator>();
+            animator.Play(state);
+            EnvironmentTransitionAnimator.Instance.OnAnimationComplete(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
+        }
+
         [Fact]
-        public void ChangingLocationMovesTheIndexRoundTheLocations()
+        public void MovingLeftOrRightChangesTheLocationRoundAllOfThem()
         {
             using (var run = new GameRun())
             {
                 int changes = 0;
                 EnvironmentManager.Instance.OnEnvironmentIndexChanged += () => changes++;
-                run.Type("EnvironmentManager ChangeEnvironment 1");
-                Assert.Equal(1, EnvironmentManager.CurrentEnvironmentIndex);
-                Assert.Equal(1, EnvironmentManager.CurrencyGeneratorList.Index);
+                EnvironmentTransitionAnimator.Instance.TransitionLeft();
+                Assert.True(EnvironmentTransitionAnimator.Instance.IsTransitioning);
+                FinishTransition("Right01");
+                Assert.Equal(Rooms.MaxGeneratorGroups - 1, EnvironmentManager.CurrentEnvironmentIndex);
+                Assert.Equal(Rooms.MaxGeneratorGroups - 1, EnvironmentManager.CurrencyGeneratorList.Index);
+                EnvironmentTransitionAnimator.Instance.TransitionRight();
+                FinishTransition("Left01");
+                Assert.Equal(0, EnvironmentManager.CurrentEnvironmentIndex);
+                Assert.False(EnvironmentTransitionAnimator.Instance.IsTransitioning);
+
                 run.Type("EnvironmentManager ChangeEnvironment -1");
                 Assert.Equal(Rooms.MaxGeneratorGroups - 1, EnvironmentManager.CurrentEnvironmentIndex);
-                run.Type("EnvironmentManager ChangeEnvironment " + Rooms.MaxGeneratorGroups);
-                Assert.Equal(0, EnvironmentManager.CurrentEnvironmentIndex);
                 Assert.Equal(3, changes);
             }
         }
