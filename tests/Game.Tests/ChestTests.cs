@@ -84,7 +84,11 @@ namespace Game.Tests
         {
             var run = new GameRun();
             var rewards = App.Get<RewardManager>();
+            run.Type("EnvironmentManager PurchaseRoom 0");
+            double gold = Value(Currency.SoftCurrency);
             rewards.ApplyReward(rewards.FindReward("reward_traps_spells"), MultiplierTypes.AllOnline, EconomyTracking.Context.IAP);
+            // Two minutes of the rooms' income: one room at 1 a second.
+            Assert.Equal(gold + 120, Value(Currency.SoftCurrency), 6);
             Assert.InRange(Value(Currency.PrestigeCurrency), 1, 4);
             // The sure common trap (spike_pit, the only common) comes with two cards: one adopts it.
             Assert.True(TrapById("spike_pit").IsOwned);
