@@ -32,6 +32,8 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(Profile),
         typeof(RemoteSettingsManager),
         typeof(CreditsManager),
+        typeof(CharacterManager),
+        typeof(PlayerLevel),
     };
 
     private readonly List<object> m_managers = new List<object>();
@@ -50,6 +52,7 @@ public class App : MonoBehaviour, IProfileDelegate
         CurrentLoadStep = LoadStep.None;
         ManagerCollection.Clear();
         ManagerCollection.Register(this);
+        SpellEffects.Clear();
     }
 
     IEnumerator Start()

@@ -30,4 +30,17 @@ public abstract class Database<T> : ScriptableObject where T : DatabaseDefinitio
         }
         return null;
     }
+
+    /// <summary>
+    /// The same lookup; with warnIfMissing a missing id is logged.
+    /// </summary>
+    public T GetDefinitionByStringId(string id, bool warnIfMissing)
+    {
+        T definition = GetDefinitionByStringId(id);
+        if (definition == null && warnIfMissing)
+        {
+            DKCLog.Warning("No {0} with id '{1}'", typeof(T).Name, id);
+        }
+        return definition;
+    }
 }

@@ -1,0 +1,4 @@
+public class SpellEffectDatabase : SerializableDatabase<SpellEffectDefinition>
+{
+	public const string ResourcesDataFile = "Data/SpellEffectDatabase";
+}

@@ -1,0 +1,64 @@
+using MelriLor.Core.Storage;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class SpellTests
+    {
+        static float TapMultiplier()
+        {
+            return SpellEffects.Multiplier(d => d.TapDamageMultiplier);
+        }
+
+        [Fact]
+        public void GainingXpLevelsUpByTheTableSavesUnderPlAndTheNextStartRestoresLevelAndPerks()
+        {
+            var run = new GameRun();
+            var playerLevel = App.Get<PlayerLevel>();
+            run.Type("PlayerLevel AddXP 250", "wait 1");
+            int unspent, required;
+            Assert.Equal(2, playerLevel.DetermineLevel(out unspent, out required));
+            Assert.Equal(150, unspent);
+            Assert.Equal(200, required);
+            Assert.True(playerLevel.Perks[0].Spell.HasOngoingEffects());
+            Assert.False(playerLevel.Perks[1].Spell.HasOngoingEffects());
+            Assert.Equal(1.1f, SpellEffects.Multiplier(d => d.GoldProductionMultiplier), 4);
+            DictionaryValue saved;
+            Assert.True(KeyValueStorage.TryGetKeyValue("pl", out saved));
+            Assert.Equal(250, saved.Get<int>("xp"));
+
+            run = run.Restart();
+            using (run)
+            {
+                playerLevel = App.Get<PlayerLevel>();
+                Assert.Equal(250, playerLevel.TotalXP);
+                Assert.Equal(2, playerLevel.DetermineLevel());
+                Assert.True(playerLevel.Perks[0].Spell.HasOngoingEffects());
+                Assert.Equal(1.1f, SpellEffects.Multiplier(d => d.GoldProductionMultiplier), 4);
+                playerLevel.AddXP(1000);
+                Assert.Equal(4, playerLevel.DetermineLevel(out unspent, out required));
+                Assert.Equal(0, required);
+            }
+        }
+
+        [Fact]
+        public void AnActivePerkActsOnceItsDelayHasPassedAndStopsWhenTheLevelDropsBelowIt()
+        {
+            using (var run = new GameRun())
+            {
+                var playerLevel = App.Get<PlayerLevel>();
+                run.Type("PlayerLevel AddXP 300");
+                Assert.Equal(3, playerLevel.DetermineLevel());
+                Assert.Equal(1f, TapMultiplier());
+                run.Type("wait 2.5");
+                // Level 2 spell: 0.25 grown by 0.2 per level above 1.
+                Assert.Equal(1.3f, TapMultiplier(), 4);
+
+                playerLevel.AddXP(-100);
+                Assert.False(playerLevel.Perks[1].Spell.HasOngoingEffects());
+                Assert.Equal(1f, TapMultiplier());
+                Assert.True(playerLevel.Perks[0].Spell.HasOngoingEffects());
+            }
+        }
+    }
+}
