@@ -1,0 +1,4 @@
+public class SpellCardUnlockDatabase : SerializableDatabase<SpellCardUnlockDefinition>
+{
+	public const string ResourcesDataFile = "Data/SpellCardUnlockDatabase";
+}

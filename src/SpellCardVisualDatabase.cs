@@ -1,0 +1,4 @@
+public class SpellCardVisualDatabase : SerializableDatabase<SpellCardVisualDefinition>
+{
+	public const string ResourcesDataFile = "Data/SpellCardVisualDatabase";
+}
