@@ -60,5 +60,68 @@ namespace Game.Tests
                 Assert.True(playerLevel.Perks[0].Spell.HasOngoingEffects());
             }
         }
+
+        [Fact]
+        public void APerkStillWaitingOutItsDelayKeepsTheTimeLeftOverARestart()
+        {
+            var run = new GameRun();
+            run.Type("PlayerLevel AddXP 300", "wait 1.2");
+            Assert.Equal(1f, TapMultiplier());
+            run = run.Restart();
+            using (run)
+            {
+                Assert.Equal(1f, TapMultiplier());
+                run.Type("wait 1");
+                Assert.Equal(1.3f, TapMultiplier(), 4);
+            }
+        }
+
+        [Fact]
+        public void ASpellCastsOnlyOnItsTriggerAndOffCooldownAndItsTimedEffectEnds()
+        {
+            using (var run = new GameRun())
+            {
+                var caster = new NonCharacterCaster();
+                var fireball = SpellFactory.CreateFromDefinitionID(caster, "FIREBALL");
+                fireball.OnTimer();
+                Assert.False(fireball.HasOngoingEffects());
+                fireball.PlayerCast();
+                // The nuke is applied at once; the stun waits 0.5 s, then lasts 2 s.
+                Assert.True(fireball.HasOngoingEffects());
+                fireball.UpdateTime(2.4);
+                Assert.True(fireball.HasOngoingEffects());
+                fireball.UpdateTime(0.2);
+                Assert.False(fireball.HasOngoingEffects());
+                fireball.PlayerCast();
+                Assert.False(fireball.HasOngoingEffects());
+                fireball.UpdateTime(90);
+                fireball.PlayerCast();
+                Assert.True(fireball.HasOngoingEffects());
+            }
+        }
+
+        [Fact]
+        public void SpellsWithoutACasterOrAKnownIdNeverCastNorSave()
+        {
+            using (var run = new GameRun())
+            {
+                var spells = new[]
+                {
+                    SpellFactory.CreateFromDefinitionID(null, "FIREBALL"),
+                    SpellFactory.CreateFromDefinitionID(new NonCharacterCaster(), string.Empty),
+                    SpellFactory.CreateFromDefinitionID(new NonCharacterCaster(), "NO_SUCH_SPELL"),
+                };
+                foreach (var spell in spells)
+                {
+                    spell.PlayerCast();
+                    spell.OnTimer();
+                    spell.UpdateTime(1);
+                    spell.LoadProfile(null);
+                    Assert.False(spell.HasOngoingEffects());
+                    Assert.False(spell.CanSaveProfile());
+                }
+                Assert.Contains(run.Log, l => l.Contains("NO_SUCH_SPELL"));
+            }
+        }
     }
 }
