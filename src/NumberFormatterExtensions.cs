@@ -7,4 +7,9 @@ public static class NumberFormatterExtensions
     {
         return NumberFormatter.NumberToString(value, precision, trimTrailingZeros, useSuffix);
     }
+
+    public static string CurrencyToString(this int value, int precision = 2, bool trimTrailingZeros = false, bool useSuffix = true)
+    {
+        return NumberFormatter.NumberToString(value, precision, trimTrailingZeros, useSuffix);
+    }
 }
