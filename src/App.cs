@@ -81,7 +81,6 @@ public class App : MonoBehaviour, IProfileDelegate
         CurrentLoadStep = LoadStep.None;
         ManagerCollection.Clear();
         ManagerCollection.Register(this);
-        SpellEffects.Clear();
     }
 
     IEnumerator Start()

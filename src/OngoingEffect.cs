@@ -1,3 +1,5 @@
+using Clicker.Core;
+
 /// <summary>
 /// One effect of a cast spell. It waits out its delay, is applied, then lasts its levelled duration:
 /// a negative duration lasts until stopped, zero applies it once. Lasting effects get an Id above
@@ -19,6 +21,7 @@ public class OngoingEffect
 	private double m_timeRemaining;
 	private bool m_applied;
 	private bool m_done;
+	private CurrencyGeneratorMultiplier[] m_roomMultipliers;
 
 	public OngoingEffect(SpellEffectDefinition definition, SpellDefinition spellDefinition, ISpellCaster caster)
 	{
@@ -79,6 +82,7 @@ public class OngoingEffect
 			m_delayRemaining = 0;
 			m_applied = true;
 			SpellEffects.Apply(this);
+			PutInForce();
 			m_caster.OnSpellEffectApplied(this, null);
 		}
 		if (m_duration >= 0)
@@ -97,6 +101,7 @@ public class OngoingEffect
 	public void Restart()
 	{
 		m_timeRemaining = m_duration;
+		Refresh();
 	}
 
 	/// <summary>
@@ -113,14 +118,41 @@ public class OngoingEffect
 	{
 		m_level = m_caster.Level;
 		m_duration = SpellEffects.LevelledDuration(m_definition, m_level);
+		Refresh();
 	}
 
 	public void Stop()
 	{
-		if (m_applied && !m_done)
-		{
-			SpellEffects.Remove(this);
-		}
+		TakeOutOfForce();
 		m_done = true;
+	}
+
+	private void PutInForce()
+	{
+		if (IsActuallyOngoing())
+		{
+			m_roomMultipliers = SpellEffects.PutInForce(this);
+		}
+	}
+
+	private void TakeOutOfForce()
+	{
+		if (m_roomMultipliers != null)
+		{
+			SpellEffects.TakeOutOfForce(m_roomMultipliers);
+			m_roomMultipliers = null;
+		}
+	}
+
+	/// <summary>
+	/// An effect in force takes its new value and time left to the rooms.
+	/// </summary>
+	private void Refresh()
+	{
+		if (m_roomMultipliers != null)
+		{
+			TakeOutOfForce();
+			PutInForce();
+		}
 	}
 }

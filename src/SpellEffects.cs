@@ -1,14 +1,18 @@
-using System;
-using System.Collections.Generic;
+using Clicker.Core;
 using UnityEngine;
 
 /// <summary>
-/// How effect values and durations grow with the caster's level, and the effects in force: an
-/// applied effect that lasts counts towards Multiplier until it is removed.
+/// How effect values and durations grow with the caster's level, and what an applied effect does:
+/// generated gold is paid into the soft currency wallet at once, and a lasting effect's gold
+/// production multipliers join the rooms' own (as Spell multipliers) while it is in force.
 /// </summary>
 public static class SpellEffects
 {
-	private static readonly List<OngoingEffect> s_inForce = new List<OngoingEffect>();
+	/// <summary>
+	/// The output that generated gold is measured in: the rooms online, with spells, trophies and
+	/// the wheel.
+	/// </summary>
+	public const MultiplierTypes GenerateGoldTypes = MultiplierTypes.Spell | MultiplierTypes.Trophy | MultiplierTypes.Wheel | MultiplierTypes.OnlyOnline;
 
 	/// <summary>
 	/// The value grown by its per-level fraction for each level above 1: 0.2 with 0.5 per level
@@ -24,42 +28,50 @@ public static class SpellEffects
 		return definition.DurationSeconds * (1.0 + definition.DurationPerLevel * (Mathf.Max(level, 1) - 1));
 	}
 
+	/// <summary>
+	/// The one-off part of an applied effect: its levelled seconds of the rooms' output, paid now.
+	/// </summary>
 	public static void Apply(OngoingEffect effect)
 	{
-		if (effect.IsActuallyOngoing())
+		float seconds = effect.Definition.GenerateGoldSeconds;
+		if (SpellHelper.IsValidMultiplier(seconds))
 		{
-			s_inForce.Add(effect);
+			double perSecond = CurrencyGeneratorManager.Instance.CalculateTotalMultipliedOutputPerSecond(GenerateGoldTypes);
+			Profile.Instance.GetWallet(Currency.SoftCurrency).Add(effect.LevelledValue(seconds) * perSecond);
 		}
-	}
-
-	public static void Remove(OngoingEffect effect)
-	{
-		s_inForce.Remove(effect);
 	}
 
 	/// <summary>
-	/// 1 plus the levelled change of every effect in force that uses the field: two effects with a
-	/// gold production multiplier of 0.25 give 1.5.
+	/// Adds the lasting effect's value and speed multipliers to the rooms, until its time left runs
+	/// out (for good when it lasts until stopped). Returns them for TakeOutOfForce.
 	/// </summary>
-	public static float Multiplier(Func<SpellEffectDefinition, float> field)
+	public static CurrencyGeneratorMultiplier[] PutInForce(OngoingEffect effect)
 	{
-		float multiplier = 1.0f;
-		for (int i = 0; i < s_inForce.Count; ++i)
+		var rooms = CurrencyGeneratorManager.Instance;
+		return new CurrencyGeneratorMultiplier[]
 		{
-			float value = field(s_inForce[i].Definition);
-			if (SpellHelper.IsValidMultiplier(value))
-			{
-				multiplier += s_inForce[i].LevelledValue(value);
-			}
+			AddMultiplier(effect, effect.Definition.GoldProductionMultiplier, rooms.ValueMultipliers),
+			AddMultiplier(effect, effect.Definition.GoldProductionSpeedMultiplier, rooms.SpeedMultipliers),
+		};
+	}
+
+	public static void TakeOutOfForce(CurrencyGeneratorMultiplier[] multipliers)
+	{
+		var rooms = CurrencyGeneratorManager.Instance;
+		rooms.ValueMultipliers.TimedMultipliers.Remove(multipliers[0]);
+		rooms.SpeedMultipliers.TimedMultipliers.Remove(multipliers[1]);
+	}
+
+	private static CurrencyGeneratorMultiplier AddMultiplier(OngoingEffect effect, float value, MultiplierCollection multipliers)
+	{
+		if (!SpellHelper.IsValidMultiplier(value))
+		{
+			return null;
 		}
+		double now = DKCTime.UtcNowTimestamp;
+		double end = effect.TimeRemaining > 0 ? now + effect.TimeRemaining : double.MaxValue;
+		var multiplier = new CurrencyGeneratorMultiplier(1.0 + effect.LevelledValue(value), now, end, MultiplierTypes.Spell);
+		multipliers.TimedMultipliers.Add(multiplier);
 		return multiplier;
-	}
-
-	/// <summary>
-	/// A new game starts with no effects in force.
-	/// </summary>
-	public static void Clear()
-	{
-		s_inForce.Clear();
 	}
 }

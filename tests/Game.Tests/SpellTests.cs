@@ -1,3 +1,4 @@
+using Clicker.Core;
 using MelriLor.Core.Storage;
 using Xunit;
 
@@ -5,9 +6,9 @@ namespace Game.Tests
 {
     public class SpellTests
     {
-        static float TapMultiplier()
+        static double Output()
         {
-            return SpellEffects.Multiplier(d => d.TapDamageMultiplier);
+            return App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.AllOnline);
         }
 
         [Fact]
@@ -15,14 +16,14 @@ namespace Game.Tests
         {
             var run = new GameRun();
             var playerLevel = App.Get<PlayerLevel>();
-            run.Type("PlayerLevel AddXP 250", "wait 1");
+            run.Type("EnvironmentManager PurchaseRoom 0", "PlayerLevel AddXP 250", "wait 1");
             int unspent, required;
             Assert.Equal(2, playerLevel.DetermineLevel(out unspent, out required));
             Assert.Equal(150, unspent);
             Assert.Equal(200, required);
             Assert.True(playerLevel.Perks[0].Spell.HasOngoingEffects());
             Assert.False(playerLevel.Perks[1].Spell.HasOngoingEffects());
-            Assert.Equal(1.1f, SpellEffects.Multiplier(d => d.GoldProductionMultiplier), 4);
+            Assert.Equal(1.1, Output(), 4);
             DictionaryValue saved;
             Assert.True(KeyValueStorage.TryGetKeyValue("pl", out saved));
             Assert.Equal(250, saved.Get<int>("xp"));
@@ -34,7 +35,7 @@ namespace Game.Tests
                 Assert.Equal(250, playerLevel.TotalXP);
                 Assert.Equal(2, playerLevel.DetermineLevel());
                 Assert.True(playerLevel.Perks[0].Spell.HasOngoingEffects());
-                Assert.Equal(1.1f, SpellEffects.Multiplier(d => d.GoldProductionMultiplier), 4);
+                Assert.Equal(1.1, Output(), 4);
                 playerLevel.AddXP(1000);
                 Assert.Equal(4, playerLevel.DetermineLevel(out unspent, out required));
                 Assert.Equal(0, required);
@@ -47,17 +48,16 @@ namespace Game.Tests
             using (var run = new GameRun())
             {
                 var playerLevel = App.Get<PlayerLevel>();
-                run.Type("PlayerLevel AddXP 300");
+                run.Type("EnvironmentManager PurchaseRoom 0", "PlayerLevel AddXP 300");
                 Assert.Equal(3, playerLevel.DetermineLevel());
-                Assert.Equal(1f, TapMultiplier());
+                Assert.Equal(1.1, Output(), 4);
                 run.Type("wait 2.5");
-                // Level 2 spell: 0.25 grown by 0.2 per level above 1.
-                Assert.Equal(1.3f, TapMultiplier(), 4);
+                // The level 2 speed perk: 0.25 grown by 0.2 per level above 1, on top of the gold perk.
+                Assert.Equal(1.1 * 1.3, Output(), 4);
 
                 playerLevel.AddXP(-100);
                 Assert.False(playerLevel.Perks[1].Spell.HasOngoingEffects());
-                Assert.Equal(1f, TapMultiplier());
-                Assert.True(playerLevel.Perks[0].Spell.HasOngoingEffects());
+                Assert.Equal(1.1, Output(), 4);
             }
         }
 
@@ -65,14 +65,45 @@ namespace Game.Tests
         public void APerkStillWaitingOutItsDelayKeepsTheTimeLeftOverARestart()
         {
             var run = new GameRun();
-            run.Type("PlayerLevel AddXP 300", "wait 1.2");
-            Assert.Equal(1f, TapMultiplier());
+            run.Type("EnvironmentManager PurchaseRoom 0", "PlayerLevel AddXP 300", "wait 1.2");
+            Assert.Equal(1.1, Output(), 4);
             run = run.Restart();
             using (run)
             {
-                Assert.Equal(1f, TapMultiplier());
+                Assert.Equal(1.1, Output(), 4);
                 run.Type("wait 1");
-                Assert.Equal(1.3f, TapMultiplier(), 4);
+                Assert.Equal(1.1 * 1.3, Output(), 4);
+            }
+        }
+
+        [Fact]
+        public void ASpellsDescriptionShowsItsLevelledValuesTimesAndCooldown()
+        {
+            using (var run = new GameRun())
+            {
+                var spells = App.Get<CharacterManager>().SpellDatabase;
+                var speedPerk = App.Get<PlayerLevel>().Perks[1];
+                Assert.Equal("30% faster after 2.0s, every 0s",
+                    SpellFormatter.GetSpellDescription(speedPerk, spells.GetDefinitionByStringId("PERK_SPEED"), "{0}% faster after {3}, every {8}"));
+                Assert.Equal("stuns 2.0s for 2.0s after 0.5s, every 1m 30s",
+                    SpellFormatter.GetSpellDescription(new NonCharacterCaster(), spells.GetDefinitionByStringId("FIREBALL"), "stuns {5} for {6} after {7}, every {8}"));
+                Assert.Equal("-", SpellFormatter.GetSpellDescription(speedPerk, null, "{0}"));
+            }
+        }
+
+        [Fact]
+        public void AGoldSpellPaysItsSecondsOfTheRoomsOutputAsItsDescriptionSays()
+        {
+            using (var run = new GameRun())
+            {
+                run.Type("EnvironmentManager PurchaseRoom 0", "PlayerLevel AddXP 100");
+                var caster = new NonCharacterCaster();
+                var goldRush = App.Get<CharacterManager>().SpellDatabase.GetDefinitionByStringId("GOLD_RUSH");
+                Assert.Equal("33.00", SpellFormatter.GetSpellDescription(caster, goldRush, "{1}"));
+                var wallet = Profile.Instance.GetWallet(Currency.SoftCurrency);
+                double before = wallet.Value;
+                SpellFactory.CreateFromDefinitionID(caster, "GOLD_RUSH").PlayerCast();
+                Assert.Equal(before + 33, wallet.Value, 4);
             }
         }
 
