@@ -92,10 +92,6 @@ public class AdvertisingManager : MonoBehaviour, IInitialised
 
         Advertising.VideoClosed += OnVideoClosed;
 
-        // This first call runs under the default RewardsRequireVideos mode, because the
-        // restriction-based mode is only chosen below.
-        CacheVideo();
-
         ManagerCollection.Get<OnlineServiceManager>().OnInternetStateChanged    += OnInternetConnectivityChanged;
 
         RestrictionsManager restrictionsManager = 
@@ -121,6 +117,7 @@ public class AdvertisingManager : MonoBehaviour, IInitialised
             }
         }
 
+        CacheVideo();
     }
 
     public void Shutdown()

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Clicker.Core;
+using MelriLor.Advertising;
 using MelriLor.Analytics;
 using MelriLor.AppsFlyerCore;
 using MelriLor.Core.Storage;
@@ -56,6 +57,7 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(HitAreaRegistry),
         typeof(Cameras),
         typeof(UserInterfaceManager),
+        typeof(RestrictionsManager),
     };
 
     private readonly List<object> m_managers = new List<object>();
@@ -84,6 +86,7 @@ public class App : MonoBehaviour, IProfileDelegate
     IEnumerator Start()
     {
         SetLoadStep(LoadStep.CreateManagers);
+        StartAdvertising();
         for (int i = 0; i < s_managerTypes.Length; i++)
         {
             m_managers.Add(CreateManager(s_managerTypes[i]));
@@ -147,6 +150,16 @@ public class App : MonoBehaviour, IProfileDelegate
         holder.SetActive(true);
         ManagerCollection.Register(manager);
         return manager;
+    }
+
+    /// <summary>
+    /// Sets up the ad providers of each platform: the WelsaNo provider on Android.
+    /// </summary>
+    static void StartAdvertising()
+    {
+        var providers = new PlatformSpecificCollection_Providers();
+        providers.Android.Items.Add(ScriptableObject.CreateInstance<WelsaNoAdProvider>());
+        Advertising.Initialise(providers);
     }
 
     IEnumerable<T> Managers<T>()
