@@ -58,6 +58,7 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(Cameras),
         typeof(UserInterfaceManager),
         typeof(RestrictionsManager),
+        typeof(AdvertisingManager),
     };
 
     private readonly List<object> m_managers = new List<object>();
