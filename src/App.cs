@@ -32,6 +32,7 @@ public class App : MonoBehaviour, IProfileDelegate
     private static readonly Type[] s_managerTypes =
     {
         typeof(UpdatableManager),
+        typeof(MelriLor.Core.Application),
         typeof(Profile),
         typeof(RemoteSettingsManager),
         typeof(CreditsManager),
@@ -43,6 +44,8 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(PushNotificationsComponent),
         typeof(NotificationsManager),
         typeof(SessionTracking),
+        typeof(LifetimeStats),
+        typeof(MelriLor.Store.StoreManager),
     };
 
     private readonly List<object> m_managers = new List<object>();

@@ -4,4 +4,5 @@ namespace GalrorelClicker.Scripts.Helpers { }
 namespace MelriLor.Core.Analytics { }
 namespace MelriLor.Core.Extensions { }
 namespace MelriLor.Core.Settings { }
+namespace MelriLor.Iap { }
 namespace MelriLor.Logging.Api { }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's AssetBundle: a bundle is JSON text, one entry per asset name
-// holding that asset's fields; LoadAsset makes the asset from them as Resources.Load does from a
-// data file. No bundle is written, so loading one from a missing file gives null, as Unity does.
+// holding that asset's fields (a TextAsset's text is its entry); LoadAsset makes the asset from them
+// as Resources.Load does from a data file. No bundle is written, so loading one from a missing file
+// gives null, as Unity does.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -52,7 +53,15 @@ namespace UnityEngine
         public T LoadAsset<T>(string name) where T : Object
         {
             string json;
-            if (!m_assets.TryGetValue(name, out json) || !typeof(ScriptableObject).IsAssignableFrom(typeof(T)))
+            if (!m_assets.TryGetValue(name, out json))
+            {
+                return null;
+            }
+            if (typeof(T) == typeof(TextAsset))
+            {
+                return (T)(Object)new TextAsset(json) { name = name };
+            }
+            if (!typeof(ScriptableObject).IsAssignableFrom(typeof(T)))
             {
                 return null;
             }

@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using Clicker.Core;
+using MelriLor.Core.Storage;
+
+/// <summary>
+/// Counts kept over the player's whole time in the game and saved with the profile: time played,
+/// time the clock was turned back, currency gained, raids, upgrades, prestiges and purchases, and
+/// the highest places reached. Play time is saved with the rest of the profile (on pause and quit).
+/// </summary>
+public class LifetimeStats : SingletonInstance<LifetimeStats>, IProfileDelegate, IInitialised, IUpdatable
+{
+    private const string ProfileKey = "LifetimeStats";
+
+    private readonly Dictionary<string, double> m_counts = new Dictionary<string, double>();
+
+    public double TotalSeconds { get { return Get("TotalSeconds"); } }
+    public double TotalSecondsTravelledBackwards { get { return Get("TotalSecondsTravelledBackwards"); } }
+    public double LifetimeSoftCurrency { get { return Get("Gained" + Currency.SoftCurrency); } }
+    public double LifetimePremiumCurrency { get { return Get("Gained" + Currency.PremiumCurrency); } }
+    public double LifetimePrestigeCurrency { get { return Get("Gained" + Currency.PrestigeCurrency); } }
+    public double LifetimeRaidKeyCurrency { get { return Get("Gained" + Currency.RaidKeyCurrency); } }
+    public int LifetimePurchases { get { return (int)Get("Purchases"); } }
+    public int LifetimePrestiges { get { return (int)Get("Prestiges"); } }
+    public int LifetimeRoomUpgrades { get { return (int)Get("RoomUpgrades"); } }
+    public int LifetimeDefenderUpgrades { get { return (int)Get("DefenderUpgrades"); } }
+    public int LifetimePVERaidsCompleted { get { return (int)Get("PVERaidsCompleted"); } }
+    public int LifetimeActions { get { return (int)Get("Actions"); } }
+    public int LifetimeIVICompletions { get { return (int)Get("IVICompletions"); } }
+    public int TotalPVPRaidsWon { get { return (int)Get("PVPRaidsWon"); } }
+    public int TotalAuditRaidsWon { get { return (int)Get("AuditRaidsWon"); } }
+    public int HighestOwnedEnvironment { get { return (int)Get("HighestOwnedEnvironment"); } }
+    public int HighestRoomIndex { get { return (int)Get("HighestRoomIndex"); } }
+    public int LifetimeHighestOnlineTier { get { return (int)Get("HighestOnlineTier"); } }
+    public int LifetimeHighestOnlineRank { get { return (int)Get("HighestOnlineRank"); } }
+
+    /// <summary>
+    /// Currency gained from now on (not what the profile loaded) is counted.
+    /// </summary>
+    public void Initialise()
+    {
+        var profile = ManagerCollection.Get<Profile>();
+        for (var currency = (Currency)0; currency < Currency.NumCurrencies; currency++)
+        {
+            string key = "Gained" + currency;
+            profile.GetWallet(currency).OnCurrencyAdded += delta =>
+            {
+                if (delta > 0)
+                {
+                    Add(key, delta);
+                }
+            };
+        }
+    }
+
+    public void AddSecondsTravelledBackwards(double seconds)
+    {
+        Add("TotalSecondsTravelledBackwards", seconds);
+    }
+
+    public void OnPVPRaidComplete(bool won)
+    {
+        if (won)
+        {
+            Add("PVPRaidsWon", 1);
+        }
+    }
+
+    public void UpdateTime(double deltaTime)
+    {
+        m_counts["TotalSeconds"] = TotalSeconds + deltaTime;
+    }
+
+    /// <summary>
+    /// Time away is not time played.
+    /// </summary>
+    public void AddTime(double deltaTime)
+    {
+    }
+
+    double Get(string key)
+    {
+        double value;
+        return m_counts.TryGetValue(key, out value) ? value : 0;
+    }
+
+    void Add(string key, double amount)
+    {
+        m_counts[key] = Get(key) + amount;
+        ManagerCollection.Get<Profile>().QueueSave(this);
+    }
+
+    public void SaveProfile()
+    {
+        var saved = KeyValueStorage.GrabDictionary(ProfileKey);
+        saved.BulkClear();
+        foreach (var count in m_counts)
+        {
+            saved.BulkSet(count.Key, count.Value);
+        }
+        saved.FinishBulk();
+    }
+
+    public void LoadProfile()
+    {
+        m_counts.Clear();
+        DictionaryValue saved;
+        if (KeyValueStorage.TryGetKeyValue(ProfileKey, out saved))
+        {
+            foreach (var count in saved)
+            {
+                m_counts[count.Key] = count.Value;
+            }
+        }
+    }
+
+    public void PostLoadProfile()
+    {
+    }
+}

@@ -1,0 +1,158 @@
+// Stand-in for the Java store plugin com.melrilor.AndroidStore (Google Play billing), reached through
+// AndroidJavaObject. It lists the app's products with their prices as the Play Store would, and the
+// device's account owns nothing and cannot pay: every purchase comes back cancelled, consuming finds
+// nothing owned and no purchase verifies. Replies go, as UnitySendMessage's do, on a later frame to
+// the object named at Init.
+using System.Collections.Generic;
+using System.Globalization;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+namespace com.melrilor
+{
+    public class AndroidStore
+    {
+        /// <summary>The Play Store's listing of the app's products: id, type, price in micros of USD, title.</summary>
+        private static readonly (string id, string type, long micros, string title)[] s_listing =
+        {
+            ("gempack_1", "inapp", 990000, "Pile of Gems"),
+            ("chestbundle_1", "inapp", 4990000, "Chest Bundle"),
+            ("monthly_card", "inapp", 4990000, "Monthly Card"),
+            ("investment_scheme", "subs", 9990000, "Investment Scheme"),
+        };
+
+        private string m_messageObject;
+        private MessageQueue m_messages;
+        private string[] m_iapDetails = new string[0];
+        private string[] m_subsDetails = new string[0];
+        private string m_purchaseFailedMessage;
+        private string m_consumeFailedMessage;
+
+        /// <summary>Installs the plugin on the "device" when the SDK stand-ins load.</summary>
+#pragma warning disable CA2255
+        [ModuleInitializer]
+#pragma warning restore CA2255
+        internal static void Register()
+        {
+            AndroidJavaObject.Register("com.melrilor.AndroidStore", args => new AndroidStore());
+        }
+
+        public void Init(bool autoFinalizePurchase, string messageObject)
+        {
+            m_messageObject = messageObject;
+            var holder = new GameObject("AndroidStorePlugin");
+            Object.DontDestroyOnLoad(holder);
+            m_messages = holder.AddComponent<MessageQueue>();
+            Send("RequestOnIAPSupported");
+            Send("RequestOnSubsSupported");
+        }
+
+        public AndroidStore GetInterface()
+        {
+            return this;
+        }
+
+        /// <summary>Details of the asked products the listing has; the others are left out.</summary>
+        public void RequestProductInfo(string[] inAppIds, string[] subscriptionIds)
+        {
+            m_iapDetails = Details(inAppIds, "inapp");
+            m_subsDetails = Details(subscriptionIds, "subs");
+            Send("RequestProductInfoReceived");
+        }
+
+        public void Purchase(string productId, bool subscription)
+        {
+            bool listed = System.Array.Exists(s_listing, p => p.id == productId && p.type == (subscription ? "subs" : "inapp"));
+            m_purchaseFailedMessage = listed ? "Purchase cancelled: the account has no way to pay" : "Item unavailable: " + productId;
+            Send("RequestPurchaseFailed");
+        }
+
+        /// <summary>The account's owned purchases: none.</summary>
+        public void QueryPurchases()
+        {
+            Send("RequestPurchaseInfoReceived");
+        }
+
+        public void Consume(string purchaseToken, string productId, string transactionId)
+        {
+            m_consumeFailedMessage = "Item not owned: " + productId;
+            Send("RequestConsumeFailed");
+        }
+
+        /// <summary>No purchase was issued here, so no signature checks out.</summary>
+        public bool Verify(string purchaseData, string signature, string storeKey)
+        {
+            return false;
+        }
+
+        ProductInfo GetProductInfo() { return new ProductInfo { Iap = m_iapDetails, Subs = m_subsDetails }; }
+        string GetPurchaseFailedMessage() { return m_purchaseFailedMessage; }
+        PurchasesInfo GetPurchasesInfo() { return new PurchasesInfo(); }
+        string GetConsumeFailedMessage() { return m_consumeFailedMessage; }
+
+        static string[] Details(string[] ids, string type)
+        {
+            var details = new List<string>();
+            foreach (var product in s_listing)
+            {
+                if (product.type == type && System.Array.IndexOf(ids, product.id) >= 0)
+                {
+                    details.Add(MiniJSON.Json.Serialize(new Dictionary<string, object>
+                    {
+                        { "productId", product.id },
+                        { "type", product.type },
+                        { "price", "$" + (product.micros / 1000000m).ToString("0.00", CultureInfo.InvariantCulture) },
+                        { "price_amount_micros", product.micros },
+                        { "price_currency_code", "USD" },
+                        { "title", product.title },
+                    }));
+                }
+            }
+            return details.ToArray();
+        }
+
+        void Send(string method)
+        {
+            m_messages.Queue(m_messageObject, method);
+        }
+
+        private class StringArray
+        {
+            private readonly string[] m_strings;
+            public StringArray(string[] strings) { m_strings = strings; }
+            public string[] GetStrings() { return m_strings; }
+        }
+
+        private class ProductInfo
+        {
+            public string[] Iap, Subs;
+            public StringArray GetIap() { return new StringArray(Iap); }
+            public StringArray GetSubs() { return new StringArray(Subs); }
+        }
+
+        private class PurchasesInfo
+        {
+            public StringArray GetPurchaseDataList() { return new StringArray(new string[0]); }
+            public StringArray GetPurchaseSignatureList() { return new StringArray(new string[0]); }
+        }
+
+        /// <summary>Delivers the plugin's messages on the frame after they were sent.</summary>
+        private class MessageQueue : MonoBehaviour
+        {
+            private readonly List<(string target, string method)> m_queued = new List<(string, string)>();
+
+            public void Queue(string target, string method) { m_queued.Add((target, method)); }
+
+            void Update()
+            {
+                var due = m_queued.ToArray();
+                m_queued.Clear();
+                foreach (var message in due)
+                {
+                    var target = GameObject.Find(message.target);
+                    if (target != null) target.SendMessage(message.method, "");
+                }
+            }
+        }
+    }
+}
