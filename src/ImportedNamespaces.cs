@@ -6,3 +6,5 @@ namespace MelriLor.Core.Extensions { }
 namespace MelriLor.Core.Settings { }
 namespace MelriLor.Iap { }
 namespace MelriLor.Logging.Api { }
+namespace IAP { }
+namespace Clicker.Core.Localisation { }

@@ -10,8 +10,15 @@ using MelriLor.Core.Storage;
 public class LifetimeStats : SingletonInstance<LifetimeStats>, IProfileDelegate, IInitialised, IUpdatable
 {
     private const string ProfileKey = "LifetimeStats";
+    private const string MaxRoomUpgradesKey = "LifetimeStats.MaxRoomUpgrades";
 
     private readonly Dictionary<string, double> m_counts = new Dictionary<string, double>();
+    private readonly Dictionary<CurrencyGeneratorRarity, uint> m_maxRoomUpgrades = new Dictionary<CurrencyGeneratorRarity, uint>();
+
+    /// <summary>
+    /// The most rooms seen at each rarity (or above) at once; every rarity has an entry.
+    /// </summary>
+    public Dictionary<CurrencyGeneratorRarity, uint> MaxRoomUpgrades { get { return m_maxRoomUpgrades; } }
 
     public double TotalSeconds { get { return Get("TotalSeconds"); } }
     public double TotalSecondsTravelledBackwards { get { return Get("TotalSecondsTravelledBackwards"); } }
@@ -98,6 +105,14 @@ public class LifetimeStats : SingletonInstance<LifetimeStats>, IProfileDelegate,
             saved.BulkSet(count.Key, count.Value);
         }
         saved.FinishBulk();
+
+        var maxRoomUpgrades = KeyValueStorage.GrabDictionary(MaxRoomUpgradesKey);
+        maxRoomUpgrades.BulkClear();
+        foreach (var max in m_maxRoomUpgrades)
+        {
+            maxRoomUpgrades.BulkSet(max.Key.ToString(), (long)max.Value);
+        }
+        maxRoomUpgrades.FinishBulk();
     }
 
     public void LoadProfile()
@@ -110,6 +125,11 @@ public class LifetimeStats : SingletonInstance<LifetimeStats>, IProfileDelegate,
             {
                 m_counts[count.Key] = count.Value;
             }
+        }
+        KeyValueStorage.TryGetKeyValue(MaxRoomUpgradesKey, out saved);
+        for (var rarity = (CurrencyGeneratorRarity)0; rarity < CurrencyGeneratorRarity.Count; rarity++)
+        {
+            m_maxRoomUpgrades[rarity] = (uint)saved.SafeGet(rarity.ToString(), 0L);
         }
     }
 

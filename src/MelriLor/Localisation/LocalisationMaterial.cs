@@ -118,7 +118,7 @@ namespace MelriLor.Localisation
 
             string bundlefilename = "localisationassets_materials_" + language.ToLower() + ".unity3d";
 
-            bundlefilename = Path.Combine(Application.streamingAssetsPath, bundlefilename);
+            bundlefilename = Path.Combine(UnityEngine.Application.streamingAssetsPath, bundlefilename);
 
             m_assetBundle = AssetBundle.LoadFromFile(bundlefilename);
             
