@@ -52,6 +52,9 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(HitAreaRegistry),
         typeof(Cameras),
         typeof(UserInterfaceManager),
+        typeof(DatabaseManager),
+        typeof(EnergyManager),
+        typeof(StarManager),
     };
 
     private readonly List<object> m_managers = new List<object>();

@@ -7,3 +7,5 @@ namespace MelriLor.Core.Settings { }
 namespace MelriLor.Logging.Api { }
 namespace IAP { }
 namespace Clicker.Core.Localisation { }
+namespace MelriLor.PCubed.Analytics { }
+namespace MelriLor.PCubed.Services.Message { }

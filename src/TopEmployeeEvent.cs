@@ -4,6 +4,7 @@ using UnityEngine;
 using MelriLor.Core;
 using MelriLor.PCubed.Services;
 using MelriLor.Core.Storage;
+using AppServer;
 #if UNITY_EDITOR
 #endif
 

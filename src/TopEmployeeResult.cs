@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using MelriLor.Core;
 using MelriLor.PCubed.Services;
+using AppServer;
 
 public class TopEmployeeResult
 {

@@ -12,6 +12,11 @@ namespace AppServer
         public List<LeaderboardEntry> lb;
         public List<LeaderboardEntry> m;
         public LeaderboardEntry us;
+        public long ets;
+        public long el;
+        public string n;
+        public List<LeaderboardTier> t;
+        public LeaderboardDailyRewardsData dr;
 
         public static EventData Parse(IDictionary<string, object> data)
         {
@@ -61,6 +66,28 @@ namespace AppServer
                     result.us = LeaderboardEntry.Parse(us_data);
                     result.us.EventID = result.id;
                 } 
+            }
+
+            // The event's end, length, name, tiers and daily rewards: ets, el, n, t and dr.
+            if (data.TryGetValue("ets", out value))
+            {
+                result.ets = Convert.ToInt64(value);
+            }
+            if (data.TryGetValue("el", out value))
+            {
+                result.el = Convert.ToInt64(value);
+            }
+            if (data.TryGetValue("n", out value))
+            {
+                result.n = value as string;
+            }
+            if (data.TryGetValue("t", out value) && value is List<object> tiers)
+            {
+                result.t = tiers.ConvertAll(tier => LeaderboardTier.Parse((IDictionary<string, object>)tier));
+            }
+            if (data.TryGetValue("dr", out value) && value is IDictionary<string, object> rewards)
+            {
+                result.dr = LeaderboardDailyRewardsData.Parse(rewards);
             }
 
             return result;

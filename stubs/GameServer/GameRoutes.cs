@@ -34,13 +34,13 @@ namespace GameServer
                     foreach (long eventId in ids)
                     {
                         var ranked = Ranked(eventId);
-                        events.Add(new JsonObject { ["id"] = eventId, ["lb"] = new JsonArray(ranked.Take(50).Select(e => (JsonNode)e.DeepClone()).ToArray()), ["us"] = ranked.FirstOrDefault(e => (long)e["id"] == userId)?.DeepClone() ?? Entry(eventId, user, 0) });
+                        events.Add(new JsonObject { ["id"] = eventId, ["lb"] = new JsonArray(ranked.Take(50).Select(e => (JsonNode)e.DeepClone()).ToArray()), ["us"] = ranked.FirstOrDefault(e => (long)e["id"] == userId)?.DeepClone() ?? Entry(eventId, user, 0), ["t"] = Tiers(eventId) });
                     }
-                    return Ok(new JsonObject { ["event_data"] = events });
+                    return Ok(new JsonObject { ["event_data"] = events, ["energy"] = Energy(userId, 0) });
                 }
                 case "/2/event/matchmake":
                 case "/4/event/matchmake":
-                    return Ok(new JsonObject { ["event_data"] = new JsonObject { ["id"] = (long)args["event_id"], ["m"] = Matches((long)args["event_id"], userId, args["attack_power"] == null ? 0 : (long)args["attack_power"]) } });
+                    return Ok(new JsonObject { ["event_data"] = new JsonObject { ["id"] = (long)args["event_id"], ["m"] = Matches((long)args["event_id"], userId, args["attack_power"] == null ? 0 : (long)args["attack_power"]) }, ["energy"] = Energy(userId, args["cooldown"] == null ? 0 : (long)args["cooldown"]) });
                 case "/event/update_score":
                 case "/4/event/update_score":
                 {
@@ -60,8 +60,7 @@ namespace GameServer
                     return Ok(new JsonObject { ["event_data"] = new JsonObject { ["id"] = eventId, ["us"] = us.DeepClone() } });
                 }
                 case "/event/set_energy":
-                    m_keys["energy:" + userId] = Now + (long)args["cooldown"];
-                    return Ok(new JsonObject { ["event_data"] = new JsonObject { ["id"] = (long)args["event_id"] } });
+                    return Ok(new JsonObject { ["event_data"] = new JsonObject { ["id"] = (long)args["event_id"] }, ["energy"] = Energy(userId, (long)args["cooldown"]) });
                 case "/event/reset_energy":
                     m_keys["energy:" + userId] = Now;
                     return Ok(new JsonObject { ["energy"] = new JsonObject { ["ts"] = Now, ["r"] = true } });
@@ -235,6 +234,32 @@ namespace GameServer
                 m_keys[key] = unlock;
             }
             return new JsonObject { ["ts"] = unlock, ["o"] = allowed };
+        }
+
+        /// <summary>The player's energy timer; a raid with none running starts one for cooldown seconds.</summary>
+        JsonObject Energy(long userId, long cooldown)
+        {
+            long end = Get("energy:" + userId, 0);
+            if (cooldown > 0 && Now >= end)
+            {
+                end = Now + cooldown;
+                m_keys["energy:" + userId] = end;
+            }
+            return new JsonObject { ["ts"] = end, ["r"] = false };
+        }
+
+        /// <summary>The event's prize tiers: those an admin set, else 1st, 2nd to 10th, 11th to 100th and the rest.</summary>
+        JsonNode Tiers(long eventId)
+        {
+            JsonNode tiers;
+            if (m_keys.TryGetValue("lb:" + eventId + ":current_tiers", out tiers) || m_keys.TryGetValue("lb:" + eventId + ":default_tiers", out tiers))
+            {
+                return tiers.DeepClone();
+            }
+            long[][] ranks = { new[] { 1L, 1L }, new[] { 2L, 10L }, new[] { 11L, 100L } };
+            var list = new JsonArray(ranks.Select((r, i) => (JsonNode)new JsonObject { ["tier"] = (long)(i + 1), ["min_rank"] = r[0], ["max_rank"] = r[1] }).ToArray());
+            list.Add(new JsonObject { ["tier"] = 4L, ["min_rank"] = 101L });
+            return list;
         }
 
         JsonObject Seed(long userId, bool reset)

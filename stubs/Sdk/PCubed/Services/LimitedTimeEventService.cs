@@ -8,12 +8,15 @@ namespace MelriLor.PCubed.Services
     public class LimitedTimeEventService
     {
         /// <summary>
-        /// The reward for a player's rank in an event: {"event_id", "rank", "reward": {"items": [{...}]}}.
+        /// The reward for a player's rank and score in an event, in its leaderboard partition when the
+        /// answer names one: {"event_id", "rank", "score", "partition", "reward": {"items": [{...}]}}.
         /// </summary>
         public class RankedRewardResult
         {
             public long EventID;
             public long Rank;
+            public long Score;
+            public long? Partition;
             public RankedReward Reward;
 
             public static RankedRewardResult CreateFromDataTree(IDictionary<string, object> dataTree, LimitedTimeEvent limitedTimeEvent)
@@ -21,6 +24,12 @@ namespace MelriLor.PCubed.Services
                 var result = new RankedRewardResult();
                 dataTree.TryGetTypedValue("event_id", limitedTimeEvent == null ? 0L : limitedTimeEvent.ID, out result.EventID);
                 dataTree.TryGetTypedValue("rank", 0L, out result.Rank);
+                dataTree.TryGetTypedValue("score", 0L, out result.Score);
+                long partition;
+                if (dataTree.TryGetTypedValue("partition", out partition))
+                {
+                    result.Partition = partition;
+                }
                 IDictionary<string, object> reward;
                 if (dataTree.TryGetTypedValue("reward", out reward))
                 {

@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AppServer;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// PvP keys, stars and event data against the server stand-in, started in-process.
+    /// </summary>
+    public sealed class PvPTests : IDisposable
+    {
+        private readonly GameServer.Server m_server = new GameServer.Server(GameServer.Server.FreePort());
+
+        public PvPTests()
+        {
+            m_server.Start();
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", m_server.Url);
+        }
+
+        public void Dispose()
+        {
+            m_server.Dispose();
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
+            DKCTime.SyncServerTime(DateTime.UtcNow);
+        }
+
+        static GameRun Start(GameRun run = null)
+        {
+            run = run ?? new GameRun();
+            run.Type("wait 0.5");
+            return run;
+        }
+
+        static T Done<T>(GameRun run, T operation) where T : BasicAsyncOperation
+        {
+            for (int i = 0; i < 30 && !operation.IsDone; i++) run.Type("wait 0.1");
+            return operation;
+        }
+
+        /// <summary>Matchmakes as PVPAttackRaidManager does, handing the reply's energy timer on.</summary>
+        static void Matchmake(GameRun run)
+        {
+            var energy = App.Get<EnergyManager>();
+            var operation = Done(run, App.OnlineServiceManager.GetService<EventService>().GetOpponents(5, energy.CooldownSeconds, 600));
+            energy.ParseEnergyRequest(operation.Request);
+        }
+
+        /// <summary>Stars won turn into keys and attack stars, as LeaderboardEventManager.UpdateEnergyAndKeys does.</summary>
+        static void WinStars(int stars)
+        {
+            var energy = App.Get<EnergyManager>();
+            if (energy.CanEarnMoreKeys())
+            {
+                energy.AddKeys(stars);
+                App.Get<StarManager>().AttackStarWallet.Add(stars, EconomyTracking.Context.PvP_Attack, "5");
+            }
+        }
+
+        void MoveClocks(TimeSpan offset)
+        {
+            m_server.ClockOffset = offset;
+            DKCTime.SyncServerTime(DateTime.UtcNow + offset);
+        }
+
+        [Fact]
+        public void StarsEarnKeysUpToTheMaximumThenTheTimerRunsAcrossARestartAndItsEndLetsKeysBeEarnedAgain()
+        {
+            var run = Start();
+            Matchmake(run);
+            var energy = App.Get<EnergyManager>();
+            Assert.InRange(energy.TimeRemaining, energy.CooldownSeconds - 5, energy.CooldownSeconds);
+            for (int raid = 0; raid < 10; raid++) WinStars(6);
+            Assert.True(energy.HasEarnedMaxKeys);
+            Assert.Equal(0, energy.KeysRemaining);
+            Assert.Equal(18, App.Get<StarManager>().AttackStarWallet.Value);
+
+            using (run = Start(run.Restart()))
+            {
+                energy = App.Get<EnergyManager>();
+                Assert.False(energy.CanEarnMoreKeys());
+                Assert.True(energy.IsTimerActive);
+                Assert.Equal(18, App.Get<StarManager>().AttackStarWallet.Value);
+                int expired = 0;
+                energy.EnergyTimerExpired += () => expired++;
+
+                MoveClocks(TimeSpan.FromSeconds(energy.CooldownSeconds + 1));
+                run.Type("wait 0.1");
+                Assert.Equal(1, expired);
+                Assert.True(energy.CanEarnMoreKeys());
+                Assert.Equal(0, energy.KeysEarned);
+                WinStars(6);
+                Assert.Equal(6, energy.KeysEarned);
+            }
+        }
+
+        [Fact]
+        public void ResettingTheKeyTimerSpendsGemsOnlyWhenTheServerResetsAndNeedsEnoughGems()
+        {
+            using (var run = Start())
+            {
+                Matchmake(run);
+                WinStars(6);
+                var energy = App.Get<EnergyManager>();
+                var gems = Profile.Instance.GetWallet(Currency.PremiumCurrency);
+                gems.Add(energy.RefillCost + 10);
+
+                // EnergyPurchasePopup.ResetEnergyCoroutine's steps.
+                Assert.True(energy.CanAffordEnergyReset(gems));
+                var reset = Done(run, App.OnlineServiceManager.GetService<EventService>().ResetEnergy());
+                Assert.True(reset.Data.Reset);
+                energy.PurchaseEnergyReset(gems);
+                Assert.Equal(10, gems.Value);
+                Assert.False(energy.IsTimerActive);
+                Assert.Equal(0, energy.KeysEarned);
+
+                // The next raid starts a new period, which 10 gems cannot end.
+                Matchmake(run);
+                Assert.True(energy.IsTimerActive);
+                Assert.False(energy.CanAffordEnergyReset(gems));
+                Assert.Equal(10, gems.Value);
+            }
+        }
+
+        [Fact]
+        public void EventDataFromTheServerGivesThePlayersRankAndTier()
+        {
+            using (var rival = Start())
+            {
+                Done(rival, App.OnlineServiceManager.GetService<EventService>().UpdateScore(5, 1, 40, 1, 600, 500, 3, 2, 3, 2, 0, "doof"));
+            }
+            using (var run = Start())
+            {
+                var events = App.OnlineServiceManager.GetService<EventService>();
+                Done(run, events.UpdateScore(5, 1, 10, 1, 600, 500, 3, 2, 3, 2, 0, "doof"));
+                var refreshed = Done(run, events.RefreshEvents(new List<long> { 5 }));
+
+                // LeaderboardEventManager.ParseEventData's steps.
+                var lbEvent = new TopEmployeeEvent();
+                lbEvent.ParseEventData(refreshed.Data.Single());
+                Assert.Equal(5, lbEvent.ID);
+                Assert.Equal(new long[] { 40, 10 }, lbEvent.LeaderboardEntries.Select(e => e.score));
+                Assert.Equal(4, lbEvent.Tiers.Count);
+                LeaderboardEntry us = refreshed.Data[0].us;
+                Assert.Equal(2, us.rank);
+                Assert.Equal(2, lbEvent.GetTierForRank(us.rank).Tier);
+            }
+        }
+    }
+}
