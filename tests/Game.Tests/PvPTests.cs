@@ -148,5 +148,66 @@ namespace Game.Tests
                 Assert.Equal(2, lbEvent.GetTierForRank(us.rank).Tier);
             }
         }
+
+        [Fact]
+        public void ARaidInARunningPeriodKeepsItsEndAndAServerEndAlreadyPassedFinishesIt()
+        {
+            using (var run = Start())
+            {
+                var energy = App.Get<EnergyManager>();
+                var events = App.OnlineServiceManager.GetService<EventService>();
+                // With no timer the reset is free.
+                Assert.True(energy.CanAffordEnergyReset(new MelriLor.Core.Wallet()));
+                Matchmake(run);
+                WinStars(3);
+                MoveClocks(TimeSpan.FromMinutes(10));
+                Matchmake(run);
+                Assert.InRange(energy.TimeRemaining, energy.CooldownSeconds - 605, energy.CooldownSeconds - 595);
+
+                // A reply without energy leaves the timer; one whose end has passed ends the period.
+                energy.ParseEnergyRequest(Done(run, events.UpdateScore(5, 1, 10, 1, 600, 500, 3, 2, 3, 2, 0, "doof")).Request);
+                Assert.Equal(3, energy.KeysEarned);
+                Done(run, events.ResetEnergy());
+                energy.ParseEnergyRequest(Done(run, events.RefreshEvents(new List<long> { 5 })).Request);
+                Assert.False(energy.IsTimerActive);
+                Assert.Equal(0, energy.KeysEarned);
+            }
+        }
+
+        [Fact]
+        public void OpeningAStarChestClearsItsStarsButKeepsTheAwaitedTierAcrossARestart()
+        {
+            var unlock = new DateTime(2030, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+            var run = Start();
+            var attack = App.Get<StarManager>().AttackStarWallet;
+            attack.Add(12, EconomyTracking.Context.PvP_Attack, "5");
+            attack.AnticipatingChestForTier = 2;
+            attack.Clear(unlock);
+            Assert.False(App.Get<StarManager>().DefenseStarWallet.Spend(1));
+            using (run = Start(run.Restart()))
+            {
+                attack = App.Get<StarManager>().AttackStarWallet;
+                Assert.Equal(0, attack.Value);
+                Assert.Equal(2, attack.AnticipatingChestForTier);
+                Assert.Equal(unlock, attack.UnlockDate);
+            }
+        }
+
+        [Fact]
+        public void RanksPastTheLastBoundFallInTheBottomTierAndATrailingFinalRewardIsSetApart()
+        {
+            var data = (IDictionary<string, object>)MiniJSON.Json.Deserialize(@"{""id"": 7, ""ets"": 1900000000, ""n"": ""Week"",
+                ""t"": [{""tier"": 1, ""min_rank"": 1, ""max_rank"": 3}, {""tier"": 2, ""min_rank"": 4}],
+                ""dr"": {""next_ts"": 1800000000, ""unclaimed"": [{""day"": 1, ""chest_id"": ""a"", ""tier"": 2}, {""day"": 7, ""chest_id"": ""b"", ""tier"": 2, ""final"": true}]}}");
+            var lbEvent = new TopEmployeeEvent();
+            lbEvent.ParseEventData(EventData.Parse(data));
+            Assert.Equal(1900000000, lbEvent.EventEndTimestamp);
+            Assert.Equal(1, lbEvent.GetTierForRank(3).Tier);
+            Assert.True(lbEvent.GetTierForRank(5000).IsBottomTier);
+            Assert.Null(lbEvent.GetTierForRank(0));
+            Assert.Equal("b", lbEvent.UnclaimedFinalReward.ChestID);
+            Assert.Equal("a", lbEvent.UnclaimedDailyRewards.Single().ChestID);
+            Assert.Equal(1800000000, lbEvent.NextDailyRewardsTimestamp);
+        }
     }
 }
