@@ -59,6 +59,9 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(UserInterfaceManager),
         typeof(RestrictionsManager),
         typeof(AdvertisingManager),
+        typeof(DatabaseManager),
+        typeof(EnergyManager),
+        typeof(StarManager),
     };
 
     private readonly List<object> m_managers = new List<object>();
