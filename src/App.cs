@@ -33,6 +33,7 @@ public class App : MonoBehaviour, IProfileDelegate
     private static readonly Type[] s_managerTypes =
     {
         typeof(UpdatableManager),
+        typeof(MelriLor.Core.Application),
         typeof(Profile),
         typeof(RemoteSettingsManager),
         typeof(CreditsManager),
@@ -59,6 +60,11 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(UserInterfaceManager),
         typeof(RestrictionsManager),
         typeof(AdvertisingManager),
+        typeof(DatabaseManager),
+        typeof(EnergyManager),
+        typeof(StarManager),
+        typeof(LifetimeStats),
+        typeof(MelriLor.Store.StoreManager),
         typeof(CharacterManager),
         typeof(PlayerLevel),
     };

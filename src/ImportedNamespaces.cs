@@ -4,8 +4,11 @@ namespace GalrorelClicker.Scripts.Helpers { }
 namespace MelriLor.Advertising.Api { }
 namespace MelriLor.Core.Analytics { }
 namespace MelriLor.Core.Extensions { }
+namespace MelriLor.Iap { }
 namespace MelriLor.Logging.Api { }
 namespace IAP { }
 namespace Clicker.Core.Localisation { }
+namespace MelriLor.PCubed.Analytics { }
+namespace MelriLor.PCubed.Services.Message { }
 namespace Clicker.Core.Helpers { }
 namespace Clicker.StateBuilder { }

@@ -17,7 +17,7 @@ namespace MelriLor.Core.Collections
         {
             get
             {
-                switch (Application.platform)
+                switch (UnityEngine.Application.platform)
                 {
                     case RuntimePlatform.Android:
                         return Android;
