@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Clicker.Core;
+using MelriLor.Advertising;
 using MelriLor.Analytics;
 using MelriLor.AppsFlyerCore;
 using MelriLor.Core.Storage;
@@ -32,6 +33,7 @@ public class App : MonoBehaviour, IProfileDelegate
     private static readonly Type[] s_managerTypes =
     {
         typeof(UpdatableManager),
+        typeof(MelriLor.Core.Application),
         typeof(Profile),
         typeof(RemoteSettingsManager),
         typeof(CreditsManager),
@@ -56,6 +58,15 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(HitAreaRegistry),
         typeof(Cameras),
         typeof(UserInterfaceManager),
+        typeof(RestrictionsManager),
+        typeof(AdvertisingManager),
+        typeof(DatabaseManager),
+        typeof(EnergyManager),
+        typeof(StarManager),
+        typeof(LifetimeStats),
+        typeof(MelriLor.Store.StoreManager),
+        typeof(CharacterManager),
+        typeof(PlayerLevel),
         typeof(ChestManager),
         typeof(RewardManager),
         typeof(ChestRewardManager),
@@ -92,6 +103,7 @@ public class App : MonoBehaviour, IProfileDelegate
     IEnumerator Start()
     {
         SetLoadStep(LoadStep.CreateManagers);
+        StartAdvertising();
         for (int i = 0; i < s_managerTypes.Length; i++)
         {
             m_managers.Add(CreateManager(s_managerTypes[i]));
@@ -155,6 +167,16 @@ public class App : MonoBehaviour, IProfileDelegate
         holder.SetActive(true);
         ManagerCollection.Register(manager);
         return manager;
+    }
+
+    /// <summary>
+    /// Sets up the ad providers of each platform: the WelsaNo provider on Android.
+    /// </summary>
+    static void StartAdvertising()
+    {
+        var providers = new PlatformSpecificCollection_Providers();
+        providers.Android.Items.Add(ScriptableObject.CreateInstance<WelsaNoAdProvider>());
+        Advertising.Initialise(providers);
     }
 
     IEnumerable<T> Managers<T>()

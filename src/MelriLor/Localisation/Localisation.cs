@@ -117,7 +117,7 @@ namespace MelriLor.Localisation
 
         private Language DeviceLanguage()
         {
-            Language language = m_languages.Find(l => l.SystemLanguage == Application.systemLanguage);
+            Language language = m_languages.Find(l => l.SystemLanguage == UnityEngine.Application.systemLanguage);
             return language ?? (m_languages.Count > 0 ? m_languages[0] : null);
         }
 
