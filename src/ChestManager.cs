@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -7,6 +8,14 @@ public class ChestManager : MonoBehaviour, IDataLoadable
 {
     [SerializeField]
     private ChestVisuals m_visuals = new ChestVisuals();
+
+    /// <summary>
+    /// The PvP star chests by leaderboard tier (index 0 for unranked).
+    /// </summary>
+    [SerializeField]
+    private List<string> m_attackChestIds = new List<string>();
+    [SerializeField]
+    private List<string> m_defenseChestIds = new List<string>();
 
     private ChestDatabase m_chests;
 
@@ -40,5 +49,19 @@ public class ChestManager : MonoBehaviour, IDataLoadable
             return null;
         }
         return new Chest(definition);
+    }
+
+    /// <summary>
+    /// The star chest of that type for the tier; a tier past the list takes its last chest. Null
+    /// when there are none.
+    /// </summary>
+    public Chest GetChestForLeaderboardTier(int tier, PvPChestType type)
+    {
+        List<string> chestIds = type == PvPChestType.Attack ? m_attackChestIds : m_defenseChestIds;
+        if (chestIds.Count == 0)
+        {
+            return null;
+        }
+        return MakeChest(chestIds[Mathf.Clamp(tier, 0, chestIds.Count - 1)]);
     }
 }
