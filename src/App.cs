@@ -63,6 +63,7 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(DatabaseManager),
         typeof(EnergyManager),
         typeof(StarManager),
+        typeof(InboxManager),
         typeof(LifetimeStats),
         typeof(MelriLor.Store.StoreManager),
     };

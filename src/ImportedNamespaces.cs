@@ -9,4 +9,3 @@ namespace MelriLor.Logging.Api { }
 namespace IAP { }
 namespace Clicker.Core.Localisation { }
 namespace MelriLor.PCubed.Analytics { }
-namespace MelriLor.PCubed.Services.Message { }

@@ -746,7 +746,7 @@ public sealed class LeaderboardEventManager : MonoBehaviour, IInitialised, IProf
 
             // Go.
             eventIDsToRequestDataFor.Add(eventID);
-            if (message.RecipientType != Message.MessageRecipientType.User)
+            if (message.RecipientType != MelriLor.PCubed.Services.Message.MessageRecipientType.User)
             {
                 continue;
             }

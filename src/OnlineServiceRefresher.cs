@@ -6,8 +6,8 @@ using MelriLor.PCubed.Services;
 using UnityEngine;
 
 /// <summary>
-/// Keeps the online services fresh: logs in to the backend and takes the server's time, at once and
-/// then again each RefreshDelay or when a refresh is asked for.
+/// Keeps the online services fresh: logs in to the backend, takes the server's time and fetches the
+/// player's messages, at once and then again each RefreshDelay or when a refresh is asked for.
 /// </summary>
 public class OnlineServiceRefresher
 {
@@ -16,6 +16,7 @@ public class OnlineServiceRefresher
         Idle,
         Login,
         ServerTime,
+        Messages,
         Events
     }
 
@@ -81,6 +82,10 @@ public class OnlineServiceRefresher
         {
             DKCTime.SyncServerTime(timeService.ComputedCurrentServerTime);
         }
+        CompleteStep();
+
+        Step = RefreshStep.Messages;
+        m_pcubedManager.GetService<MessagingService>().RequestMessages();
         CompleteStep();
 
         LastRefreshTime = DateTime.UtcNow;

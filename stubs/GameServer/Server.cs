@@ -24,7 +24,7 @@ namespace GameServer
 
         // Game-server error codes (the game's AppServer.Error) and backend ones (MelriLor.PCubed.Error).
         private const int UnknownError = 1, InvalidSession = 3, InvalidHash = 4, InvalidNonce = 5, InvalidArgument = 6, NotFound = 7, AlreadyClaimed = 8;
-        private const int PCubedInvalidToken = 3, PCubedInvalidReceipt = 7;
+        private const int PCubedInvalidToken = 3, PCubedInvalidSession = 6, PCubedInvalidReceipt = 7, PCubedNotFound = 8;
 
         private readonly HttpListener m_listener = new HttpListener();
         private readonly Dictionary<string, JsonNode> m_keys = new Dictionary<string, JsonNode>();
@@ -87,6 +87,18 @@ namespace GameServer
         public void AddGlobalGift(string guid)
         {
             lock (m_lock) m_keys["gift:" + guid] = new JsonObject();
+        }
+
+        /// <summary>
+        /// A backend message for a player: {"guid", "typed_id", "event_id", "data": {...}}, expiring
+        /// at "expiry" (epoch seconds) or in seven days; listed until it is marked read.
+        /// </summary>
+        public void AddMessage(long pcubedId, string messageJson)
+        {
+            var message = (JsonObject)JsonNode.Parse(messageJson);
+            message["read"] = false;
+            message["expiry"] = message["expiry"] == null ? Now + CalendarSeconds : (long)message["expiry"];
+            lock (m_lock) m_keys["message:" + pcubedId + ":" + (string)message["guid"]] = message;
         }
 
         /// <summary>A remote config resource for a config version: an asset of that name with these fields.</summary>
@@ -173,7 +185,7 @@ namespace GameServer
             }
             if (path.StartsWith("/pcubed/"))
             {
-                return HandleBackend(path.Substring("/pcubed".Length), args);
+                return HandleBackend(path.Substring("/pcubed".Length), args, request.Headers["session-id"]);
             }
             if (!path.StartsWith("/dkc/"))
             {
@@ -202,7 +214,7 @@ namespace GameServer
             return HandleGame(path.Substring("/dkc".Length), args, (long)id);
         }
 
-        Reply HandleBackend(string route, JsonObject args)
+        Reply HandleBackend(string route, JsonObject args, string session)
         {
             switch (route)
             {
@@ -243,6 +255,29 @@ namespace GameServer
                         resources.Add(new JsonObject { ["name"] = name, ["url"] = "/pcubed/config/payload?version=" + (long)args["version"] + "&name=" + Uri.EscapeDataString(name) });
                     }
                     return Ok(new JsonObject { ["resources"] = resources });
+                }
+                case "/messaging/get":
+                case "/messaging/mark_read":
+                {
+                    JsonNode id;
+                    if (session == null || !m_keys.TryGetValue("session:" + session, out id))
+                    {
+                        return Fail(401, PCubedInvalidSession, "no such session");
+                    }
+                    string prefix = "message:" + (long)id + ":";
+                    if (route == "/messaging/get")
+                    {
+                        // Unread messages that have not expired.
+                        var messages = m_keys.Where(p => p.Key.StartsWith(prefix) && !(bool)p.Value["read"] && (long)p.Value["expiry"] > Now);
+                        return Ok(new JsonObject { ["messages"] = new JsonArray(messages.OrderBy(p => p.Key).Select(p => p.Value.DeepClone()).ToArray()) });
+                    }
+                    JsonNode message;
+                    if (!m_keys.TryGetValue(prefix + (string)args["guid"], out message) || (bool)message["read"])
+                    {
+                        return Fail(404, PCubedNotFound, "no unread message " + (string)args["guid"]);
+                    }
+                    message["read"] = true;
+                    return Ok(new JsonObject { ["guid"] = (string)args["guid"] });
                 }
                 case "/receipt/validate":
                     return Fail(400, PCubedInvalidReceipt, "receipt refused");

@@ -11,5 +11,6 @@ namespace MelriLor.PCubed
         InvalidGoogleToken = 5,
         InvalidSession = 6,
         InvalidReceipt = 7,
+        NotFound = 8,
     }
 }

@@ -16,7 +16,9 @@ namespace MelriLor.PCubed
         {
             var timeService = new TimeService();
             m_services.Add(timeService);
-            m_services.Add(new UserService(timeService));
+            var userService = new UserService(timeService);
+            m_services.Add(userService);
+            m_services.Add(new MessagingService(userService));
             m_services.Add(new RemoteConfigService(this));
             m_services.Add(new ReceiptService(this));
         }

@@ -1,0 +1,9 @@
+// Part of the PCubed backend client stand-in: whom a message is addressed to.
+namespace MelriLor.PCubed.Services.Message
+{
+    public enum MessageRecipientType
+    {
+        User,
+        ClientOnly
+    }
+}

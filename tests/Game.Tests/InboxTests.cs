@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The inbox against the server stand-in, started in-process on a free loopback port.
+    /// </summary>
+    public sealed class InboxTests : IDisposable
+    {
+        private readonly GameServer.Server m_server = new GameServer.Server(GameServer.Server.FreePort());
+
+        public InboxTests()
+        {
+            m_server.Start();
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", m_server.Url);
+        }
+
+        public void Dispose()
+        {
+            m_server.Dispose();
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
+        }
+
+        static GameRun Start(GameRun run = null)
+        {
+            run = run ?? new GameRun();
+            run.Type("wait 0.5");
+            return run;
+        }
+
+        static List<IInboxMessage> Support()
+        {
+            return App.Get<InboxManager>().GetMessages(InboxMessageType.CustomerSupport);
+        }
+
+        [Fact]
+        public void ABackendMessageArrivesWithARefreshAndIsClaimedOnce()
+        {
+            using (var run = Start())
+            {
+                Assert.Empty(Support());
+                m_server.AddMessage(1000, "{\"guid\": \"m1\", \"data\": {\"message_type_enum\": 0, \"title\": \"Sorry\"}}");
+                run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5");
+                var message = Assert.Single(Support());
+                Assert.Equal("Sorry", message.Get(InboxManager.Fields.Title, string.Empty));
+
+                var inbox = App.Get<InboxManager>();
+                Assert.True(inbox.ClaimMessage(message));
+                Assert.Empty(Support());
+                Assert.False(inbox.ClaimMessage(message));
+                run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5");
+                Assert.Empty(Support());
+            }
+        }
+
+        [Fact]
+        public void MessagesHeldBeforeTheStartArriveAndAreFoundByTypeEventAndId()
+        {
+            m_server.AddMessage(1000, "{\"guid\": \"lb\", \"typed_id\": 4, \"event_id\": 9, \"data\": {\"message_type_enum\": 1}}");
+            m_server.AddMessage(1000, "{\"guid\": \"odd\", \"data\": {\"message_type_enum\": 99}}");
+            m_server.AddMessage(1000, "{\"guid\": \"old\", \"expiry\": 1000, \"data\": {\"message_type_enum\": 0}}");
+            using (var run = Start())
+            {
+                var inbox = App.Get<InboxManager>();
+                Assert.Empty(Support());
+                Assert.Equal("lb", inbox.GetLeaderboardRewardMessage(9, 4).GUID);
+                Assert.True(inbox.GetLeaderboardRewardMessage(9, 4).LinkedToEvent);
+                Assert.Null(inbox.GetLeaderboardRewardMessage(9, 5));
+                Assert.Null(inbox.GetLeaderboardRewardMessage(8, 4));
+            }
+        }
+
+        [Fact]
+        public void AnOnlineMessageCannotBeClaimedWhileTheServerIsDown()
+        {
+            m_server.AddMessage(1000, "{\"guid\": \"m1\", \"data\": {\"message_type_enum\": 0}}");
+            using (var run = Start())
+            {
+                var message = Assert.Single(Support());
+                m_server.Dispose();
+                Assert.False(App.Get<InboxManager>().ClaimMessage(message));
+                Assert.False(message.IsRead);
+                Assert.Single(Support());
+            }
+        }
+
+        [Fact]
+        public void GameMessagesAreKeptAcrossARestartAndOneThatStaysOnCollectIsClaimedOnce()
+        {
+            var data = new Dictionary<string, object> { { InboxManager.Fields.Title, "Card" }, { InboxManager.Fields.RemoveOnCollect, InboxManager.Fields.ToggleOff } };
+            var kept = new ClientOnlyInboxMessage("kept", InboxMessageType.CustomerSupport, ClientInboxMessagePriority.DefaultPriority, data);
+            kept.SetExpiryDate(DKCTime.UtcNow.AddDays(3));
+            kept.SetChest("chest_gold");
+            var gone = new ClientOnlyInboxMessage("gone", InboxMessageType.CustomerSupport, ClientInboxMessagePriority.DefaultPriority, null);
+            gone.SetExpiryDate(DKCTime.UtcNow.AddDays(3));
+            var run = Start();
+            App.Get<InboxManager>().AddClientOnlyMessage(kept);
+            App.Get<InboxManager>().AddClientOnlyMessage(gone);
+            Assert.True(App.Get<InboxManager>().ClaimMessage(gone));
+            using (run = Start(run.Restart()))
+            {
+                var message = Assert.Single(Support());
+                Assert.IsType<ClientOnlyInboxMessage>(message);
+                Assert.Equal("chest_gold", message.Get(InboxManager.Fields.ChestID, string.Empty));
+                Assert.Equal(kept.ExpiryDate, message.ExpiryDate);
+                Assert.True(App.Get<InboxManager>().ClaimMessage(message));
+                Assert.True(Assert.Single(Support()).IsRead);
+                Assert.False(App.Get<InboxManager>().ClaimMessage(message));
+            }
+        }
+    }
+}
