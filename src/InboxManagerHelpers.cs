@@ -521,7 +521,7 @@ public class InboxManagerHelpers
         var chestMode = ChestMode.Inbox;
         var chestIDs = new List<Chest>();
 
-        // Only chests from this message are read; a chest set through SetChest is not read here.
+        // The message's chests, SetChest's included, are in its ChestID field.
         var chestID = message.Get(InboxManager.Fields.ChestID, string.Empty);
         if (!string.IsNullOrEmpty(chestID))
         {
