@@ -1,0 +1,6 @@
+/// <summary>
+/// The prestige balancing table; PrestigeManager uses its first entry.
+/// </summary>
+public class PrestigeDatabase : SerializableDatabase<PrestigeDataDefinition>
+{
+}
