@@ -66,6 +66,8 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(InboxManager),
         typeof(LifetimeStats),
         typeof(MelriLor.Store.StoreManager),
+        typeof(CharacterManager),
+        typeof(PlayerLevel),
     };
 
     private readonly List<object> m_managers = new List<object>();

@@ -9,3 +9,5 @@ namespace MelriLor.Logging.Api { }
 namespace IAP { }
 namespace Clicker.Core.Localisation { }
 namespace MelriLor.PCubed.Analytics { }
+namespace Clicker.Core.Helpers { }
+namespace Clicker.StateBuilder { }

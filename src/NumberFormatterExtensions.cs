@@ -11,6 +11,11 @@ public static class NumberFormatterExtensions
         return NumberFormatter.NumberToString(value, precision, trimTrailingZeros, useSuffix);
     }
 
+    public static string CurrencyToString(this int value, int precision = 2, bool trimTrailingZeros = false, bool useSuffix = true)
+    {
+        return NumberFormatter.NumberToString(value, precision, trimTrailingZeros, useSuffix);
+    }
+
     /// <summary>
     /// A whole number with the current language's group separators, such as 1,234 or 1.234.
     /// </summary>
