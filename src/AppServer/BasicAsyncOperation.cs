@@ -49,6 +49,16 @@ namespace AppServer
             }
         }
 
+        /// <summary>
+        /// Waits with AutoRetryRequestHandler's retries; showPopup keeps retrying past its limits.
+        /// </summary>
+        public IEnumerator RetryableWait(bool showPopup = false)
+        {
+            var handler = new VALVANIA.Online.AutoRetryRequestHandler(this);
+            handler.Configure(showPopup: showPopup);
+            yield return handler.Run();
+        }
+
         protected virtual void OnCompleted(Request request)
         {
         }
