@@ -34,6 +34,13 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(CreditsManager),
         typeof(RemoteConfigManager),
         typeof(OnlineServiceManager),
+        typeof(DatabaseManager),
+        typeof(CharacterEffectManager),
+        typeof(CharacterManager),
+        typeof(TrapManager),
+        typeof(ArtifactManager),
+        typeof(DefenseSetupManager),
+        typeof(CollectableVisualsManager),
     };
 
     private readonly List<object> m_managers = new List<object>();

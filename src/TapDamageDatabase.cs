@@ -1,0 +1,6 @@
+/// <summary>
+/// Tap damage by room level.
+/// </summary>
+public class TapDamageDatabase : SerializableDatabase<TapDamageDefinition>
+{
+}
