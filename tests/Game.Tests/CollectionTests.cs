@@ -142,5 +142,166 @@ namespace Game.Tests
                 Assert.Equal(1.15f, App.Get<CharacterEffectManager>().GlobalDungeonDollarsPrestigeMultiplier(), 4);
             }
         }
-    }
+            [Fact]
+        public void DuplicatesAreIgnoredWhileLockedAdoptWhenUnownedAndStopAtTheTopLevelOrWhileDead()
+        {
+            using (var run = new GameRun())
+            {
+                var dragon = Monster("dragon");
+                dragon.AddDuplicates(5);
+                Assert.False(dragon.IsOwned);
+                Assert.Equal(0, dragon.Duplicates);
+
+                var ogre = Monster("ogre");
+                App.Get<CharacterManager>().UnlockDefendersForLocation(1);
+                ogre.AddDuplicates(3);
+                Assert.True(ogre.IsOwned);
+                Assert.Equal(2, ogre.Duplicates);
+                Assert.True(dragon.CanBeUnlocked);
+
+                ogre.ApplyDamage(1000);
+                Assert.True(ogre.IsBusy());
+                Assert.False(ogre.CanLevelUp());
+                ogre.Revive();
+                ogre.AddDuplicates(100);
+                for (int i = 0; i < 10; i++) ogre.LevelUp();
+                Assert.Equal(5, ogre.Level);
+                Assert.True(ogre.IsLevelMaxed());
+                Assert.Equal(87, ogre.Duplicates);
+                Assert.Equal(102, ogre.CalculateTotalDuplicatesAcquired());
+            }
+        }
+
+        [Fact]
+        public void ReviveAndRechargeComeWithTimeAndFailWithoutGemsOrWhenNotNeeded()
+        {
+            using (var run = new GameRun())
+            {
+                var imp = Monster("imp");
+                var trap = TrapById("spike_pit");
+                imp.Adopt();
+                trap.Adopt();
+                App.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignDefender(imp, 0, 0);
+                var characters = App.Get<CharacterManager>();
+
+                Assert.False(characters.ReviveDefender(0, 0, "Room"));
+                imp.ApplyDamage(imp.MaxHealth);
+                Assert.False(characters.ReviveDefender(0, 0, "Room"));
+                Assert.False(imp.IsAlive());
+                run.Type("UpdatableManager AddTime 600");
+                Assert.True(imp.IsAlive());
+
+                Assert.False(App.Get<TrapManager>().RechargeTrap(trap, "Room"));
+                trap.UseCharge();
+                trap.UseCharge();
+                Assert.False(App.Get<TrapManager>().RechargeTrap(trap, "Room"));
+                run.Type("UpdatableManager AddTime 700");
+                Assert.Equal(2, trap.Charges);
+                Assert.Equal(500, trap.CalculateRemainingSecondsToFullyRecharge());
+                Assert.Equal(0, Wallet(Currency.PremiumCurrency).Value);
+            }
+        }
+
+        [Fact]
+        public void MovingADefenderFreesItsRoomAndTakingAnOccupiedRoomDisplacesItsDefender()
+        {
+            using (var run = new GameRun())
+            {
+                var imp = Monster("imp");
+                var archer = Monster("goblin_archer");
+                imp.Adopt();
+                archer.Adopt();
+                var setup = Setup(DefenseSetupType.OwnAuditDefense);
+                var rooms = new List<string>();
+                App.Get<DefenseSetupManager>().OnDefenderAssigned += (d, e, r) => rooms.Add(d.Id + e + r);
+                setup.AssignDefender(imp, 0, 0);
+                setup.AssignDefender(imp, 0, 2);
+                setup.AssignDefender(archer, 0, 2);
+                Assert.Equal(new[] { "imp00", "imp00", "imp02", "imp02", "goblin_archer02" }, rooms);
+                Assert.Null(setup.GetAssignedDefender(0, 0));
+                Assert.False(imp.IsAssigned());
+                Assert.Equal(new[] { archer }, setup.Defenders);
+                Assert.Equal("goblin_archer", App.Get<CharacterManager>().GetAvatarMonsterID(0));
+
+                App.Get<DefenseSetupManager>().ChangeActiveSetupType(DefenseSetupType.OwnPvPDefense);
+                Assert.True(App.Get<CharacterManager>().InPvPDefenseSetup);
+                Assert.False(archer.IsAssigned());
+                List<AppServer.Monster> monsters;
+                setup.SaveCharactersForUserState(out monsters);
+                Assert.Equal(2, monsters[0].rm);
+            }
+        }
+
+        [Fact]
+        public void ARemoteDungeonReplacesMonstersTrapsAndArtifactsUntilTheLocalOneIsRestored()
+        {
+            using (var run = new GameRun())
+            {
+                var imp = Monster("imp");
+                imp.Adopt();
+                var remote = new AppServer.UserState
+                {
+                    mon = new List<AppServer.Monster> { new AppServer.Monster { id = "ogre", lvl = 3, loc = 1, rm = 2 } },
+                    tra = new List<AppServer.Trap> { new AppServer.Trap { id = "boulder", lvl = 2, loc = 1, rm = 2 } },
+                    rel = new List<AppServer.Relic> { new AppServer.Relic { id = "war_drum", lvl = 2 } }
+                };
+                var characters = App.Get<CharacterManager>();
+                var manager = App.Get<DefenseSetupManager>();
+                Assert.True(characters.MonstersAreValid(remote));
+
+                manager.ChangeActiveSetupType(DefenseSetupType.OpponentPvPDefense);
+                characters.SaveProfile();
+                characters.LoadRemoteDungeon(remote);
+                Setup(DefenseSetupType.OpponentPvPDefense).LoadRemoteDungeon(remote);
+                Assert.True(App.Get<ArtifactManager>().LoadRemoteDungeon(remote));
+                Assert.False(characters.InOwnDungeon);
+                Assert.False(imp.IsOwned);
+                Assert.Same(Monster("ogre"), characters.GetDefender(1, 2));
+                Assert.Equal(3, Monster("ogre").Level);
+                Assert.Equal(2, TrapById("boulder").Level);
+                Assert.Equal(1.5f, App.Get<CharacterEffectManager>().GlobalTapDamageMultiplier(true), 4);
+
+                App.Get<ArtifactManager>().RestoreLocalDungeon();
+                characters.RestoreLocalDungeon();
+                Setup(DefenseSetupType.OpponentPvPDefense).UnloadRemoteDungeon();
+                manager.ChangeActiveSetupType(DefenseSetupType.OwnAuditDefense);
+                Assert.True(imp.IsOwned);
+                Assert.False(Monster("ogre").IsOwned);
+                Assert.False(TrapById("boulder").IsOwned);
+                Assert.Equal(1f, App.Get<CharacterEffectManager>().GlobalTapDamageMultiplier(true));
+
+                remote.mon[0].id = "unknown";
+                remote.rel[0].id = "unknown";
+                Assert.False(characters.MonstersAreValid(remote));
+                Assert.False(App.Get<ArtifactManager>().LoadRemoteDungeon(remote));
+                App.Get<ArtifactManager>().RestoreLocalDungeon();
+            }
+        }
+
+        [Fact]
+        public void ArtifactEffectsMultiplyTapsInTheirOwnDungeonAndAddToTheDollarsPerAudit()
+        {
+            using (var run = new GameRun())
+            {
+                var artifacts = App.Get<ArtifactManager>();
+                var effects = App.Get<CharacterEffectManager>();
+                artifacts.UnlockArtifact(artifacts.GetArtifactByID("war_drum"));
+                var map = artifacts.GetArtifactByID("treasure_map");
+                artifacts.UnlockArtifact(map);
+                Assert.True(artifacts.LevelArtifact(map));
+                Assert.True(artifacts.LevelArtifact(map));
+                Assert.False(artifacts.LevelArtifact(map));
+                Assert.False(artifacts.LevelArtifact(artifacts.GetArtifactByID("golden_idol")));
+
+                Assert.True(effects.HasGlobalTapDamageMultiplier(true));
+                Assert.False(effects.HasGlobalTapDamageMultiplier(false));
+                Assert.Equal(1.25f, effects.GlobalTapDamageMultiplier(true));
+                Assert.Equal(1f, effects.RoomTapDamageMultiplier(0, 0));
+                Assert.Equal(15f, effects.GlobalDungeonDollarsAddOn());
+                Assert.Equal(0f, effects.GlobalDungeonDollarsAddOn(isPVP: true));
+                Assert.Equal(-1, artifacts.GetPurchaseCost(map));
+                Assert.Equal(2, artifacts.OwnedArtifacts.Count);
+            }
+        }
+}
 }
