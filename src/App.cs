@@ -2,7 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Clicker.Core;
+using MelriLor.Analytics;
+using MelriLor.AppsFlyerCore;
 using MelriLor.Core.Storage;
+using MelriLor.Notifications.Component;
 using UnityEngine;
 
 /// <summary>
@@ -34,6 +37,21 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(CreditsManager),
         typeof(RemoteConfigManager),
         typeof(OnlineServiceManager),
+        typeof(Analytics),
+        typeof(AppsFlyerMelriLorCallbacks),
+        typeof(LocalNotificationsComponent),
+        typeof(PushNotificationsComponent),
+        typeof(NotificationsManager),
+        typeof(SessionTracking),
+        typeof(MelriLor.Localisation.Localisation),
+        typeof(MelriLor.Localisation.LocalisationCultureInfo),
+        typeof(MelriLor.Localisation.LocalisationImage),
+        typeof(MelriLor.Localisation.LocalisationMaterial),
+        typeof(InputManager),
+        typeof(FullScreenDarkenator),
+        typeof(HitAreaRegistry),
+        typeof(Cameras),
+        typeof(UserInterfaceManager),
         typeof(DatabaseManager),
         typeof(CharacterEffectManager),
         typeof(CharacterManager),
@@ -73,6 +91,8 @@ public class App : MonoBehaviour, IProfileDelegate
         {
             m_managers.Add(CreateManager(s_managerTypes[i]));
         }
+        // The analytics providers, assets with their fields in Resources/Settings/<Type>.
+        Get<Analytics>().Providers.Add(Resources.Load<AppsFlyerAnalyticsProvider>("Settings/AppsFlyerAnalyticsProvider"));
         yield return null;
 
         SetLoadStep(LoadStep.LoadData);
