@@ -29,6 +29,7 @@ public class CharacterManager : MonoBehaviour, ICollectableManager, IDataLoadabl
 	private CharacterDatabase m_characterDatabase;
 	private CharacterLevelDatabase m_characterLevelDatabase;
 	private CharacterUnlockDatabase m_characterUnlockDatabase;
+	private CharacterVisualDatabase m_characterVisualDatabase;
 
 	private readonly List<Defender> m_defenders = new List<Defender>();
 	private readonly List<ICollectable> m_collectables = new List<ICollectable>();
@@ -62,6 +63,7 @@ public class CharacterManager : MonoBehaviour, ICollectableManager, IDataLoadabl
 		loader.Load(CharacterDatabase.ResourcesDataFile, ref m_characterDatabase);
 		loader.Load(CharacterLevelDatabase.ResourcesDataFile, ref m_characterLevelDatabase);
 		loader.Load(CharacterUnlockDatabase.ResourcesDataFile, ref m_characterUnlockDatabase);
+		loader.Load(CharacterVisualDatabase.ResourcesDataFile, ref m_characterVisualDatabase);
 
 		m_defenders.Clear();
 		m_collectables.Clear();
@@ -94,6 +96,14 @@ public class CharacterManager : MonoBehaviour, ICollectableManager, IDataLoadabl
 	public Defender GetDefender(int environmentIndex, int roomIndex)
 	{
 		return ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup().GetAssignedDefender(environmentIndex, roomIndex);
+	}
+
+	/// <summary>
+	/// The look of the monster of this definition; null when the visual table has no row for it.
+	/// </summary>
+	public ACollectableVisualDefinition FindVisualsFromDefinition(CharacterDefinition definition)
+	{
+		return m_characterVisualDatabase.FindVisualDefinition(definition.ID);
 	}
 
 	public int OwnedDefendersCount()

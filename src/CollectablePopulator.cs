@@ -1,3 +1,4 @@
+using MelriLor.Localisation;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -8,6 +9,23 @@ public class CollectablePopulator : MonoBehaviour
 {
 	[SerializeField] private CollectableFramePopulator m_frame;
 	[SerializeField] private Text m_levelText;
+
+	/// <summary>
+	/// Shows a portrait: through the localised art table when it has a key and the image can
+	/// localise, else the sprite itself.
+	/// </summary>
+	public static void SetPortraitImage(Sprite sprite, string key, Image image, LocaliseImage localisedImage)
+	{
+		if (localisedImage != null && !string.IsNullOrEmpty(key))
+		{
+			localisedImage.Key = key;
+			localisedImage.OnLocalise();
+		}
+		else
+		{
+			image.sprite = sprite;
+		}
+	}
 
 	public void SetVisible(bool val)
 	{

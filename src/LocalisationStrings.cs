@@ -1,6 +1,6 @@
 /// <summary>
-/// Builds the string table keys of the game's named things: locations, rooms, traps, spell cards
-/// and tournament tiers. Ids are upper-cased, so "spikes" gives "TRAP_SPIKES_NAME".
+/// Builds the string table keys of the game's named things: locations, rooms, rarities, traps,
+/// spell cards and tournament tiers. Ids are upper-cased, so "spikes" gives "TRAP_SPIKES_NAME".
 /// </summary>
 public static class LocalisationStrings
 {
@@ -27,6 +27,11 @@ public static class LocalisationStrings
     public static string GetTrapName(string trapId)
     {
         return $"TRAP_{trapId.ToUpperInvariant()}_NAME";
+    }
+
+    public static string GetRarity(Rarity rarity)
+    {
+        return $"RARITY_{rarity.ToString().ToUpperInvariant()}";
     }
 
     public static string GetSpellCardName(string spellCardId)

@@ -12,6 +12,7 @@ public class Trap : ICollectable, IProfileDelegate
 {
 	private readonly TrapManager m_manager;
 	private readonly TrapDefinition m_definition;
+	private readonly TrapVisualDefinition m_visuals;
 	private readonly string m_profileKey;
 	private LockState m_lockState;
 	private int m_duplicates;
@@ -25,10 +26,11 @@ public class Trap : ICollectable, IProfileDelegate
 	public Action DuplicatesChanged;
 	public Action NewStatusChanged;
 
-	public Trap(TrapManager manager, TrapDefinition definition)
+	public Trap(TrapManager manager, TrapDefinition definition, TrapVisualDefinition visuals)
 	{
 		m_manager = manager;
 		m_definition = definition;
+		m_visuals = visuals;
 		m_profileKey = string.Format("TRP-{0}", definition.ID);
 		m_lockState = LockState.Unlocked;
 		m_level = 1;
@@ -36,6 +38,7 @@ public class Trap : ICollectable, IProfileDelegate
 	}
 
 	public TrapDefinition Definition { get { return m_definition; } }
+	public TrapVisualDefinition Visuals { get { return m_visuals; } }
 	public string Id { get { return m_definition.ID; } }
 	public Rarity Rarity { get { return m_definition.Rarity; } }
 	public int Level { get { return m_level; } }

@@ -16,6 +16,7 @@ public class TrapManager : MonoBehaviour, ICollectableManager, IDataLoadable, IP
 	private float m_rechargeCostPerMinute = 1.0f;
 
 	private TrapDatabase m_trapDatabase;
+	private TrapVisualDatabase m_visualDatabase;
 	private CharacterLevelDatabase m_levelDatabase;
 	private readonly List<Trap> m_traps = new List<Trap>();
 	private readonly List<ICollectable> m_collectables = new List<ICollectable>();
@@ -29,12 +30,14 @@ public class TrapManager : MonoBehaviour, ICollectableManager, IDataLoadable, IP
 	{
 		loader.Load(TrapDatabase.ResourcesDataFile, ref m_trapDatabase);
 		loader.Load(CharacterLevelDatabase.ResourcesDataFile, ref m_levelDatabase);
+		loader.Load(TrapVisualDatabase.ResourcesDataFile, ref m_visualDatabase);
 
 		m_traps.Clear();
 		m_collectables.Clear();
 		for (int i = 0; i < m_trapDatabase.Count; i++)
 		{
-			var trap = new Trap(this, m_trapDatabase[i]);
+			TrapDefinition definition = m_trapDatabase[i];
+			var trap = new Trap(this, definition, m_visualDatabase.GetDefinitionByStringId(definition.ID));
 			m_traps.Add(trap);
 			m_collectables.Add(trap);
 		}
