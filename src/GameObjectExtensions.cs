@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Shows and hides objects by their active state.
+/// Shows and hides objects by their active state, and finds or adds their components.
 /// </summary>
 public static class GameObjectExtensions
 {
@@ -33,5 +33,14 @@ public static class GameObjectExtensions
     public static void SetVisible(this Component component, bool visible)
     {
         component.gameObject.SetActive(visible);
+    }
+
+    /// <summary>
+    /// The object's component of type T, added when it has none.
+    /// </summary>
+    public static T RequireComponent<T>(this GameObject gameObject) where T : Component
+    {
+        T component = gameObject.GetComponent<T>();
+        return component != null ? component : gameObject.AddComponent<T>();
     }
 }
