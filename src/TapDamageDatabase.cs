@@ -1,5 +1,5 @@
 /// <summary>
-/// Tap damage by room level.
+/// Tap damage in the player's own dungeon, one row per room level.
 /// </summary>
 public class TapDamageDatabase : SerializableDatabase<TapDamageDefinition>
 {

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-/// <summary>
-/// The base damage of a tap in a room of one room level, keyed by the level's id.
-/// </summary>
 [System.Serializable]
 public class TapDamageDefinition : DatabaseDefinition
 {
@@ -11,6 +8,10 @@ public class TapDamageDefinition : DatabaseDefinition
 	[SerializeField]
 	private float m_baseTapDamage;
 
+	/// <summary>
+	/// The room level's ID, such as "LVL000".
+	/// </summary>
 	public override string ID { get { return m_levelId; } }
+
 	public float BaseTapDamage { get { return m_baseTapDamage; } }
 }
