@@ -254,11 +254,14 @@ public class CharacterManager : MonoBehaviour, ICollectableManager, IDataLoadabl
 	}
 
 	/// <summary>
-	/// The monsters of the first location are there to be found from the start.
+	/// The monsters of the first location are there to be found from the start, those of a later
+	/// one once its first room is bought.
 	/// </summary>
 	public void Initialise()
 	{
-		UnlockDefendersForLocation(0);
+		var generators = ManagerCollection.Get<CurrencyGeneratorManager>();
+		UnlockDefendersForLocation(Mathf.Max(0, generators.GeneratorGroupsUnlocked - 1));
+		generators.OnGeneratorGroupPurchased += UnlockDefendersForLocation;
 	}
 
 	public void UpdateTime(double deltaTime)

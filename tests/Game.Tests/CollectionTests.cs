@@ -153,7 +153,11 @@ namespace Game.Tests
                 Assert.Equal(0, dragon.Duplicates);
 
                 var ogre = Monster("ogre");
-                App.Get<CharacterManager>().UnlockDefendersForLocation(1);
+                var rooms = App.Get<Clicker.Core.CurrencyGeneratorManager>();
+                Wallet(Currency.SoftCurrency).Add(1e6, EconomyTracking.Context.None);
+                Assert.True(rooms.PurchaseGenerator(rooms.GetGenerator(0, 0), 1));
+                Assert.True(ogre.CanBeUnlocked);
+                Assert.True(rooms.PurchaseGenerator(rooms.GetGenerator(1, 0), 1));
                 ogre.AddDuplicates(3);
                 Assert.True(ogre.IsOwned);
                 Assert.Equal(2, ogre.Duplicates);
