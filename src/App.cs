@@ -33,6 +33,7 @@ public class App : MonoBehaviour, IProfileDelegate
     private static readonly Type[] s_managerTypes =
     {
         typeof(UpdatableManager),
+        typeof(MelriLor.Core.Application),
         typeof(Profile),
         typeof(RemoteSettingsManager),
         typeof(CreditsManager),
@@ -62,12 +63,15 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(DatabaseManager),
         typeof(EnergyManager),
         typeof(StarManager),
+        typeof(LifetimeStats),
+        typeof(MelriLor.Store.StoreManager),
         typeof(CharacterEffectManager),
         typeof(CharacterManager),
         typeof(TrapManager),
         typeof(ArtifactManager),
         typeof(DefenseSetupManager),
         typeof(CollectableVisualsManager),
+        typeof(PlayerLevel),
     };
 
     private readonly List<object> m_managers = new List<object>();

@@ -4,8 +4,8 @@ using Clicker.Core;
 using UnityEngine;
 
 /// <summary>
-/// The monster collection: one Defender per row of the CharacterDatabase, with the level and
-/// unlock tables they read. It revives defenders for gems, swaps in an opponent's monsters while a
+/// The monster collection: one Defender per row of the CharacterDatabase, with the level, unlock
+/// and spell tables they read. It revives defenders for gems, swaps in an opponent's monsters while a
 /// PvP raid is fought in their dungeon, and keeps each defender's state in the profile.
 /// </summary>
 public class CharacterManager : MonoBehaviour, ICollectableManager, IDataLoadable, IProfileDelegate, IInitialised, IUpdatable
@@ -30,6 +30,8 @@ public class CharacterManager : MonoBehaviour, ICollectableManager, IDataLoadabl
 	private CharacterLevelDatabase m_characterLevelDatabase;
 	private CharacterUnlockDatabase m_characterUnlockDatabase;
 	private CharacterVisualDatabase m_characterVisualDatabase;
+	private SpellDatabase m_spellDatabase;
+	private SpellEffectDatabase m_spellEffectDatabase;
 
 	private readonly List<Defender> m_defenders = new List<Defender>();
 	private readonly List<ICollectable> m_collectables = new List<ICollectable>();
@@ -37,6 +39,8 @@ public class CharacterManager : MonoBehaviour, ICollectableManager, IDataLoadabl
 	public CharacterDatabase CharacterDatabase { get { return m_characterDatabase; } }
 	public CharacterLevelDatabase CharacterLevelDatabase { get { return m_characterLevelDatabase; } }
 	public CharacterUnlockDatabase CharacterUnlockDatabase { get { return m_characterUnlockDatabase; } }
+	public SpellDatabase SpellDatabase { get { return m_spellDatabase; } }
+	public SpellEffectDatabase SpellEffectDatabase { get { return m_spellEffectDatabase; } }
 
 	public List<Defender> Defenders { get { return m_defenders; } }
 	public List<ICollectable> Collectables { get { return m_collectables; } }
@@ -58,8 +62,13 @@ public class CharacterManager : MonoBehaviour, ICollectableManager, IDataLoadabl
 		get { return ManagerCollection.Get<DefenseSetupManager>().SetupType == DefenseSetupType.OwnPvPDefense; }
 	}
 
+	/// <summary>
+	/// The spell tables load first: every monster's spells are made from them.
+	/// </summary>
 	public void LoadData(IDataLoader loader)
 	{
+		loader.Load(SpellDatabase.ResourcesDataFile, ref m_spellDatabase);
+		loader.Load(SpellEffectDatabase.ResourcesDataFile, ref m_spellEffectDatabase);
 		loader.Load(CharacterDatabase.ResourcesDataFile, ref m_characterDatabase);
 		loader.Load(CharacterLevelDatabase.ResourcesDataFile, ref m_characterLevelDatabase);
 		loader.Load(CharacterUnlockDatabase.ResourcesDataFile, ref m_characterUnlockDatabase);
