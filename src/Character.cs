@@ -1,12 +1,15 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 /// <summary>
 /// A monster made from a CharacterDefinition at a level: its health, damage, cooldown and power
-/// are the definition's base values scaled by the level's row of the CharacterLevelDatabase.
-/// Defenders hold the dungeon's rooms, raiders attack them.
+/// are the definition's base values scaled by the level's row of the CharacterLevelDatabase. It
+/// casts its active and passive spells, and spells and taps hurt or heal it. Defenders hold the
+/// dungeon's rooms, raiders attack them.
 /// </summary>
-public abstract class Character
+public abstract class Character : ISpellCaster, ISpellTarget
 {
 	public enum Side
 	{
@@ -46,12 +49,19 @@ public abstract class Character
 	private double m_attackCooldown;
 	private float m_regenCarry;
 	private readonly Queue<ProjectileSpawn> m_projectiles = new Queue<ProjectileSpawn>();
+	private float m_roomPosition;
+	protected readonly ISpell m_activeSpell;
+	protected readonly ISpell m_passiveSpell;
+
+	public event Action<DamageInfo> Hurt;
 
 	protected Character(CharacterDefinition definition, int level)
 	{
 		m_definition = definition;
 		m_level = level;
 		m_health = MaxHealth;
+		m_activeSpell = SpellFactory.CreateFromDefinitionID(this, definition.SpellID);
+		m_passiveSpell = SpellFactory.CreateFromDefinitionID(this, definition.PassiveID);
 	}
 
 	public CharacterDefinition Definition { get { return m_definition; } }
@@ -61,6 +71,19 @@ public abstract class Character
 
 	public abstract int EnvironmentIndex { get; }
 	public abstract int RoomIndex { get; }
+
+	/// <summary>
+	/// Where in its room the character stands, from 0 at the room's start to 1 at its end.
+	/// </summary>
+	public float RoomPosition { get { return m_roomPosition; } }
+
+	public ISpell ActiveSpell { get { return m_activeSpell; } }
+	public ISpell PassiveSpell { get { return m_passiveSpell; } }
+
+	public void SetRoomPosition(float roomPosition)
+	{
+		m_roomPosition = roomPosition;
+	}
 
 	public int MaxHealth
 	{
@@ -186,7 +209,48 @@ public abstract class Character
 		}
 	}
 
+	/// <summary>
+	/// A Heal gives health back; anything else takes it. Either way Hurt hears of it.
+	/// </summary>
+	public void Damage(DamageInfo damageInfo)
+	{
+		if (damageInfo.Type == DamageType.Heal)
+		{
+			Heal(damageInfo.Amount);
+		}
+		else
+		{
+			ApplyDamage(damageInfo.Amount);
+		}
+
+		if (Hurt != null)
+		{
+			Hurt(damageInfo);
+		}
+	}
+
 	protected virtual void OnDied()
+	{
+	}
+
+	/// <summary>
+	/// A poke casts the active spell, when the player may cast it now.
+	/// </summary>
+	public void OnTap()
+	{
+		m_activeSpell.PlayerCast();
+	}
+
+	public bool IsAllowedToCastSpells()
+	{
+		return IsAlive();
+	}
+
+	public void OnSpellCast(ISpell spell)
+	{
+	}
+
+	public void OnSpellEffectApplied(OngoingEffect effect, ISpellTarget target)
 	{
 	}
 

@@ -208,6 +208,8 @@ public class Defender : Character, ICollectable, IProfileDelegate
 		m_duplicates -= DuplicatesRequiredForNextLevel();
 		m_level++;
 		m_health += MaxHealth - oldMaxHealth;
+		m_activeSpell.RecalculateLevelMultipliers();
+		m_passiveSpell.RecalculateLevelMultipliers();
 
 		if (DuplicatesChanged != null)
 		{
@@ -346,10 +348,12 @@ public class Defender : Character, ICollectable, IProfileDelegate
 	}
 
 	/// <summary>
-	/// Time runs the revive timer down; the defender revives when it ends.
+	/// Time runs the spells and the revive timer down; the defender revives when it ends.
 	/// </summary>
 	public void UpdateTime(double deltaTime)
 	{
+		m_activeSpell.UpdateTime(deltaTime);
+		m_passiveSpell.UpdateTime(deltaTime);
 		if (IsAlive() || !IsOwned)
 		{
 			return;
@@ -373,6 +377,8 @@ public class Defender : Character, ICollectable, IProfileDelegate
 		value.BulkSet("HasSeenInCollection", m_hasSeenInCollection);
 		value.BulkSet("Health", m_health);
 		value.BulkSet("ReviveSeconds", m_reviveSecondsRemaining);
+		// The active spell keeps its cooldown in the same entry.
+		m_activeSpell.SaveProfile(value);
 		value.FinishBulk();
 	}
 
@@ -391,6 +397,7 @@ public class Defender : Character, ICollectable, IProfileDelegate
 			m_hasSeenInCollection = value.Get<bool>("HasSeenInCollection");
 			m_health = Mathf.Min(value.Get<int>("Health", MaxHealth), MaxHealth);
 			m_reviveSecondsRemaining = value.Get<double>("ReviveSeconds");
+			m_activeSpell.LoadProfile(value);
 		}
 		else
 		{
@@ -401,6 +408,7 @@ public class Defender : Character, ICollectable, IProfileDelegate
 			m_hasSeenInCollection = false;
 			m_health = MaxHealth;
 			m_reviveSecondsRemaining = 0;
+			m_activeSpell.LoadProfile(null);
 		}
 	}
 

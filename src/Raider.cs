@@ -53,12 +53,14 @@ public class Raider : Character
 	}
 
 	/// <summary>
-	/// Besides the regen and cooldown, a living raider in its slot fires at the room's living
-	/// defender.
+	/// Besides the regen, cooldown and spells, a living raider in its slot fires at the room's
+	/// living defender.
 	/// </summary>
 	public override void RaidUpdate(double deltaTime)
 	{
 		base.RaidUpdate(deltaTime);
+		m_activeSpell.UpdateTime(deltaTime);
+		m_passiveSpell.UpdateTime(deltaTime);
 		if (!IsAlive() || !HasReachedAttackSlot || CurrentState == State.ReachedEnd)
 		{
 			return;

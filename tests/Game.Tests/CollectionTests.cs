@@ -307,5 +307,26 @@ namespace Game.Tests
                 Assert.Equal(2, artifacts.OwnedArtifacts.Count);
             }
         }
+        [Fact]
+        public void APokeCastsTheActiveSpellAndDamageOrHealingReachesTheMonster()
+        {
+            using (var run = new GameRun())
+            {
+                var dragon = Monster("dragon");
+                var hurt = new List<int>();
+                dragon.Hurt += info => hurt.Add(info.Amount);
+                dragon.OnTap();
+                Assert.True(dragon.ActiveSpell.HasOngoingEffects());
+                Assert.False(Monster("imp").ActiveSpell.HasOngoingEffects());
+
+                dragon.Damage(new DamageInfo(100, DamageType.Tap));
+                dragon.Damage(new DamageInfo(30, DamageType.Heal));
+                Assert.Equal(180, dragon.Health);
+                dragon.Damage(new DamageInfo(500, DamageType.Raider));
+                dragon.Damage(new DamageInfo(30, DamageType.Heal));
+                Assert.Equal(0, dragon.Health);
+                Assert.Equal(new[] { 100, 30, 500, 30 }, hurt);
+            }
+        }
 }
 }
