@@ -66,7 +66,12 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(InboxManager),
         typeof(LifetimeStats),
         typeof(MelriLor.Store.StoreManager),
+        typeof(CharacterEffectManager),
         typeof(CharacterManager),
+        typeof(TrapManager),
+        typeof(ArtifactManager),
+        typeof(DefenseSetupManager),
+        typeof(CollectableVisualsManager),
         typeof(PlayerLevel),
     };
 

@@ -8,6 +8,7 @@ namespace MelriLor.Iap { }
 namespace MelriLor.Logging.Api { }
 namespace IAP { }
 namespace Clicker.Core.Localisation { }
+namespace DKCoroutines { }
 namespace MelriLor.PCubed.Analytics { }
 namespace Clicker.Core.Helpers { }
 namespace Clicker.StateBuilder { }
