@@ -8,7 +8,7 @@ namespace MelriLor.Iap { }
 namespace MelriLor.Logging.Api { }
 namespace IAP { }
 namespace Clicker.Core.Localisation { }
+namespace DKCoroutines { }
 namespace MelriLor.PCubed.Analytics { }
-namespace MelriLor.PCubed.Services.Message { }
 namespace Clicker.Core.Helpers { }
 namespace Clicker.StateBuilder { }
