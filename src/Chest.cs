@@ -28,6 +28,12 @@ public class Chest
     public ChestDefinition Definition { get; private set; }
 
     /// <summary>
+    /// The limited-time offer the chest comes with (bought in, or won in its event); its event card
+    /// is added when the chest is prepared.
+    /// </summary>
+    public LimitedTimeOffer Offer { get; set; }
+
+    /// <summary>
     /// When false (a purchase is still being verified), collecting the chest leaves saving to its
     /// owner instead of saving the profile at once.
     /// </summary>

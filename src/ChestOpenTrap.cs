@@ -41,7 +41,7 @@ public class ChestOpenTrap : MonoBehaviour
 
         m_quantityText.text = "x" + reward.Duplicates;
 
-        if (reward.Type == RewardType.Purchase)
+        if (reward.Type == CharacterReward.RewardType.Purchase)
         {
             m_monsterCell.Initialise(trap, reward.Duplicates, reward.Levels);
         }

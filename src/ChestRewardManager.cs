@@ -9,40 +9,51 @@ using UnityEngine;
 /// </summary>
 public class ChestRewardManager : MonoBehaviour
 {
-    public void ObtainChest(Chest chest, EconomyTracking.Context context)
+    public void ObtainChest(Chest chest, EconomyTracking.Context context, LimitedTimeOffer offer = null)
     {
-        StartCoroutine(ObtainChestRoutine(chest, context));
+        StartCoroutine(ObtainChestRoutine(chest, context, offer));
     }
 
     /// <summary>
     /// A missing chest (an id the table lacks) is reported and grants nothing.
     /// </summary>
-    public IEnumerator ObtainChestRoutine(Chest chest, EconomyTracking.Context context)
+    public IEnumerator ObtainChestRoutine(Chest chest, EconomyTracking.Context context, LimitedTimeOffer offer)
     {
         if (chest == null)
         {
             DKCLog.Error("ChestRewardManager::ObtainChestRoutine | No chest to obtain");
             yield break;
         }
-        PrepareChest(chest, context);
+        PrepareChest(chest, offer, context);
         CollectChestRewards(chest);
     }
 
     /// <summary>
-    /// Rolls the chest's contents from its definition's reward, tracked under the context; a chest
-    /// that has contents already (a FakeChest, or one prepared before) keeps them.
+    /// Rolls the chest's contents from its definition's reward, with the offer's event card,
+    /// tracked under the context; a chest that has contents already (a FakeChest, or one prepared
+    /// before) keeps them.
     /// </summary>
-    public void PrepareChest(Chest chest, EconomyTracking.Context context)
+    public void PrepareChest(Chest chest, LimitedTimeOffer offer, EconomyTracking.Context context)
     {
+        if (offer != null)
+        {
+            chest.Offer = offer;
+        }
         if (chest.Contents.Count > 0)
         {
             return;
         }
-        RewardContent content = ManagerCollection.Get<RewardManager>().CreateRewardContents(chest.Definition.RewardID, MultiplierTypes.OnlineSpellOrTrophy);
-        if (content == null)
+        var rewardManager = ManagerCollection.Get<RewardManager>();
+        RewardDefinition reward = rewardManager.FindReward(chest.Definition.RewardID);
+        if (reward == null)
         {
             DKCLog.Error("ChestRewardManager::PrepareChest | Chest '{0}' has no reward '{1}'", chest.Definition.ID, chest.Definition.RewardID);
             return;
+        }
+        RewardContent content = rewardManager.CreateRewardContents(reward, MultiplierTypes.OnlineSpellOrTrophy);
+        if (chest.Offer != null)
+        {
+            rewardManager.AddEventCard(content, reward, chest.Offer.EventData);
         }
         chest.AddContent(content, context);
     }
@@ -77,7 +88,7 @@ public class ChestRewardManager : MonoBehaviour
             Chest chest = chestManager.MakeChest(rewards[i].ChestID);
             if (chest != null)
             {
-                yield return ObtainChestRoutine(chest, context);
+                yield return ObtainChestRoutine(chest, context, null);
             }
         }
     }

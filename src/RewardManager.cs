@@ -73,6 +73,26 @@ public class RewardManager : MonoBehaviour, IDataLoadable, IInitialised
     }
 
     /// <summary>
+    /// Adds the event's card (its monster, trap or spell card) with duplicates within the reward's
+    /// event range for that card's rarity; a reward with no such range adds nothing.
+    /// </summary>
+    public void AddEventCard(RewardContent content, RewardDefinition reward, LimitedTimeOfferDefinition.EventInfo eventInfo)
+    {
+        switch (eventInfo.RewardType)
+        {
+            case LimitedTimeOfferDefinition.LimitedTimeOfferType.Monster:
+                content.Characters.AddRange(RollEventCard(eventInfo.RewardID, m_characters, reward.GetEventCharacterRewardOption));
+                break;
+            case LimitedTimeOfferDefinition.LimitedTimeOfferType.Trap:
+                content.Traps.AddRange(RollEventCard(eventInfo.RewardID, m_traps, reward.GetEventTrapRewardOption));
+                break;
+            case LimitedTimeOfferDefinition.LimitedTimeOfferType.SpellCard:
+                content.Spells.AddRange(RollEventCard(eventInfo.RewardID, m_spellCards, reward.GetEventSpellRewardOption));
+                break;
+        }
+    }
+
+    /// <summary>
     /// Rolls the reward and grants it under the context, then saves.
     /// </summary>
     public void ApplyReward(RewardDefinition reward, MultiplierTypes multipliers, EconomyTracking.Context context)
@@ -128,6 +148,18 @@ public class RewardManager : MonoBehaviour, IDataLoadable, IInitialised
             }
         }
         return rewards;
+    }
+
+    private static List<CharacterReward> RollEventCard(string id, ICollectableManager manager, System.Func<string, Rarity, RewardDefinition.CharacterRewardOption> getOption)
+    {
+        ICollectable collectable = manager != null ? manager.GetCollectableById(id) : null;
+        if (collectable == null)
+        {
+            DKCLog.Error("RewardManager | No event card '{0}'", id);
+            return new List<CharacterReward>();
+        }
+        RewardDefinition.CharacterRewardOption option = getOption(id, collectable.Rarity);
+        return RollCollectables(option != null ? new List<RewardDefinition.CharacterRewardOption> { option } : new List<RewardDefinition.CharacterRewardOption>(), manager);
     }
 
     private static string PickCollectable(ICollectableManager manager, Rarity rarity)

@@ -48,9 +48,13 @@ namespace Game.Tests
             Assert.False(Monster("ogre").IsOwned);
             Assert.True(Monster("imp").IsOwned || Monster("goblin_archer").IsOwned);
 
-            Chest again = Obtain("chest_monsters");
-            Assert.Contains(again.Rewards, r => r.Type == PendingRewardType.DuplicateCharacter && r.CharacterReward.ID == "dragon");
-            Assert.Equal(1, Monster("dragon").Duplicates);
+            // With an event offer naming the dragon, its epic event range adds two more.
+            var offer = new LimitedTimeOffer().LoadForRewardUntracked("lte", new LimitedTimeOfferDefinition.EventInfo { RewardType = LimitedTimeOfferDefinition.LimitedTimeOfferType.Monster, RewardID = "dragon" });
+            Chest again = App.ChestManager.MakeChest("chest_monsters");
+            App.Get<ChestRewardManager>().ObtainChest(again, EconomyTracking.Context.PvP_Event, offer);
+            Assert.Same(offer, again.Offer);
+            Assert.Contains(again.Rewards, r => r.Type == PendingRewardType.DuplicateCharacter && r.CharacterReward.ID == "dragon" && r.CharacterReward.Duplicates == 2);
+            Assert.Equal(3, Monster("dragon").Duplicates);
             double premium = Value(Currency.PremiumCurrency);
             Assert.Equal(premium, Saved(Currency.PremiumCurrency));
 
@@ -58,7 +62,7 @@ namespace Game.Tests
             using (run)
             {
                 Assert.True(Monster("dragon").IsOwned);
-                Assert.Equal(1, Monster("dragon").Duplicates);
+                Assert.Equal(3, Monster("dragon").Duplicates);
                 Assert.Equal(premium, Value(Currency.PremiumCurrency));
             }
         }
