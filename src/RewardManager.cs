@@ -11,8 +11,8 @@ public class RewardManager : MonoBehaviour, IDataLoadable, IInitialised
 {
     private RewardDatabase m_rewards;
 
-    private ICollectableManager m_characters;
-    private ICollectableManager m_traps;
+    private CharacterManager m_characters;
+    private TrapManager m_traps;
     private ICollectableManager m_spellCards;
 
     public void LoadData(IDataLoader loader)
@@ -124,10 +124,10 @@ public class RewardManager : MonoBehaviour, IDataLoadable, IInitialised
 
     /// <summary>
     /// A chance's whole part is the number of sure draws and its fraction the chance of one more;
-    /// each draw gives its option's collectable (or one of that rarity, unlocked and not limited)
-    /// with duplicates within the option's range.
+    /// each draw gives its option's collectable (or one drawn of that rarity) with duplicates
+    /// within the option's range.
     /// </summary>
-    private static List<CharacterReward> RollCollectables(List<RewardDefinition.CharacterRewardOption> options, ICollectableManager manager)
+    private List<CharacterReward> RollCollectables(List<RewardDefinition.CharacterRewardOption> options, ICollectableManager manager)
     {
         var rewards = new List<CharacterReward>();
         foreach (RewardDefinition.CharacterRewardOption option in options)
@@ -150,7 +150,7 @@ public class RewardManager : MonoBehaviour, IDataLoadable, IInitialised
         return rewards;
     }
 
-    private static List<CharacterReward> RollEventCard(string id, ICollectableManager manager, System.Func<string, Rarity, RewardDefinition.CharacterRewardOption> getOption)
+    private List<CharacterReward> RollEventCard(string id, ICollectableManager manager, System.Func<string, Rarity, RewardDefinition.CharacterRewardOption> getOption)
     {
         ICollectable collectable = manager != null ? manager.GetCollectableById(id) : null;
         if (collectable == null)
@@ -162,19 +162,51 @@ public class RewardManager : MonoBehaviour, IDataLoadable, IInitialised
         return RollCollectables(option != null ? new List<RewardDefinition.CharacterRewardOption> { option } : new List<RewardDefinition.CharacterRewardOption>(), manager);
     }
 
-    private static string PickCollectable(ICollectableManager manager, Rarity rarity)
+    /// <summary>
+    /// One of the rarity's unlocked, not limited collectables, drawn by its weight.
+    /// </summary>
+    private string PickCollectable(ICollectableManager manager, Rarity rarity)
     {
-        if (manager == null)
+        var candidates = new List<ICollectable>();
+        var weights = new List<int>();
+        int total = 0;
+        foreach (ICollectable collectable in manager != null ? manager.Collectables : new List<ICollectable>())
         {
-            return null;
+            int weight = collectable.Rarity == rarity && collectable.IsUnlocked && !collectable.IsLimitedEdition ? DrawWeight(collectable) : 0;
+            if (weight > 0)
+            {
+                candidates.Add(collectable);
+                weights.Add(weight);
+                total += weight;
+            }
         }
-        List<ICollectable> candidates = manager.Collectables.FindAll(c => c.Rarity == rarity && c.IsUnlocked && !c.IsLimitedEdition);
-        if (candidates.Count == 0)
+        if (total == 0)
         {
             DKCLog.Warning("RewardManager | No {0} collectable to give", rarity);
             return null;
         }
-        return candidates[Random.Range(0, candidates.Count)].Id;
+        int draw = Random.Range(0, total);
+        int index = 0;
+        while (draw >= weights[index])
+        {
+            draw -= weights[index];
+            index++;
+        }
+        return candidates[index].Id;
+    }
+
+    /// <summary>
+    /// A monster weighs what its unlock row gives, the first-time weight while it is not owned;
+    /// a collectable without such a row weighs 1.
+    /// </summary>
+    private int DrawWeight(ICollectable collectable)
+    {
+        CharacterUnlockDefinition unlock = collectable is Defender ? m_characters.CharacterUnlockDatabase.GetDefinitionByStringId(collectable.Id) : null;
+        if (unlock == null)
+        {
+            return 1;
+        }
+        return collectable.IsOwned ? unlock.Weight : unlock.FirstTimeWeight;
     }
 
     private static void GrantCurrency(Currency currency, double amount, PendingRewardType type, EconomyTracking.Context context, string contextId, List<PendingReward> granted)

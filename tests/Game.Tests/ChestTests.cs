@@ -38,7 +38,7 @@ namespace Game.Tests
                 gold.Rewards.Select(r => r.Type));
 
             // Chance 2 of commons: two sure draws among the unlocked commons; the rare (ogre) is
-            // still locked, so its half chance gives nothing; the named dragon is adopted.
+            // still locked, so its draw gives nothing; the named dragon is adopted.
             Chest monsters = Obtain("chest_monsters");
             var commons = monsters.Rewards.Where(r => r.CharacterReward != null && r.CharacterReward.ID != "dragon").ToList();
             Assert.Equal(2, commons.Count);
@@ -64,6 +64,23 @@ namespace Game.Tests
                 Assert.True(Monster("dragon").IsOwned);
                 Assert.Equal(3, Monster("dragon").Duplicates);
                 Assert.Equal(premium, Value(Currency.PremiumCurrency));
+            }
+        }
+
+        [Fact]
+        public void ADrawByRarityFollowsTheUnlockWeights()
+        {
+            using (var run = new GameRun())
+            {
+                // The ogre, the only rare, has no first-time weight: unlocked, it is still not
+                // drawn until it is owned.
+                App.Get<CharacterManager>().UnlockDefendersForLocation(1);
+                Chest chest = Obtain("chest_monsters");
+                Assert.DoesNotContain(chest.Rewards, r => r.CharacterReward != null && r.CharacterReward.ID == "ogre");
+                Assert.Contains(run.Log, l => l.Contains("No Rare collectable to give"));
+                Monster("ogre").Adopt();
+                chest = Obtain("chest_monsters");
+                Assert.Contains(chest.Rewards, r => r.Type == PendingRewardType.DuplicateCharacter && r.CharacterReward.ID == "ogre");
             }
         }
 
