@@ -13,6 +13,10 @@ public class RewardManager : MonoBehaviour, IDataLoadable, IInitialised
 
     private CharacterManager m_characters;
     private TrapManager m_traps;
+    /// <summary>
+    /// Set once SpellCardManager is in the build (it waits for SpellCard); until then a spell card
+    /// is rolled only when a row names it, and is not granted.
+    /// </summary>
     private ICollectableManager m_spellCards;
 
     public void LoadData(IDataLoader loader)
