@@ -43,6 +43,8 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(PushNotificationsComponent),
         typeof(NotificationsManager),
         typeof(SessionTracking),
+        typeof(AudioManager),
+        typeof(SoundManager),
     };
 
     private readonly List<object> m_managers = new List<object>();
@@ -54,6 +56,11 @@ public class App : MonoBehaviour, IProfileDelegate
     public static OnlineServiceManager OnlineServiceManager
     {
         get { return Get<OnlineServiceManager>(); }
+    }
+
+    public static SoundManager SoundManager
+    {
+        get { return Get<SoundManager>(); }
     }
 
     public static T Get<T>()
