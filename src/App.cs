@@ -43,6 +43,10 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(PushNotificationsComponent),
         typeof(NotificationsManager),
         typeof(SessionTracking),
+        typeof(MelriLor.Localisation.Localisation),
+        typeof(MelriLor.Localisation.LocalisationCultureInfo),
+        typeof(MelriLor.Localisation.LocalisationImage),
+        typeof(MelriLor.Localisation.LocalisationMaterial),
         typeof(AudioManager),
         typeof(SoundManager),
     };
