@@ -1,0 +1,64 @@
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Audio;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class AudioTests
+    {
+        static float Mixer(string channel)
+        {
+            float value;
+            var mixer = typeof(AudioManager).GetField("m_mixer", BindingFlags.NonPublic | BindingFlags.Instance);
+            ((AudioMixer)mixer.GetValue(App.Get<AudioManager>())).GetFloat(channel, out value);
+            return value;
+        }
+
+        [Fact]
+        public void AnSfxKeyPlaysAClipOfItsGroupOnAPooledSourceAndAKeyWithoutAGroupPlaysNothing()
+        {
+            using (var run = new GameRun())
+            {
+                var source = App.SoundManager.PlaySoundType(SFXAudioKey.UI_Button_Generic);
+                Assert.Contains(source.clip.name, new[] { "ui_button_1", "ui_button_2" });
+                Assert.Equal("UI", source.outputAudioMixerGroup.name);
+                Assert.Same(source, App.SoundManager.PlaySoundType(SFXAudioKey.UI_Generic_PopupOpen));
+                Assert.Null(App.SoundManager.PlaySoundType(SFXAudioKey.MGRoom1));
+            }
+        }
+
+        [Fact]
+        public void MutedSoundsPlayNothingUnlessAskedToAlwaysPlay()
+        {
+            using (var run = new GameRun())
+            {
+                App.Get<AudioManager>().GetVolumeControl(VolumeControl.Channel.SFX).Mute(true);
+                Assert.Null(App.SoundManager.PlaySoundType(SFXAudioKey.AttackHit_Tap));
+                Assert.NotNull(App.SoundManager.PlaySoundType(SFXAudioKey.AttackHit_Tap, alwaysPlay: true));
+            }
+        }
+
+        [Fact]
+        public void VolumeAndMuteReachTheMixerAndAreKeptForTheNextStart()
+        {
+            var run = new GameRun();
+            var audio = App.Get<AudioManager>();
+            audio.GetVolumeControl(VolumeControl.Channel.SFX).SetVolumePercent(0.5f);
+            audio.GetVolumeControl(VolumeControl.Channel.Music).Mute(true);
+            Assert.Equal(-40f, Mixer("SFX"));
+            Assert.Equal(-80f, Mixer("Music"));
+
+            using (run = run.Restart())
+            {
+                audio = App.Get<AudioManager>();
+                Assert.Equal(0.5f, audio.GetVolumeControl(VolumeControl.Channel.SFX).GetVolumePercent());
+                Assert.True(audio.MusicMuted);
+                Assert.False(audio.SoundsMuted);
+                Assert.Equal(-80f, Mixer("Music"));
+                audio.GetVolumeControl(VolumeControl.Channel.Music).Mute(false);
+                Assert.Equal(0f, Mixer("Music"));
+            }
+        }
+    }
+}
