@@ -75,6 +75,7 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(PlayerLevel),
         typeof(AudioManager),
         typeof(SoundManager),
+        typeof(CollectionSoundManager),
     };
 
     private readonly List<object> m_managers = new List<object>();

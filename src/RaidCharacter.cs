@@ -9,7 +9,12 @@ public class RaidCharacter : MonoBehaviour
 {
 	protected Character m_character;
 
+	[SerializeField]
+	private ACharacterSoundController m_soundController;
+
 	public Character Character { get { return m_character; } }
+
+	public ACharacterSoundController SoundController { get { return m_soundController; } }
 
 	public virtual bool ShouldShow(int environmentIndex)
 	{
