@@ -29,7 +29,7 @@ namespace Game.Tests
                 Assert.Equal(MusicPlayer.PlayerState.Playing, dungeon.CurrentState);
                 Assert.Equal(1f, Source(MusicKey.Dungeon).volume);
                 run.Type("wait 6");
-                Assert.Contains(dungeon.Data.InstrumentalClipList, clip => clip.Clip == Source(MusicKey.Dungeon).clip);
+                Assert.Contains(App.Get<MusicController>().GetMusicData(dungeon.Data), clip => clip.Clip == Source(MusicKey.Dungeon).clip);
 
                 run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 3");
                 Assert.Equal(MusicKey.PvP, Current);
