@@ -62,6 +62,8 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(DatabaseManager),
         typeof(EnergyManager),
         typeof(StarManager),
+        typeof(SocialShareManager),
+        typeof(DKCCloudSaveHelper),
     };
 
     private readonly List<object> m_managers = new List<object>();

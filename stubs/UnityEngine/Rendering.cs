@@ -1,7 +1,12 @@
 // Stand-in for the Unity engine's art and renderers: Sprite, Texture, Texture2D, RenderTexture,
 // Material, Shader and Mesh are blank placeholders with a name; Renderer and SpriteRenderer are
 // plain holders of their state. Nothing is drawn.
+using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
 
 namespace UnityEngine
 {
@@ -22,8 +27,45 @@ namespace UnityEngine
         /// <summary>Copies pixels from the active RenderTexture; both are blank here.</summary>
         public void ReadPixels(Rect source, int destX, int destY) { }
         public void Apply() { }
-        /// <summary>A blank texture encodes to no bytes.</summary>
-        public byte[] EncodeToPNG() { return new byte[0]; }
+        /// <summary>A blank (black) PNG of the texture's size: 8-bit RGB, rows of zeros.</summary>
+        public byte[] EncodeToPNG()
+        {
+            var header = new byte[13];
+            BinaryPrimitives.WriteInt32BigEndian(header, width);
+            BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), height);
+            header[8] = 8;
+            header[9] = 2;
+            var pixels = new MemoryStream();
+            using (var zlib = new ZLibStream(pixels, CompressionLevel.Optimal, true))
+            {
+                zlib.Write(new byte[(width * 3 + 1) * height]);
+            }
+            var png = new MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            WriteChunk(png, "IHDR", header);
+            WriteChunk(png, "IDAT", pixels.ToArray());
+            WriteChunk(png, "IEND", new byte[0]);
+            return png.ToArray();
+        }
+
+        static void WriteChunk(Stream png, string type, byte[] data)
+        {
+            var chunk = new byte[data.Length + 4];
+            Encoding.ASCII.GetBytes(type).CopyTo(chunk, 0);
+            data.CopyTo(chunk, 4);
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in chunk)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+            }
+            var number = new byte[4];
+            BinaryPrimitives.WriteInt32BigEndian(number, data.Length);
+            png.Write(number);
+            png.Write(chunk);
+            BinaryPrimitives.WriteUInt32BigEndian(number, ~crc);
+            png.Write(number);
+        }
     }
 
     public class RenderTexture : Texture
