@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using MelriLor.CloudSave;
+using MelriLor.Core;
+using MelriLor.Social;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Sharing through GetSocial, Facebook requests and the cloud conflict's profiles.
+    /// </summary>
+    public sealed class SocialTests : IDisposable
+    {
+        private readonly GameServer.Server m_server = new GameServer.Server(GameServer.Server.FreePort());
+
+        public SocialTests()
+        {
+            m_server.Start();
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", m_server.Url);
+        }
+
+        public void Dispose()
+        {
+            m_server.Dispose();
+            Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
+        }
+
+        static void Share(string provider, Texture2D texture)
+        {
+            var share = Singleton<SocialShareManager>.Instance.DoShare(texture, provider, "Look", "My dungeon");
+            while (share.MoveNext())
+            {
+            }
+        }
+
+        [Fact]
+        public void ASharedPictureIsWrittenAsAPngAndGoesToTheChosenProviderWhichFailsSignedOut()
+        {
+            using (var run = new GameRun())
+            {
+                run.Type("wait 0.5");
+                Assert.True(Singleton<SocialShareManager>.Instance.CheckGetSocialAvailable());
+                Assert.Equal(new[] { "facebook", "facebookmessenger" }, Singleton<SocialShareManager>.Instance.ValidProviders);
+
+                Share("facebook", new Texture2D(64, 32, TextureFormat.RGB24, false));
+                var png = File.ReadAllBytes(Directory.GetFiles(Path.Combine(run.SaveFolder, "GetSocial")).Single());
+                Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
+                Assert.Equal(new byte[] { 0, 0, 0, 64, 0, 0, 0, 32 }, png.Skip(16).Take(8));
+                Assert.Contains(run.Log, line => line.Contains("app request \"My dungeon\n[APP_INVITE_URL]\": Not logged in"));
+                Assert.Contains("GetSocial: invite through facebook failed: Not logged in", run.Log);
+
+                // Messenger takes no link; a share with no picture writes no file.
+                Share("facebookmessenger", null);
+                Assert.Contains(run.Log, line => line.Contains("app request \"My dungeon\":"));
+                Assert.Single(Directory.GetFiles(Path.Combine(run.SaveFolder, "GetSocial")));
+            }
+        }
+
+        [Fact]
+        public void OfflineGetSocialIsNotStartedAndASharedPictureGoesNowhereUntilTheGameIsOnline()
+        {
+            m_server.Dispose();
+            NetworkState.SetState(NetworkState.Status.Offline);
+            using (var run = new GameRun())
+            {
+                var manager = Singleton<SocialShareManager>.Instance;
+                Assert.False(manager.CheckGetSocialAvailable());
+                Share("facebook", new Texture2D(8, 8, TextureFormat.RGB24, false));
+                Assert.Contains("GetSocial not available :`(", run.Log);
+                Assert.False(Directory.Exists(Path.Combine(run.SaveFolder, "GetSocial")));
+
+                NetworkState.SetState(NetworkState.Status.Online);
+                Assert.True(manager.CheckGetSocialAvailable());
+            }
+        }
+
+        [Fact]
+        public void APermissionsRequestCompletesOnceWithTheSignedOutErrorAndARequestAddedMeanwhileWaitsForIt()
+        {
+            using (var run = new GameRun())
+            {
+                var order = "";
+                var appRequest = new FacebookAppRequest(new FacebookAppRequestConfig("Join me"), request => order += "A");
+                var permissions = new FacebookPermissionsRequest("public_profile,user_friends", request =>
+                {
+                    order += "P";
+                    FacebookRequestQueue.Add(appRequest);
+                    order += "p";
+                });
+                FacebookRequestQueue.Add(permissions);
+
+                Assert.Equal("PpA", order);
+                Assert.Equal("Facebook sign-in is not available", permissions.Result.Error);
+                // A failed login asks the Graph API nothing.
+                Assert.DoesNotContain(run.Log, line => line.Contains("/me/permissions"));
+            }
+        }
+
+        [Fact]
+        public void CloudProfileUIShowsPlayTimeAndCurrenciesAndDashesForNoProfile()
+        {
+            using (new GameRun())
+            {
+                var ui = new GameObject("Profile").AddComponent<CloudProfileUI>();
+                var texts = new[] { "m_timeText", "m_premiumCurrencyText", "m_cashText" }.Select(field =>
+                {
+                    var text = new GameObject(field).AddComponent<Text>();
+                    typeof(CloudProfileUI).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ui, text);
+                    return text;
+                }).ToArray();
+
+                ui.SetProfile(new CloudProfile(new DKCCloudSaveIdentifier(3725, 150, 1234567)));
+                Assert.Equal(TimeFormatter.TimeToString(3725, 0), texts[0].text);
+                Assert.Equal("150", texts[1].text);
+                Assert.Equal(NumberFormatter.NumberToString(1234567, 2), texts[2].text);
+
+                ui.SetProfile(null);
+                Assert.All(texts, text => Assert.Equal("--", text.text));
+            }
+        }
+    }
+}
