@@ -1,0 +1,332 @@
+using System.Collections.Generic;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class CollectionTests
+    {
+        static EconomyWallet Wallet(Currency currency) { return Profile.Instance.GetWallet(currency); }
+        static Defender Monster(string id) { return App.Get<CharacterManager>().GetDefenderByStringId(id); }
+        static Trap TrapById(string id) { return App.Get<TrapManager>().GetTrapByStringId(id); }
+        static DefenseSetup Setup(DefenseSetupType type) { return App.Get<DefenseSetupManager>().GetDefenseSetup(type); }
+
+        /// <summary>Levels as the monster panel does: the row's gold first, then LevelUp.</summary>
+        static bool PayAndLevel(Defender defender)
+        {
+            double cost = defender.GetLevelData().LevelUpGoldCost;
+            if (!defender.CanLevelUp() || !Wallet(Currency.SoftCurrency).Spend(cost, EconomyTracking.Context.Monster_Leveling)) return false;
+            defender.LevelUp();
+            return true;
+        }
+
+        [Fact]
+        public void AdoptingOwnsAMonsterAndLevellingSpendsGoldAndDuplicatesAndRaisesItsStats()
+        {
+            var run = new GameRun();
+            var imp = Monster("imp");
+            Assert.True(imp.IsUnlocked);
+            Assert.False(imp.IsOwned);
+            imp.Adopt();
+            Assert.True(imp.IsOwned && imp.IsNew);
+            Assert.Equal(2, imp.DuplicatesRequiredForNextLevel());
+
+            Wallet(Currency.SoftCurrency).Add(150, EconomyTracking.Context.None);
+            Assert.False(PayAndLevel(imp));
+            imp.AddDuplicates(3);
+            Assert.True(PayAndLevel(imp));
+            Assert.Equal(2, imp.Level);
+            Assert.Equal(1, imp.Duplicates);
+            Assert.Equal(50, Wallet(Currency.SoftCurrency).Value);
+            Assert.Equal(50, imp.MaxHealth);
+            Assert.Equal(15f, imp.DeterminePowerLevel(Character.Side.Defense));
+
+            imp.AddDuplicates(3);
+            Assert.False(PayAndLevel(imp));
+            Assert.Equal(2, imp.Level);
+            Assert.Equal(4, imp.Duplicates);
+            Assert.Equal(50, Wallet(Currency.SoftCurrency).Value);
+
+            run = run.Restart();
+            using (run)
+            {
+                imp = Monster("imp");
+                Assert.True(imp.IsOwned);
+                Assert.Equal(2, imp.Level);
+                Assert.Equal(4, imp.Duplicates);
+                Assert.Equal(6, imp.CalculateTotalDuplicatesAcquired());
+            }
+        }
+
+        [Fact]
+        public void AssigningADefenderAndPlacingATrapChangeTheSetupAndAreKeptAcrossARestart()
+        {
+            var run = new GameRun();
+            var events = new List<string>();
+            App.Get<DefenseSetupManager>().OnDefenderAssigned += (d, e, r) => events.Add(d.Id + e + r);
+            var imp = Monster("imp");
+            imp.Adopt();
+            TrapById("spike_pit").Adopt();
+            var setup = App.Get<DefenseSetupManager>().GetCurrentDefenseSetup();
+            Assert.True(setup.AssignDefender(imp, 0, 1));
+            Assert.True(setup.AssignTrap("spike_pit", 0, 1));
+            Assert.False(setup.AssignDefender(Monster("ogre"), 0, 2));
+            Assert.Equal(new[] { "imp01" }, events);
+            Assert.Same(imp, App.Get<CharacterManager>().GetDefender(0, 1));
+            Assert.Equal(1, imp.RoomIndex);
+            Assert.Equal(20f, PowerLevel.CalculateForLocation(DefenseSetupType.OwnAuditDefense, 0, Character.Side.Defense));
+
+            run = run.Restart();
+            using (run)
+            {
+                setup = Setup(DefenseSetupType.OwnAuditDefense);
+                Assert.Same(Monster("imp"), setup.GetAssignedDefender(0, 1));
+                Assert.Same(TrapById("spike_pit"), setup.GetAssignedTrap(0, 1));
+                Assert.Empty(Setup(DefenseSetupType.OwnPvPDefense).Defenders);
+            }
+        }
+
+        [Fact]
+        public void ADeadDefenderIsRevivedForItsCostAndASpentTrapRechargedForItsCost()
+        {
+            using (var run = new GameRun())
+            {
+                var imp = Monster("imp");
+                var trap = TrapById("spike_pit");
+                imp.Adopt();
+                trap.Adopt();
+                App.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignDefender(imp, 0, 0);
+                Wallet(Currency.PremiumCurrency).Add(100, EconomyTracking.Context.None);
+
+                imp.ApplyDamage(imp.MaxHealth);
+                Assert.False(imp.IsAlive());
+                Assert.Equal(10, imp.DetermineCostToReviveNow());
+                run.Type("UpdatableManager AddTime 60");
+                Assert.Equal(540, imp.DetermineTimeToRevive());
+                Assert.True(App.Get<CharacterManager>().ReviveDefender(0, 0, "Room"));
+                Assert.Equal(91, Wallet(Currency.PremiumCurrency).Value);
+                Assert.Equal(imp.MaxHealth, imp.Health);
+
+                while (trap.UseCharge()) { }
+                Assert.Equal(0, trap.Charges);
+                Assert.Equal(30, trap.CalculateTotalRechargePrice());
+                Assert.True(App.Get<TrapManager>().RechargeTrap(trap, "Room"));
+                Assert.Equal(61, Wallet(Currency.PremiumCurrency).Value);
+                Assert.Equal(3, trap.Charges);
+            }
+        }
+
+        [Fact]
+        public void BuyingAndLevellingAnArtifactSpendsTheStoreCostAndChangesItsMultiplier()
+        {
+            var run = new GameRun();
+            var artifacts = App.Get<ArtifactManager>();
+            var idol = artifacts.GetArtifactByID("golden_idol");
+            var effects = App.Get<CharacterEffectManager>();
+            Assert.Equal(1f, effects.GlobalDungeonDollarsPrestigeMultiplier());
+            Wallet(Currency.PrestigeCurrency).Add(50, EconomyTracking.Context.None);
+
+            Assert.True(artifacts.PurchaseArtifact(idol));
+            Assert.Equal(40, Wallet(Currency.PrestigeCurrency).Value);
+            Assert.Equal(1.1f, effects.GlobalDungeonDollarsPrestigeMultiplier(), 4);
+            Assert.True(artifacts.PurchaseArtifact(idol));
+            Assert.Equal(15, Wallet(Currency.PrestigeCurrency).Value);
+            Assert.Equal(1.15f, effects.GlobalDungeonDollarsPrestigeMultiplier(), 4);
+            Assert.False(artifacts.PurchaseArtifact(idol));
+            Assert.Equal(2, idol.Level);
+            Assert.Equal(15, Wallet(Currency.PrestigeCurrency).Value);
+
+            run = run.Restart();
+            using (run)
+            {
+                Assert.Equal(2, App.Get<ArtifactManager>().GetArtifactByID("golden_idol").Level);
+                Assert.Equal(1.15f, App.Get<CharacterEffectManager>().GlobalDungeonDollarsPrestigeMultiplier(), 4);
+            }
+        }
+            [Fact]
+        public void DuplicatesAreIgnoredWhileLockedAdoptWhenUnownedAndStopAtTheTopLevelOrWhileDead()
+        {
+            using (var run = new GameRun())
+            {
+                var dragon = Monster("dragon");
+                dragon.AddDuplicates(5);
+                Assert.False(dragon.IsOwned);
+                Assert.Equal(0, dragon.Duplicates);
+
+                var ogre = Monster("ogre");
+                var rooms = App.Get<Clicker.Core.CurrencyGeneratorManager>();
+                Wallet(Currency.SoftCurrency).Add(1e6, EconomyTracking.Context.None);
+                Assert.True(rooms.PurchaseGenerator(rooms.GetGenerator(0, 0), 1));
+                Assert.True(ogre.CanBeUnlocked);
+                Assert.True(rooms.PurchaseGenerator(rooms.GetGenerator(1, 0), 1));
+                ogre.AddDuplicates(3);
+                Assert.True(ogre.IsOwned);
+                Assert.Equal(2, ogre.Duplicates);
+                Assert.True(dragon.CanBeUnlocked);
+
+                ogre.ApplyDamage(1000);
+                Assert.True(ogre.IsBusy());
+                Assert.False(ogre.CanLevelUp());
+                ogre.Revive();
+                ogre.AddDuplicates(100);
+                for (int i = 0; i < 10; i++) ogre.LevelUp();
+                Assert.Equal(5, ogre.Level);
+                Assert.True(ogre.IsLevelMaxed());
+                Assert.Equal(87, ogre.Duplicates);
+                Assert.Equal(102, ogre.CalculateTotalDuplicatesAcquired());
+            }
+        }
+
+        [Fact]
+        public void ReviveAndRechargeComeWithTimeAndFailWithoutGemsOrWhenNotNeeded()
+        {
+            using (var run = new GameRun())
+            {
+                var imp = Monster("imp");
+                var trap = TrapById("spike_pit");
+                imp.Adopt();
+                trap.Adopt();
+                App.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignDefender(imp, 0, 0);
+                var characters = App.Get<CharacterManager>();
+
+                Assert.False(characters.ReviveDefender(0, 0, "Room"));
+                imp.ApplyDamage(imp.MaxHealth);
+                Assert.False(characters.ReviveDefender(0, 0, "Room"));
+                Assert.False(imp.IsAlive());
+                run.Type("UpdatableManager AddTime 600");
+                Assert.True(imp.IsAlive());
+
+                Assert.False(App.Get<TrapManager>().RechargeTrap(trap, "Room"));
+                trap.UseCharge();
+                trap.UseCharge();
+                Assert.False(App.Get<TrapManager>().RechargeTrap(trap, "Room"));
+                run.Type("UpdatableManager AddTime 700");
+                Assert.Equal(2, trap.Charges);
+                Assert.Equal(500, trap.CalculateRemainingSecondsToFullyRecharge());
+                Assert.Equal(0, Wallet(Currency.PremiumCurrency).Value);
+            }
+        }
+
+        [Fact]
+        public void MovingADefenderFreesItsRoomAndTakingAnOccupiedRoomDisplacesItsDefender()
+        {
+            using (var run = new GameRun())
+            {
+                var imp = Monster("imp");
+                var archer = Monster("goblin_archer");
+                imp.Adopt();
+                archer.Adopt();
+                var setup = Setup(DefenseSetupType.OwnAuditDefense);
+                var rooms = new List<string>();
+                App.Get<DefenseSetupManager>().OnDefenderAssigned += (d, e, r) => rooms.Add(d.Id + e + r);
+                setup.AssignDefender(imp, 0, 0);
+                setup.AssignDefender(imp, 0, 2);
+                setup.AssignDefender(archer, 0, 2);
+                Assert.Equal(new[] { "imp00", "imp00", "imp02", "imp02", "goblin_archer02" }, rooms);
+                Assert.Null(setup.GetAssignedDefender(0, 0));
+                Assert.False(imp.IsAssigned());
+                Assert.Equal(new[] { archer }, setup.Defenders);
+                Assert.Equal("goblin_archer", App.Get<CharacterManager>().GetAvatarMonsterID(0));
+
+                App.Get<DefenseSetupManager>().ChangeActiveSetupType(DefenseSetupType.OwnPvPDefense);
+                Assert.True(App.Get<CharacterManager>().InPvPDefenseSetup);
+                Assert.False(archer.IsAssigned());
+                List<AppServer.Monster> monsters;
+                setup.SaveCharactersForUserState(out monsters);
+                Assert.Equal(2, monsters[0].rm);
+            }
+        }
+
+        [Fact]
+        public void ARemoteDungeonReplacesMonstersTrapsAndArtifactsUntilTheLocalOneIsRestored()
+        {
+            using (var run = new GameRun())
+            {
+                var imp = Monster("imp");
+                imp.Adopt();
+                var remote = new AppServer.UserState
+                {
+                    mon = new List<AppServer.Monster> { new AppServer.Monster { id = "ogre", lvl = 3, loc = 1, rm = 2 } },
+                    tra = new List<AppServer.Trap> { new AppServer.Trap { id = "boulder", lvl = 2, loc = 1, rm = 2 } },
+                    rel = new List<AppServer.Relic> { new AppServer.Relic { id = "war_drum", lvl = 2 } }
+                };
+                var characters = App.Get<CharacterManager>();
+                var manager = App.Get<DefenseSetupManager>();
+                Assert.True(characters.MonstersAreValid(remote));
+
+                manager.ChangeActiveSetupType(DefenseSetupType.OpponentPvPDefense);
+                characters.SaveProfile();
+                characters.LoadRemoteDungeon(remote);
+                Setup(DefenseSetupType.OpponentPvPDefense).LoadRemoteDungeon(remote);
+                Assert.True(App.Get<ArtifactManager>().LoadRemoteDungeon(remote));
+                Assert.False(characters.InOwnDungeon);
+                Assert.False(imp.IsOwned);
+                Assert.Same(Monster("ogre"), characters.GetDefender(1, 2));
+                Assert.Equal(3, Monster("ogre").Level);
+                Assert.Equal(2, TrapById("boulder").Level);
+                Assert.Equal(1.5f, App.Get<CharacterEffectManager>().GlobalTapDamageMultiplier(true), 4);
+
+                App.Get<ArtifactManager>().RestoreLocalDungeon();
+                characters.RestoreLocalDungeon();
+                Setup(DefenseSetupType.OpponentPvPDefense).UnloadRemoteDungeon();
+                manager.ChangeActiveSetupType(DefenseSetupType.OwnAuditDefense);
+                Assert.True(imp.IsOwned);
+                Assert.False(Monster("ogre").IsOwned);
+                Assert.False(TrapById("boulder").IsOwned);
+                Assert.Equal(1f, App.Get<CharacterEffectManager>().GlobalTapDamageMultiplier(true));
+
+                remote.mon[0].id = "unknown";
+                remote.rel[0].id = "unknown";
+                Assert.False(characters.MonstersAreValid(remote));
+                Assert.False(App.Get<ArtifactManager>().LoadRemoteDungeon(remote));
+                App.Get<ArtifactManager>().RestoreLocalDungeon();
+            }
+        }
+
+        [Fact]
+        public void ArtifactEffectsMultiplyTapsInTheirOwnDungeonAndAddToTheDollarsPerAudit()
+        {
+            using (var run = new GameRun())
+            {
+                var artifacts = App.Get<ArtifactManager>();
+                var effects = App.Get<CharacterEffectManager>();
+                artifacts.UnlockArtifact(artifacts.GetArtifactByID("war_drum"));
+                var map = artifacts.GetArtifactByID("treasure_map");
+                artifacts.UnlockArtifact(map);
+                Assert.True(artifacts.LevelArtifact(map));
+                Assert.True(artifacts.LevelArtifact(map));
+                Assert.False(artifacts.LevelArtifact(map));
+                Assert.False(artifacts.LevelArtifact(artifacts.GetArtifactByID("golden_idol")));
+
+                Assert.True(effects.HasGlobalTapDamageMultiplier(true));
+                Assert.False(effects.HasGlobalTapDamageMultiplier(false));
+                Assert.Equal(1.25f, effects.GlobalTapDamageMultiplier(true));
+                Assert.Equal(1f, effects.RoomTapDamageMultiplier(0, 0));
+                Assert.Equal(15f, effects.GlobalDungeonDollarsAddOn());
+                Assert.Equal(0f, effects.GlobalDungeonDollarsAddOn(isPVP: true));
+                Assert.Equal(-1, artifacts.GetPurchaseCost(map));
+                Assert.Equal(2, artifacts.OwnedArtifacts.Count);
+            }
+        }
+        [Fact]
+        public void APokeCastsTheActiveSpellAndDamageOrHealingReachesTheMonster()
+        {
+            using (var run = new GameRun())
+            {
+                var dragon = Monster("dragon");
+                var hurt = new List<int>();
+                dragon.Hurt += info => hurt.Add(info.Amount);
+                dragon.OnTap();
+                Assert.True(dragon.ActiveSpell.HasOngoingEffects());
+                Assert.False(Monster("imp").ActiveSpell.HasOngoingEffects());
+
+                dragon.Damage(new DamageInfo(100, DamageType.Tap));
+                dragon.Damage(new DamageInfo(30, DamageType.Heal));
+                Assert.Equal(180, dragon.Health);
+                dragon.Damage(new DamageInfo(500, DamageType.Raider));
+                dragon.Damage(new DamageInfo(30, DamageType.Heal));
+                Assert.Equal(0, dragon.Health);
+                Assert.Equal(new[] { 100, 30, 500, 30 }, hurt);
+            }
+        }
+}
+}
