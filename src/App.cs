@@ -74,6 +74,7 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(CollectableVisualsManager),
         typeof(PlayerLevel),
         typeof(SocialShareManager),
+        typeof(DKCShareManager),
         typeof(DKCCloudSaveHelper),
     };
 

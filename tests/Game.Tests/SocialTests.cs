@@ -39,25 +39,43 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ASharedPictureIsWrittenAsAPngAndGoesToTheChosenProviderWhichFailsSignedOut()
+        public void SharingAMonsterSendsItsPictureAsAPngThroughGetSocialThenEndingReleasesTheCamera()
         {
             using (var run = new GameRun())
             {
                 run.Type("wait 0.5");
-                Assert.True(Singleton<SocialShareManager>.Instance.CheckGetSocialAvailable());
-                Assert.Equal(new[] { "facebook", "facebookmessenger" }, Singleton<SocialShareManager>.Instance.ValidProviders);
+                var manager = App.Get<DKCShareManager>();
+                manager.ShareCharacter(App.Get<CharacterManager>().GetDefenderByStringId("imp"));
+                var share = manager.CurrentShare;
+                Assert.Equal("My Imp guards my dungeon. Dare to raid it?", share.Message);
+                Assert.True(manager.Camera.gameObject.activeSelf);
 
-                Share("facebook", new Texture2D(64, 32, TextureFormat.RGB24, false));
+                manager.ShareToPlatform(share, "facebook");
                 var png = File.ReadAllBytes(Directory.GetFiles(Path.Combine(run.SaveFolder, "GetSocial")).Single());
                 Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
-                Assert.Equal(new byte[] { 0, 0, 0, 64, 0, 0, 0, 32 }, png.Skip(16).Take(8));
-                Assert.Contains(run.Log, line => line.Contains("app request \"My dungeon\n[APP_INVITE_URL]\": Not logged in"));
+                Assert.Equal(new byte[] { 0, 0, 4, 0, 0, 0, 4, 0 }, png.Skip(16).Take(8));
+                Assert.Contains(run.Log, line => line.Contains("app request \"" + share.Message + "\n[APP_INVITE_URL]\": Not logged in"));
                 Assert.Contains("GetSocial: invite through facebook failed: Not logged in", run.Log);
 
-                // Messenger takes no link; a share with no picture writes no file.
+                manager.EndShare();
+                Assert.Null(manager.CurrentShare);
+                Assert.False(share);
+                Assert.Null(manager.Camera.targetTexture);
+                Assert.False(manager.Camera.gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void MessengerInvitesCarryNoLinkAndAShareWithNoPictureWritesNoFile()
+        {
+            using (var run = new GameRun())
+            {
+                run.Type("wait 0.5");
+                Assert.Equal(new[] { "facebook", "facebookmessenger" }, Singleton<SocialShareManager>.Instance.ValidProviders);
                 Share("facebookmessenger", null);
-                Assert.Contains(run.Log, line => line.Contains("app request \"My dungeon\":"));
-                Assert.Single(Directory.GetFiles(Path.Combine(run.SaveFolder, "GetSocial")));
+                Assert.Contains(run.Log, line => line.Contains("app request \"My dungeon\": Not logged in"));
+                Assert.Contains("GetSocial: invite through facebookmessenger failed: Not logged in", run.Log);
+                Assert.False(Directory.Exists(Path.Combine(run.SaveFolder, "GetSocial")));
             }
         }
 
