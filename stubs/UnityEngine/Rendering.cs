@@ -122,6 +122,8 @@ namespace UnityEngine
         [SerializeField] private bool m_Enabled = true;
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
         public Material material { get { return m_Material; } set { m_Material = value; } }
+        public string sortingLayerName { get; set; } = "Default";
+        public int sortingOrder { get; set; }
         /// <summary>The renderer's materials; one slot, the material.</summary>
         public Material[] materials
         {
