@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine's JsonUtility: reads and writes the serialized fields of an object
 // (public fields and [SerializeField] private ones, as Unity serializes them). A field that holds
 // an engine object is read from a nested object naming a template's components and fields, which
-// becomes an inactive GameObject; art (Sprite, Texture, AudioClip, Material) is a blank placeholder.
+// becomes an inactive GameObject (where a component field of the template names a component type, it
+// is that component of the template's own object); art (Sprite, Texture, AudioClip, Material) is a
+// blank placeholder.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,6 +18,9 @@ namespace UnityEngine
     public static class JsonUtility
     {
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        /// <summary>The template object whose components are being filled.</summary>
+        static GameObject s_template;
 
         public static string ToJson(object obj) { return ToJson(obj, false); }
         public static string ToJson(object obj, bool prettyPrint)
@@ -108,14 +113,16 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// A string names a blank placeholder asset; an object {"name", "components": {Type: {fields}},
-        /// "children": [...]} is a template GameObject, made inactive so it wakes only when instantiated.
+        /// A string names a blank placeholder asset, or within a template a component type of the
+        /// template's own object; an object {"name", "components": {Type: {fields}}, "children": [...]}
+        /// is a template GameObject, made inactive so it wakes only when instantiated.
         /// </summary>
         static object ReadObjectReference(JsonNode node, Type type)
         {
             if (node.GetValueKind() == JsonValueKind.String)
             {
-                if (typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject)) return null;
+                if (typeof(Component).IsAssignableFrom(type)) return s_template != null ? s_template.GetComponent(FindType(node.GetValue<string>()) ?? type) : null;
+                if (type == typeof(GameObject)) return null;
                 var asset = (Object)Activator.CreateInstance(type, true);
                 asset.name = node.GetValue<string>();
                 return asset;
@@ -148,7 +155,10 @@ namespace UnityEngine
                 }
             if (obj["children"] is JsonArray children)
                 foreach (var child in children) BuildTemplate(child as JsonObject, go.transform);
+            var outer = s_template;
+            s_template = go;
             foreach (var (c, fields) in pending) Overwrite(fields, c);
+            s_template = outer;
             return go;
         }
 
