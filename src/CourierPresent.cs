@@ -150,7 +150,7 @@ public class CourierPresent : BasePresent
     public override void PresentTapped()
     {
         // Taps are ignored while any popup or section other than the base area is open.
-        if(ManagerCollection.Get<SceneTransitionManager>().CurrentPopupOrSectionType != GameAreas.Base)
+        if(ManagerCollection.Get<SceneTransitionManager>().CurrentPopupOrSectionType != PopupType.None)
         {
             return;
         }

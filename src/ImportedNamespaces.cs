@@ -12,3 +12,4 @@ namespace MelriLor.PCubed.Analytics { }
 namespace MelriLor.PCubed.Services.Message { }
 namespace Clicker.Core.Helpers { }
 namespace Clicker.StateBuilder { }
+namespace MelriLor.Core.Audio { }

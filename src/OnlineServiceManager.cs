@@ -91,6 +91,16 @@ public class OnlineServiceManager : MonoBehaviour, IInitialised, IRequestErrorHa
         return m_pcubedManager.GetService<T>();
     }
 
+    /// <summary>
+    /// Whether the device reaches the internet; with backendToo, also whether the backend has a
+    /// logged-in user.
+    /// </summary>
+    public bool IsInternetConnected(bool backendToo)
+    {
+        return UnityEngine.Application.internetReachability != NetworkReachability.NotReachable
+            && (!backendToo || State == OnlineState.Online);
+    }
+
     public bool IsPCubedConnected()
     {
         return GetPCubedService<MelriLor.PCubed.Services.UserService>().IsCurrentUserAuthenticated;

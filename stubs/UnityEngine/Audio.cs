@@ -30,6 +30,7 @@ namespace UnityEngine
         public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
         public bool loop { get { return m_Loop; } set { m_Loop = value; } }
         public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
+        public bool mute { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get { return m_OutputAudioMixerGroup; } set { m_OutputAudioMixerGroup = value; } }
         public float pitch { get; set; } = 1f;
         public float spatialBlend { get; set; }

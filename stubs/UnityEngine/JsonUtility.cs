@@ -135,7 +135,9 @@ namespace UnityEngine
                 return asset;
             }
             var go = BuildTemplate(obj, null);
-            go.SetActive(false);
+            // "active": true marks an object of the scene rather than a template: it wakes once its
+            // fields are filled.
+            go.SetActive(obj["active"] is JsonValue active && active.GetValue<bool>());
             return type == typeof(GameObject) ? go : (object)go.GetComponent(type);
         }
 

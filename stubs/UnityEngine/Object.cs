@@ -407,7 +407,9 @@ namespace UnityEngine
         private Transform m_parent;
         internal readonly List<Transform> Children = new List<Transform>();
 
-        public Vector3 position { get; set; }
+        /// <summary>Serialized, so that a template or scene object in JSON can be placed.</summary>
+        [SerializeField] private Vector3 m_Position;
+        public Vector3 position { get { return m_Position; } set { m_Position = value; } }
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = Vector3.one;
         public Vector3 eulerAngles { get; set; }

@@ -1,0 +1,6 @@
+/// <summary>
+/// Every present a courier can carry (Data/PresentDatabase).
+/// </summary>
+public class PresentDatabase : Database<PresentDefinition>
+{
+}
