@@ -65,6 +65,7 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(StarManager),
         typeof(LifetimeStats),
         typeof(MelriLor.Store.StoreManager),
+        typeof(SuperChargerManager),
         typeof(CharacterManager),
         typeof(PlayerLevel),
     };
