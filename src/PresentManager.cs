@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Clicker.Core;
 using UnityEngine;
 
 /// <summary>
@@ -70,6 +71,15 @@ public class PresentManager : MonoBehaviour, IDataLoadable, IProfileDelegate, II
     }
 
     /// <summary>
+    /// A tap at a point of the world (the taps of the game's view come here): the first courier that
+    /// can still be tapped and whose bounds hold the point, checked in x and y, is tapped.
+    /// </summary>
+    public bool TapPresent(Vector3 worldPosition)
+    {
+        return TapPresent(m_basicPresents, worldPosition) || TapPresent(m_iviPresents, worldPosition);
+    }
+
+    /// <summary>
     /// An IVI courier's box has burst: offers its video.
     /// </summary>
     public void IVICourierTapped()
@@ -88,6 +98,25 @@ public class PresentManager : MonoBehaviour, IDataLoadable, IProfileDelegate, II
                 presents.RemoveAt(i);
             }
         }
+    }
+
+    private static bool TapPresent(List<BasePresent> presents, Vector3 worldPosition)
+    {
+        for (int i = 0; i < presents.Count; i++)
+        {
+            // Tapped and hidden couriers have their bounds switched off.
+            if (presents[i].CharacterBounds.enabled)
+            {
+                Bounds bounds = presents[i].CharacterBounds.GetBounds();
+                worldPosition.z = bounds.center.z;
+                if (bounds.Contains(worldPosition))
+                {
+                    presents[i].PresentTapped();
+                    return true;
+                }
+            }
+        }
+        return false;
     }
 
     /// <summary>

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine's animation. No controller or clip is written, so Animator keeps
-// the parameters and triggers set on it and the state it was told to play (a state lasts one
-// second of simulated time, its normalizedTime counting from 0 up past 1); Animation plays its
-// clip for the clip's length; AnimationCurve runs straight lines between its keys.
+// the parameters and triggers set on it and the state it was told to play, or else the default
+// state its data names (a state lasts one second of simulated time, its normalizedTime counting
+// from 0 up past 1); Animation plays its clip for the clip's length; AnimationCurve runs straight
+// lines between its keys.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -24,8 +25,12 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, object> m_Parameters = new Dictionary<int, object>();
         private AnimatorStateInfo m_State;
+        /// <summary>The state its controller enters first; empty unless the data names one.</summary>
+        [SerializeField] private string m_DefaultState;
 
         public float speed { get; set; } = 1f;
+
+        void Awake() { if (!string.IsNullOrEmpty(m_DefaultState)) Play(m_DefaultState); }
 
         private static readonly Dictionary<int, string> s_Names = new Dictionary<int, string>();
 

@@ -1,0 +1,91 @@
+using Clicker.Core;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class CourierTests
+    {
+        static double Wallet(Currency currency) { return Profile.Instance.GetWallet(currency).Value; }
+
+        /// <summary>The first room bought, then the first basic courier (due 20 to 40 s in).</summary>
+        static BasicCourierPresent FirstCourier(GameRun run)
+        {
+            run.Type("EnvironmentManager PurchaseRoom 0", "wait 41");
+            var courier = Object.FindObjectOfType<BasicCourierPresent>();
+            Assert.NotNull(courier);
+            return courier;
+        }
+
+        [Fact]
+        public void ACourierPatrolsBetweenItsPointsThenEscapesAndIsGone()
+        {
+            using (var run = new GameRun())
+            {
+                var courier = FirstCourier(run);
+                var points = EnvironmentManager.EnvironmentPresent;
+                bool movingLeft = courier.IsMovingLeft;
+                int turns = 0;
+                for (int i = 0; i < 100 && courier.CurrentState == BasePresent.CourierState.Patrolling; i++)
+                {
+                    Assert.InRange(courier.transform.position.x, points.LeftSpawnLocation.position.x - 1, points.RightSpawnLocation.position.x + 1);
+                    turns += courier.IsMovingLeft != movingLeft ? 1 : 0;
+                    movingLeft = courier.IsMovingLeft;
+                    run.Type("wait 0.5");
+                }
+                Assert.True(turns >= 2);
+                Assert.Equal(BasePresent.CourierState.Escaping, courier.CurrentState);
+
+                run.Type("wait 5");
+                Assert.True(courier.IsFinished);
+                Assert.False(courier.gameObject.activeSelf);
+                Assert.Null(Object.FindObjectOfType<BasicCourierPresent>());
+            }
+        }
+
+        [Fact]
+        public void TappingABasicCourierDropsItsBoxAndPaysItOnce()
+        {
+            using (var run = new GameRun())
+            {
+                var courier = FirstCourier(run);
+                var presents = App.Get<PresentManager>();
+                var reward = App.Get<RewardManager>().FindReward(courier.Definition.RewardID);
+                double rate = App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.OnlineSpellOrTrophy);
+                double gold = Wallet(Currency.SoftCurrency), gems = Wallet(Currency.PremiumCurrency);
+
+                Assert.True(presents.TapPresent(courier.transform.position));
+                Assert.Equal(CourierPresent.BoxState.Dropping, courier.CurrentBoxState);
+                run.Type("wait 1");
+                Assert.True(courier.RewardGiven);
+                // Minutes of the rooms' output, beside the second the rooms earned themselves.
+                Assert.InRange(Wallet(Currency.SoftCurrency) - gold, reward.SoftCurrencyMinutesMin * 60 * rate, (reward.SoftCurrencyMinutesMax * 60 + 1.1) * rate);
+                Assert.InRange(Wallet(Currency.PremiumCurrency) - gems, reward.PremiumCurrencyMin, reward.PremiumCurrencyMax);
+
+                gold = Wallet(Currency.SoftCurrency);
+                gems = Wallet(Currency.PremiumCurrency);
+                Assert.False(presents.TapPresent(courier.transform.position));
+                run.Type("wait 1");
+                Assert.InRange(Wallet(Currency.SoftCurrency) - gold, 0, 1.1 * rate);
+                Assert.Equal(gems, Wallet(Currency.PremiumCurrency));
+            }
+        }
+
+        [Fact]
+        public void ATapWhileAPopupIsOpenIsIgnored()
+        {
+            using (var run = new GameRun())
+            {
+                var courier = FirstCourier(run);
+                run.Type("SceneTransitionManager ShowPopup PlayerLevel");
+                App.Get<PresentManager>().TapPresent(courier.transform.position);
+                Assert.False(courier.Tapped);
+                Assert.Equal(CourierPresent.BoxState.Idle, courier.CurrentBoxState);
+
+                run.Type("SceneTransitionManager PopPopup");
+                Assert.True(App.Get<PresentManager>().TapPresent(courier.transform.position));
+                Assert.True(courier.Tapped);
+            }
+        }
+    }
+}
