@@ -63,10 +63,16 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(DatabaseManager),
         typeof(EnergyManager),
         typeof(StarManager),
+        typeof(InboxManager),
         typeof(LifetimeStats),
         typeof(MelriLor.Store.StoreManager),
         typeof(SuperChargerManager),
+        typeof(CharacterEffectManager),
         typeof(CharacterManager),
+        typeof(TrapManager),
+        typeof(ArtifactManager),
+        typeof(DefenseSetupManager),
+        typeof(CollectableVisualsManager),
         typeof(PlayerLevel),
     };
 
