@@ -12,3 +12,4 @@ namespace DKCoroutines { }
 namespace MelriLor.PCubed.Analytics { }
 namespace Clicker.Core.Helpers { }
 namespace Clicker.StateBuilder { }
+namespace MelriLor.Core.Audio { }
