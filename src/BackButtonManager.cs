@@ -67,7 +67,7 @@ public class BackButtonManager : MonoBehaviour {
       }
 
       //check for a system Popup visibility first.
-      if (sceneTransitionManager.BackPressed() != TransitionState.UnHandled) return;
+      if (sceneTransitionManager.BackPressed() != BackPressedResult.NotHandled) return;
 
       // an active raid that is not already pausing gets the pause popup.
       if (ShouldPauseRaids()) {

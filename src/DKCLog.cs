@@ -10,5 +10,6 @@ public static class DKCLog
     public static void Debug(string message, params object[] args) { MelriLor.Core.Log.Debug(message, args); }
     public static void Warning(string message, params object[] args) { MelriLor.Core.Log.Warning(message, args); }
     public static void Error(string message, params object[] args) { MelriLor.Core.Log.Error(message, args); }
+    public static void Error(Exception exception) { UnityEngine.Debug.LogException(exception); }
     public static void Exception(Exception exception) { UnityEngine.Debug.LogException(exception); }
 }

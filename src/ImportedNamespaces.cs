@@ -1,3 +1,8 @@
+// Files outside the AppServer namespace name its leaderboard entry and bot type without importing
+// it.
+global using BotType = AppServer.BotType;
+global using LeaderboardEntry = AppServer.LeaderboardEntry;
+
 // Namespaces that first-commit files import but use nothing from that the build needs yet.
 namespace CSVReading { }
 namespace GalrorelClicker.Scripts.Helpers { }
@@ -12,3 +17,9 @@ namespace DKCoroutines { }
 namespace MelriLor.PCubed.Analytics { }
 namespace Clicker.Core.Helpers { }
 namespace Clicker.StateBuilder { }
+namespace Clicker.Services.FB { }
+namespace Clicker.Components.Monetisation { }
+namespace DataLoader { }
+namespace DragonKeep.UI { }
+namespace MelriLor.Services { }
+namespace DK { }

@@ -54,7 +54,7 @@ public sealed class LeaderboardEventManager : MonoBehaviour, IInitialised, IProf
     private LimitedTimeOfferManager m_limitedTimeOfferManager;
     private Dictionary<long, LeaderboardOfferEvent> m_cachedOffers = new Dictionary<long, LeaderboardOfferEvent>();
 
-    private EventService.OpenChestResult m_mostRecentOpenChestResult = null;
+    private EventService.OpenChestResult m_mostRecentOpenChestResult;
     private int m_currentEventID;
     private int m_previousCareerBestRank;
     private bool m_isRetrievingResults;

@@ -140,7 +140,7 @@ public class MonsterCollectionInfoPanel : MonoBehaviour
             // the new environment.
             EnvironmentManager.Instance.ChangeEnvironment(m_defender.EnvironmentIndex);
             EnvironmentManager.Instance.JumpToRoom(m_defender.RoomIndex);
-            App.SceneManager.ClosePopup(PopupType.MonsterManagement);
+            App.SceneManager.ClosePopupOrSection(PopupType.MonsterManagement);
         }
     }
 

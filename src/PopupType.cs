@@ -40,4 +40,6 @@ public enum PopupType
     PvPAttackResults,
     PvPDefenseResults,
     PvPTournamentResults,
+    NotEnoughGems,
+    MonthlyCardUpsell,
 }

@@ -416,7 +416,7 @@ public class PvPHubPopup : Popup
 
         // The tier is read after the leaderboard refresh, so the chest matches the player's new
         // placement.
-        yield return StartCoroutine(AttemptToOpenAttackChestCoroutine(App.OnlineServiceManager.GetLocalPlayerCurrentTierID()));
+        yield return StartCoroutine(AttemptToOpenAttackChestCoroutine(LeaderboardEventManagerUtilities.GetLocalPlayerCurrentTierID()));
 
         // PostRaidSequenceDone must run before the flag clears; otherwise Update would see
         // ShouldDoPostRaidSequence and start the sequence again.
@@ -513,7 +513,7 @@ public class PvPHubPopup : Popup
         }
         else
         {
-            tier = App.OnlineServiceManager.GetLocalPlayerCurrentTierID();
+            tier = LeaderboardEventManagerUtilities.GetLocalPlayerCurrentTierID();
 
             Chest chest = App.ChestManager.GetChestForLeaderboardTier(tier, type);
             populator.Populate(wallet, chest);
@@ -533,7 +533,7 @@ public class PvPHubPopup : Popup
     {
         if (GettingLeaderboards())
         {
-            m_localEntry.Populate(App.OnlineServiceManager.UserScore);
+            m_localEntry.Populate(ManagerCollection.Get<LeaderboardEventManager>().UserScore);
             m_aboveEntry.ShowSpinner();
             m_belowEntry.ShowSpinner();
             m_topEntry1.ShowSpinner();
@@ -543,7 +543,7 @@ public class PvPHubPopup : Popup
             yield return new WaitWhile(() => GettingLeaderboards());
         }
 
-        var localScore = App.OnlineServiceManager.UserScore;
+        var localScore = ManagerCollection.Get<LeaderboardEventManager>().UserScore;
         m_localEntry.Populate(localScore);
 
         // A rank of 0 or below means the player has no leaderboard place, so there are no
@@ -622,20 +622,14 @@ public class PvPHubPopup : Popup
 
     private void RefreshPrizeTiers()
     {
-        TopEmployeeEvent currentEvent = App.OnlineServiceManager.CurrentEvent;
+        TopEmployeeEvent currentEvent = ManagerCollection.Get<LeaderboardEventManager>().CurrentEvent;
         if (currentEvent != null)
         {
-            List<TopEmployeeTier> tiers = null;
-
-            if (currentEvent.Partitions.Count > 0)
-            {
-                TopEmployeePartition partiton = currentEvent.Partitions[0];
-                tiers = partiton.Tiers;
-            }
+            List<LeaderboardTier> tiers = currentEvent.Tiers;
 
             if (tiers != null)
             {
-                int localPlayerTierID = App.OnlineServiceManager.GetLocalPlayerCurrentTierID();
+                int localPlayerTierID = LeaderboardEventManagerUtilities.GetLocalPlayerCurrentTierID();
 
                 int tierAmount = tiers.Count;
 
@@ -660,10 +654,10 @@ public class PvPHubPopup : Popup
 
                 for (int i = 0; i < tierAmount; ++i)
                 {
-                    TopEmployeeTier tier = tiers[i];
+                    LeaderboardTier tier = tiers[i];
 
-                    m_prizeTierPopulators[i].Populate(tier);
-                    m_prizeTierPopulators[i].SetCurrentTier(tier.ID == localPlayerTierID);
+                    m_prizeTierPopulators[i].Populate(tier, currentEvent.GetFinalRewardForTier(tier.Tier), ManagerCollection.Get<LeaderboardEventManager>().GetCurrentLeaderboardEventRewards(), currentEvent.GetDailyRewardForTier(tier.Tier));
+                    m_prizeTierPopulators[i].SetCurrentTier(tier.Tier == localPlayerTierID);
                 }
 
                 // This maps the player's tier to a scroll position, with 1 at the top of the list.
@@ -673,7 +667,7 @@ public class PvPHubPopup : Popup
             }
         }
 
-        AppServer.LeaderboardEntry playerScore = App.OnlineServiceManager.UserScore;
+        AppServer.LeaderboardEntry playerScore = ManagerCollection.Get<LeaderboardEventManager>().UserScore;
         if (playerScore.rank > 0)
         {
             m_prizeTierRankText.SetLocalisedText("PVP_TIER_RANK", playerScore.rank.ToString());
@@ -714,7 +708,7 @@ public class PvPHubPopup : Popup
         // The countdown and raid button are only updated while the raid room is visible.
         if (m_currentPage == Page.RaidRoom) // only refresh when the page is shown
         {
-            int remaining = App.OnlineServiceManager.GetRemainingSecondsInCurrentEvent();
+            int remaining = ManagerCollection.Get<LeaderboardEventManager>().RemainingSecondsInCurrentEvent;
             // The clamp means the text never shows a negative time.
             remaining = Mathf.Max(0, remaining); // clamp to 0 - hide negatives until we get the next event
             if (remaining != m_displayedEventTimerSeconds) // only update if we have to, to avoid garbage allocs every frame
@@ -769,7 +763,7 @@ public class PvPHubPopup : Popup
             {
                 RefreshCurrentEventData();
 
-                List<PvPDefenseResult> defenseResults = App.OnlineServiceManager.UnreadPvPDefenseResults;
+                List<PvPDefenseResult> defenseResults = ManagerCollection.Get<LeaderboardEventManager>().UnreadDefenseResults;
                 bool showDefenseResultsButton = defenseResults.Count > 0;
                 // The collect button is shown only when unread defence results exist, and it is
                 // highlighted as a call to action.
@@ -828,11 +822,11 @@ public class PvPHubPopup : Popup
 
         bool hadAnyResults = false;
 
-        if (App.OnlineServiceManager.HasUndisplayedEventResults())
+        if (ManagerCollection.Get<LeaderboardEventManager>().HasUndisplayedEventResults())
         {
             // The pending results are copied first because claiming a reward inside the loop may
             // change the service's own list.
-            List<TopEmployeeResult> pendingResults = new List<TopEmployeeResult>(App.OnlineServiceManager.PendingEventResults);
+            List<TopEmployeeResult> pendingResults = new List<TopEmployeeResult>(ManagerCollection.Get<LeaderboardEventManager>().PendingEventRewards);
             for (int resultIndex = 0; resultIndex < pendingResults.Count; ++resultIndex)
             {
                 // Check for presence in raid room and still active before each one
@@ -850,7 +844,7 @@ public class PvPHubPopup : Popup
 
                             if (result.Event != null)
                             {
-                                DKCLog.Info("Displaying tournament results for event {0}", result.Event.PCubedName);
+                                DKCLog.Info("Displaying tournament results for event {0}", result.Event.EventName);
                             }
                             else
                             {
@@ -873,7 +867,7 @@ public class PvPHubPopup : Popup
 
                             if (result.Event != null)
                             {
-                                DKCLog.Info("Claiming results for event {0}", result.Event.PCubedName);
+                                DKCLog.Info("Claiming results for event {0}", result.Event.EventName);
                             }
                             else
                             {
@@ -883,11 +877,11 @@ public class PvPHubPopup : Popup
                             Darkenate(true);
                             {
                                 // the result must be claimed so the rewards are actually attained
-                                App.OnlineServiceManager.ClaimEventReward(result);
+                                StartCoroutine(ManagerCollection.Get<LeaderboardEventManager>().ClaimLeaderboardReward(result));
 
                                 if (result.Event != null)
                                 {
-                                    DKCLog.Info("Waiting for chest open screen after event results for event {0}", result.Event.PCubedName);
+                                    DKCLog.Info("Waiting for chest open screen after event results for event {0}", result.Event.EventName);
                                 }
 
                                 // The chest open screen should appear soon afterwards
@@ -922,7 +916,7 @@ public class PvPHubPopup : Popup
 
                             if (result.Event != null)
                             {
-                                DKCLog.Info("Finished results flow for event {0}", result.Event.PCubedName);
+                                DKCLog.Info("Finished results flow for event {0}", result.Event.EventName);
                             }
                         }
                     }
@@ -1040,7 +1034,7 @@ public class PvPHubPopup : Popup
 
         if (chest != null)
         {
-            int cost = Mathf.RoundToInt(chest.Definition.PurchaseCost);
+            int cost = Mathf.RoundToInt((float)chest.Definition.PurchaseCost);
 
             if (App.Get<StarManager>().AttackStarWallet.CanAfford(cost))
             {
@@ -1080,12 +1074,12 @@ public class PvPHubPopup : Popup
 
         // Defence chests always use the tier at the moment of collection, not the tier at the time
         // of the attack.
-        int currentTier = App.OnlineServiceManager.GetLocalPlayerCurrentTierID(); // Get the CURRENT tier for defense stars (did you get attacked while offline?? no bonus chest for u)
+        int currentTier = LeaderboardEventManagerUtilities.GetLocalPlayerCurrentTierID(); // Get the CURRENT tier for defense stars (did you get attacked while offline?? no bonus chest for u)
         chest = App.ChestManager.GetChestForLeaderboardTier(currentTier, PvPChestType.Defense);
 
         if (chest != null)
         {
-            int cost = Mathf.RoundToInt(chest.Definition.PurchaseCost);
+            int cost = Mathf.RoundToInt((float)chest.Definition.PurchaseCost);
             // The chest is given only if Spend succeeds in taking the full cost from the defence
             // wallet.
             if (App.Get<StarManager>().DefenseStarWallet.Spend(cost))
@@ -1103,7 +1097,7 @@ public class PvPHubPopup : Popup
     {
         // A raid needs an active event with time left on it; an event at exactly 0 seconds counts
         // as over.
-        bool canConnect = App.OnlineServiceManager.HasEvent() && App.OnlineServiceManager.GetRemainingSecondsInCurrentEvent() > 0;
+        bool canConnect = ManagerCollection.Get<LeaderboardEventManager>().HasEvent && ManagerCollection.Get<LeaderboardEventManager>().RemainingSecondsInCurrentEvent > 0;
 
         return canConnect;
     }
@@ -1113,7 +1107,7 @@ public class PvPHubPopup : Popup
         // Once the no-event state is showing, it stays until an event exists, even during a
         // refresh. Before that, it is only declared when no refresh is running, so a refresh in
         // progress does not make it flicker on.
-        bool show = (alreadyShowing || !App.OnlineServiceManager.Refresher.IsRefreshing ) && !App.OnlineServiceManager.HasEvent();
+        bool show = (alreadyShowing || !App.OnlineServiceManager.Refresher.IsRefreshing ) && !ManagerCollection.Get<LeaderboardEventManager>().HasEvent;
         return show;
     }
 
@@ -1121,7 +1115,7 @@ public class PvPHubPopup : Popup
     {
         // This returns false whenever the no-event state applies, so the WaitWhile loops that use
         // it cannot hang when there is no event and no leaderboard will arrive.
-        bool waiting = !App.OnlineServiceManager.HasLeaderboards && !ShouldShowNoEventStatus();
+        bool waiting = !ManagerCollection.Get<LeaderboardEventManager>().HasLeaderboards && !ShouldShowNoEventStatus();
         return waiting;
     }
 

@@ -7,7 +7,12 @@ using System.Globalization;
 /// </summary>
 public static class TimeFormatter
 {
-    public static string TimeToString(double time, int precision)
+    public static string TimeToString(TimeSpan time, int precision)
+    {
+        return TimeToString(time.TotalSeconds, precision);
+    }
+
+    public static string TimeToString(double time, int precision = 0)
     {
         if (time < 0 || double.IsNaN(time))
         {

@@ -145,8 +145,8 @@ public class Tracking : Singleton<Tracking>, IInitialised
             }
 
             TrackingHelper.AddRaidType(analyticEvent, raid);
-            // PvP raids count toward Raids_Attacked, every other raid toward Raids_Defaulted.
-            TrackingHelper.IncrementCounter(raid.IsPvP() ? TrackingStorage.OverallValue.Raids_Attacked : TrackingStorage.OverallValue.Raids_Defaulted);
+            // Every raid end, PvP or not, counts toward LevelEnds.
+            TrackingHelper.IncrementCounter(TrackingStorage.OverallValue.LevelEnds);
             analyticEvent.AddInt("WorldIndex", raid.Environment.Index);
             analyticEvent.AddInt("LevelIndex", TrackingHelper.GetOvRaidStartsThisEnvironment(raid));
             analyticEvent.AddInt("AutoTap", raid.UsedAutoTap ? 1 : 0);

@@ -89,6 +89,9 @@ namespace UnityEngine
         public static bool ApplicationPaused { get; internal set; }
         public static void Quit() { PlayerLoop.QuitRequested = true; }
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
+        public delegate void AdvertisingIdentifierCallback(string advertisingId, bool trackingEnabled, string errorMsg);
+        /// <summary>The device gives no advertising identifier: false, and the callback never runs.</summary>
+        public static bool RequestAdvertisingIdentifierAsync(AdvertisingIdentifierCallback delegateMethod) { return false; }
     }
 
     public static class Random

@@ -21,6 +21,7 @@ namespace MelriLor.PCubed
             m_services.Add(new MessagingService(userService));
             m_services.Add(new RemoteConfigService(this));
             m_services.Add(new ReceiptService(this));
+            CoreObjectManager.ServiceManager = this;
         }
 
         public T GetService<T>() where T : class

@@ -1,14 +1,15 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 namespace MelriLor.Core.Collections
 {
     /// <summary>
     /// A dictionary kept as two lists Unity can serialize: the keys and, at the same index, their
-    /// values.
+    /// values; entries run in the order they were added.
     /// </summary>
     [Serializable]
-    public class SerializableDictionary<TKey, TValue>
+    public class SerializableDictionary<TKey, TValue> : IDictionary<TKey, TValue>
     {
         public List<TKey> m_keys = new List<TKey>();
         public List<TValue> m_values = new List<TValue>();
@@ -70,6 +71,76 @@ namespace MelriLor.Core.Collections
             int index = m_keys.IndexOf(key);
             value = index >= 0 ? m_values[index] : default(TValue);
             return index >= 0;
+        }
+
+        public ICollection<TKey> Keys
+        {
+            get { return m_keys; }
+        }
+
+        public ICollection<TValue> Values
+        {
+            get { return m_values; }
+        }
+
+        public bool IsReadOnly
+        {
+            get { return false; }
+        }
+
+        public bool Remove(TKey key)
+        {
+            int index = m_keys.IndexOf(key);
+            if (index < 0)
+            {
+                return false;
+            }
+            m_keys.RemoveAt(index);
+            m_values.RemoveAt(index);
+            return true;
+        }
+
+        public void Clear()
+        {
+            m_keys.Clear();
+            m_values.Clear();
+        }
+
+        public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator()
+        {
+            for (int i = 0; i < m_keys.Count; i++)
+            {
+                yield return new KeyValuePair<TKey, TValue>(m_keys[i], m_values[i]);
+            }
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        void ICollection<KeyValuePair<TKey, TValue>>.Add(KeyValuePair<TKey, TValue> item)
+        {
+            Add(item.Key, item.Value);
+        }
+
+        bool ICollection<KeyValuePair<TKey, TValue>>.Contains(KeyValuePair<TKey, TValue> item)
+        {
+            TValue value;
+            return TryGetValue(item.Key, out value) && EqualityComparer<TValue>.Default.Equals(value, item.Value);
+        }
+
+        bool ICollection<KeyValuePair<TKey, TValue>>.Remove(KeyValuePair<TKey, TValue> item)
+        {
+            return ((ICollection<KeyValuePair<TKey, TValue>>)this).Contains(item) && Remove(item.Key);
+        }
+
+        void ICollection<KeyValuePair<TKey, TValue>>.CopyTo(KeyValuePair<TKey, TValue>[] array, int arrayIndex)
+        {
+            foreach (KeyValuePair<TKey, TValue> item in this)
+            {
+                array[arrayIndex++] = item;
+            }
         }
     }
 }
