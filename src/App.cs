@@ -73,6 +73,9 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(DefenseSetupManager),
         typeof(CollectableVisualsManager),
         typeof(PlayerLevel),
+        typeof(SocialShareManager),
+        typeof(DKCShareManager),
+        typeof(DKCCloudSaveHelper),
     };
 
     private readonly List<object> m_managers = new List<object>();

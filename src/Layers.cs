@@ -1,5 +1,5 @@
 /// <summary>
-/// The object layers of the scenes, by number; SubVisual holds visuals drawn as part of another.
+/// The project's physics and camera layers (Unity's user layers start at 8).
 /// </summary>
 public static class Layers
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// The sorting layers renderers are drawn on, by name.
+/// The project's renderer sorting layers, by name.
 /// </summary>
 public static class SortingLayers
 {
