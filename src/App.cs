@@ -66,6 +66,7 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(InboxManager),
         typeof(LifetimeStats),
         typeof(MelriLor.Store.StoreManager),
+        typeof(SuperChargerManager),
         typeof(CharacterEffectManager),
         typeof(CharacterManager),
         typeof(TrapManager),

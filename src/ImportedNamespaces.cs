@@ -23,3 +23,4 @@ namespace DataLoader { }
 namespace DragonKeep.UI { }
 namespace MelriLor.Services { }
 namespace DK { }
+namespace MelriLor.Core.Audio { }
