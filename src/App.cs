@@ -66,6 +66,7 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(InboxManager),
         typeof(LifetimeStats),
         typeof(MelriLor.Store.StoreManager),
+        typeof(SuperChargerManager),
         typeof(CharacterEffectManager),
         typeof(CharacterManager),
         typeof(TrapManager),
@@ -73,6 +74,12 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(DefenseSetupManager),
         typeof(CollectableVisualsManager),
         typeof(PlayerLevel),
+        typeof(SocialShareManager),
+        typeof(DKCShareManager),
+        typeof(DKCCloudSaveHelper),
+        typeof(AudioManager),
+        typeof(SoundManager),
+        typeof(CollectionSoundManager),
         typeof(ChestManager),
         typeof(RewardManager),
         typeof(ChestRewardManager),
@@ -87,6 +94,11 @@ public class App : MonoBehaviour, IProfileDelegate
     public static OnlineServiceManager OnlineServiceManager
     {
         get { return Get<OnlineServiceManager>(); }
+    }
+
+    public static SoundManager SoundManager
+    {
+        get { return Get<SoundManager>(); }
     }
 
     public static ChestManager ChestManager
