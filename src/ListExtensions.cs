@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// Picks, removes and shuffles list items.
+/// Picks, counts, removes, shuffles and writes out list items.
 /// </summary>
 public static class ListExtensions
 {
@@ -43,5 +43,26 @@ public static class ListExtensions
             list[i] = list[j];
             list[j] = item;
         }
+    }
+
+    public static int CountIf<T>(this IEnumerable<T> items, System.Predicate<T> match)
+    {
+        int count = 0;
+        foreach (var item in items)
+        {
+            if (match(item))
+            {
+                count++;
+            }
+        }
+        return count;
+    }
+
+    /// <summary>
+    /// The items written out for a log line: "[a, b, c]".
+    /// </summary>
+    public static string Stringify<T>(this IEnumerable<T> items)
+    {
+        return "[" + string.Join(", ", items) + "]";
     }
 }
