@@ -243,7 +243,8 @@ namespace GameServer
                         ["session_id"] = sessionId,
                         ["auth"] = new JsonArray(new JsonObject { ["type"] = type, ["id"] = (string)account["id"], ["token"] = token })
                     };
-                    return Ok(new JsonObject { ["user"] = user, ["time"] = Now });
+                    // The clock the client syncs to, to the millisecond, so its whole seconds match the server's.
+                    return Ok(new JsonObject { ["user"] = user, ["time"] = DateTimeOffset.UtcNow.Add(ClockOffset).ToUnixTimeMilliseconds() / 1000.0 });
                 }
                 case "/config/latest":
                 {
