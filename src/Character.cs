@@ -229,6 +229,23 @@ public abstract class Character : ISpellCaster, ISpellTarget
 		}
 	}
 
+	/// <summary>
+	/// The tap damage multiplier of the character's spell effects in force.
+	/// </summary>
+	public float CalculateTapDamageMultiplier()
+	{
+		return m_activeSpell.TapDamageMultiplier() * m_passiveSpell.TapDamageMultiplier();
+	}
+
+	/// <summary>
+	/// Stops the effect of that id, when one of the character's spells runs it.
+	/// </summary>
+	public void ClearOngoingEffect(ulong id)
+	{
+		m_activeSpell.StopEffect(id);
+		m_passiveSpell.StopEffect(id);
+	}
+
 	protected virtual void OnDied()
 	{
 	}

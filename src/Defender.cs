@@ -7,7 +7,7 @@ using UnityEngine;
 /// (unlocked), adopted (owned, at level 1), levelled with duplicates and gold, assigned to a room
 /// of a defence setup, and when killed revives after its revive time or at once for gems.
 /// </summary>
-public class Defender : Character, ICollectable, IProfileDelegate
+public partial class Defender : Character, ICollectable, IProfileDelegate
 {
 	private readonly CharacterManager m_manager;
 	private readonly string m_profileKey;

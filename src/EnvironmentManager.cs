@@ -19,6 +19,11 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
     /// </summary>
     [SerializeField] private ScrollRect m_scrollRect;
 
+    /// <summary>
+    /// The raid side of the view: the floors' measures and the spell visuals shown.
+    /// </summary>
+    [SerializeField] private EnvironmentRaidManager m_environmentRaidManager;
+
     private readonly EnvironmentContext m_context = new EnvironmentContext();
     private int m_currentEnvironmentIndex;
     private int m_localEnvironmentIndex;
@@ -33,6 +38,7 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
     public static bool IsInitialised { get { return Instance.m_isInitialised; } }
     public static bool IsInOwnDungeon { get { return Instance.m_isInOwnDungeon; } }
     public static EnvironmentContext Context { get { return Instance.m_context; } }
+    public static EnvironmentRaidManager EnvironmentRaidManager { get { return Instance.m_environmentRaidManager; } }
 
     /// <summary>
     /// The defence location is no longer chosen: -1 lets an attacker meet the strongest one.

@@ -15,6 +15,8 @@ public interface ISpell
 
 	bool HasOngoingEffects();
 	void StopAllEffects();
+	void StopEffect(ulong id);
+	float TapDamageMultiplier();
 	void RecalculateLevelMultipliers();
 
 	bool CanSaveProfile();

@@ -76,7 +76,9 @@ namespace UnityEngine
     {
         [SerializeField] private Material m_Material;
         [SerializeField] private bool m_Enabled = true;
+        [SerializeField] private int m_SortingOrder;
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+        public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
         public Material material { get { return m_Material; } set { m_Material = value; } }
         /// <summary>The renderer's materials; one slot, the material.</summary>
         public Material[] materials

@@ -130,6 +130,38 @@ namespace MelriLor.Assets.Scripts.Spells
 			}
 		}
 
+		/// <summary>
+		/// Stops the effect of that id, when this spell runs it.
+		/// </summary>
+		public void StopEffect(ulong id)
+		{
+			for (int i = 0; i < m_effects.Length; ++i)
+			{
+				if (m_effects[i] != null && m_effects[i].Id == id)
+				{
+					m_effects[i].Stop();
+					m_effects[i] = null;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Each effect in force with a tap damage multiplier multiplies by 1 plus its levelled value.
+		/// </summary>
+		public float TapDamageMultiplier()
+		{
+			float multiplier = 1.0f;
+			for (int i = 0; i < m_effects.Length; ++i)
+			{
+				OngoingEffect effect = m_effects[i];
+				if (effect != null && effect.IsApplied && SpellHelper.IsValidMultiplier(effect.Definition.TapDamageMultiplier))
+				{
+					multiplier *= 1.0f + effect.LevelledValue(effect.Definition.TapDamageMultiplier);
+				}
+			}
+			return multiplier;
+		}
+
 		public void RecalculateLevelMultipliers()
 		{
 			for (int i = 0; i < m_effects.Length; ++i)

@@ -1,0 +1,45 @@
+using UnityEngine;
+
+/// <summary>
+/// The view of a raider: it stands on the floor of the raider's room, at the raider's position
+/// counted from the room's end, and its look shows while the raider lives in the shown location.
+/// </summary>
+public class RaidAttacker : RaidCharacter
+{
+	private static readonly int s_victoryHash = Animator.StringToHash("Victory");
+
+	public void Initialise(Raider raider)
+	{
+		m_character = raider;
+		InitialiseVisualsFromDefinition(raider.Definition.ID, SpawnFacingDirection.Left, CharacterType.Attacker);
+		UpdatePosition();
+	}
+
+	private void Update()
+	{
+		UpdatePosition();
+	}
+
+	public void PlayVictoryAnimation()
+	{
+		if (VisualComponents != null && VisualComponents.Animator != null && m_character.IsAlive())
+		{
+			VisualComponents.Animator.SetTrigger(s_victoryHash);
+		}
+	}
+
+	private void UpdatePosition()
+	{
+		IFloor floor = GetCurrentFloor();
+		bool show = floor != null && m_character.IsAlive() && ShouldShow(EnvironmentManager.CurrentEnvironmentIndex);
+		ShowVisuals(show);
+		if (!show)
+		{
+			return;
+		}
+
+		RaidLocators locators = floor.RaidLocators;
+		transform.SetParent(locators.AttackerLocator, false);
+		MoveToWorldPositionBetween(locators.EndLocator.localPosition, locators.StartLocator.localPosition, m_character.RoomPosition);
+	}
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// The view of a room's defender, under the floor's defender locator: taps poke it in the player's
+/// own dungeon and hit it in an opponent's.
+/// </summary>
+public class RaidDefender : RaidCharacter
+{
+}
