@@ -113,8 +113,8 @@ public class RaidingParty
 			m_secondsToNextSpawn -= deltaTime;
 			if (m_secondsToNextSpawn <= 0.0)
 			{
-				SpawnNext();
 				m_secondsToNextSpawn = m_secondsBetweenRaiders;
+				SpawnNext();
 			}
 		}
 
