@@ -20,6 +20,11 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
     [SerializeField] private ScrollRect m_scrollRect;
 
     /// <summary>
+    /// The points couriers come in from, patrol between and leave by in the shown location.
+    /// </summary>
+    [SerializeField] private EnvironmentPresent m_environmentPresent;
+
+    /// <summary>
     /// The raid side of the view: the floors' measures and the spell visuals shown.
     /// </summary>
     [SerializeField] private EnvironmentRaidManager m_environmentRaidManager;
@@ -38,6 +43,7 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
     public static bool IsInitialised { get { return Instance.m_isInitialised; } }
     public static bool IsInOwnDungeon { get { return Instance.m_isInOwnDungeon; } }
     public static EnvironmentContext Context { get { return Instance.m_context; } }
+    public static EnvironmentPresent EnvironmentPresent { get { return Instance.m_environmentPresent; } }
     public static EnvironmentRaidManager EnvironmentRaidManager { get { return Instance.m_environmentRaidManager; } }
 
     /// <summary>

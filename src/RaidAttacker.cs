@@ -22,9 +22,10 @@ public class RaidAttacker : RaidCharacter
 
 	public void PlayVictoryAnimation()
 	{
-		if (VisualComponents != null && VisualComponents.Animator != null && m_character.IsAlive())
+		Animator animator = GetComponentInChildren<Animator>();
+		if (animator != null && m_character.IsAlive())
 		{
-			VisualComponents.Animator.SetTrigger(s_victoryHash);
+			animator.SetTrigger(s_victoryHash);
 		}
 	}
 

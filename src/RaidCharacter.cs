@@ -13,10 +13,15 @@ public class RaidCharacter : MonoBehaviour
 	private GameObject m_visuals;
 	private CharacterVisualComponents m_visualComponents;
 
+	[SerializeField]
+	private ACharacterSoundController m_soundController;
+
 	public Character Character { get { return m_character; } }
 
+	public ACharacterSoundController SoundController { get { return m_soundController; } }
+
 	/// <summary>
-	/// The parts of the look (its animator); null while there is no look.
+	/// The parts of the look that code drives; null while there is no look.
 	/// </summary>
 	public CharacterVisualComponents VisualComponents { get { return m_visualComponents; } }
 
@@ -38,8 +43,15 @@ public class RaidCharacter : MonoBehaviour
 		transform.localPosition = CalculatePosition(start, end, roomPosition);
 	}
 
+	/// <summary>
+	/// The sound controller learns its character, and the character is drawn over those before it.
+	/// </summary>
 	protected virtual void OnEnable()
 	{
+		if (m_soundController != null)
+		{
+			m_soundController.Initialize(this);
+		}
 		SetSortingOffset();
 	}
 
