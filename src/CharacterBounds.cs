@@ -16,4 +16,10 @@ public class CharacterBounds : MonoBehaviour
     {
         return new Bounds(transform.position + m_center, m_size);
     }
+
+    /// <summary>The box's width.</summary>
+    public float GetWidth()
+    {
+        return m_size.x;
+    }
 }
