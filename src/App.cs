@@ -80,6 +80,9 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(AudioManager),
         typeof(SoundManager),
         typeof(CollectionSoundManager),
+        typeof(ChestManager),
+        typeof(RewardManager),
+        typeof(ChestRewardManager),
     };
 
     private readonly List<object> m_managers = new List<object>();
@@ -96,6 +99,11 @@ public class App : MonoBehaviour, IProfileDelegate
     public static SoundManager SoundManager
     {
         get { return Get<SoundManager>(); }
+    }
+
+    public static ChestManager ChestManager
+    {
+        get { return Get<ChestManager>(); }
     }
 
     public static T Get<T>()
