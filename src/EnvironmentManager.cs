@@ -24,6 +24,11 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
     /// </summary>
     [SerializeField] private EnvironmentPresent m_environmentPresent;
 
+    /// <summary>
+    /// The raid side of the view: the floors' measures and the spell visuals shown.
+    /// </summary>
+    [SerializeField] private EnvironmentRaidManager m_environmentRaidManager;
+
     private readonly EnvironmentContext m_context = new EnvironmentContext();
     private int m_currentEnvironmentIndex;
     private int m_localEnvironmentIndex;
@@ -39,6 +44,7 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
     public static bool IsInOwnDungeon { get { return Instance.m_isInOwnDungeon; } }
     public static EnvironmentContext Context { get { return Instance.m_context; } }
     public static EnvironmentPresent EnvironmentPresent { get { return Instance.m_environmentPresent; } }
+    public static EnvironmentRaidManager EnvironmentRaidManager { get { return Instance.m_environmentRaidManager; } }
 
     /// <summary>
     /// The defence location is no longer chosen: -1 lets an attacker meet the strongest one.
