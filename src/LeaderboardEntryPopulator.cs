@@ -3,6 +3,7 @@ using MelriLor.Localisation;
 using MelriLor.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using AppServer;
 
 public class LeaderboardEntryPopulator : MonoBehaviour
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using AppServer;
 
 public class LocalLeaderboardEntryPopulator : LeaderboardEntryPopulator
 {

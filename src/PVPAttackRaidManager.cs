@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using DragonKeep.UI;
 using System.Reflection;
+using AppServer;
 
 /// <summary>Class for managing PVP attack raid logic</summary>
 public sealed class PVPAttackRaidManager : MonoBehaviour, IProfileDelegate, IDataLoadable

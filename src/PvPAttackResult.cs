@@ -1,4 +1,5 @@
 using Clicker.Core;
+using AppServer;
 
 public sealed class PvPAttackResult
 {

@@ -1,6 +1,7 @@
 using System;
 using MelriLor.Core;
 using Clicker.Core;
+using AppServer;
 
 /// <summary>
 /// Defence result for the results screen, built from an inbox message plus the attacker's

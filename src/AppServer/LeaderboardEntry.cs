@@ -29,6 +29,12 @@ namespace AppServer
         public int Tier;
 
         /// <summary>
+        /// Whether the player subscribes (the "sub" flag their /user/update sent); false when the
+        /// entry does not say.
+        /// </summary>
+        public bool IsSubscriber;
+
+        /// <summary>
         /// This constructor is used to simulate event leaderboard entry result.
         /// </summary>
         public LeaderboardEntry()
@@ -56,7 +62,7 @@ namespace AppServer
 
         /// <summary>
         /// id, alias, score, bot_type, monster_id and raided_count are required, and a missing key
-        /// throws. rank is optional and stays 0. power_level is never read.
+        /// throws. rank and sub are optional; rank stays 0. power_level is never read.
         /// </summary>
         public static LeaderboardEntry Parse(IDictionary<string, object> data)
         {
@@ -83,6 +89,10 @@ namespace AppServer
             entry.bot_type = (BotType)(Enum.Parse(typeof(BotType), bottype));
             entry.monster_id = (string)data["monster_id"];
             entry.raided_count = Convert.ToInt32(data["raided_count"]);
+            if (data.ContainsKey("sub"))
+            {
+                entry.IsSubscriber = Convert.ToBoolean(data["sub"]);
+            }
           
             object u;
             // A "u" key that is present but null is treated the same as an absent one, leaving u
