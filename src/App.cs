@@ -90,6 +90,14 @@ public class App : MonoBehaviour, IProfileDelegate
         get { return Get<OnlineServiceManager>(); }
     }
 
+    /// <summary>
+    /// The player's backend id as last saved; the game server knows the player by it.
+    /// </summary>
+    public static long LoadedPCubedID
+    {
+        get { return AppServer.PCubedLoginRequest.LoadPCubedId(); }
+    }
+
     public static T Get<T>()
     {
         return ManagerCollection.Get<T>();
@@ -212,6 +220,23 @@ public class App : MonoBehaviour, IProfileDelegate
             Get<UpdatableManager>().AddTime((DateTime.UtcNow - m_focusLostTime).TotalSeconds);
             m_focusLostTime = default(DateTime);
         }
+    }
+
+    /// <summary>
+    /// Signs in to the online services again at once; the coroutine ends when that refresh is done.
+    /// </summary>
+    public static Coroutine AttemptReconnect()
+    {
+        App app = Get<App>();
+        return app.StartCoroutine(app.Reconnect());
+    }
+
+    IEnumerator Reconnect()
+    {
+        var refresher = OnlineServiceManager.Refresher;
+        DateTime lastRefresh = refresher.LastRefreshTime;
+        OnlineServiceManager.RefreshServicesImmediately();
+        yield return new WaitUntil(() => refresher.LastRefreshTime != lastRefresh);
     }
 
     /// <summary>

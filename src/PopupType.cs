@@ -42,4 +42,5 @@ public enum PopupType
     PvPTournamentResults,
     NotEnoughGems,
     MonthlyCardUpsell,
+    ChestInfo,
 }
