@@ -19,7 +19,6 @@ namespace Clicker.Core.Helpers { }
 namespace Clicker.StateBuilder { }
 namespace Clicker.Services.FB { }
 namespace Clicker.Components.Monetisation { }
-namespace DataLoader { }
 namespace DragonKeep.UI { }
 namespace MelriLor.Services { }
 namespace DK { }

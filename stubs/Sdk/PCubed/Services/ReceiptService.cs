@@ -33,7 +33,7 @@ namespace MelriLor.PCubed.Services
             {
                 answer.TryGetTypedValue("valid", out valid);
             }
-            return new AsyncPCubedOperation<bool>(valid, error);
+            return new AsyncPCubedOperation<bool>(valid, error, answer);
         }
     }
 }
