@@ -77,6 +77,12 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(SocialShareManager),
         typeof(DKCShareManager),
         typeof(DKCCloudSaveHelper),
+        typeof(AudioManager),
+        typeof(SoundManager),
+        typeof(CollectionSoundManager),
+        typeof(ChestManager),
+        typeof(RewardManager),
+        typeof(ChestRewardManager),
     };
 
     private readonly List<object> m_managers = new List<object>();
@@ -96,6 +102,16 @@ public class App : MonoBehaviour, IProfileDelegate
     public static long LoadedPCubedID
     {
         get { return AppServer.PCubedLoginRequest.LoadPCubedId(); }
+    }
+
+    public static SoundManager SoundManager
+    {
+        get { return Get<SoundManager>(); }
+    }
+
+    public static ChestManager ChestManager
+    {
+        get { return Get<ChestManager>(); }
     }
 
     public static T Get<T>()
