@@ -3,6 +3,11 @@
 // no layout is computed.
 namespace UnityEngine.UI
 {
+    public interface ILayoutIgnorer
+    {
+        bool ignoreLayout { get; }
+    }
+
     public interface ILayoutController
     {
         void SetLayoutHorizontal();
