@@ -18,6 +18,15 @@ public class AudioProducer : MonoBehaviour
         set { m_soundsEnabled = value; }
     }
 
+    /// <summary>Plays the sound effect on this object's source, unless its sounds are off.</summary>
+    public void PlaySound(SFXAudioKey key, bool overridePrevious = false, bool doLoop = false)
+    {
+        if (m_soundsEnabled)
+        {
+            ManagerCollection.Get<SoundManager>().Play3DSoundType(key, m_audioSource, overridePrevious, doLoop);
+        }
+    }
+
     public void StopAllSounds()
     {
         m_audioSource.Stop();

@@ -3,5 +3,7 @@
 /// </summary>
 public enum ChestType
 {
+    /// <summary>No chest: a summary shows no chest row.</summary>
+    Null,
     GiftBox
 }

@@ -33,7 +33,7 @@ public class RaidSummaryVictoryMenu : RaidSummaryTab {
 
 		if(chest != null) {
 			// A chest of type Null counts as no chest and hides the chest row.
-			if(chest.Definition.Type == EnumChestType.Null) {
+			if(chest.Definition.Type == ChestType.Null) {
 				m_chestParent.SetActive(false);
 			}
 			else {

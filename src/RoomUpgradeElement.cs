@@ -10,6 +10,12 @@ public class RoomUpgradeElement : MonoBehaviour
     [SerializeField] private GameObject[] m_rarityObjects = new GameObject[0];
     [SerializeField] private GameObject m_upgradeEffect;
     [SerializeField] private AudioClip m_goblinTapSound;
+    [SerializeField] private CharacterBounds m_tapBounds;
+
+    /// <summary>
+    /// Where a tap reaches the goblin here; null when it cannot be tapped.
+    /// </summary>
+    public CharacterBounds TapBounds { get { return m_tapBounds; } }
 
     /// <summary>
     /// The sound of a goblin here when tapped.
