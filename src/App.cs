@@ -67,6 +67,11 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(MelriLor.Store.StoreManager),
         typeof(CharacterManager),
         typeof(PlayerLevel),
+        typeof(TutorialManager),
+        typeof(TutorialViewReferences),
+        typeof(MissionManager),
+        typeof(AchievementManager),
+        typeof(DebugMenuTrigger),
     };
 
     private readonly List<object> m_managers = new List<object>();

@@ -1,0 +1,7 @@
+/// <summary>
+/// The mission table.
+/// </summary>
+public class MissionDatabase : Database<MissionDefinition>
+{
+	public const string ResourcesDataFile = "Data/MissionDatabase";
+}
