@@ -24,12 +24,14 @@ namespace UnityEngine.UI
 
         public List<OptionData> options { get { return m_Options; } set { m_Options = value; } }
 
-        /// <summary>The chosen option's index, kept within the options; a change fires onValueChanged.</summary>
+        /// <summary>The chosen option's index, kept within the options; a change fires onValueChanged.
+        /// Without options it stays as it is.</summary>
         public int value
         {
             get { return m_Value; }
             set
             {
+                if (m_Options.Count == 0) return;
                 int v = Mathf.Clamp(value, 0, m_Options.Count - 1);
                 if (v == m_Value) return;
                 m_Value = v;
