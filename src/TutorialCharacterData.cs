@@ -1,8 +1,8 @@
 using System;
 
 /// <summary>
-/// A character who speaks in the tutorial: the name its images are keyed by and the speech bubble
-/// it speaks in.
+/// A character who speaks in the tutorial: the name its images are keyed by, the speech bubble it
+/// speaks in and the sound its lines open with.
 /// </summary>
 [Serializable]
 public class TutorialCharacterData
@@ -19,4 +19,5 @@ public class TutorialCharacterData
 
 	public string CharacterIdentifier;
 	public SpeechBubbleType BubbleType;
+	public SFXAudioKey AudioKey;
 }

@@ -46,6 +46,17 @@ public class TutorialManager : MonoBehaviour, IDataLoadable, IProfileDelegate, I
 		m_stats.Initialise();
 	}
 
+	/// <summary>
+	/// The running step lets go of the tutorial events, which outlive this object.
+	/// </summary>
+	private void OnDestroy()
+	{
+		if (m_activeTutorial != null)
+		{
+			m_activeTutorial.TidyUp();
+		}
+	}
+
 	public bool IsTutorialActive()
 	{
 		return m_activeTutorial != null;

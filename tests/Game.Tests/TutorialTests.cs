@@ -1,0 +1,157 @@
+using System.Linq;
+using System.Reflection;
+using MelriLor.Core.Storage;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class TutorialTests
+    {
+        static TutorialManager Tutorials { get { return App.Get<TutorialManager>(); } }
+        static MissionManager Missions { get { return App.Get<MissionManager>(); } }
+
+        static string Speech { get { return GameObject.Find("TutorialPopup").GetComponent<SmartText>().text; } }
+
+        static bool Shown(string name) { return GameObject.Find(name) != null; }
+
+        /// <summary>The first room's tap area, registered as a tutorial target the way the room's UI does.</summary>
+        static void AddFirstRoomTarget()
+        {
+            var canvas = new GameObject("Rooms").AddComponent<Canvas>();
+            canvas.worldCamera = Cameras.Instance.UICamera;
+            var room = new GameObject("GuardRoom");
+            room.transform.SetParent(canvas.transform);
+            room.AddComponent<HitArea>();
+            room.AddComponent<TutorialVisualTarget>().SetTargetId("room_hit_area_0");
+        }
+
+        static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        [Fact]
+        public void FirstTutorialSpeaksHighlightsTheRoomWaitsForItAndIsSaved()
+        {
+            var run = new GameRun();
+            AddFirstRoomTarget();
+            run.Type("wait 1");
+            Assert.Equal("FirstRoom", Tutorials.ActiveTutorialID);
+            Assert.Equal("Welcome to your dungeon!", Speech);
+            run.Type("TutorialPopup OnInteraction");
+            Assert.StartsWith("Rooms earn gold.", Speech);
+            // A tap sooner than 0.6 seconds after a line shows is ignored.
+            run.Type("TutorialPopup OnInteraction");
+            Assert.StartsWith("Rooms earn gold.", Speech);
+            Assert.False(Shown("TutorialDarkenator"));
+
+            run.Type("wait 1", "TutorialPopup OnInteraction", "wait 1");
+            Assert.True(Shown("TutorialDarkenator") && Shown("TutorialFinger"));
+            Assert.DoesNotContain(run.Log, l => l.Contains("room_hit_area_0"));
+            Assert.False(EnvironmentManager.Instance.ScrollRect.vertical);
+            Assert.True(Tutorials.IsTutorialActive());
+
+            run.Type("EnvironmentManager PurchaseRoom 0", "wait 1");
+            Assert.False(Tutorials.IsTutorialActive());
+            Assert.False(Shown("TutorialDarkenator") || Shown("TutorialFinger"));
+            Assert.True(EnvironmentManager.Instance.ScrollRect.vertical);
+            Assert.Contains("Tutorial Completed: FirstRoom", run.Log);
+
+            using (run = run.Restart())
+            {
+                run.Type("wait 1");
+                Assert.True(Tutorials.IsTutorialFinished("FirstRoom"));
+                Assert.False(Tutorials.IsTutorialActive());
+            }
+        }
+
+        [Fact]
+        public void SkipCompletesTheRunningTutorialAtOnce()
+        {
+            var run = new GameRun();
+            run.Type("wait 1", "TutorialManager Skip");
+            Assert.False(Tutorials.IsTutorialActive());
+            Assert.True(Tutorials.IsTutorialFinished("FirstRoom"));
+            run.Type("wait 1");
+            using (run = run.Restart())
+            {
+                run.Type("wait 1");
+                Assert.False(Tutorials.IsTutorialActive());
+            }
+        }
+
+        [Fact]
+        public void TutorialIsSkippedWhenItsSkipConditionsAlreadyHold()
+        {
+            using (var run = new GameRun())
+            {
+                run.Type("wait 1", "TutorialManager Skip", "EnvironmentManager PurchaseRoom 0");
+                Tutorials.DebugResetAll();
+                Assert.False(Tutorials.IsTutorialFinished("FirstRoom"));
+                run.Type("wait 1");
+                Assert.Contains("Tutorial skipped: FirstRoom", run.Log);
+                Assert.False(Tutorials.IsTutorialActive());
+                Assert.True(Tutorials.IsTutorialFinished("FirstRoom"));
+            }
+        }
+
+        [Fact]
+        public void ARoomRarityReachedAcrossTheLocationMovesTheMissionToItsNextStageAndIsSaved()
+        {
+            var run = new GameRun();
+            var mission = Missions.Missions.First(m => m.Definition.ID == "CRYPT_RARITY");
+            Profile.Instance.GetWallet(Currency.SoftCurrency).Add(1e7);
+            EnvironmentManager.Context.MultiBuyValue = 10;
+            run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
+            Assert.Equal(0, mission.CurrentStageIndex);
+            run.Type("EnvironmentManager PurchaseRoom 2", "wait 1");
+            Assert.Equal(1, mission.CurrentStageIndex);
+            Assert.Equal(2, mission.NextThreshold());
+            Assert.Contains("Mission CRYPT_RARITY stage 1 of 3", run.Log);
+
+            // Every room straight to Platinum passes Gold: the mission completes.
+            EnvironmentManager.Context.MultiBuyValue = 40;
+            run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1", "EnvironmentManager PurchaseRoom 2");
+            Assert.True(mission.IsCompleted);
+            run.Type("wait 1");
+            using (run = run.Restart())
+            {
+                Assert.True(Missions.Missions.First(m => m.Definition.ID == "CRYPT_RARITY").IsCompleted);
+            }
+        }
+
+        [Fact]
+        public void DebugMenuShowsAndHidesItsTabsWhichListAndChangeMissionsAndTutorials()
+        {
+            using (var run = new GameRun())
+            {
+                run.Type("wait 1", "DebugMenuTrigger Toggle");
+                var missionTab = GameObject.Find("DebugMissionScreen").GetComponent<DebugMissionScreen>();
+                var nufTab = GameObject.Find("DebugNufScreen").GetComponent<DebugMenuTab>();
+                var missionList = Field<Dropdown>(missionTab, "m_editMissionDropdown");
+                Assert.Equal(Missions.Missions.Select(m => m.Definition.ID), missionList.options.Select(o => o.text));
+                Assert.Equal("FirstRoom", Field<Text>(nufTab, "m_currentNUFStep").text);
+                Assert.Equal("<color='red'>FirstRoom</color>", Field<Dropdown>(nufTab, "m_tutorialDropDown").options.Single().text);
+
+                run.Type("DebugMissionScreen UpgradeMission");
+                Assert.Equal(1, Missions.Missions[0].CurrentStageIndex);
+                Assert.Equal("1 / 3", Field<Text>(missionTab, "m_editMissionStars").text);
+                run.Type("DebugMissionScreen CompleteAllMissions");
+                Assert.True(Missions.Missions.All(m => m.IsCompleted));
+                run.Type("DebugMissionScreen ResetAllMissions");
+                Assert.Equal("0 / 3", Field<Text>(missionTab, "m_editMissionStars").text);
+
+                run.Type("DebugNufScreen SkipCurrentNUF");
+                Assert.True(Tutorials.IsTutorialFinished("FirstRoom"));
+                Assert.Equal("<color='green'>YES</color>", Field<Text>(nufTab, "m_compeltedText").text);
+                run.Type("DebugNufScreen ResetCurrentNUF", "wait 1");
+                Assert.Equal("FirstRoom", Tutorials.ActiveTutorialID);
+
+                run.Type("DebugMenuTrigger Toggle");
+                Assert.False(Shown("DebugMissionScreen") || Shown("DebugNufScreen"));
+            }
+        }
+    }
+}
