@@ -123,6 +123,41 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MissionStagesCountFromTheTotalStopAtTheLastAndTypesAreAskedForTogether()
+        {
+            using (new GameRun())
+            {
+                var found = Missions.GetMissions((uint)(MissionDefinition.Type.UpgradeAnyRoom | MissionDefinition.Type.ReachLocationLevel));
+                Assert.Equal(new[] { "UNLOCK_CATACOMBS", "ROOM_UPGRADES" }, found.Select(m => m.Definition.ID));
+                var rooms = found[1];
+                Missions.UpgradeMission(rooms, 9);
+                Assert.Equal(0, rooms.CurrentStageIndex);
+                Missions.UpgradeMission(rooms, 1);
+                Assert.Equal(1, rooms.CurrentStageIndex);
+                Assert.Equal(50, rooms.NextThreshold());
+                Missions.UpgradeMission(rooms, 500);
+                Missions.UpgradeMission(rooms, 500);
+                Assert.True(rooms.IsCompleted);
+                Assert.Equal(510, rooms.CurrentStageProgress());
+                Missions.ResetMission(rooms);
+                Assert.Equal(0, rooms.CurrentStageIndex);
+            }
+        }
+
+        [Fact]
+        public void ATutorialThatDoesNotSaveFinishesForNowAndWithoutSkipConditionsIsNeverSkipped()
+        {
+            var tutorial = new DataTutorial(new TutorialData { TutorialID = "Intro", SaveWhenCompleted = false });
+            tutorial.Initialise();
+            Assert.False(tutorial.CheckSkipConditions());
+            Assert.True(tutorial.CheckStartConditions());
+            tutorial.StartTutorial();
+            Assert.Equal(TutorialStates.FinishedForNow, tutorial.CurrentState);
+            Assert.False(tutorial.CheckStartConditions());
+            Assert.Equal("NUF.Intro", tutorial.ProfileKey);
+        }
+
+        [Fact]
         public void DebugMenuShowsAndHidesItsTabsWhichListAndChangeMissionsAndTutorials()
         {
             using (var run = new GameRun())
