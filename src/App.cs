@@ -77,6 +77,12 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(SocialShareManager),
         typeof(DKCShareManager),
         typeof(DKCCloudSaveHelper),
+        typeof(AudioManager),
+        typeof(SoundManager),
+        typeof(CollectionSoundManager),
+        typeof(ChestManager),
+        typeof(RewardManager),
+        typeof(ChestRewardManager),
         typeof(TutorialManager),
         typeof(TutorialViewReferences),
         typeof(MissionManager),
@@ -93,6 +99,16 @@ public class App : MonoBehaviour, IProfileDelegate
     public static OnlineServiceManager OnlineServiceManager
     {
         get { return Get<OnlineServiceManager>(); }
+    }
+
+    public static SoundManager SoundManager
+    {
+        get { return Get<SoundManager>(); }
+    }
+
+    public static ChestManager ChestManager
+    {
+        get { return Get<ChestManager>(); }
     }
 
     public static T Get<T>()
