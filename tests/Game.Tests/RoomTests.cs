@@ -21,10 +21,12 @@ namespace Game.Tests
             run.Dispose();
             KeyValueStorage.SetValue("App.LastSeen", DKCTime.UtcNowTimestamp - 100);
             KeyValueStorage.Flush();
+            // The time away is measured on the real clock, so the start itself adds to it.
+            var restart = System.Diagnostics.Stopwatch.StartNew();
             using (run = new GameRun(run.SaveFolder))
             {
                 Assert.True(Rooms.IsGeneratorOwned(0, 0));
-                Assert.InRange(Gold, 109.5, 110.5);
+                Assert.InRange(Gold, 109.5, 110.5 + restart.Elapsed.TotalSeconds);
                 Assert.Contains(run.Log, l => l.StartsWith("Rooms earned 100"));
             }
         }
