@@ -83,6 +83,11 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(ChestManager),
         typeof(RewardManager),
         typeof(ChestRewardManager),
+        typeof(TutorialManager),
+        typeof(TutorialViewReferences),
+        typeof(MissionManager),
+        typeof(AchievementManager),
+        typeof(DebugMenuTrigger),
     };
 
     private readonly List<object> m_managers = new List<object>();
