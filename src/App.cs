@@ -65,6 +65,7 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(StarManager),
         typeof(InboxManager),
         typeof(LifetimeStats),
+        typeof(SecurityScoreManager),
         typeof(MelriLor.Store.StoreManager),
         typeof(SuperChargerManager),
         typeof(CharacterEffectManager),
@@ -85,9 +86,33 @@ public class App : MonoBehaviour, IProfileDelegate
 
     public static LoadStep CurrentLoadStep { get; private set; }
 
+    /// <summary>
+    /// Whether the load steps are done and the game runs.
+    /// </summary>
+    public static bool HasInitialized
+    {
+        get { return CurrentLoadStep == LoadStep.Complete; }
+    }
+
+    /// <summary>
+    /// The player's backend id, as last signed in.
+    /// </summary>
+    public static long LoadedPCubedID
+    {
+        get { return AppServer.PCubedLoginRequest.LoadPCubedId(); }
+    }
+
     public static OnlineServiceManager OnlineServiceManager
     {
         get { return Get<OnlineServiceManager>(); }
+    }
+
+    /// <summary>
+    /// Signs in to the backend and the game server again; a coroutine may wait on it.
+    /// </summary>
+    public static Coroutine AttemptReconnect()
+    {
+        return Get<App>().StartCoroutine(OnlineServiceManager.Reconnect());
     }
 
     public static T Get<T>()

@@ -12,9 +12,10 @@ using VALVANIA.Online;
 /// <summary>
 /// The game's online side: the backend's services (PCubed), the game server's RequestManager
 /// (updated every frame) with the services that send through it, the remote config, and the
-/// refresher that signs in and keeps them fresh. Requests are hashed with SHA-256.
+/// refresher that signs in and keeps them fresh. Requests are hashed with SHA-256. The game
+/// server's user, events and PvP attacks are in OnlineServiceManager.Events.cs.
 /// </summary>
-public class OnlineServiceManager : MonoBehaviour, IInitialised, IRequestErrorHandler, IResponseHandler
+public partial class OnlineServiceManager : MonoBehaviour, IInitialised, IRequestErrorHandler, IResponseHandler
 {
     public enum OnlineState
     {
@@ -47,6 +48,7 @@ public class OnlineServiceManager : MonoBehaviour, IInitialised, IRequestErrorHa
         var userService = m_pcubedManager.GetService<MelriLor.PCubed.Services.UserService>();
         m_services.Add(new EventService());
         m_services.Add(new InboxService());
+        AddGameServerServices();
         foreach (var service in m_services)
         {
             service.Initialise(m_requestManager, userService);
@@ -71,8 +73,38 @@ public class OnlineServiceManager : MonoBehaviour, IInitialised, IRequestErrorHa
 
     public void Initialise()
     {
+        JoinEventManagers();
         StartCoroutine(m_refresher.Run());
     }
+
+    /// <summary>
+    /// Signs in again: a refresh of its own (the backend's login, then the game server's), waited
+    /// on to its end.
+    /// </summary>
+    public IEnumerator Reconnect()
+    {
+        yield return new WaitWhile(() => m_refresher.IsRefreshing);
+        DateTime lastRefresh = m_refresher.LastRefreshTime;
+        m_refresher.RefreshNow();
+        yield return new WaitUntil(() => m_refresher.LastRefreshTime != lastRefresh);
+    }
+
+    /// <summary>
+    /// What the game server adds to a refresh step (its login after the backend's, its events
+    /// after the backend's), or null.
+    /// </summary>
+    public IEnumerator GameServerStep(OnlineServiceRefresher.RefreshStep step)
+    {
+        IEnumerator work = null;
+        RefreshGameServer(step, ref work);
+        return work;
+    }
+
+    // The game server's part, in OnlineServiceManager.Events.cs: it comes in with AppServer's
+    // UserService, LeaderboardEventManager and PVPAttackRaidManager; until then these do nothing.
+    partial void AddGameServerServices();
+    partial void JoinEventManagers();
+    partial void RefreshGameServer(OnlineServiceRefresher.RefreshStep step, ref IEnumerator work);
 
     public T GetService<T>() where T : OnlineService
     {

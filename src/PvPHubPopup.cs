@@ -1044,14 +1044,14 @@ public class PvPHubPopup : Popup
                 App.Get<StarManager>().AttackStarWallet.AnticipatingChestForTier = currentTier;
 
                 var operation = App.OnlineServiceManager.AttemptToOpenChest();
-                while (!operation.IsComplete)
+                while (!operation.IsDone)
                 {
                     yield return 0;
                 }
 
                 if (operation.IsSuccessful)
                 {
-                    AppServer.EventService.OpenChestResult result = operation.Data;
+                    EventService.OpenChestResult result = operation.Data;
                     // The server returns an epoch timestamp; the wallet is cleared to that UTC
                     // unlock time even when opening is refused.
                     DateTime chestUnlockTime = MelriLor.PCubed.Helpers.EpochTimeToUTCTime(result.UnlockTimestamp);

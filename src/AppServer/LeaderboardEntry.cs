@@ -29,6 +29,11 @@ namespace AppServer
         public int Tier;
 
         /// <summary>
+        /// Whether the player subscribes (VIP investor), as their dungeon upload's "sub" said.
+        /// </summary>
+        public bool IsSubscriber;
+
+        /// <summary>
         /// This constructor is used to simulate event leaderboard entry result.
         /// </summary>
         public LeaderboardEntry()
@@ -56,7 +61,7 @@ namespace AppServer
 
         /// <summary>
         /// id, alias, score, bot_type, monster_id and raided_count are required, and a missing key
-        /// throws. rank is optional and stays 0. power_level is never read.
+        /// throws. rank is optional and stays 0, sub optional and false. power_level is never read.
         /// </summary>
         public static LeaderboardEntry Parse(IDictionary<string, object> data)
         {
@@ -83,6 +88,10 @@ namespace AppServer
             entry.bot_type = (BotType)(Enum.Parse(typeof(BotType), bottype));
             entry.monster_id = (string)data["monster_id"];
             entry.raided_count = Convert.ToInt32(data["raided_count"]);
+            if (data.ContainsKey("sub"))
+            {
+                entry.IsSubscriber = Convert.ToBoolean(data["sub"]);
+            }
           
             object u;
             // A "u" key that is present but null is treated the same as an absent one, leaving u

@@ -4,12 +4,13 @@ using System.Collections.Generic;
 namespace AppServer
 {
     /// <summary>
-    /// The player as the game server knows them: {"id", "alias"}.
+    /// The player as the game server knows them: {"id", "alias", "banned"}.
     /// </summary>
     public class OnlineServiceUser
     {
         public long PCubedID;
         public string Alias;
+        public bool Banned;
 
         public static OnlineServiceUser Parse(IDictionary<string, object> data)
         {
@@ -19,6 +20,11 @@ namespace AppServer
             if (data.TryGetValue("alias", out alias))
             {
                 user.Alias = alias as string;
+            }
+            object banned;
+            if (data.TryGetValue("banned", out banned))
+            {
+                user.Banned = Convert.ToBoolean(banned);
             }
             return user;
         }

@@ -17,7 +17,7 @@ namespace GameServer
             {
                 case "/2/user/login":
                     if (args["alias"] != null) user["alias"] = (string)args["alias"];
-                    return Ok(new JsonObject { ["user"] = UserObject(user), ["chest"] = ChestTimer(userId, 0, 0, false), ["store"] = new JsonObject(), ["offers"] = Seed(userId, false) });
+                    return Ok(new JsonObject { ["user"] = UserObject(user), ["chest"] = ChestTimer(userId, RunningEventId(), 0, false), ["store"] = new JsonObject(), ["offers"] = Seed(userId, false) });
                 case "/2/user/update":
                     user["state"] = new JsonObject(args.Where(p => p.Key != "dkc-n" && p.Key != "ts" && p.Key != "version").Select(p => KeyValuePair.Create(p.Key, p.Value?.DeepClone())));
                     if (args["alias"] != null) user["alias"] = (string)args["alias"];
@@ -34,7 +34,15 @@ namespace GameServer
                     foreach (long eventId in ids)
                     {
                         var ranked = Ranked(eventId);
-                        events.Add(new JsonObject { ["id"] = eventId, ["lb"] = new JsonArray(ranked.Take(50).Select(e => (JsonNode)e.DeepClone()).ToArray()), ["us"] = ranked.FirstOrDefault(e => (long)e["id"] == userId)?.DeepClone() ?? Entry(eventId, user, 0), ["t"] = Tiers(eventId) });
+                        var data = new JsonObject { ["id"] = eventId, ["lb"] = new JsonArray(ranked.Take(50).Select(e => (JsonNode)e.DeepClone()).ToArray()), ["us"] = ranked.FirstOrDefault(e => (long)e["id"] == userId)?.DeepClone() ?? Entry(eventId, user, 0), ["t"] = Tiers(eventId) };
+                        JsonNode held;
+                        if (m_keys.TryGetValue("event:" + eventId, out held))
+                        {
+                            data["ets"] = (long)held["end"];
+                            data["el"] = (long)held["end"] - (long)held["start"];
+                            data["n"] = (string)held["name"];
+                        }
+                        events.Add(data);
                     }
                     return Ok(new JsonObject { ["event_data"] = events, ["energy"] = Energy(userId, 0) });
                 }
@@ -219,7 +227,7 @@ namespace GameServer
 
         static JsonObject UserObject(JsonObject user)
         {
-            return new JsonObject { ["id"] = (long)user["id"], ["alias"] = (string)user["alias"] };
+            return new JsonObject { ["id"] = (long)user["id"], ["alias"] = (string)user["alias"], ["banned"] = user["banned"] != null && (bool)user["banned"] };
         }
 
         /// <summary>Opens the event chest when its timer has run out, starting it again for cooldown seconds.</summary>
@@ -260,6 +268,40 @@ namespace GameServer
             var list = new JsonArray(ranks.Select((r, i) => (JsonNode)new JsonObject { ["tier"] = (long)(i + 1), ["min_rank"] = r[0], ["max_rank"] = r[1] }).ToArray());
             list.Add(new JsonObject { ["tier"] = 4L, ["min_rank"] = 101L });
             return list;
+        }
+
+        /// <summary>The tier the rank falls in among the event's prize tiers; 0 when unranked.</summary>
+        long TierForRank(long eventId, long rank)
+        {
+            foreach (var tier in ((JsonArray)Tiers(eventId)).Where(t => rank > 0 && rank >= (long)t["min_rank"] && (t["max_rank"] == null || rank <= (long)t["max_rank"])))
+            {
+                return (long)tier["tier"];
+            }
+            return 0;
+        }
+
+        /// <summary>The event that started last of those running now; 0 when none runs.</summary>
+        long RunningEventId()
+        {
+            var running = m_keys.Where(p => p.Key.StartsWith("event:") && (long)p.Value["start"] <= Now && Now < (long)p.Value["end"]);
+            return running.OrderBy(p => (long)p.Value["start"]).Select(p => (long)p.Value["id"]).DefaultIfEmpty(0).Last();
+        }
+
+        /// <summary>
+        /// The player's rank and score in an event; once it has ended, the reward is the final chest
+        /// of the tier the rank falls in.
+        /// </summary>
+        JsonObject RankedReward(long eventId, long userId)
+        {
+            var entry = Ranked(eventId).FirstOrDefault(e => (long)e["id"] == userId);
+            long rank = entry == null ? 0 : (long)entry["rank"], tier = TierForRank(eventId, rank);
+            var items = new JsonArray();
+            JsonNode held;
+            if (tier > 0 && m_keys.TryGetValue("event:" + eventId, out held) && Now >= (long)held["end"])
+            {
+                items.Add(new JsonObject { ["chest_id"] = "leaderboard_tier_" + tier, ["tier"] = tier, ["rank"] = rank, ["final"] = true });
+            }
+            return new JsonObject { ["event_id"] = eventId, ["rank"] = rank, ["score"] = entry == null ? 0L : (long)entry["score"], ["reward"] = new JsonObject { ["items"] = items } };
         }
 
         JsonObject Seed(long userId, bool reset)
@@ -304,7 +346,8 @@ namespace GameServer
             var entry = new JsonObject
             {
                 ["id"] = id, ["alias"] = (string)user["alias"], ["score"] = (long)score["score"], ["rank"] = rank,
-                ["bot_type"] = "Real", ["monster_id"] = (string)score["monster_id"], ["raided_count"] = (long)score["raided_count"]
+                ["bot_type"] = "Real", ["monster_id"] = (string)score["monster_id"], ["raided_count"] = (long)score["raided_count"],
+                ["sub"] = user["state"]?["sub"] != null && (bool)user["state"]["sub"]
             };
             if (user["state"] != null)
             {
@@ -327,7 +370,7 @@ namespace GameServer
         JsonArray Matches(long eventId, long userId, long attackPower)
         {
             var candidates = new List<(long power, JsonObject entry)>();
-            foreach (var pair in m_keys.Where(p => p.Key.StartsWith("user:")))
+            foreach (var pair in m_keys.Where(p => p.Key.StartsWith("user:")).ToList())
             {
                 var user = (JsonObject)pair.Value;
                 if ((long)user["id"] != userId && user["state"] != null)

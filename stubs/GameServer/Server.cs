@@ -20,7 +20,7 @@ namespace GameServer
     public sealed partial class Server : IDisposable
     {
         public const int DefaultPort = 8470;
-        private const long CalendarSeconds = 7 * 86400;
+        private const long CalendarSeconds = 7 * 86400, ClaimSeconds = 7 * 86400;
 
         // Game-server error codes (the game's AppServer.Error) and backend ones (MelriLor.PCubed.Error).
         private const int UnknownError = 1, InvalidSession = 3, InvalidHash = 4, InvalidNonce = 5, InvalidArgument = 6, NotFound = 7, AlreadyClaimed = 8;
@@ -41,6 +41,8 @@ namespace GameServer
             {
                 m_keys["bot:" + (i + 1)] = new JsonObject { ["id"] = (long)(i + 1), ["alias"] = bots[i] + " Bot", ["bot_type"] = bots[i], ["power"] = (long)(100 * Math.Pow(5, i)), ["monster_id"] = "" };
             }
+            // The week's event, running from the start.
+            AddEvent(1, "Weekly", Now, Now + CalendarSeconds);
         }
 
         public int Port { get; private set; }
@@ -99,6 +101,32 @@ namespace GameServer
             message["read"] = false;
             message["expiry"] = message["expiry"] == null ? Now + CalendarSeconds : (long)message["expiry"];
             lock (m_lock) m_keys["message:" + pcubedId + ":" + (string)message["guid"]] = message;
+        }
+
+        /// <summary>
+        /// A leaderboard event from start to end (epoch seconds); the backend lists it from its start
+        /// until ClaimSeconds after its end, while its results can be claimed.
+        /// </summary>
+        public void AddEvent(long id, string name, long start, long end)
+        {
+            lock (m_lock) m_keys["event:" + id] = new JsonObject { ["id"] = id, ["name"] = name, ["start"] = start, ["end"] = end };
+        }
+
+        /// <summary>A player who has uploaded a dungeon (/2/user/update's fields, as JSON) but is not signed in here.</summary>
+        public long AddPlayer(string alias, string stateJson)
+        {
+            lock (m_lock)
+            {
+                long userId = m_nextUserId++;
+                m_keys["user:" + userId] = new JsonObject { ["id"] = userId, ["alias"] = alias, ["state"] = JsonNode.Parse(stateJson) };
+                return userId;
+            }
+        }
+
+        /// <summary>Bans a player from the game server; its user object says so from then on.</summary>
+        public void Ban(long pcubedId)
+        {
+            lock (m_lock) m_keys["user:" + pcubedId]["banned"] = true;
         }
 
         /// <summary>A remote config resource for a config version: an asset of that name with these fields.</summary>
@@ -278,6 +306,28 @@ namespace GameServer
                     }
                     message["read"] = true;
                     return Ok(new JsonObject { ["guid"] = (string)args["guid"] });
+                }
+                case "/events/current":
+                case "/events/ranked_reward":
+                case "/user_state/public/set":
+                case "/device/register":
+                {
+                    JsonNode id;
+                    if (session == null || !m_keys.TryGetValue("session:" + session, out id))
+                    {
+                        return Fail(401, PCubedInvalidSession, "no such session");
+                    }
+                    if (route == "/events/current")
+                    {
+                        var listed = m_keys.Where(p => p.Key.StartsWith("event:") && (long)p.Value["start"] <= Now && Now < (long)p.Value["end"] + ClaimSeconds);
+                        return Ok(new JsonObject { ["events"] = new JsonArray(listed.OrderBy(p => (long)p.Value["id"]).Select(p => p.Value.DeepClone()).ToArray()) });
+                    }
+                    if (route == "/events/ranked_reward")
+                    {
+                        return Ok(RankedReward((long)args["event_id"], (long)id));
+                    }
+                    m_keys[(route == "/device/register" ? "device:" : "public_state:") + (long)id] = route == "/device/register" ? args.DeepClone() : args["state"].DeepClone();
+                    return Ok(new JsonObject());
                 }
                 case "/receipt/validate":
                     return Fail(400, PCubedInvalidReceipt, "receipt refused");

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using AppServer;
 using MelriLor.Core.Storage;
 using UnityEngine;
@@ -157,6 +158,68 @@ namespace Game.Tests
                 Assert.False(settings.IsSavingProfileBackup);
                 Assert.True(settings.IsReportingProfileUpdatesEnabled);
                 Assert.Contains("RemoteConfigLoading | RemoteSettings from remote config", run.Log);
+            }
+        }
+
+        [Fact]
+        public void AOneOffRefreshDelayBringsOnlyTheNextRefreshForward()
+        {
+            using (var run = Start())
+            {
+                var refresher = App.OnlineServiceManager.Refresher;
+                DateTime first = refresher.LastRefreshTime;
+                Assert.NotEqual(default(DateTime), first);
+                refresher.SetRefreshDelay(1);
+                run.Type("wait 0.5");
+                Assert.Equal(first, refresher.LastRefreshTime);
+                Thread.Sleep(1100);
+                run.Type("wait 0.5");
+                DateTime second = refresher.LastRefreshTime;
+                Assert.True(second > first);
+                Thread.Sleep(1100);
+                run.Type("wait 0.5");
+                Assert.Equal(second, refresher.LastRefreshTime);
+            }
+        }
+
+        [Fact]
+        public void TheRefreshTakesInTheBackendsEvents()
+        {
+            using (var run = Start())
+            {
+                var events = App.OnlineServiceManager.GetPCubedService<MelriLor.PCubed.Services.LimitedTimeEventService>().CurrentEvents;
+                Assert.Equal(new[] { 1 }, events.Keys);
+                Assert.Equal(1, events[1].ID);
+            }
+        }
+
+        [Fact]
+        public void ASubscribersLeaderboardEntryComesBackMarked()
+        {
+            long subscriber = m_server.AddPlayer("Investor", "{\"sub\": true, \"def_pow\": 100}");
+            m_server.AddPlayer("Regular", "{\"sub\": false, \"def_pow\": 100}");
+            using (var run = Start())
+            {
+                var opponents = App.OnlineServiceManager.GetService<EventService>().GetOpponents(1, 0, 100);
+                WaitFor(run, opponents);
+                Assert.Equal(3, opponents.Data.Matches.Count);
+                Assert.Equal(new[] { subscriber }, opponents.Data.Matches.Where(m => m.IsSubscriber).Select(m => m.id));
+            }
+        }
+
+        [Fact]
+        public void APremiumBalanceOverTheThresholdFlagsThePlayerAndSendsTheirStatsAndDevice()
+        {
+            using (var run = Start())
+            {
+                Profile.Instance.GetWallet(Currency.PremiumCurrency).Add(10, EconomyTracking.Context.Courier);
+                var security = App.Get<SecurityScoreManager>();
+                Assert.Equal((int)SecurityScoreManager.CheaterFlag.SuspiciousPremiumCurrency, security.SecurityScore);
+
+                var info = App.OnlineServiceManager.GetService<EventService>().GetUserInfo("1000", false);
+                WaitFor(run, info);
+                Assert.Equal(8, info.Data.KeysToValues["public_state:1000"].Split(',').Length);
+                Assert.Contains("\"platform\":\"Android\"", info.Data.KeysToValues["device:1000"]);
             }
         }
     }

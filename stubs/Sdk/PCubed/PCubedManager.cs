@@ -21,6 +21,10 @@ namespace MelriLor.PCubed
             m_services.Add(new MessagingService(userService));
             m_services.Add(new RemoteConfigService(this));
             m_services.Add(new ReceiptService(this));
+            m_services.Add(new LimitedTimeEventService(userService));
+            m_services.Add(new PublicUserStateService(userService));
+            m_services.Add(new PrivateUserStateService());
+            m_services.Add(new DeviceService(userService));
             CoreObjectManager.ServiceManager = this;
         }
 

@@ -1,5 +1,5 @@
-// Part of the PCubed backend client stand-in: limited-time events and the rewards a ranking in one
-// earns.
+// Part of the PCubed backend client stand-in: the limited-time events the server stand-in runs, and
+// the rewards a ranking in one earns.
 using System;
 using System.Collections.Generic;
 
@@ -7,6 +7,55 @@ namespace MelriLor.PCubed.Services
 {
     public class LimitedTimeEventService
     {
+        private readonly UserService m_userService;
+
+        internal LimitedTimeEventService(UserService userService)
+        {
+            m_userService = userService;
+        }
+
+        /// <summary>
+        /// The events of the last successful request, by id: those running and those ended lately,
+        /// whose results can still be claimed.
+        /// </summary>
+        public Dictionary<int, LimitedTimeEvent> CurrentEvents { get; } = new Dictionary<int, LimitedTimeEvent>();
+
+        public AsyncPCubedOperation<Dictionary<int, LimitedTimeEvent>> RequestCurrentEvents()
+        {
+            Error error;
+            var answer = Backend.Post("events/current", null, m_userService.SessionId, out error);
+            if (answer != null)
+            {
+                CurrentEvents.Clear();
+                foreach (IDictionary<string, object> entry in (List<object>)answer["events"])
+                {
+                    var limitedTimeEvent = new LimitedTimeEvent { ID = Convert.ToInt64(entry["id"]) };
+                    CurrentEvents[(int)limitedTimeEvent.ID] = limitedTimeEvent;
+                }
+            }
+            return new AsyncPCubedOperation<Dictionary<int, LimitedTimeEvent>>(CurrentEvents, error);
+        }
+
+        /// <summary>
+        /// The player's rank and score in the event and the reward they earn; the callback hears of
+        /// a result the backend gave.
+        /// </summary>
+        public AsyncPCubedOperation<RankedRewardResult> GetRankedRewardData(LimitedTimeEvent limitedTimeEvent, Action<RankedRewardResult> callback)
+        {
+            Error error;
+            var answer = Backend.Post("events/ranked_reward", new Dictionary<string, object> { { "event_id", limitedTimeEvent.ID } }, m_userService.SessionId, out error);
+            RankedRewardResult result = null;
+            if (answer != null)
+            {
+                result = RankedRewardResult.CreateFromDataTree(answer, limitedTimeEvent);
+                if (callback != null)
+                {
+                    callback(result);
+                }
+            }
+            return new AsyncPCubedOperation<RankedRewardResult>(result, error);
+        }
+
         /// <summary>
         /// The reward for a player's rank and score in an event, in its leaderboard partition when the
         /// answer names one: {"event_id", "rank", "score", "partition", "reward": {"items": [{...}]}}.

@@ -1,5 +1,6 @@
 // Part of the PCubed backend client stand-in: makes anonymous accounts and logs them in at the
-// server stand-in. A login also brings the backend's clock to the TimeService.
+// server stand-in. A login also brings the backend's clock to the TimeService, and a login as
+// another user than before tells the LoginChanged listeners.
 using System;
 using System.Collections.Generic;
 
@@ -14,8 +15,15 @@ namespace MelriLor.PCubed.Services
             m_timeService = timeService;
         }
 
+        public event Action<User> LoginChanged;
+
         public User CurrentUser { get; private set; }
         public bool IsCurrentUserAuthenticated { get; private set; }
+
+        internal string SessionId
+        {
+            get { return CurrentUser == null ? null : CurrentUser.SessionID; }
+        }
 
         public class UserResult
         {
@@ -44,8 +52,13 @@ namespace MelriLor.PCubed.Services
             var operation = Call("user/login", body, callback);
             if (operation.IsSuccessful)
             {
+                bool changed = CurrentUser == null || CurrentUser.PCubedID != operation.Data.User.PCubedID;
                 CurrentUser = operation.Data.User;
                 IsCurrentUserAuthenticated = true;
+                if (changed && LoginChanged != null)
+                {
+                    LoginChanged(CurrentUser);
+                }
             }
             return operation;
         }
