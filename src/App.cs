@@ -78,6 +78,17 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(SocialShareManager),
         typeof(DKCShareManager),
         typeof(DKCCloudSaveHelper),
+        typeof(AudioManager),
+        typeof(SoundManager),
+        typeof(CollectionSoundManager),
+        typeof(ChestManager),
+        typeof(RewardManager),
+        typeof(ChestRewardManager),
+        typeof(TutorialManager),
+        typeof(TutorialViewReferences),
+        typeof(MissionManager),
+        typeof(AchievementManager),
+        typeof(DebugMenuTrigger),
     };
 
     private readonly List<object> m_managers = new List<object>();
@@ -94,25 +105,27 @@ public class App : MonoBehaviour, IProfileDelegate
         get { return CurrentLoadStep == LoadStep.Complete; }
     }
 
-    /// <summary>
-    /// The player's backend id, as last signed in.
-    /// </summary>
-    public static long LoadedPCubedID
-    {
-        get { return AppServer.PCubedLoginRequest.LoadPCubedId(); }
-    }
-
     public static OnlineServiceManager OnlineServiceManager
     {
         get { return Get<OnlineServiceManager>(); }
     }
 
     /// <summary>
-    /// Signs in to the backend and the game server again; a coroutine may wait on it.
+    /// The player's backend id as last saved; the game server knows the player by it.
     /// </summary>
-    public static Coroutine AttemptReconnect()
+    public static long LoadedPCubedID
     {
-        return Get<App>().StartCoroutine(OnlineServiceManager.Reconnect());
+        get { return AppServer.PCubedLoginRequest.LoadPCubedId(); }
+    }
+
+    public static SoundManager SoundManager
+    {
+        get { return Get<SoundManager>(); }
+    }
+
+    public static ChestManager ChestManager
+    {
+        get { return Get<ChestManager>(); }
     }
 
     public static T Get<T>()
@@ -237,6 +250,23 @@ public class App : MonoBehaviour, IProfileDelegate
             Get<UpdatableManager>().AddTime((DateTime.UtcNow - m_focusLostTime).TotalSeconds);
             m_focusLostTime = default(DateTime);
         }
+    }
+
+    /// <summary>
+    /// Signs in to the online services again at once; the coroutine ends when that refresh is done.
+    /// </summary>
+    public static Coroutine AttemptReconnect()
+    {
+        App app = Get<App>();
+        return app.StartCoroutine(app.Reconnect());
+    }
+
+    IEnumerator Reconnect()
+    {
+        var refresher = OnlineServiceManager.Refresher;
+        DateTime lastRefresh = refresher.LastRefreshTime;
+        OnlineServiceManager.RefreshServicesImmediately();
+        yield return new WaitUntil(() => refresher.LastRefreshTime != lastRefresh);
     }
 
     /// <summary>

@@ -78,18 +78,6 @@ public partial class OnlineServiceManager : MonoBehaviour, IInitialised, IReques
     }
 
     /// <summary>
-    /// Signs in again: a refresh of its own (the backend's login, then the game server's), waited
-    /// on to its end.
-    /// </summary>
-    public IEnumerator Reconnect()
-    {
-        yield return new WaitWhile(() => m_refresher.IsRefreshing);
-        DateTime lastRefresh = m_refresher.LastRefreshTime;
-        m_refresher.RefreshNow();
-        yield return new WaitUntil(() => m_refresher.LastRefreshTime != lastRefresh);
-    }
-
-    /// <summary>
     /// What the game server adds to a refresh step (its login after the backend's, its events
     /// after the backend's), or null.
     /// </summary>

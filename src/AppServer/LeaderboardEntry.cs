@@ -29,7 +29,8 @@ namespace AppServer
         public int Tier;
 
         /// <summary>
-        /// Whether the player subscribes (VIP investor), as their dungeon upload's "sub" said.
+        /// Whether the player subscribes (the "sub" flag their /user/update sent); false when the
+        /// entry does not say.
         /// </summary>
         public bool IsSubscriber;
 
@@ -61,7 +62,7 @@ namespace AppServer
 
         /// <summary>
         /// id, alias, score, bot_type, monster_id and raided_count are required, and a missing key
-        /// throws. rank is optional and stays 0, sub optional and false. power_level is never read.
+        /// throws. rank and sub are optional; rank stays 0. power_level is never read.
         /// </summary>
         public static LeaderboardEntry Parse(IDictionary<string, object> data)
         {

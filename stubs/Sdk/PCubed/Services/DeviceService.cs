@@ -24,7 +24,7 @@ namespace MelriLor.PCubed.Services
             };
             Error error;
             var answer = Backend.Post("device/register", device, m_userService.SessionId, out error);
-            return new AsyncPCubedOperation<bool>(answer != null, error);
+            return new AsyncPCubedOperation<bool>(answer != null, error, answer);
         }
     }
 }

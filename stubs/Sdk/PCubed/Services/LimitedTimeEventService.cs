@@ -33,7 +33,7 @@ namespace MelriLor.PCubed.Services
                     CurrentEvents[(int)limitedTimeEvent.ID] = limitedTimeEvent;
                 }
             }
-            return new AsyncPCubedOperation<Dictionary<int, LimitedTimeEvent>>(CurrentEvents, error);
+            return new AsyncPCubedOperation<Dictionary<int, LimitedTimeEvent>>(CurrentEvents, error, answer);
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace MelriLor.PCubed.Services
                     callback(result);
                 }
             }
-            return new AsyncPCubedOperation<RankedRewardResult>(result, error);
+            return new AsyncPCubedOperation<RankedRewardResult>(result, error, answer);
         }
 
         /// <summary>

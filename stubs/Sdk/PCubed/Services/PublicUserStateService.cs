@@ -25,7 +25,7 @@ namespace MelriLor.PCubed.Services
             {
                 callback(answer != null);
             }
-            return new AsyncPCubedOperation<bool>(answer != null, error);
+            return new AsyncPCubedOperation<bool>(answer != null, error, answer);
         }
     }
 }
