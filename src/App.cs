@@ -65,6 +65,7 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(StarManager),
         typeof(InboxManager),
         typeof(LifetimeStats),
+        typeof(SecurityScoreManager),
         typeof(MelriLor.Store.StoreManager),
         typeof(SuperChargerManager),
         typeof(CharacterEffectManager),
@@ -95,6 +96,14 @@ public class App : MonoBehaviour, IProfileDelegate
     private DateTime m_focusLostTime;
 
     public static LoadStep CurrentLoadStep { get; private set; }
+
+    /// <summary>
+    /// Whether the load steps are done and the game runs.
+    /// </summary>
+    public static bool HasInitialized
+    {
+        get { return CurrentLoadStep == LoadStep.Complete; }
+    }
 
     public static OnlineServiceManager OnlineServiceManager
     {
