@@ -58,18 +58,28 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(HitAreaRegistry),
         typeof(Cameras),
         typeof(UserInterfaceManager),
+        typeof(SceneTransitionManager),
+        typeof(BackButtonManager),
         typeof(RestrictionsManager),
         typeof(AdvertisingManager),
         typeof(DatabaseManager),
         typeof(EnergyManager),
         typeof(StarManager),
         typeof(InboxManager),
+        typeof(DailyLoginManager),
         typeof(LifetimeStats),
         typeof(SecurityScoreManager),
         typeof(MelriLor.Store.StoreManager),
+        typeof(PurchaseManager),
+        typeof(SubscriptionManager),
+        typeof(MonthlyCardManager),
+        typeof(MonthlyGemCardManager),
+        typeof(MonthlyInvestmentManager),
+        typeof(InvestorManager),
         typeof(SuperChargerManager),
         typeof(CharacterEffectManager),
         typeof(CharacterManager),
+        typeof(SpellCardManager),
         typeof(TrapManager),
         typeof(ArtifactManager),
         typeof(DefenseSetupManager),
@@ -81,6 +91,8 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(AudioManager),
         typeof(SoundManager),
         typeof(CollectionSoundManager),
+        typeof(MusicController),
+        typeof(MusicManager),
         typeof(ChestManager),
         typeof(RewardManager),
         typeof(ChestRewardManager),
@@ -89,6 +101,19 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(MissionManager),
         typeof(AchievementManager),
         typeof(DebugMenuTrigger),
+        typeof(RaidChestManager),
+        typeof(LimitedTimeOfferManager),
+        typeof(FomoStoreManager),
+        typeof(PrestigeManager),
+        typeof(TrophyManager),
+        typeof(RaidManager),
+        typeof(AuditManager),
+        typeof(PresentManager),
+        typeof(TapDamageManager),
+        typeof(DamageNumberUI.DamageNumbersManager),
+        typeof(LeaderboardEventManager),
+        typeof(PVPAttackRaidManager),
+        typeof(Tracking),
     };
 
     private readonly List<object> m_managers = new List<object>();
@@ -118,6 +143,21 @@ public class App : MonoBehaviour, IProfileDelegate
         get { return AppServer.PCubedLoginRequest.LoadPCubedId(); }
     }
 
+    public static SceneTransitionManager SceneManager
+    {
+        get { return Get<SceneTransitionManager>(); }
+    }
+
+    public static RaidManager RaidManager
+    {
+        get { return Get<RaidManager>(); }
+    }
+
+    public static PresentManager PresentManager
+    {
+        get { return Get<PresentManager>(); }
+    }
+
     public static SoundManager SoundManager
     {
         get { return Get<SoundManager>(); }
@@ -143,6 +183,7 @@ public class App : MonoBehaviour, IProfileDelegate
     IEnumerator Start()
     {
         SetLoadStep(LoadStep.CreateManagers);
+        PopupScenes.Register();
         StartAdvertising();
         for (int i = 0; i < s_managerTypes.Length; i++)
         {

@@ -62,10 +62,8 @@ public class FomoStoreManager : MonoBehaviour, IInitialised, IProfileDelegate, I
     public FomoValues FomoValues { get { return m_fomoValues; } }
     public bool       HasSeenNewOffers { get { return m_hasSeenNewOffers; } }
 
-    public void Initialise()
+    void Awake()
     {
-        
-
         m_offers = new List<FomoOffer>(OFFER_COUNT);
         for(int i = 0; i < OFFER_COUNT; ++i)
         {
@@ -91,7 +89,10 @@ public class FomoStoreManager : MonoBehaviour, IInitialised, IProfileDelegate, I
                 m_lastSeenOffersByTypeAndRarityLookup[type].Add(rarity, String.Empty);
             }
         }
+    }
 
+    public void Initialise()
+    {
         m_trapManager = ManagerCollection.Get<TrapManager>();
         m_spellCardManager = ManagerCollection.Get<SpellCardManager>();
         m_characterManager = ManagerCollection.Get<CharacterManager>();

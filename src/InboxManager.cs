@@ -72,7 +72,10 @@ public class InboxManager : MonoBehaviour, IProfileDelegate, IInitialised
     public enum InboxMessageCommand
     {
         SaveKVSLocally,
-        SaveGeneratorInfoLocally
+        SaveGeneratorInfoLocally,
+        AddPlayerXP,
+        SetPlayerLevel,
+        SetSoftCurrency
     }
 
     /// <summary>
@@ -134,11 +137,32 @@ public class InboxManager : MonoBehaviour, IProfileDelegate, IInitialised
     }
 
     /// <summary>
+    /// Marks a message in the inbox read (see MarkClaimed), then grants a customer support
+    /// message's rewards or runs a command message's command.
+    /// </summary>
+    public bool ClaimMessage(IInboxMessage message)
+    {
+        if (!MarkClaimed(message))
+        {
+            return false;
+        }
+        if (message.MessageType == InboxMessageType.CustomerSupport)
+        {
+            InboxManagerHelpers.ClaimReward(message);
+        }
+        else if (message.MessageType == InboxMessageType.CommandMessage)
+        {
+            RunCommand(message);
+        }
+        return true;
+    }
+
+    /// <summary>
     /// Marks a message in the inbox read, at the backend first for an online one, and takes it out
     /// unless its RemoveOnCollect field is off. False for a message that is read, not in the inbox,
     /// or that the backend would not mark.
     /// </summary>
-    public bool ClaimMessage(IInboxMessage message)
+    bool MarkClaimed(IInboxMessage message)
     {
         if (message == null || message.IsRead || !m_messages.Contains(message))
         {
@@ -164,9 +188,33 @@ public class InboxManager : MonoBehaviour, IProfileDelegate, IInitialised
     /// </summary>
     public void ClaimAllRewardMessages()
     {
-        foreach (var message in GetMessages(InboxMessageType.CustomerSupport))
+        var messages = GetMessages(InboxMessageType.CustomerSupport);
+        messages.RemoveAll(message => !MarkClaimed(message));
+        if (messages.Count > 0)
         {
-            ClaimMessage(message);
+            InboxManagerHelpers.ClaimMultipleRewards(ref messages);
+        }
+    }
+
+    void RunCommand(IInboxMessage message)
+    {
+        switch ((InboxMessageCommand)message.Get(Fields.Command, -1))
+        {
+            case InboxMessageCommand.SaveKVSLocally:
+                InboxManagerHelpers.ExportKVS();
+                break;
+            case InboxMessageCommand.SaveGeneratorInfoLocally:
+                InboxManagerHelpers.ExportGeneratorInfo();
+                break;
+            case InboxMessageCommand.AddPlayerXP:
+                InboxManagerHelpers.AddPlayerXP(message);
+                break;
+            case InboxMessageCommand.SetPlayerLevel:
+                InboxManagerHelpers.SetPlayerLevel(message);
+                break;
+            case InboxMessageCommand.SetSoftCurrency:
+                InboxManagerHelpers.SetSoftCurrency(message);
+                break;
         }
     }
 
@@ -209,8 +257,12 @@ public class InboxManager : MonoBehaviour, IProfileDelegate, IInitialised
             {
                 continue;
             }
-            m_messages.Add(new OnlineInboxMessage((InboxMessageType)Convert.ToInt32(type), backendMessage));
-            changed = true;
+            var message = new OnlineInboxMessage((InboxMessageType)Convert.ToInt32(type), backendMessage);
+            if (InboxManagerHelpers.MeetsRequirements(message))
+            {
+                m_messages.Add(message);
+                changed = true;
+            }
         }
         changed |= m_messages.RemoveAll(message => message is OnlineInboxMessage && !guids.Contains(message.GUID)) > 0;
         if (changed)

@@ -14,6 +14,12 @@ public class LifetimeStats : SingletonInstance<LifetimeStats>, IProfileDelegate,
 
     private readonly Dictionary<string, double> m_counts = new Dictionary<string, double>();
     private readonly Dictionary<CurrencyGeneratorRarity, uint> m_maxRoomUpgrades = new Dictionary<CurrencyGeneratorRarity, uint>();
+    private readonly PurchaseStats m_purchaseStats = new PurchaseStats();
+
+    /// <summary>
+    /// Every purchase made, by product, option and price; saved under its own key.
+    /// </summary>
+    public PurchaseStats LifetimePurchaseStats { get { return m_purchaseStats; } }
 
     /// <summary>
     /// The most rooms seen at each rarity (or above) at once; every rarity has an entry.
@@ -46,6 +52,8 @@ public class LifetimeStats : SingletonInstance<LifetimeStats>, IProfileDelegate,
     public void Initialise()
     {
         var profile = ManagerCollection.Get<Profile>();
+        m_purchaseStats.Initialise();
+        profile.Register(m_purchaseStats);
         for (var currency = (Currency)0; currency < Currency.NumCurrencies; currency++)
         {
             string key = "Gained" + currency;
@@ -57,6 +65,15 @@ public class LifetimeStats : SingletonInstance<LifetimeStats>, IProfileDelegate,
                 }
             };
         }
+    }
+
+    /// <summary>
+    /// The debug menu forgets the purchases counted.
+    /// </summary>
+    public void DEBUG_ClearPurchases()
+    {
+        m_counts.Remove("Purchases");
+        ManagerCollection.Get<Profile>().QueueSave(this);
     }
 
     public void AddSecondsTravelledBackwards(double seconds)

@@ -34,6 +34,25 @@ public static class LocalisationStrings
         return $"RARITY_{rarity.ToString().ToUpperInvariant()}";
     }
 
+    public static string GetSpellDescription(string spellId)
+    {
+        return $"SPELL_{spellId.ToUpperInvariant()}_DESCRIPTION";
+    }
+
+    /// <summary>
+    /// A trap's spell described in the current language, its values filled in as cast at level 1;
+    /// "-" without a spell.
+    /// </summary>
+    public static string GetFullSpellDescription(Trap trap, SpellDefinition spell)
+    {
+        if (spell == null)
+        {
+            return "-";
+        }
+        string format = MelriLor.Core.Singleton<MelriLor.Localisation.Localisation>.Instance.Translate(GetSpellDescription(spell.ID));
+        return SpellFormatter.GetSpellDescription(new NonCharacterCaster(), spell, format);
+    }
+
     public static string GetSpellCardName(string spellCardId)
     {
         return $"SPELLCARD_{spellCardId.ToUpperInvariant()}_NAME";

@@ -4,9 +4,10 @@ using UnityEngine;
 
 /// <summary>
 /// The player's missions, one per entry of the mission table, in table order. Progress is added
-/// here (or by a mission that watches the game itself) and saved with the profile.
+/// here, by its Tracker from the game's events, or by a mission that watches the game itself, and
+/// saved with the profile.
 /// </summary>
-public class MissionManager : MonoBehaviour, IDataLoadable, IProfileDelegate
+public class MissionManager : MonoBehaviour, IDataLoadable, IProfileDelegate, IInitialised
 {
 	private const string ProgressKey = "Missions.Progress";
 	private const string RewardsKey = "Missions.Rewards";
@@ -14,7 +15,24 @@ public class MissionManager : MonoBehaviour, IDataLoadable, IProfileDelegate
 	private MissionDatabase m_database;
 	private readonly List<Mission> m_missions = new List<Mission>();
 
+	private MissionTracker m_tracker;
+
 	public List<Mission> Missions { get { return m_missions; } }
+
+	/// <summary>
+	/// Turns the game's events into mission progress.
+	/// </summary>
+	public MissionTracker Tracker { get { return m_tracker; } }
+
+	void Awake()
+	{
+		m_tracker = gameObject.AddComponent<MissionTracker>();
+	}
+
+	public void Initialise()
+	{
+		m_tracker.Initialise(this);
+	}
 
 	public void LoadData(IDataLoader loader)
 	{

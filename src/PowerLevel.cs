@@ -15,6 +15,16 @@ public static class PowerLevel
 		return power;
 	}
 
+	public static float CalculateForSpellCards(List<SpellCard> spellCards)
+	{
+		float power = 0.0f;
+		for (int i = 0; i < spellCards.Count; i++)
+		{
+			power += spellCards[i].DeterminePowerLevel();
+		}
+		return power;
+	}
+
 	public static float CalculateForSetup(DefenseSetupType type, Character.Side side)
 	{
 		return ManagerCollection.Get<DefenseSetupManager>().GetDefenseSetup(type).CalculatePowerLevel(side);

@@ -15,6 +15,9 @@ public class PresentManager : MonoBehaviour, IDataLoadable, IProfileDelegate, II
 
     private readonly List<BasePresent> m_basicPresents = new List<BasePresent>();
     private readonly List<BasePresent> m_iviPresents = new List<BasePresent>();
+    private readonly SpellController m_spellController = new SpellController();
+
+    public SpellController SpellController { get { return m_spellController; } }
 
     public PresentDatabase PresentDatabase { get { return m_presentFactory.PresentDatabase; } }
 

@@ -100,7 +100,7 @@ public class PurchaseManager : MonoBehaviour, IDataLoadable, IProfileDelegate, I
 	private bool m_isFixingTransaction;
 
 	// Recent purchases used for analytics.
-	private Dictionary<string, RecentEventPurchase> m_recentEventPurchases;
+	private Dictionary<string, RecentEventPurchase> m_recentEventPurchases = new Dictionary<string, RecentEventPurchase>();
 	private string m_mostRecentPurchaseId;
 	private string m_mostRecentPurchaseBundle;
 
@@ -146,7 +146,6 @@ public class PurchaseManager : MonoBehaviour, IDataLoadable, IProfileDelegate, I
 
     public void Initialise()
     {
-        m_recentEventPurchases = new Dictionary<string, RecentEventPurchase>();
     }
 
     public void Shutdown()

@@ -13,10 +13,6 @@ public class RewardManager : MonoBehaviour, IDataLoadable, IInitialised
 
     private CharacterManager m_characters;
     private TrapManager m_traps;
-    /// <summary>
-    /// Set once SpellCardManager is in the build (it waits for SpellCard); until then a spell card
-    /// is rolled only when a row names it, and is not granted.
-    /// </summary>
     private ICollectableManager m_spellCards;
 
     public void LoadData(IDataLoader loader)
@@ -28,6 +24,7 @@ public class RewardManager : MonoBehaviour, IDataLoadable, IInitialised
     {
         m_characters = ManagerCollection.Get<CharacterManager>();
         m_traps = ManagerCollection.Get<TrapManager>();
+        m_spellCards = ManagerCollection.Get<SpellCardManager>();
     }
 
     /// <summary>
@@ -200,11 +197,16 @@ public class RewardManager : MonoBehaviour, IDataLoadable, IInitialised
     }
 
     /// <summary>
-    /// A monster weighs what its unlock row gives, the first-time weight while it is not owned;
-    /// a collectable without such a row weighs 1.
+    /// A monster or spell card weighs what its unlock row gives, the first-time weight while it is
+    /// not owned; a collectable without such a row weighs 1.
     /// </summary>
     private int DrawWeight(ICollectable collectable)
     {
+        SpellCard card = collectable as SpellCard;
+        if (card != null)
+        {
+            return card.IsOwned ? card.Weight : card.FirstTimeWeight;
+        }
         CharacterUnlockDefinition unlock = collectable is Defender ? m_characters.CharacterUnlockDatabase.GetDefinitionByStringId(collectable.Id) : null;
         if (unlock == null)
         {

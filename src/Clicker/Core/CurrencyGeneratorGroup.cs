@@ -23,6 +23,14 @@ namespace Clicker.Core
         public MultiplierCollection ValueMultipliers { get { return m_valueMultipliers; } }
         public MultiplierCollection SpeedMultipliers { get { return m_speedMultipliers; } }
 
+        /// <summary>
+        /// What the location's trophy (its lowest room rarity) multiplies its rooms' value by.
+        /// </summary>
+        public double GetTrophyMultiplier()
+        {
+            return ManagerCollection.Get<TrophyManager>().GetEnvironmentMultiplier(m_index);
+        }
+
         public bool IsPurchased
         {
             get { return m_generators.Count > 0 && m_generators[0].IsPurchased; }
