@@ -70,10 +70,12 @@ public class ArtifactManager : MonoBehaviour, IDataLoadable, IProfileDelegate
 
 		if (artifact.IsUnlocked)
 		{
+			ManagerCollection.Get<MissionManager>().Tracker.OnArtifactUpgraded();
 			return LevelArtifact(artifact);
 		}
 
 		UnlockArtifact(artifact);
+		ManagerCollection.Get<MissionManager>().Tracker.OnArtifactPurchased();
 		return true;
 	}
 

@@ -186,6 +186,7 @@ public class CharacterManager : MonoBehaviour, ICollectableManager, IDataLoadabl
 			return false;
 		}
 
+		Tracking.TrackReviveAnalytics(defender, cause);
 		defender.Revive();
 		return true;
 	}

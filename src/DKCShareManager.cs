@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Shares a collectable: its share frame is made under the sharing canvas, and the share camera
-/// renders it into a texture of the image's size while the share is open. Sharing to a platform
+/// renders it into a texture of the image's size while the share is open, shown in the share popup. Sharing to a platform
 /// captures that texture and hands the picture, title and message to SocialShareManager; ending
 /// the share destroys the frame and releases the camera and its texture.
 /// </summary>
@@ -48,6 +48,17 @@ public class DKCShareManager : MonoBehaviour
         m_camera.gameObject.SetActive(true);
         CurrentShare = share;
         share.Populate(defender);
+        StartCoroutine(ShowSharePopup(share));
+    }
+
+    /// <summary>
+    /// The share popup previews the share and offers the platforms.
+    /// </summary>
+    System.Collections.IEnumerator ShowSharePopup(ShareObject share)
+    {
+        var sceneManager = ManagerCollection.Get<SceneTransitionManager>();
+        yield return sceneManager.LoadPopupAysnc(PopupType.SocialShare);
+        sceneManager.GetCurrentPopup<SocialSharePopup>().Initialize(share);
     }
 
     public void ShareToPlatform(ShareObject share, string platform)

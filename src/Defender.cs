@@ -118,6 +118,8 @@ public partial class Defender : Character, ICollectable, IProfileDelegate
 			m_health = MaxHealth;
 			m_reviveSecondsRemaining = 0;
 			RaiseNewStatusChanged();
+			ManagerCollection.Get<MissionManager>().Tracker.OnOwnNewICollectable(this);
+			MelriLor.Core.Singleton<Tracking>.Instance.OnDefenderAdopted(this);
 			SingletonInstance<Profile>.Instance.QueueSave(this);
 		}
 	}
@@ -219,6 +221,7 @@ public partial class Defender : Character, ICollectable, IProfileDelegate
 		{
 			m_manager.OnDefenderPurchased(this, 1);
 		}
+		ManagerCollection.Get<MissionManager>().Tracker.OnICollectableLevelUp(this, 1);
 		SingletonInstance<Profile>.Instance.QueueSave(this);
 	}
 

@@ -7,7 +7,8 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// Stands in for the content of the popup and section scenes, which are not written: when a scene
 /// named in SceneTransitionManager's table loads, it gets one root object holding a Canvas and the
-/// Popup class named like the scene, or a plain Popup when there is no such class.
+/// Popup class named like the scene, or a plain Popup when there is no such class, with its
+/// serialized fields from Resources/Settings/&lt;scene&gt; when that file exists.
 /// </summary>
 public static class PopupScenes
 {
@@ -48,8 +49,15 @@ public static class PopupScenes
             type = typeof(Popup);
         }
         var root = new GameObject(scene.name);
+        root.SetActive(false);
         SceneManager.MoveGameObjectToScene(root, scene);
         root.AddComponent<Canvas>();
-        root.AddComponent(type);
+        Component popup = root.AddComponent(type);
+        TextAsset settings = Resources.Load<TextAsset>("Settings/" + scene.name);
+        if (settings != null)
+        {
+            JsonUtility.FromJsonOverwrite(settings.text, popup);
+        }
+        root.SetActive(true);
     }
 }

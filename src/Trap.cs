@@ -123,6 +123,8 @@ public class Trap : ICollectable, IProfileDelegate
 			{
 				NewStatusChanged();
 			}
+			ManagerCollection.Get<MissionManager>().Tracker.OnOwnNewICollectable(this);
+			MelriLor.Core.Singleton<Tracking>.Instance.OnTrapAcquired(this);
 			SingletonInstance<Profile>.Instance.QueueSave(this);
 		}
 	}
@@ -209,6 +211,7 @@ public class Trap : ICollectable, IProfileDelegate
 		{
 			DuplicatesChanged();
 		}
+		ManagerCollection.Get<MissionManager>().Tracker.OnICollectableLevelUp(this, 1);
 		SingletonInstance<Profile>.Instance.QueueSave(this);
 	}
 

@@ -75,6 +75,7 @@ public class TrapManager : MonoBehaviour, ICollectableManager, IDataLoadable, IP
 			return false;
 		}
 
+		Tracking.TrackRechargeTrapAnalytics(trap, cause);
 		trap.Recharge();
 		return true;
 	}
