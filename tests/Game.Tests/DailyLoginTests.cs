@@ -8,29 +8,8 @@ namespace Game.Tests
     /// The daily login calendar against the server stand-in, started in-process on a free loopback
     /// port.
     /// </summary>
-    public sealed class DailyLoginTests : IDisposable
+    public sealed class DailyLoginTests : ServerTests
     {
-        private readonly GameServer.Server m_server = new GameServer.Server(GameServer.Server.FreePort());
-
-        public DailyLoginTests()
-        {
-            m_server.Start();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", m_server.Url);
-        }
-
-        public void Dispose()
-        {
-            m_server.Dispose();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-        }
-
-        static GameRun Start(GameRun run = null)
-        {
-            run = run ?? new GameRun();
-            run.Type("wait 0.5");
-            return run;
-        }
-
         static double Soft { get { return Profile.Instance.GetWallet(Currency.SoftCurrency).Value; } }
 
         [Fact]

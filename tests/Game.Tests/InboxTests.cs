@@ -7,29 +7,8 @@ namespace Game.Tests
     /// <summary>
     /// The inbox against the server stand-in, started in-process on a free loopback port.
     /// </summary>
-    public sealed class InboxTests : IDisposable
+    public sealed class InboxTests : ServerTests
     {
-        private readonly GameServer.Server m_server = new GameServer.Server(GameServer.Server.FreePort());
-
-        public InboxTests()
-        {
-            m_server.Start();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", m_server.Url);
-        }
-
-        public void Dispose()
-        {
-            m_server.Dispose();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-        }
-
-        static GameRun Start(GameRun run = null)
-        {
-            run = run ?? new GameRun();
-            run.Type("wait 0.5");
-            return run;
-        }
-
         static List<IInboxMessage> Support()
         {
             return App.Get<InboxManager>().GetMessages(InboxMessageType.CustomerSupport);

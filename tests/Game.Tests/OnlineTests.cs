@@ -12,29 +12,8 @@ namespace Game.Tests
     /// <summary>
     /// The game against the server stand-in, started in-process on a free loopback port.
     /// </summary>
-    public sealed class OnlineTests : IDisposable
+    public sealed class OnlineTests : ServerTests
     {
-        private readonly GameServer.Server m_server = new GameServer.Server(GameServer.Server.FreePort());
-
-        public OnlineTests()
-        {
-            m_server.Start();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", m_server.Url);
-        }
-
-        public void Dispose()
-        {
-            m_server.Dispose();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-        }
-
-        static GameRun Start(GameRun run = null)
-        {
-            run = run ?? new GameRun();
-            run.Type("wait 0.5");
-            return run;
-        }
-
         static void WaitFor(GameRun run, BasicAsyncOperation operation)
         {
             for (int i = 0; i < 30 && !operation.IsDone; i++) run.Type("wait 0.1");

@@ -10,30 +10,8 @@ namespace Game.Tests
     /// <summary>
     /// PvP keys, stars and event data against the server stand-in, started in-process.
     /// </summary>
-    public sealed class PvPTests : IDisposable
+    public sealed class PvPTests : ServerTests
     {
-        private readonly GameServer.Server m_server = new GameServer.Server(GameServer.Server.FreePort());
-
-        public PvPTests()
-        {
-            m_server.Start();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", m_server.Url);
-        }
-
-        public void Dispose()
-        {
-            m_server.Dispose();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-            DKCTime.SyncServerTime(DateTime.UtcNow);
-        }
-
-        static GameRun Start(GameRun run = null)
-        {
-            run = run ?? new GameRun();
-            run.Type("wait 0.5");
-            return run;
-        }
-
         static T Done<T>(GameRun run, T operation) where T : BasicAsyncOperation
         {
             for (int i = 0; i < 30 && !operation.IsDone; i++) run.Type("wait 0.1");

@@ -14,22 +14,8 @@ namespace Game.Tests
     /// <summary>
     /// Sharing through GetSocial, Facebook requests and the cloud conflict's profiles.
     /// </summary>
-    public sealed class SocialTests : IDisposable
+    public sealed class SocialTests : ServerTests
     {
-        private readonly GameServer.Server m_server = new GameServer.Server(GameServer.Server.FreePort());
-
-        public SocialTests()
-        {
-            m_server.Start();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", m_server.Url);
-        }
-
-        public void Dispose()
-        {
-            m_server.Dispose();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-        }
-
         static void Share(string provider, Texture2D texture)
         {
             var share = Singleton<SocialShareManager>.Instance.DoShare(texture, provider, "Look", "My dungeon");

@@ -11,29 +11,8 @@ namespace Game.Tests
     /// The store against the server stand-in (its remote config holds the catalogue) and the Play
     /// Store plugin stand-in, which lists prices and never takes payment.
     /// </summary>
-    public sealed class StoreTests : IDisposable
+    public sealed class StoreTests : ServerTests
     {
-        private readonly GameServer.Server m_server = new GameServer.Server(GameServer.Server.FreePort());
-
-        public StoreTests()
-        {
-            m_server.Start();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", m_server.Url);
-        }
-
-        public void Dispose()
-        {
-            m_server.Dispose();
-            Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-        }
-
-        static GameRun Start(GameRun run = null)
-        {
-            run = run ?? new GameRun();
-            run.Type("wait 0.5");
-            return run;
-        }
-
         static ProductCatalogue Catalogue
         {
             get { return Singleton<StoreManager>.Instance.Catalogue; }
