@@ -17,7 +17,7 @@ namespace GameServer
             {
                 case "/2/user/login":
                     if (args["alias"] != null) user["alias"] = (string)args["alias"];
-                    return Ok(new JsonObject { ["user"] = UserObject(user), ["chest"] = ChestTimer(userId, RunningEventId(), 0, false), ["store"] = new JsonObject(), ["offers"] = Seed(userId, false) });
+                    return Ok(new JsonObject { ["user"] = UserObject(user), ["chest"] = ChestTimer(userId, RunningEventId(), 0, false), ["store"] = new JsonObject { ["offers"] = Seed(userId, false) }, ["offers"] = Seed(userId, false) });
                 case "/2/user/update":
                     user["state"] = new JsonObject(args.Where(p => p.Key != "dkc-n" && p.Key != "ts" && p.Key != "version").Select(p => KeyValuePair.Create(p.Key, p.Value?.DeepClone())));
                     if (args["alias"] != null) user["alias"] = (string)args["alias"];
@@ -106,7 +106,8 @@ namespace GameServer
                     m_keys["daily:" + (long)args["pcubed_id"]] = Now + (long)args["cooldown"];
                     return Ok(new JsonObject { ["daily"] = new JsonObject { ["ts"] = Now + (long)args["cooldown"], ["nc"] = false } });
                 case "/store/seed":
-                    return Ok(new JsonObject { ["store"] = new JsonObject(), ["offers"] = Seed(userId, args["reset_seed"] != null && (bool)args["reset_seed"]) });
+                    JsonObject offers = Seed(userId, args["reset_seed"] != null && (bool)args["reset_seed"]);
+                    return Ok(new JsonObject { ["store"] = new JsonObject { ["offers"] = offers.DeepClone() }, ["offers"] = offers });
                 case "/valvania/support/claim":
                 {
                     JsonNode message;
