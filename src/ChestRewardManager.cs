@@ -5,7 +5,7 @@ using UnityEngine;
 
 /// <summary>
 /// Opens chests: rolls a chest's contents from its reward (PrepareChest), grants them and saves
-/// (CollectChestRewards).
+/// (CollectChestRewards), then shows what it gave on the chest opening screen until that closes.
 /// </summary>
 public class ChestRewardManager : MonoBehaviour
 {
@@ -26,6 +26,11 @@ public class ChestRewardManager : MonoBehaviour
         }
         PrepareChest(chest, offer, context);
         CollectChestRewards(chest);
+        var sceneManager = ManagerCollection.Get<SceneTransitionManager>();
+        yield return sceneManager.LoadPopupAysnc(PopupType.ChestSummary);
+        ChestOpenScreen screen = sceneManager.GetCurrentPopup<ChestOpenScreen>();
+        screen.Show(chest);
+        yield return screen.WaitForClose();
     }
 
     /// <summary>

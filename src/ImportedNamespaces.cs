@@ -1,7 +1,5 @@
-// Files outside the AppServer namespace name its leaderboard entry and bot type without importing
-// it.
+// Files outside the AppServer namespace name its bot type without importing it.
 global using BotType = AppServer.BotType;
-global using LeaderboardEntry = AppServer.LeaderboardEntry;
 
 // Namespaces that first-commit files import but use nothing from that the build needs yet.
 namespace CSVReading { }

@@ -1,3 +1,4 @@
+using AppServer;
 using System.Collections;
 using UnityEngine;
 

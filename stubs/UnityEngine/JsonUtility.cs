@@ -114,14 +114,25 @@ namespace UnityEngine
 
         /// <summary>
         /// A string names a blank placeholder asset, or within a template a component type of the
-        /// template's own object; an object {"name", "components": {Type: {fields}}, "children": [...]}
-        /// is a template GameObject, made inactive so it wakes only when instantiated.
+        /// template's own object or, after a child's path, of that child ("Title/UnityEngine.UI.Text"),
+        /// and a child's path for a GameObject; an object {"name", "components": {Type: {fields}},
+        /// "children": [...]} is a template GameObject, made inactive so it wakes only when instantiated.
         /// </summary>
         static object ReadObjectReference(JsonNode node, Type type)
         {
             if (node.GetValueKind() == JsonValueKind.String)
             {
-                if (typeof(Component).IsAssignableFrom(type)) return s_template != null ? s_template.GetComponent(FindType(node.GetValue<string>()) ?? type) : null;
+                string name = node.GetValue<string>();
+                GameObject holder = s_template;
+                int slash = name.LastIndexOf('/');
+                if (holder != null && (slash >= 0 || type == typeof(GameObject)))
+                {
+                    Transform child = holder.transform.Find(type == typeof(GameObject) ? name : name.Substring(0, slash));
+                    holder = child != null ? child.gameObject : null;
+                    if (type == typeof(GameObject)) return holder;
+                    name = name.Substring(slash + 1);
+                }
+                if (typeof(Component).IsAssignableFrom(type)) return holder != null ? holder.GetComponent(FindType(name) ?? type) : null;
                 if (type == typeof(GameObject)) return null;
                 var asset = (Object)Activator.CreateInstance(type, true);
                 asset.name = node.GetValue<string>();
