@@ -168,6 +168,8 @@ namespace UnityEngine
                 bool moved;
                 try { moved = top.MoveNext(); }
                 catch (Exception e) { Debug.LogException(e); m_stack.Clear(); return; }
+                // The step may have stopped this coroutine (its owner destroyed).
+                if (m_stack.Count == 0) return;
                 if (!moved) { m_stack.Pop(); continue; }
                 var current = top.Current;
                 if (current is IEnumerator nested && !(current is CustomYieldInstruction)) { m_stack.Push(nested); continue; }
