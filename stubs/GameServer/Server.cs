@@ -296,6 +296,16 @@ namespace GameServer
                     string prefix = "message:" + (long)id + ":";
                     if (route == "/messaging/get")
                     {
+                        // Each listed event is announced to the player once, as a leaderboard
+                        // event message (type 1) naming it, until its results are claimed.
+                        foreach (var listedEvent in m_keys.Where(p => p.Key.StartsWith("event:") && (long)p.Value["start"] <= Now && Now < (long)p.Value["end"] + ClaimSeconds).ToList())
+                        {
+                            long eventId = (long)listedEvent.Value["id"];
+                            if (!m_keys.ContainsKey(prefix + "event-" + eventId))
+                            {
+                                m_keys[prefix + "event-" + eventId] = new JsonObject { ["guid"] = "event-" + eventId, ["event_id"] = eventId, ["read"] = false, ["expiry"] = (long)listedEvent.Value["end"] + ClaimSeconds, ["data"] = new JsonObject { ["message_type_enum"] = 1L } };
+                            }
+                        }
                         // Unread messages that have not expired.
                         var messages = m_keys.Where(p => p.Key.StartsWith(prefix) && !(bool)p.Value["read"] && (long)p.Value["expiry"] > Now);
                         return Ok(new JsonObject { ["messages"] = new JsonArray(messages.OrderBy(p => p.Key).Select(p => p.Value.DeepClone()).ToArray()) });
