@@ -46,7 +46,7 @@ namespace Game.Tests
         /// <summary>
         /// A new process starts with TrackingStorage's caches empty; the tests all run in one.
         /// </summary>
-        static void ForgetTrackingStorageCache()
+        internal static void ForgetTrackingStorageCache()
         {
             foreach (var field in typeof(TrackingStorage).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
             {

@@ -1,8 +1,9 @@
 // Stand-in for the Java store plugin com.melrilor.AndroidStore (Google Play billing), reached through
 // AndroidJavaObject. It lists the app's products with their prices as the Play Store would, and the
 // device's account owns nothing and cannot pay: every purchase comes back cancelled, consuming finds
-// nothing owned and no purchase verifies. Replies go, as UnitySendMessage's do, on a later frame to
-// the object named at Init.
+// nothing owned and no purchase verifies. Only a test may set AccountPays: then a listed product is
+// bought, the purchase is signed here, verifies, and is owned until consumed. Replies go, as
+// UnitySendMessage's do, on a later frame to the object named at Init.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.CompilerServices;
@@ -21,12 +22,19 @@ namespace com.melrilor
             ("investment_scheme", "subs", 9990000, "Investment Scheme"),
         };
 
+        /// <summary>Set only by tests: the account pays for what it buys.</summary>
+        public static bool AccountPays;
+
         private string m_messageObject;
         private MessageQueue m_messages;
         private string[] m_iapDetails = new string[0];
         private string[] m_subsDetails = new string[0];
         private string m_purchaseFailedMessage;
         private string m_consumeFailedMessage;
+        private PurchaseData m_purchase;
+        private ConsumeData m_consumed;
+        /// <summary>The purchases bought and not yet consumed, by purchase token.</summary>
+        private readonly Dictionary<string, PurchaseData> m_owned = new Dictionary<string, PurchaseData>();
 
         /// <summary>Installs the plugin on the "device" when the SDK stand-ins load.</summary>
 #pragma warning disable CA2255
@@ -63,6 +71,19 @@ namespace com.melrilor
         public void Purchase(string productId, bool subscription)
         {
             bool listed = System.Array.Exists(s_listing, p => p.id == productId && p.type == (subscription ? "subs" : "inapp"));
+            if (listed && AccountPays)
+            {
+                string token = System.Guid.NewGuid().ToString("N");
+                string data = MiniJSON.Json.Serialize(new Dictionary<string, object>
+                {
+                    { "orderId", "GPA." + token.Substring(0, 16) }, { "packageName", Application.identifier }, { "productId", productId },
+                    { "purchaseTime", System.DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }, { "purchaseState", 0 }, { "purchaseToken", token },
+                });
+                m_purchase = new PurchaseData { Data = data, Signature = System.Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(data))) };
+                m_owned[token] = m_purchase;
+                Send("RequestPurchaseSuccess");
+                return;
+            }
             m_purchaseFailedMessage = listed ? "Purchase cancelled: the account has no way to pay" : "Item unavailable: " + productId;
             Send("RequestPurchaseFailed");
         }
@@ -75,13 +96,23 @@ namespace com.melrilor
 
         public void Consume(string purchaseToken, string productId, string transactionId)
         {
+            if (purchaseToken != null && m_owned.Remove(purchaseToken))
+            {
+                m_consumed = new ConsumeData { Token = purchaseToken, ProductId = productId, TransactionId = transactionId };
+                Send("RequestConsumeSuccess");
+                return;
+            }
             m_consumeFailedMessage = "Item not owned: " + productId;
             Send("RequestConsumeFailed");
         }
 
-        /// <summary>No purchase was issued here, so no signature checks out.</summary>
+        /// <summary>Only a purchase signed here, and still owned, checks out.</summary>
         public bool Verify(string purchaseData, string signature, string storeKey)
         {
+            foreach (var owned in m_owned.Values)
+            {
+                if (owned.Data == purchaseData && owned.Signature == signature) return true;
+            }
             return false;
         }
 
@@ -89,6 +120,8 @@ namespace com.melrilor
         string GetPurchaseFailedMessage() { return m_purchaseFailedMessage; }
         PurchasesInfo GetPurchasesInfo() { return new PurchasesInfo(); }
         string GetConsumeFailedMessage() { return m_consumeFailedMessage; }
+        PurchaseData GetSinglePurchaseData() { return m_purchase; }
+        ConsumeData GetConsumeData() { return m_consumed; }
 
         static string[] Details(string[] ids, string type)
         {
@@ -128,6 +161,21 @@ namespace com.melrilor
             public string[] Iap, Subs;
             public StringArray GetIap() { return new StringArray(Iap); }
             public StringArray GetSubs() { return new StringArray(Subs); }
+        }
+
+        private class PurchaseData
+        {
+            public string Data, Signature;
+            public string GetPurchaseData() { return Data; }
+            public string GetDataSignature() { return Signature; }
+        }
+
+        private class ConsumeData
+        {
+            public string Token, ProductId, TransactionId;
+            public string GetPurchaseToken() { return Token; }
+            public string GetProductId() { return ProductId; }
+            public string GetTransactionId() { return TransactionId; }
         }
 
         private class PurchasesInfo

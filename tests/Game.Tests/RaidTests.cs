@@ -1,0 +1,136 @@
+using System.Linq;
+using Clicker.Core;
+using MelriLor.Core.Storage;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// AI audits and prestige, against the server stand-in.
+    /// </summary>
+    public sealed class RaidTests : ServerTests
+    {
+        static double Value(Currency currency) { return Profile.Instance.GetWallet(currency).Value; }
+        static PopupType Shown { get { return App.Get<SceneTransitionManager>().CurrentPopupOrSectionType; } }
+
+        /// <summary>A player past the first tutorial with the first location's first two rooms.</summary>
+        static GameRun StartWithTwoRooms()
+        {
+            var run = Start();
+            run.Type("TutorialManager Skip");
+            Profile.Instance.GetWallet(Currency.SoftCurrency).Add(2000, EconomyTracking.Context.None);
+            run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
+            return run;
+        }
+
+        /// <summary>Runs the started audit until its summary shows.</summary>
+        static Audit RunAudit(GameRun run)
+        {
+            var audit = App.RaidManager.GetCurrentAudit();
+            for (int i = 0; i < 60 && Shown != PopupType.RaidSummary; i++) run.Type("wait 0.5");
+            Assert.Equal(Raid.State.Complete, audit.CurrentState);
+            return audit;
+        }
+
+        [Fact]
+        public void AnAuditTheDefendersBeatShowsItsSummaryThenGrantsItsChestAndTheWinIsSaved()
+        {
+            var run = StartWithTwoRooms();
+            var setup = App.Get<DefenseSetupManager>().GetCurrentDefenseSetup();
+            foreach (var id in new[] { "ogre", "dragon" })
+            {
+                var monster = App.Get<CharacterManager>().GetDefenderByStringId(id);
+                monster.Adopt();
+                Assert.True(setup.AssignDefender(monster, 0, id == "ogre" ? 0 : 1));
+            }
+            Assert.True(App.Get<AuditManager>().StartAudit(0));
+            run.Type("wait 1");
+            Assert.Equal(Raid.State.Raiding, App.RaidManager.GetCurrentAudit().CurrentState);
+            Assert.Equal(1, App.RaidManager.GetCurrentAudit().PlayersRemainingAlive);
+
+            var audit = RunAudit(run);
+            Assert.True(audit.IsDefeated());
+            Assert.Equal(0, audit.CurrencyLost);
+            Assert.Equal(1, App.RaidManager.AuditRaidsWonThisPrestige);
+            // The chest waits for the summary to close.
+            Assert.Equal(0, Value(Currency.PremiumCurrency));
+            run.Type("RaidSummaryScreen OkayButtonPressed", "wait 0.5");
+            Assert.Equal(PopupType.ChestSummary, Shown);
+            Assert.InRange(Value(Currency.PremiumCurrency), 5, 10);
+            run.Type("ChestOpenScreen Close", "wait 0.5");
+            Assert.Equal(Raid.State.Inactive, audit.CurrentState);
+
+            using (run = Start(run.Restart()))
+            {
+                Assert.Equal(1, App.RaidManager.AuditRaidsWonThisPrestige);
+                int earlier;
+                Assert.Equal(1, App.Get<AuditManager>().DetermineAuditLegProgressionForEnvironment(0, out earlier));
+            }
+        }
+
+        [Fact]
+        public void AnAuditNobodyStopsStealsATenthOfTheGoldForEachRaiderAtTheEndAndGivesNoChest()
+        {
+            using (var run = Start())
+            {
+                run.Type("TutorialManager Skip", "EnvironmentManager PurchaseRoom 0");
+                var audits = App.Get<AuditManager>();
+                // Too few rooms bought, and a location not bought.
+                Assert.False(audits.StartAudit(0));
+                Profile.Instance.GetWallet(Currency.SoftCurrency).Add(2000, EconomyTracking.Context.None);
+                run.Type("EnvironmentManager PurchaseRoom 1");
+                Assert.False(audits.StartAudit(1));
+
+                Assert.True(audits.StartAudit(0));
+                Assert.False(audits.StartAudit(0));
+                var audit = RunAudit(run);
+                Assert.True(audit.IsVictorious());
+                Assert.Equal(audit.Environment.RoomsUnlockedCount(), audit.RoomIndexReached);
+                var steals = run.Log.Where(l => l.Contains("(Raid_Steal")).ToList();
+                Assert.Equal(2, steals.Count);
+                // About 1000 gold: a tenth, then a tenth of the rest.
+                Assert.InRange(audit.CurrencyLost, 185, 215);
+                Assert.Equal(0, App.RaidManager.AuditRaidsWonThisPrestige);
+
+                run.Type("RaidSummaryScreen OkayButtonPressed", "wait 0.5");
+                Assert.Equal(PopupType.None, Shown);
+                Assert.Equal(0, Value(Currency.PremiumCurrency));
+                Assert.Equal(Raid.State.Inactive, audit.CurrentState);
+            }
+        }
+
+        [Fact]
+        public void PrestigingPaysForRoomsLevelsAndWinsThenResetsGoldAndRoomsAndSavesAtOnce()
+        {
+            var run = Start();
+            Profile.Instance.GetWallet(Currency.SoftCurrency).Add(20000, EconomyTracking.Context.None);
+            run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1", "EnvironmentManager PurchaseRoom 2");
+            EnvironmentManager.Context.MultiBuyValue = 9;
+            run.Type("EnvironmentManager PurchaseRoom 0");
+            EnvironmentManager.Context.MultiBuyValue = 1;
+            run.Dispose();
+            KeyValueStorage.SetValue("RaidManager_RaidsWonThisPrestige", 3);
+            KeyValueStorage.SetValue("RaidManager_PVPRaidsWonThisPrestige", 2);
+            KeyValueStorage.Flush();
+
+            using (run = Start(new GameRun(run.SaveFolder)))
+            {
+                var reward = App.Get<PrestigeManager>().GetCurrentPrestigeReward();
+                // Three rooms: floor(3*4/2*3 * 0.1); twelve levels: floor(12*13/2*12 * 0.01);
+                // three audits: 3*4/2*3 * 0.5 + 3*5; two PvP wins: 2*3/2*2 * 0.5 + 2*10.
+                Assert.Equal(1 + 9, reward.Upgrades);
+                Assert.Equal(24, reward.Audits);
+                Assert.Equal(23, reward.Raids);
+                run.Type("PrestigeManager Prestige");
+                Assert.Equal(57, Value(Currency.PrestigeCurrency));
+                Assert.Equal(Profile.DefaultSoftCurrency, Value(Currency.SoftCurrency));
+                Assert.Equal(0, App.Get<CurrencyGeneratorManager>().CalculateTotalRoomLevel());
+                Assert.Equal(0, App.RaidManager.TotalRaidsWonThisPrestige);
+
+                KeyValueStorage.Load();
+                Assert.Equal(57.0, (double)KeyValueStorage.GetValue("wallet:PrestigeCurrency", 0.0));
+                Assert.Equal(0, (int)KeyValueStorage.GetValue("RaidManager_RaidsWonThisPrestige", -1));
+            }
+        }
+    }
+}
