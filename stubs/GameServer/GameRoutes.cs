@@ -41,6 +41,7 @@ namespace GameServer
                             data["ets"] = (long)held["end"];
                             data["el"] = (long)held["end"] - (long)held["start"];
                             data["n"] = (string)held["name"];
+                            data["dr"] = DailyRewards(eventId, userId, held);
                         }
                         events.Add(data);
                     }
@@ -62,10 +63,19 @@ namespace GameServer
                     {
                         var defended = Score(eventId, defender);
                         defended["raided_count"] = (long)defended["raided_count"] + 1;
-                        m_keys["msgs:" + defender] = Get("msgs:" + defender, 0) + 1;
+                        // The defender hears of the raid through a raided message (type 2), scoring
+                        // the rooms of the raided location the attacker did not reach.
+                        var rooms = (m_keys["user:" + defender]["state"]?["loc"] as JsonArray)?.ElementAtOrDefault((int)(long)args["raid_location"]) as JsonArray;
+                        var data = new JsonObject { ["message_type_enum"] = 2L, ["sender_id"] = userId, ["alias"] = (string)user["alias"], ["score"] = Math.Max(0, (rooms?.Count ?? 0) - (long)args["score"]) };
+                        foreach (var field in new[] { "attacker_level", "defender_power", "attackers_killed", "defenders_killed", "attackers_total", "defenders_total", "raid_location", "monster_id" }) data[field] = args[field]?.DeepClone();
+                        data["attacker_power"] = args["power"]?.DeepClone();
+                        JsonNode raided;
+                        if (!m_keys.TryGetValue("msgs:" + defender, out raided)) m_keys["msgs:" + defender] = raided = new JsonArray();
+                        ((JsonArray)raided).Add(new JsonObject { ["guid"] = "raided-" + defender + "-" + ((JsonArray)raided).Count, ["event_id"] = eventId, ["read"] = false, ["expiry"] = Now + ClaimSeconds, ["data"] = data });
                     }
                     var us = Ranked(eventId).First(e => (long)e["id"] == userId);
-                    return Ok(new JsonObject { ["event_data"] = new JsonObject { ["id"] = eventId, ["us"] = us.DeepClone() } });
+                    // The attacker's stars are the rooms reached.
+                    return Ok(new JsonObject { ["event_data"] = new JsonObject { ["id"] = eventId, ["us"] = us.DeepClone() }, ["st"] = (long)args["score"] });
                 }
                 case "/event/set_energy":
                     return Ok(new JsonObject { ["event_data"] = new JsonObject { ["id"] = (long)args["event_id"] }, ["energy"] = Energy(userId, (long)args["cooldown"]) });
@@ -286,6 +296,24 @@ namespace GameServer
         {
             var running = m_keys.Where(p => p.Key.StartsWith("event:") && (long)p.Value["start"] <= Now && Now < (long)p.Value["end"]);
             return running.OrderBy(p => (long)p.Value["start"]).Select(p => (long)p.Value["id"]).DefaultIfEmpty(0).Last();
+        }
+
+        /// <summary>
+        /// Pays the player a reward for each day of the event passed since the last payout, by the
+        /// tier their rank falls in now (none while unranked); the rewards wait until claimed.
+        /// </summary>
+        JsonObject DailyRewards(long eventId, long userId, JsonNode held)
+        {
+            long start = (long)held["start"], days = (Math.Min(Now, (long)held["end"]) - start) / 86400;
+            var entry = Ranked(eventId).FirstOrDefault(e => (long)e["id"] == userId);
+            long rank = entry == null ? 0 : (long)entry["rank"], tier = TierForRank(eventId, rank);
+            var pending = Rewards(userId, eventId);
+            for (long day = Get("paid:" + eventId + ":" + userId, 0) + 1; day <= days && tier > 0; day++)
+            {
+                pending.Add(new JsonObject { ["day"] = day, ["chest_id"] = "leaderboard_tier_" + tier, ["tier"] = tier, ["rank"] = rank, ["final"] = false });
+            }
+            m_keys["paid:" + eventId + ":" + userId] = Math.Max(days, Get("paid:" + eventId + ":" + userId, 0));
+            return new JsonObject { ["next_ts"] = start + (days + 1) * 86400, ["unclaimed"] = pending.DeepClone() };
         }
 
         /// <summary>

@@ -296,19 +296,29 @@ namespace GameServer
                     string prefix = "message:" + (long)id + ":";
                     if (route == "/messaging/get")
                     {
-                        // Each listed event is announced to the player once, as a leaderboard
-                        // event message (type 1) naming it, until its results are claimed.
+                        // Each listed event is announced to every player (a broadcast leaderboard
+                        // event message, type 1, naming it); once it has ended, each player ranked in
+                        // it also gets one of their own for its results (typed id 1), listed until
+                        // marked read.
+                        var broadcasts = new List<JsonNode>();
                         foreach (var listedEvent in m_keys.Where(p => p.Key.StartsWith("event:") && (long)p.Value["start"] <= Now && Now < (long)p.Value["end"] + ClaimSeconds).ToList())
                         {
-                            long eventId = (long)listedEvent.Value["id"];
-                            if (!m_keys.ContainsKey(prefix + "event-" + eventId))
+                            long eventId = (long)listedEvent.Value["id"], end = (long)listedEvent.Value["end"], expiry = end + ClaimSeconds;
+                            broadcasts.Add(new JsonObject { ["guid"] = "event-" + eventId, ["recipient"] = "broadcast", ["event_id"] = eventId, ["expiry"] = expiry, ["data"] = new JsonObject { ["message_type_enum"] = 1L } });
+                            if (Now >= end && !m_keys.ContainsKey(prefix + "result-" + eventId) && Ranked(eventId).Any(e => (long)e["id"] == (long)id))
                             {
-                                m_keys[prefix + "event-" + eventId] = new JsonObject { ["guid"] = "event-" + eventId, ["event_id"] = eventId, ["read"] = false, ["expiry"] = (long)listedEvent.Value["end"] + ClaimSeconds, ["data"] = new JsonObject { ["message_type_enum"] = 1L } };
+                                m_keys[prefix + "result-" + eventId] = new JsonObject { ["guid"] = "result-" + eventId, ["typed_id"] = 1L, ["event_id"] = eventId, ["read"] = false, ["expiry"] = expiry, ["data"] = new JsonObject { ["message_type_enum"] = 1L } };
                             }
                         }
                         // Unread messages that have not expired.
-                        var messages = m_keys.Where(p => p.Key.StartsWith(prefix) && !(bool)p.Value["read"] && (long)p.Value["expiry"] > Now);
-                        return Ok(new JsonObject { ["messages"] = new JsonArray(messages.OrderBy(p => p.Key).Select(p => p.Value.DeepClone()).ToArray()) });
+                        var messages = broadcasts.Concat(m_keys.Where(p => p.Key.StartsWith(prefix) && !(bool)p.Value["read"] && (long)p.Value["expiry"] > Now).OrderBy(p => p.Key).Select(p => p.Value));
+                        // With the raided messages the game server holds until the player resets them.
+                        JsonNode raided;
+                        if (m_keys.TryGetValue("msgs:" + (long)id, out raided))
+                        {
+                            messages = messages.Concat((JsonArray)raided);
+                        }
+                        return Ok(new JsonObject { ["messages"] = new JsonArray(messages.Select(m => m.DeepClone()).ToArray()) });
                     }
                     JsonNode message;
                     if (!m_keys.TryGetValue(prefix + (string)args["guid"], out message) || (bool)message["read"])

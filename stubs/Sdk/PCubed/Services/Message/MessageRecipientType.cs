@@ -4,6 +4,8 @@ namespace MelriLor.PCubed.Services.Message
     public enum MessageRecipientType
     {
         User,
-        ClientOnly
+        ClientOnly,
+        /// <summary>Sent to every player, such as an event's announcement.</summary>
+        Broadcast
     }
 }

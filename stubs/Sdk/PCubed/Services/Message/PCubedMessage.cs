@@ -15,11 +15,16 @@ namespace MelriLor.PCubed.Services.Message
 
         /// <summary>
         /// Reads the backend's message object: {"guid", "typed_id", "event_id", "expiry" (epoch
-        /// seconds), "data": {...}}.
+        /// seconds), "data": {...}}, with "recipient": "broadcast" when sent to every player.
         /// </summary>
         internal static PCubedMessage Parse(IDictionary<string, object> entry)
         {
             var message = new PCubedMessage { GUID = (string)entry["guid"], RecipientType = MessageRecipientType.User };
+            string recipient;
+            if (entry.TryGetTypedValue("recipient", out recipient) && recipient == "broadcast")
+            {
+                message.RecipientType = MessageRecipientType.Broadcast;
+            }
             long number;
             entry.TryGetTypedValue("typed_id", 0L, out number);
             message.TypedMessageID = (int)number;

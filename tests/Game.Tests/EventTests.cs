@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using AppServer;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Online events and PvP against the server stand-in: the game server login, the event sync,
+    /// attacks, the key chest, defence results and event rewards.
+    /// </summary>
+    public sealed class EventTests : ServerTests
+    {
+        static EventService Events { get { return App.OnlineServiceManager.GetService<EventService>(); } }
+        static LeaderboardEventManager Manager { get { return App.Get<LeaderboardEventManager>(); } }
+        static MelriLor.Core.Wallet Keys { get { return Profile.Instance.GetWallet(Currency.RaidKeyCurrency); } }
+
+        static T Done<T>(GameRun run, T operation) where T : BasicAsyncOperation
+        {
+            for (int i = 0; i < 30 && !operation.IsDone; i++) run.Type("wait 0.1");
+            return operation;
+        }
+
+        /// <summary>Scores in the running event as a raid's upload does.</summary>
+        static void Score(GameRun run, long defender, int score)
+        {
+            Done(run, Events.UpdateScore(1, defender, score, 1, 60, 12, 0, 1, 1, 1, 0, "dragon"));
+        }
+
+        /// <summary>Runs a coroutine of the game's, closing each chest opening screen it shows.</summary>
+        static void RunClosingChests(GameRun run, System.Collections.IEnumerator routine)
+        {
+            Manager.StartCoroutine(routine);
+            for (int i = 0; i < 20; i++)
+            {
+                run.Type("wait 0.1");
+                if (App.SceneManager.GetCurrentPopup<ChestOpenScreen>() != null) run.Type("ChestOpenScreen Close");
+            }
+        }
+
+        void MoveClocks(GameRun run, TimeSpan offset)
+        {
+            m_server.ClockOffset = offset;
+            run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5");
+        }
+
+        [Fact]
+        public void TheLoginBringsTheStoreSeedAndChestTimerAndTheDungeonIsUploaded()
+        {
+            var run = Start();
+            var user = App.OnlineServiceManager.GetService<AppServer.UserService>();
+            Assert.True(user.IsLoggedIn);
+            Assert.Equal(1000, user.User.PCubedID);
+            var store = App.Get<FomoStoreManager>();
+            Assert.InRange(store.ResetTimestamp - (long)DKCTime.UtcNowTimestamp, 86390, 86400);
+            Assert.All(store.Offers, offer => Assert.NotNull(offer.Collectable));
+            Assert.Equal(new DateTime(1970, 1, 1), App.OnlineServiceManager.GetCurrentChestUnlockDate());
+
+            Assert.True(Done(run, App.OnlineServiceManager.AttemptToOpenChest()).Data.AllowedToOpen);
+            DateTime unlock = App.OnlineServiceManager.GetCurrentChestUnlockDate();
+            run.Type("EnvironmentManager PurchaseRoom 0");
+            using (run = Start(run.Restart()))
+            {
+                Assert.Equal(unlock, App.OnlineServiceManager.GetCurrentChestUnlockDate());
+                string uploaded = Done(run, Events.GetUserInfo("1000", false)).Data.KeysToValues["user:1000"];
+                Assert.Contains("\"loc\":[[1,0,0],[0,0,0]", uploaded);
+            }
+        }
+
+        [Fact]
+        public void SyncingEventsGivesTheCurrentEventWithThePlayersScoreRankAndTimeLeft()
+        {
+            long rival = m_server.AddPlayer("Rival", "{\"def_pow\": 10}");
+            using (var run = Start())
+            {
+                Done(run, Events.SetUserLeaderboardData("1", rival.ToString(), "{\"score\": 40}"));
+                Score(run, rival, 10);
+                run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5");
+                Assert.Equal(1, Manager.CurrentEventID);
+                Assert.Equal("Weekly", Manager.CurrentEvent.EventName);
+                Assert.InRange(Manager.RemainingSecondsInCurrentEvent, 7 * 86400 - 10, 7 * 86400);
+                Assert.Equal(10, Manager.UserScore.score);
+                Assert.Equal(2, Manager.UserScore.rank);
+                Assert.Equal(2, Manager.CurrentTier);
+            }
+        }
+
+        [Fact]
+        public void ARaidWithPickedRaidersSubmitsItsScoreAndTurnsStarsIntoKeysAndXP()
+        {
+            using (var run = Start())
+            {
+                var dragon = App.Get<CharacterManager>().GetDefenderByStringId("dragon");
+                dragon.Adopt();
+                var raids = App.OnlineServiceManager.AttackRaidManager;
+                App.OnlineServiceManager.GoRaiding(new List<Character> { dragon });
+                run.Type("wait 4");
+                Assert.Equal(PVPAttackRaidManager.State.Raiding, raids.CurrentState);
+                run.Type("RaidManager SpawnNextPvPRaider", "wait 20");
+                Assert.Equal(PVPAttackRaidManager.State.DisplayingRaidResults, raids.CurrentState);
+                Assert.Equal(3, App.SceneManager.GetCurrentPopup<AttackResultsPopup>().Local.Score);
+                run.Type("AttackResultsPopup CloseNow", "wait 1");
+
+                Assert.Equal(PVPAttackRaidManager.State.Nothing, raids.CurrentState);
+                Assert.Equal(3, Manager.UserScore.score);
+                Assert.Equal(1, Manager.UserScore.rank);
+                Assert.Equal(3, App.Get<EnergyManager>().KeysEarned);
+                Assert.Equal(3, App.Get<StarManager>().AttackStarWallet.Value);
+                Assert.Equal(3, App.Get<PlayerLevel>().TotalXP);
+
+                // Stars are no raid keys: a FOMO offer they would buy opens the not-enough-keys popup.
+                Assert.False(App.Get<FomoStoreManager>().PurchaseOffer(App.Get<FomoStoreManager>().Offers[0]));
+                run.Type("wait 0.2");
+                Assert.NotNull(App.SceneManager.GetCurrentPopup<NotEnoughRaidKeysPopup>());
+            }
+        }
+
+        [Fact]
+        public void TheKeyChestIsBoughtWhenTheServerAllowsAndNothingIsSpentWhenItRefuses()
+        {
+            using (var run = Start())
+            {
+                Keys.Add(12);
+                var chests = App.Get<RaidChestManager>();
+                Assert.Equal(1, chests.EventID);
+                RunClosingChests(run, chests.PurchaseChestRoutine(chests.CurrentChest));
+                Assert.Equal(7, Keys.Value);
+                Assert.InRange(chests.TimeRemaining, 3590, 3600);
+
+                RunClosingChests(run, chests.PurchaseChestRoutine(chests.CurrentChest));
+                Assert.Equal(7, Keys.Value);
+            }
+        }
+
+        [Fact]
+        public void RaidsOnThePlayersDungeonBecomeDefenceResultsAndReadingThemMarksThemRead()
+        {
+            var run = Start();
+            run.Dispose();
+            using (var attacker = Start())
+            {
+                Score(attacker, 1000, 1);
+            }
+            using (run = Start(new GameRun(run.SaveFolder)))
+            {
+                var result = Assert.Single(Manager.UnreadDefenseResults);
+                Assert.Equal("Player1001", result.AttackerAlias);
+                Assert.Equal(2, result.GetScore());
+                run.Type("SceneTransitionManager ShowPopup PvPDefenseResults", "wait 0.2", "DefenseResultsPopup Close", "wait 0.2");
+                Assert.Equal(2, App.Get<StarManager>().DefenseStarWallet.Value);
+                Assert.Empty(Manager.UnreadDefenseResults);
+                run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5");
+                Assert.Empty(Manager.UnreadDefenseResults);
+                Assert.Empty(App.Get<InboxManager>().GetMessages(InboxMessageType.Raided));
+            }
+        }
+
+        [Fact]
+        public void DailyRewardsAndTheFinalChestOfAFinishedEventAreClaimedOnce()
+        {
+            using (var run = Start())
+            {
+                Score(run, 0, 10);
+                MoveClocks(run, TimeSpan.FromDays(2.01));
+                Assert.Equal(2, Manager.TotalUnclaimedDailyRewards());
+                RunClosingChests(run, Manager.ClaimLeaderboardDailyRewards());
+                Assert.Equal(2, Keys.Value);
+                RunClosingChests(run, Manager.ClaimLeaderboardDailyRewards());
+                Assert.Equal(2, Keys.Value);
+
+                MoveClocks(run, TimeSpan.FromDays(7.01));
+                var result = Assert.Single(Manager.PendingEventRewards);
+                Assert.True(result.IsReady);
+                Assert.Equal("leaderboard_tier_1", result.FinalReward.ChestID);
+                RunClosingChests(run, Manager.ClaimLeaderboardReward(result));
+                Assert.Equal(3, Keys.Value);
+                RunClosingChests(run, Manager.ClaimLeaderboardReward(result));
+                Assert.Equal(3, Keys.Value);
+            }
+        }
+    }
+}
