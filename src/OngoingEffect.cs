@@ -3,7 +3,7 @@ using Clicker.Core;
 /// <summary>
 /// One effect of a cast spell. It waits out its delay, is applied, then lasts its levelled duration:
 /// a negative duration lasts until stopped, zero applies it once. Lasting effects get an Id above
-/// 0; one-off effects keep 0.
+/// 0; one-off effects keep 0. Its visuals show from when it is applied until it stops.
 /// </summary>
 public class OngoingEffect
 {
@@ -83,6 +83,7 @@ public class OngoingEffect
 			m_applied = true;
 			SpellEffects.Apply(this);
 			PutInForce();
+			ManagerCollection.Get<SpellVisualsManager>().SpawnSpellVisuals(this, null, SpellVisualTriggers.BeginEffect_Caster, null);
 			m_caster.OnSpellEffectApplied(this, null);
 		}
 		if (m_duration >= 0)
@@ -124,6 +125,7 @@ public class OngoingEffect
 	public void Stop()
 	{
 		TakeOutOfForce();
+		ManagerCollection.Get<SpellVisualsManager>().End(this);
 		m_done = true;
 	}
 
