@@ -68,8 +68,21 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
         return roomIndex + 1 >= 0 && roomIndex + 1 < floors.Count ? floors[roomIndex + 1] : null;
     }
 
+    /// <summary>
+    /// Each floor takes its raid locators, and each room's floor its room, before the first
+    /// location is shown.
+    /// </summary>
     public void Initialise()
     {
+        for (int i = 0; i < m_floors.Count; i++)
+        {
+            var room = (RoomUI)m_floors[i];
+            room.InitialiseLocators(room.GetComponent<RaidLocators>());
+            if (i > 0)
+            {
+                room.Initialise(i - 1);
+            }
+        }
         m_isInitialised = true;
         ChangeEnvironment(m_currentEnvironmentIndex);
     }

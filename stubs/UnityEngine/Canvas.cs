@@ -7,7 +7,8 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
+        [SerializeField] private Camera m_Camera;
+        public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
     }
