@@ -8,7 +8,8 @@ using UnityEngine.SceneManagement;
 /// Stands in for the content of the popup and section scenes, which are not written: when a scene
 /// named in SceneTransitionManager's table loads, it gets one root object holding a Canvas and the
 /// Popup class named like the scene, or a plain Popup when there is no such class, with its
-/// serialized fields from Resources/Settings/&lt;scene&gt; when that file exists.
+/// serialized fields from Resources/Settings/&lt;scene&gt; when that file exists (the objects of the
+/// scene they make under the root).
 /// </summary>
 public static class PopupScenes
 {
@@ -56,7 +57,17 @@ public static class PopupScenes
         TextAsset settings = Resources.Load<TextAsset>("Settings/" + scene.name);
         if (settings != null)
         {
+            // The scene's objects the settings make (those marked active) go under the root, and
+            // with it when the scene unloads.
+            var before = new HashSet<Transform>(UnityEngine.Object.FindObjectsOfType<Transform>());
             JsonUtility.FromJsonOverwrite(settings.text, popup);
+            foreach (Transform made in UnityEngine.Object.FindObjectsOfType<Transform>())
+            {
+                if (made.parent == null && !before.Contains(made))
+                {
+                    made.SetParent(root.transform);
+                }
+            }
         }
         root.SetActive(true);
     }

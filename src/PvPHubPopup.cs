@@ -779,7 +779,7 @@ public class PvPHubPopup : Popup
             }
 
             // If raid room is not active, ignore all this stuff, wait until raid room popup is open and up-to-date
-            if (App.SceneManager.CurrentPopup == this && m_raidRoomPage.activeInHierarchy)
+            if (App.SceneManager.CurrentPopupOrSectionType == PopupType.PvPHub && m_raidRoomPage.activeInHierarchy)
             {
                 if (App.OnlineServiceManager.ShouldDoPostRaidSequence()) // raid results are more important than finished event results, since we can't go raiding while the results sequence is playing
                 {
@@ -830,7 +830,7 @@ public class PvPHubPopup : Popup
             for (int resultIndex = 0; resultIndex < pendingResults.Count; ++resultIndex)
             {
                 // Check for presence in raid room and still active before each one
-                if (App.SceneManager.CurrentPopup == this && m_raidRoomPage.activeInHierarchy)
+                if (App.SceneManager.CurrentPopupOrSectionType == PopupType.PvPHub && m_raidRoomPage.activeInHierarchy)
                 {
                     TopEmployeeResult result = pendingResults[resultIndex];
                     

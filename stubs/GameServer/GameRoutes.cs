@@ -313,7 +313,14 @@ namespace GameServer
                 pending.Add(new JsonObject { ["day"] = day, ["chest_id"] = "leaderboard_tier_" + tier, ["tier"] = tier, ["rank"] = rank, ["final"] = false });
             }
             m_keys["paid:" + eventId + ":" + userId] = Math.Max(days, Get("paid:" + eventId + ":" + userId, 0));
-            return new JsonObject { ["next_ts"] = start + (days + 1) * 86400, ["unclaimed"] = pending.DeepClone() };
+            // Each tier's chest, a day's and the final one alike.
+            var chests = ((JsonArray)Tiers(eventId)).Select(t => new JsonObject { ["tier"] = (long)t["tier"], ["chest_id"] = "leaderboard_tier_" + (long)t["tier"] });
+            return new JsonObject
+            {
+                ["next_ts"] = start + (days + 1) * 86400, ["unclaimed"] = pending.DeepClone(),
+                ["today"] = new JsonArray(chests.Select(c => (JsonNode)c).ToArray()),
+                ["final"] = new JsonArray(chests.Select(c => { c["final"] = true; return (JsonNode)c; }).ToArray())
+            };
         }
 
         /// <summary>

@@ -27,15 +27,21 @@ namespace Game.Tests
             Done(run, Events.UpdateScore(1, defender, score, 1, 60, 12, 0, 1, 1, 1, 0, "dragon"));
         }
 
-        /// <summary>Runs a coroutine of the game's, closing each chest opening screen it shows.</summary>
-        static void RunClosingChests(GameRun run, System.Collections.IEnumerator routine)
+        /// <summary>Runs a coroutine of the game's, closing each chest opening screen it shows; returns their count.</summary>
+        static int RunClosingChests(GameRun run, System.Collections.IEnumerator routine)
         {
             Manager.StartCoroutine(routine);
+            int chests = 0;
             for (int i = 0; i < 20; i++)
             {
                 run.Type("wait 0.1");
-                if (App.SceneManager.GetCurrentPopup<ChestOpenScreen>() != null) run.Type("ChestOpenScreen Close");
+                if (App.SceneManager.CurrentPopup is ChestOpenScreen)
+                {
+                    run.Type("ChestOpenScreen Close");
+                    chests++;
+                }
             }
+            return chests;
         }
 
         void MoveClocks(GameRun run, TimeSpan offset)
@@ -93,8 +99,9 @@ namespace Game.Tests
                 var dragon = App.Get<CharacterManager>().GetDefenderByStringId("dragon");
                 dragon.Adopt();
                 var raids = App.OnlineServiceManager.AttackRaidManager;
-                App.OnlineServiceManager.GoRaiding(new List<Character> { dragon });
-                run.Type("wait 4");
+                run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked");
+                App.SceneManager.GetCurrentPopup<PvPHubPopup>().RaiderPicker.TogglePicked(dragon);
+                run.Type("PvPHubPopup RaiderPickerReadyClicked", "wait 4");
                 Assert.Equal(PVPAttackRaidManager.State.Raiding, raids.CurrentState);
                 run.Type("RaidManager SpawnNextPvPRaider", "wait 20");
                 Assert.Equal(PVPAttackRaidManager.State.DisplayingRaidResults, raids.CurrentState);
@@ -108,10 +115,35 @@ namespace Game.Tests
                 Assert.Equal(3, App.Get<StarManager>().AttackStarWallet.Value);
                 Assert.Equal(3, App.Get<PlayerLevel>().TotalXP);
 
-                // Stars are no raid keys: a FOMO offer they would buy opens the not-enough-keys popup.
+                // Stars are not raid keys: with none, buying a FOMO offer opens the not-enough-keys popup.
                 Assert.False(App.Get<FomoStoreManager>().PurchaseOffer(App.Get<FomoStoreManager>().Offers[0]));
                 run.Type("wait 0.2");
                 Assert.NotNull(App.SceneManager.GetCurrentPopup<NotEnoughRaidKeysPopup>());
+            }
+        }
+
+        [Fact]
+        public void ACancelledMatchUpOrAForfeitedRaidSubmitsNothing()
+        {
+            using (var run = Start())
+            {
+                var dragon = App.Get<CharacterManager>().GetDefenderByStringId("dragon");
+                dragon.Adopt();
+                var raids = App.OnlineServiceManager.AttackRaidManager;
+                App.OnlineServiceManager.GoRaiding(new List<Character> { dragon });
+                run.Type("wait 0.5", "PVPMatchmakingPopup CancelPressed", "wait 0.5");
+                Assert.Equal(PVPAttackRaidManager.State.Nothing, raids.CurrentState);
+                Assert.False(RaidManager.IsActive(App.RaidManager.GetCurrentPvPRaid()));
+
+                App.OnlineServiceManager.GoRaiding(new List<Character> { dragon });
+                run.Type("wait 4", "RaidManager SpawnNextPvPRaider", "wait 1");
+                Assert.Equal(PVPAttackRaidManager.State.Raiding, raids.CurrentState);
+                raids.Forfeit();
+                run.Type("wait 2");
+                Assert.Equal(PVPAttackRaidManager.State.Nothing, raids.CurrentState);
+                Assert.Null(App.SceneManager.GetCurrentPopup<AttackResultsPopup>());
+                Assert.Equal(0, Done(run, Events.RefreshEvents(1)).Data[0].us.score);
+                Assert.Equal(0, App.Get<EnergyManager>().KeysEarned);
             }
         }
 
@@ -123,11 +155,12 @@ namespace Game.Tests
                 Keys.Add(12);
                 var chests = App.Get<RaidChestManager>();
                 Assert.Equal(1, chests.EventID);
-                RunClosingChests(run, chests.PurchaseChestRoutine(chests.CurrentChest));
+                Assert.Equal(1, RunClosingChests(run, chests.PurchaseChestRoutine(chests.CurrentChest)));
                 Assert.Equal(7, Keys.Value);
                 Assert.InRange(chests.TimeRemaining, 3590, 3600);
 
-                RunClosingChests(run, chests.PurchaseChestRoutine(chests.CurrentChest));
+                // The next chest waits out the hour the server set.
+                Assert.Equal(0, RunClosingChests(run, chests.PurchaseChestRoutine(chests.CurrentChest)));
                 Assert.Equal(7, Keys.Value);
             }
         }
@@ -161,20 +194,25 @@ namespace Game.Tests
             using (var run = Start())
             {
                 Score(run, 0, 10);
+                run.Type("SceneTransitionManager ShowPopup PvPHub");
                 MoveClocks(run, TimeSpan.FromDays(2.01));
                 Assert.Equal(2, Manager.TotalUnclaimedDailyRewards());
-                RunClosingChests(run, Manager.ClaimLeaderboardDailyRewards());
+                Assert.Equal(2, RunClosingChests(run, Manager.ClaimLeaderboardDailyRewards()));
                 Assert.Equal(2, Keys.Value);
-                RunClosingChests(run, Manager.ClaimLeaderboardDailyRewards());
+                Assert.Equal(0, RunClosingChests(run, Manager.ClaimLeaderboardDailyRewards()));
                 Assert.Equal(2, Keys.Value);
 
+                // Once the event has ended, the hub shows its standings, then claims its final chest.
                 MoveClocks(run, TimeSpan.FromDays(7.01));
                 var result = Assert.Single(Manager.PendingEventRewards);
-                Assert.True(result.IsReady);
                 Assert.Equal("leaderboard_tier_1", result.FinalReward.ChestID);
-                RunClosingChests(run, Manager.ClaimLeaderboardReward(result));
+                Assert.Same(result, App.SceneManager.GetCurrentPopup<TopEmployeeEventResultPopup>().Result);
+                run.Type("TopEmployeeEventResultPopup Close", "wait 0.5", "ChestOpenScreen Close", "wait 0.5");
                 Assert.Equal(3, Keys.Value);
-                RunClosingChests(run, Manager.ClaimLeaderboardReward(result));
+                Assert.Empty(Manager.PendingEventRewards);
+                Assert.Equal(0, RunClosingChests(run, Manager.ClaimLeaderboardReward(result)));
+                run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5");
+                Assert.Null(App.SceneManager.GetCurrentPopup<TopEmployeeEventResultPopup>());
                 Assert.Equal(3, Keys.Value);
             }
         }
