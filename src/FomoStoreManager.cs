@@ -93,10 +93,6 @@ public class FomoStoreManager : MonoBehaviour, IInitialised, IProfileDelegate, I
 
     public void Initialise()
     {
-        m_trapManager = ManagerCollection.Get<TrapManager>();
-        m_spellCardManager = ManagerCollection.Get<SpellCardManager>();
-        m_characterManager = ManagerCollection.Get<CharacterManager>();
-
         m_timeService = ManagerCollection.Get<OnlineServiceManager>().GetPCubedService<TimeService>();
 
     }
@@ -165,6 +161,7 @@ public class FomoStoreManager : MonoBehaviour, IInitialised, IProfileDelegate, I
         {
             storageDictionary.Remove("DebugDay");
         }
+        storageDictionary.FinishBulk();
     }
 
     public void LoadProfile()
@@ -225,6 +222,10 @@ public class FomoStoreManager : MonoBehaviour, IInitialised, IProfileDelegate, I
 
     public void PostLoadProfile()
     {
+        // The collectable managers are needed here already, before Initialise runs.
+        m_trapManager = ManagerCollection.Get<TrapManager>();
+        m_spellCardManager = ManagerCollection.Get<SpellCardManager>();
+        m_characterManager = ManagerCollection.Get<CharacterManager>();
         for (int i = 0; i < OFFER_COUNT; ++i)
         {
             if (m_offers[i].Type != FomoOfferType.None && !string.IsNullOrEmpty(m_offers[i].Id))
