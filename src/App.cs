@@ -41,6 +41,7 @@ public class App : MonoBehaviour, IProfileDelegate
         typeof(EnvironmentManager),
         typeof(GameAreaManager),
         typeof(EnvironmentTransitionAnimator),
+        typeof(SwipeController),
         typeof(SpellVisualsManager),
         typeof(RemoteConfigManager),
         typeof(OnlineServiceManager),

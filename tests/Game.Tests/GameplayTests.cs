@@ -13,6 +13,7 @@ namespace Game.Tests
     public sealed class GameplayTests : ServerTests
     {
         static MelriLor.Core.Wallet Keys { get { return Profile.Instance.GetWallet(Currency.RaidKeyCurrency); } }
+        static double Wallet(Currency currency) { return Profile.Instance.GetWallet(currency).Value; }
 
         /// <summary>Presses buy on an offer and confirms, as FomoItemPopulator and the popup do.</summary>
         static void Buy(GameRun run, FomoOffer offer)
@@ -51,6 +52,15 @@ namespace Game.Tests
                 Assert.Equal(2, offers[0].PurchaseCount);
                 Assert.Equal(PopupType.NotEnoughRaidKeys, App.SceneManager.CurrentPopupType);
             }
+
+            // A day later the login's seed is new: the next day's offers, none bought yet.
+            m_server.ClockOffset = System.TimeSpan.FromDays(1);
+            using (run = Start(new GameRun(run.SaveFolder)))
+            {
+                offers = App.Get<FomoStoreManager>().Offers;
+                Assert.NotEqual(ids, offers.Select(o => o.Id));
+                Assert.Equal(0, offers[0].PurchaseCount);
+            }
         }
 
         [Fact]
@@ -76,15 +86,17 @@ namespace Game.Tests
                 Assert.All(couriers, c => Assert.Equal(PresentDefinition.Type.Basic, c.Definition.PresentType));
 
                 var factory = Object.FindObjectOfType<PresentFactory>();
-                int gold = Enumerable.Range(0, 400).Count(i => factory.RandomDefinition(PresentDefinition.Type.Basic).ID == "COURIER_GOLD");
-                Assert.InRange(gold, 260, 340);
+                int golden = Enumerable.Range(0, 400).Count(i => factory.RandomDefinition(PresentDefinition.Type.Basic).ID == "COURIER_GOLD");
+                Assert.InRange(golden, 260, 340);
 
                 while (Object.FindObjectOfType<BasicCourierPresent>() == null) run.Type("wait 1");
                 var courier = Object.FindObjectOfType<BasicCourierPresent>();
-                double gems = Profile.Instance.GetWallet(Currency.PremiumCurrency).Value;
+                double gems = Wallet(Currency.PremiumCurrency), gold = Wallet(Currency.SoftCurrency);
                 Assert.True(App.Get<PresentManager>().TapPresent(courier.transform.position));
                 run.Type("wait 1");
                 Assert.True(courier.RewardGiven);
+                // A gold courier pays a minute or more of the room's 1 a second, a gem courier a gem or more.
+                Assert.True(courier.Definition.ID == "COURIER_GOLD" ? Wallet(Currency.SoftCurrency) - gold >= 60 : Wallet(Currency.PremiumCurrency) - gems >= 1);
             }
         }
 
@@ -107,6 +119,81 @@ namespace Game.Tests
                 Assert.Equal(CurrencyGeneratorRarity.Silver, trophies.GetCurrentTrophyForEnvironment(0));
                 Assert.Equal(new[] { CurrencyGeneratorRarity.Silver }, earned);
                 Assert.True(mission.IsCompleted);
+            }
+        }
+
+        static string TextOf(Component owner, string path) { return owner.transform.Find(path).GetComponent<UnityEngine.UI.Text>().text; }
+
+        [Fact]
+        public void TappingARoomInAnAuditHurtsItsRaidersByTheRoomLevelsTapDamageOncePerInterval()
+        {
+            using (var run = Start())
+            {
+                Profile.Instance.GetWallet(Currency.SoftCurrency).Add(1e6);
+                run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
+                var floor = (RoomUI)EnvironmentManager.GetFloor(0);
+                Assert.False(floor.TapRoom(Vector3.zero));
+                Assert.True(App.Get<AuditManager>().StartAudit(0));
+                System.Func<int> health = () =>
+                {
+                    int total = 0;
+                    for (var raiders = App.RaidManager.RaidersInRoom(0, 0); raiders.MoveNext();) total += raiders.Current.Health;
+                    return total;
+                };
+                for (int i = 0; i < 300 && health() == 0; i++) run.Type("wait 0.1");
+
+                // One room (LVL001) taps for 2; a tap sooner than the interval does nothing.
+                int before = health();
+                Assert.True(floor.TapRoom(Vector3.zero));
+                Assert.Equal(before - 2, health());
+                Assert.False(floor.TapRoom(Vector3.zero));
+                Assert.Equal(before - 2, health());
+
+                // Five rooms (LVL002) tap for 4.
+                EnvironmentManager.Context.MultiBuyValue = 4;
+                run.Type("EnvironmentManager PurchaseRoom 0", "wait 0.2");
+                before = health();
+                Assert.True(before > 0);
+                Assert.True(floor.TapRoom(Vector3.zero));
+                Assert.Equal(before - 4, health());
+            }
+        }
+
+        [Fact]
+        public void ARoomsButtonsBuyAndUpgradeItAndTheTopBarsArrowsMoveBetweenLocations()
+        {
+            using (var run = Start())
+            {
+                var floor = (RoomUI)EnvironmentManager.GetFloor(0);
+                var unpurchased = floor.GetComponentInChildren<RoomUIUnpurchasedState>();
+                Assert.False(floor.PurchasedState.gameObject.activeSelf);
+                unpurchased.OnPurchasePressed();
+                Assert.False(unpurchased.gameObject.activeSelf);
+                Assert.True(floor.PurchasedState.gameObject.activeSelf);
+                Profile.Instance.GetWallet(Currency.SoftCurrency).Add(100);
+                floor.PurchasedState.OnPurchasePressed();
+                Assert.Equal(2, CurrencyGeneratorManager.Instance.GetGenerator(0, 0).Count);
+                Assert.Equal("2", TextOf(floor, "Purchased/Info/Count"));
+
+                App.SceneManager.ToggleUI(SceneTransitionManager.UIState.ShowBothBars);
+                run.Type("wait 0.1");
+                var bar = Object.FindObjectOfType<TopBarInEnvironmentLayer>();
+                Assert.Equal("1. Crypt", TextOf(bar, "Name"));
+                run.Type("TopBarInEnvironmentLayer NavigationRightPressed");
+                RoomTests.FinishTransition("Left01");
+                Assert.Equal(1, EnvironmentManager.CurrentEnvironmentIndex);
+                Assert.Equal("2. Catacombs", TextOf(bar, "Name"));
+                // The room now shows the Catacombs' first room, not bought.
+                Assert.True(unpurchased.gameObject.activeSelf);
+
+                // Left twice: round to the last location, past those unlocked, which is not named.
+                run.Type("TopBarInEnvironmentLayer NavigationLeftPressed");
+                RoomTests.FinishTransition("Right01");
+                run.Type("TopBarInEnvironmentLayer NavigationLeftPressed");
+                RoomTests.FinishTransition("Right01");
+                Assert.Equal(3, EnvironmentManager.CurrentEnvironmentIndex);
+                Assert.False(bar.transform.Find("Name").gameObject.activeSelf);
+                Assert.True(bar.transform.Find("Unknown").gameObject.activeSelf);
             }
         }
     }

@@ -58,7 +58,7 @@ namespace Game.Tests
             }
         }
 
-        static void FinishTransition(string state)
+        internal static void FinishTransition(string state)
         {
             var animator = new UnityEngine.GameObject().AddComponent<UnityEngine.Animator>();
             animator.Play(state);
