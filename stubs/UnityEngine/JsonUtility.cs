@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's JsonUtility: reads and writes the serialized fields of an object
 // (public fields and [SerializeField] private ones, as Unity serializes them). A field that holds
 // an engine object is read from a nested object naming a template's components and fields, which
-// becomes an inactive GameObject (where a component field of the template names a component type, it
+// becomes an inactive GameObject whose copies are active, as a prefab's (where a component field of the template names a component type, it
 // is that component of the template's own object); art (Sprite, Texture, AudioClip, Material) is a
 // blank placeholder.
 using System;
@@ -149,6 +149,7 @@ namespace UnityEngine
             // "active": true marks an object of the scene rather than a template: it wakes once its
             // fields are filled.
             go.SetActive(obj["active"] is JsonValue active && active.GetValue<bool>());
+            go.m_isTemplate = obj["active"] == null;
             return type == typeof(GameObject) ? go : (object)go.GetComponent(type);
         }
 

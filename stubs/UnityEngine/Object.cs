@@ -109,6 +109,8 @@ namespace UnityEngine
         internal static readonly List<GameObject> s_all = new List<GameObject>();
         internal readonly List<Component> m_components = new List<Component>();
         private bool m_activeSelf = true;
+        /// <summary>A template read from JSON: kept inactive, while its copies wake as a prefab's do.</summary>
+        internal bool m_isTemplate;
         private Transform m_transform;
 
         public string tag = "Untagged";
@@ -253,7 +255,7 @@ namespace UnityEngine
             clone.layer = layer;
             clone.transform.SetParent(parent);
             CopyInto(clone);
-            clone.SetActive(m_activeSelf);
+            clone.SetActive(m_activeSelf || m_isTemplate);
             return clone;
         }
 
