@@ -1,6 +1,7 @@
 // Stand-in for the content of the popup and section scenes, which are not written.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -8,7 +9,8 @@ using UnityEngine.SceneManagement;
 /// Stands in for the content of the popup and section scenes, which are not written: when a scene
 /// named in SceneTransitionManager's table loads, it gets one root object holding a Canvas and the
 /// Popup class named like the scene, or a plain Popup when there is no such class, with its
-/// serialized fields from Resources/Settings/&lt;scene&gt; when that file exists.
+/// serialized fields from Resources/Settings/&lt;scene&gt; when that file exists; the objects those
+/// fields hold belong to the scene.
 /// </summary>
 public static class PopupScenes
 {
@@ -57,6 +59,16 @@ public static class PopupScenes
         if (settings != null)
         {
             JsonUtility.FromJsonOverwrite(settings.text, popup);
+            // The objects its fields hold are the scene's, and are unloaded with it.
+            foreach (FieldInfo field in JsonUtility.SerializedFields(type))
+            {
+                object held = field.GetValue(popup);
+                GameObject heldObject = held is Component component ? component.gameObject : held as GameObject;
+                if (heldObject != null && heldObject.transform.parent == null)
+                {
+                    SceneManager.MoveGameObjectToScene(heldObject, scene);
+                }
+            }
         }
         root.SetActive(true);
     }
