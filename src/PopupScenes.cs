@@ -1,6 +1,7 @@
 // Stand-in for the content of the popup and section scenes, which are not written.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -8,8 +9,8 @@ using UnityEngine.SceneManagement;
 /// Stands in for the content of the popup and section scenes, which are not written: when a scene
 /// named in SceneTransitionManager's table loads, it gets one root object holding a Canvas and the
 /// Popup class named like the scene, or a plain Popup when there is no such class, with its
-/// serialized fields from Resources/Settings/&lt;scene&gt; when that file exists (the objects of the
-/// scene they make under the root).
+/// serialized fields from Resources/Settings/&lt;scene&gt; when that file exists; the objects those
+/// fields hold belong to the scene.
 /// </summary>
 public static class PopupScenes
 {
@@ -57,15 +58,15 @@ public static class PopupScenes
         TextAsset settings = Resources.Load<TextAsset>("Settings/" + scene.name);
         if (settings != null)
         {
-            // The scene's objects the settings make (those marked active) go under the root, and
-            // with it when the scene unloads.
-            var before = new HashSet<Transform>(UnityEngine.Object.FindObjectsOfType<Transform>());
             JsonUtility.FromJsonOverwrite(settings.text, popup);
-            foreach (Transform made in UnityEngine.Object.FindObjectsOfType<Transform>())
+            // The objects its fields hold are the scene's, and are unloaded with it.
+            foreach (FieldInfo field in JsonUtility.SerializedFields(type))
             {
-                if (made.parent == null && !before.Contains(made))
+                object held = field.GetValue(popup);
+                GameObject heldObject = held is Component component ? component.gameObject : held as GameObject;
+                if (heldObject != null && heldObject.transform.parent == null)
                 {
-                    made.SetParent(root.transform);
+                    SceneManager.MoveGameObjectToScene(heldObject, scene);
                 }
             }
         }

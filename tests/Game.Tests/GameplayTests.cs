@@ -1,0 +1,200 @@
+using System.Collections.Generic;
+using System.Linq;
+using Clicker.Core;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// FOMO offers, couriers, taps, rooms and the top bar, trophies and missions, with the server
+    /// stand-in running.
+    /// </summary>
+    public sealed class GameplayTests : ServerTests
+    {
+        static MelriLor.Core.Wallet Keys { get { return Profile.Instance.GetWallet(Currency.RaidKeyCurrency); } }
+        static double Wallet(Currency currency) { return Profile.Instance.GetWallet(currency).Value; }
+
+        /// <summary>Presses buy on an offer and confirms, as FomoItemPopulator and the popup do.</summary>
+        static void Buy(GameRun run, FomoOffer offer)
+        {
+            App.Get<FomoStoreManager>().OpenPurchaseConfirmation(offer);
+            run.Type("wait 0.1", "ConfirmCollectablePurchasePopup ConfirmPressed", "wait 0.1");
+        }
+
+        [Fact]
+        public void TheLoginSeedBuildsTheDaysOffersWhichKeysBuyAtARisingPriceAndTheSameSeedKeeps()
+        {
+            var run = Start();
+            var offers = App.Get<FomoStoreManager>().Offers;
+            Assert.Equal(new[] { Rarity.Common, Rarity.Rare, Rarity.Epic }, offers.Select(o => o.Collectable.Rarity));
+            var common = offers[0].Collectable;
+            Assert.False(common.IsOwned);
+
+            Keys.Add(20);
+            Buy(run, offers[0]);
+            Assert.Equal(15, Keys.Value);
+            Assert.True(common.IsOwned);
+            int duplicates = common.Duplicates;
+            Buy(run, offers[0]);
+            Assert.Equal(5, Keys.Value);
+            Assert.Equal(duplicates + 1, common.Duplicates);
+            string[] ids = offers.Select(o => o.Id).ToArray();
+
+            using (run = Start(run.Restart()))
+            {
+                offers = App.Get<FomoStoreManager>().Offers;
+                Assert.Equal(ids, offers.Select(o => o.Id));
+                Assert.Equal(2, offers[0].PurchaseCount);
+                // The third costs 15: with 5 keys nothing is spent and the not-enough-keys popup opens.
+                Buy(run, offers[0]);
+                Assert.Equal(5, Keys.Value);
+                Assert.Equal(2, offers[0].PurchaseCount);
+                Assert.Equal(PopupType.NotEnoughRaidKeys, App.SceneManager.CurrentPopupType);
+            }
+
+            // A day later the login's seed is new: the next day's offers, none bought yet.
+            m_server.ClockOffset = System.TimeSpan.FromDays(1);
+            using (run = Start(new GameRun(run.SaveFolder)))
+            {
+                offers = App.Get<FomoStoreManager>().Offers;
+                Assert.NotEqual(ids, offers.Select(o => o.Id));
+                Assert.Equal(0, offers[0].PurchaseCount);
+            }
+        }
+
+        [Fact]
+        public void CouriersComeAtTheSpawningIntervalsByWeightAndPayWhenTapped()
+        {
+            using (var run = Start())
+            {
+                var spawned = new List<float>();
+                var couriers = new List<BasicCourierPresent>();
+                BasicCourierPresent shown = null;
+                run.Type("EnvironmentManager PurchaseRoom 0");
+                for (int second = 1; second <= 300; second++)
+                {
+                    // Couriers are pooled: a courier shown where none was is a new one.
+                    run.Type("wait 1");
+                    var now = Object.FindObjectOfType<BasicCourierPresent>();
+                    if (now != null && shown == null) { spawned.Add(second); couriers.Add(now); }
+                    shown = now;
+                }
+                Assert.InRange(spawned[0], 20, 41);
+                Assert.True(spawned.Count >= 2);
+                for (int i = 1; i < spawned.Count; i++) Assert.InRange(spawned[i] - spawned[i - 1], 60, 122);
+                Assert.All(couriers, c => Assert.Equal(PresentDefinition.Type.Basic, c.Definition.PresentType));
+
+                var factory = Object.FindObjectOfType<PresentFactory>();
+                int golden = Enumerable.Range(0, 400).Count(i => factory.RandomDefinition(PresentDefinition.Type.Basic).ID == "COURIER_GOLD");
+                Assert.InRange(golden, 260, 340);
+
+                while (Object.FindObjectOfType<BasicCourierPresent>() == null) run.Type("wait 1");
+                var courier = Object.FindObjectOfType<BasicCourierPresent>();
+                double gems = Wallet(Currency.PremiumCurrency), gold = Wallet(Currency.SoftCurrency);
+                Assert.True(App.Get<PresentManager>().TapPresent(courier.transform.position));
+                run.Type("wait 1");
+                Assert.True(courier.RewardGiven);
+                // A gold courier pays a minute or more of the room's 1 a second, a gem courier a gem or more.
+                Assert.True(courier.Definition.ID == "COURIER_GOLD" ? Wallet(Currency.SoftCurrency) - gold >= 60 : Wallet(Currency.PremiumCurrency) - gems >= 1);
+            }
+        }
+
+        [Fact]
+        public void RaisingEveryRoomOfALocationToSilverEarnsItsTrophyAndCountsForTheRarityMission()
+        {
+            using (var run = Start())
+            {
+                var trophies = App.Get<TrophyManager>();
+                var earned = new List<CurrencyGeneratorRarity>();
+                trophies.OnTrophyEarned += (location, room, trophy) => earned.Add(trophy);
+                var mission = App.Get<MissionManager>().Missions.First(m => m.Definition.ID == "SILVER_ROOMS");
+                Profile.Instance.GetWallet(Currency.SoftCurrency).Add(1e6);
+                EnvironmentManager.Context.MultiBuyValue = 10;
+                run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
+                Assert.Equal(CurrencyGeneratorRarity.Bronze, trophies.GetCurrentTrophyForEnvironment(0));
+                Assert.Equal(2, mission.CurrentStageProgress());
+                Assert.Equal(1, mission.CurrentStageIndex);
+                run.Type("EnvironmentManager PurchaseRoom 2");
+                Assert.Equal(CurrencyGeneratorRarity.Silver, trophies.GetCurrentTrophyForEnvironment(0));
+                Assert.Equal(new[] { CurrencyGeneratorRarity.Silver }, earned);
+                Assert.True(mission.IsCompleted);
+            }
+        }
+
+        static string TextOf(Component owner, string path) { return owner.transform.Find(path).GetComponent<UnityEngine.UI.Text>().text; }
+
+        [Fact]
+        public void TappingARoomInAnAuditHurtsItsRaidersByTheRoomLevelsTapDamageOncePerInterval()
+        {
+            using (var run = Start())
+            {
+                Profile.Instance.GetWallet(Currency.SoftCurrency).Add(1e6);
+                run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
+                var floor = (RoomUI)EnvironmentManager.GetFloor(0);
+                Assert.False(floor.TapRoom(Vector3.zero));
+                Assert.True(App.Get<AuditManager>().StartAudit(0));
+                System.Func<int> health = () =>
+                {
+                    int total = 0;
+                    for (var raiders = App.RaidManager.RaidersInRoom(0, 0); raiders.MoveNext();) total += raiders.Current.Health;
+                    return total;
+                };
+                for (int i = 0; i < 300 && health() == 0; i++) run.Type("wait 0.1");
+
+                // One room (LVL001) taps for 2; a tap sooner than the interval does nothing.
+                int before = health();
+                Assert.True(floor.TapRoom(Vector3.zero));
+                Assert.Equal(before - 2, health());
+                Assert.False(floor.TapRoom(Vector3.zero));
+                Assert.Equal(before - 2, health());
+
+                // Five rooms (LVL002) tap for 4.
+                EnvironmentManager.Context.MultiBuyValue = 4;
+                run.Type("EnvironmentManager PurchaseRoom 0", "wait 0.2");
+                before = health();
+                Assert.True(before > 0);
+                Assert.True(floor.TapRoom(Vector3.zero));
+                Assert.Equal(before - 4, health());
+            }
+        }
+
+        [Fact]
+        public void ARoomsButtonsBuyAndUpgradeItAndTheTopBarsArrowsMoveBetweenLocations()
+        {
+            using (var run = Start())
+            {
+                var floor = (RoomUI)EnvironmentManager.GetFloor(0);
+                var unpurchased = floor.GetComponentInChildren<RoomUIUnpurchasedState>();
+                Assert.False(floor.PurchasedState.gameObject.activeSelf);
+                unpurchased.OnPurchasePressed();
+                Assert.False(unpurchased.gameObject.activeSelf);
+                Assert.True(floor.PurchasedState.gameObject.activeSelf);
+                Profile.Instance.GetWallet(Currency.SoftCurrency).Add(100);
+                floor.PurchasedState.OnPurchasePressed();
+                Assert.Equal(2, CurrencyGeneratorManager.Instance.GetGenerator(0, 0).Count);
+                Assert.Equal("2", TextOf(floor, "Purchased/Info/Count"));
+
+                App.SceneManager.ToggleUI(SceneTransitionManager.UIState.ShowBothBars);
+                run.Type("wait 0.1");
+                var bar = Object.FindObjectOfType<TopBarInEnvironmentLayer>();
+                Assert.Equal("1. Crypt", TextOf(bar, "Name"));
+                run.Type("TopBarInEnvironmentLayer NavigationRightPressed");
+                RoomTests.FinishTransition("Left01");
+                Assert.Equal(1, EnvironmentManager.CurrentEnvironmentIndex);
+                Assert.Equal("2. Catacombs", TextOf(bar, "Name"));
+                // The room now shows the Catacombs' first room, not bought.
+                Assert.True(unpurchased.gameObject.activeSelf);
+
+                // Left twice: round to the last location, past those unlocked, which is not named.
+                run.Type("TopBarInEnvironmentLayer NavigationLeftPressed");
+                RoomTests.FinishTransition("Right01");
+                run.Type("TopBarInEnvironmentLayer NavigationLeftPressed");
+                RoomTests.FinishTransition("Right01");
+                Assert.Equal(3, EnvironmentManager.CurrentEnvironmentIndex);
+                Assert.False(bar.transform.Find("Name").gameObject.activeSelf);
+                Assert.True(bar.transform.Find("Unknown").gameObject.activeSelf);
+            }
+        }
+    }
+}
