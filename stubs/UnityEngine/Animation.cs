@@ -1,8 +1,11 @@
 // Stand-in for the Unity engine's animation. No controller or clip is written, so Animator keeps
 // the parameters and triggers set on it and the state it was told to play, or else the default
 // state its data names (a state lasts one second of simulated time, its normalizedTime counting
-// from 0 up past 1); Animation plays its clip for the clip's length; AnimationCurve runs straight
-// lines between its keys.
+// from 0 up past 1); on an animator whose data names no states, a trigger plays the state of the
+// trigger's name. When a played state ends, the components of the animator's object that have an
+// OnAnimationComplete(Animator, AnimatorStateInfo, int) method are told once, as the game's state
+// machine behaviours tell its listeners. Animation plays its clip for the clip's length;
+// AnimationCurve runs straight lines between its keys.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -25,6 +28,8 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, object> m_Parameters = new Dictionary<int, object>();
         private AnimatorStateInfo m_State;
+        /// <summary>Whether the end of the current state has been told (or there is none).</summary>
+        private bool m_Told = true;
         /// <summary>The state its controller enters first; empty unless the data names one.</summary>
         [SerializeField] private string m_DefaultState;
 
@@ -44,7 +49,11 @@ namespace UnityEngine
         }
 
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-        public void SetTrigger(int id) { m_Parameters[id] = true; }
+        public void SetTrigger(int id)
+        {
+            m_Parameters[id] = true;
+            if (string.IsNullOrEmpty(m_DefaultState)) Play(id);
+        }
         public void ResetTrigger(string name) { m_Parameters[StringToHash(name)] = false; }
         public void SetBool(string name, bool value) { m_Parameters[StringToHash(name)] = value; }
         public void SetFloat(string name, float value) { m_Parameters[StringToHash(name)] = value; }
@@ -55,6 +64,14 @@ namespace UnityEngine
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
         {
             m_State = new AnimatorStateInfo { m_Name = stateName, m_Length = 1f, m_Speed = speed, m_StartTime = Time.time - normalizedTime };
+            m_Told = false;
+        }
+
+        void Update()
+        {
+            if (m_Told || m_State.normalizedTime < 1f) return;
+            m_Told = true;
+            foreach (var component in GetComponents<Component>()) PlayerLoop.Call(component, "OnAnimationComplete", this, m_State, 0);
         }
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f)
         {

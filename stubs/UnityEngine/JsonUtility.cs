@@ -2,7 +2,8 @@
 // (public fields and [SerializeField] private ones, as Unity serializes them). A field that holds
 // an engine object is read from a nested object naming a template's components and fields, which
 // becomes an inactive GameObject whose copies are active, as a prefab's (where a component field of the template names a component type, it
-// is that component of the template's own object); art (Sprite, Texture, AudioClip, Material) is a
+// is that component of the template's own object, and a component's own settings may so name a
+// component of its own object, added when missing); art (Sprite, Texture, AudioClip, Material) is a
 // blank placeholder.
 using System;
 using System.Collections;
@@ -21,6 +22,8 @@ namespace UnityEngine
 
         /// <summary>The template object whose components are being filled.</summary>
         static GameObject s_template;
+        /// <summary>The object of the component whose own settings are being read.</summary>
+        static GameObject s_own;
 
         public static string ToJson(object obj) { return ToJson(obj, false); }
         public static string ToJson(object obj, bool prettyPrint)
@@ -42,7 +45,13 @@ namespace UnityEngine
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             if (string.IsNullOrEmpty(json)) return;
+            // A component's own fields may name a component type of its own object (added there when
+            // missing, as the scene object holds it).
+            var outer = s_template;
+            if (outer == null && objectToOverwrite is Component own) s_template = s_own = own.gameObject;
             Overwrite(JsonNode.Parse(json) as JsonObject, objectToOverwrite);
+            s_template = outer;
+            if (outer == null) s_own = null;
         }
 
         /// <summary>The fields Unity would serialize on this type, base classes first.</summary>
@@ -132,7 +141,11 @@ namespace UnityEngine
                     if (type == typeof(GameObject)) return holder;
                     name = name.Substring(slash + 1);
                 }
-                if (typeof(Component).IsAssignableFrom(type)) return holder != null ? holder.GetComponent(FindType(name) ?? type) : null;
+                if (typeof(Component).IsAssignableFrom(type))
+                {
+                    var found = holder != null ? holder.GetComponent(FindType(name) ?? type) : null;
+                    return found == null && holder != null && holder == s_own ? holder.AddComponent(FindType(name) ?? type) : found;
+                }
                 if (type == typeof(GameObject)) return null;
                 var asset = (Object)Activator.CreateInstance(type, true);
                 asset.name = node.GetValue<string>();

@@ -180,7 +180,7 @@ namespace Game.Tests
                 var bar = Object.FindObjectOfType<TopBarInEnvironmentLayer>();
                 Assert.Equal("1. Crypt", TextOf(bar, "Name"));
                 run.Type("TopBarInEnvironmentLayer NavigationRightPressed");
-                RoomTests.FinishTransition("Left01");
+                run.Type("wait 1.1");
                 Assert.Equal(1, EnvironmentManager.CurrentEnvironmentIndex);
                 Assert.Equal("2. Catacombs", TextOf(bar, "Name"));
                 // The room now shows the Catacombs' first room, not bought.
@@ -188,9 +188,9 @@ namespace Game.Tests
 
                 // Left twice: round to the last location, past those unlocked, which is not named.
                 run.Type("TopBarInEnvironmentLayer NavigationLeftPressed");
-                RoomTests.FinishTransition("Right01");
+                run.Type("wait 1.1");
                 run.Type("TopBarInEnvironmentLayer NavigationLeftPressed");
-                RoomTests.FinishTransition("Right01");
+                run.Type("wait 1.1");
                 Assert.Equal(3, EnvironmentManager.CurrentEnvironmentIndex);
                 Assert.False(bar.transform.Find("Name").gameObject.activeSelf);
                 Assert.True(bar.transform.Find("Unknown").gameObject.activeSelf);

@@ -58,13 +58,6 @@ namespace Game.Tests
             }
         }
 
-        internal static void FinishTransition(string state)
-        {
-            var animator = new UnityEngine.GameObject().AddComponent<UnityEngine.Animator>();
-            animator.Play(state);
-            EnvironmentTransitionAnimator.Instance.OnAnimationComplete(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
-        }
-
         [Fact]
         public void MovingLeftOrRightChangesTheLocationRoundAllOfThem()
         {
@@ -74,11 +67,11 @@ namespace Game.Tests
                 EnvironmentManager.Instance.OnEnvironmentIndexChanged += () => changes++;
                 EnvironmentTransitionAnimator.Instance.TransitionLeft();
                 Assert.True(EnvironmentTransitionAnimator.Instance.IsTransitioning);
-                FinishTransition("Right01");
+                run.Type("wait 1.1");
                 Assert.Equal(Rooms.MaxGeneratorGroups - 1, EnvironmentManager.CurrentEnvironmentIndex);
                 Assert.Equal(Rooms.MaxGeneratorGroups - 1, EnvironmentManager.CurrencyGeneratorList.Index);
                 EnvironmentTransitionAnimator.Instance.TransitionRight();
-                FinishTransition("Left01");
+                run.Type("wait 1.1");
                 Assert.Equal(0, EnvironmentManager.CurrentEnvironmentIndex);
                 Assert.False(EnvironmentTransitionAnimator.Instance.IsTransitioning);
 

@@ -58,6 +58,10 @@ namespace Game.Tests
             Assert.False(Shown("TutorialDarkenator") || Shown("TutorialFinger"));
             Assert.True(EnvironmentManager.Instance.ScrollRect.vertical);
             Assert.Contains("Tutorial Completed: FirstRoom", run.Log);
+            // The popup closed after its outro, so the back key reaches the game: exit is offered.
+            run.Type("key Escape", "wait 0.1");
+            Assert.False(Shown("TutorialPopup"));
+            Assert.Equal(PopupType.ExitConfirmation, App.SceneManager.CurrentPopupType);
 
             using (run = run.Restart())
             {
