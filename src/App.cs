@@ -234,20 +234,21 @@ public class App : MonoBehaviour, IProfileDelegate
 
     /// <summary>
     /// Makes a manager on a GameObject named after its type, with its serialized fields read from
-    /// Resources/Settings/&lt;Type&gt; when that file exists, before it wakes.
+    /// Resources/Settings/&lt;Type&gt; when that file exists, before it wakes. It is registered first,
+    /// so the scene objects in its settings find it as they wake.
     /// </summary>
     static Component CreateManager(Type type)
     {
         var holder = new GameObject(type.Name);
         holder.SetActive(false);
         var manager = holder.AddComponent(type);
+        ManagerCollection.Register(manager);
         var settings = Resources.Load<TextAsset>("Settings/" + type.Name);
         if (settings != null)
         {
             JsonUtility.FromJsonOverwrite(settings.text, manager);
         }
         holder.SetActive(true);
-        ManagerCollection.Register(manager);
         return manager;
     }
 

@@ -154,5 +154,22 @@ namespace Game.Tests
                 Assert.Contains(run.Log, l => l.Contains("NO_SUCH_SPELL"));
             }
         }
+
+        [Fact]
+        public void CastingASpellCardShowsItsEffectsVisualInTheRoomItWasCastInUntilTheEffectEnds()
+        {
+            using (var run = new GameRun())
+            {
+                var card = (SpellCard)App.Get<SpellCardManager>().GetCollectableById("SC_FIREBALL");
+                card.CastSpell();
+                // The stun begins after 0.5 s and lasts 2 s; its visual stands in the room cast in.
+                run.Type("wait 1");
+                var visual = UnityEngine.Object.FindObjectOfType<AnimatedSpellVisual>();
+                Assert.Same(FloorSpellLocations.GetLocation(0, 0), visual.Target);
+                Assert.Same(EnvironmentManager.GetFloor(0).RaidLocators.transform, visual.transform.parent);
+                run.Type("wait 2");
+                Assert.Null(UnityEngine.Object.FindObjectOfType<AnimatedSpellVisual>());
+            }
+        }
     }
 }
