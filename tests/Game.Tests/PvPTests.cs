@@ -105,25 +105,27 @@ namespace Game.Tests
         [Fact]
         public void EventDataFromTheServerGivesThePlayersRankAndTier()
         {
+            // An event that has just ended, whose results the backend announces to those ranked in it.
+            m_server.AddEvent(5, "Past", m_server.Now - 7200, m_server.Now - 60);
             using (var rival = Start())
             {
                 Done(rival, App.OnlineServiceManager.GetService<EventService>().UpdateScore(5, 1, 40, 1, 600, 500, 3, 2, 3, 2, 0, "doof"));
             }
             using (var run = Start())
             {
-                var events = App.OnlineServiceManager.GetService<EventService>();
-                Done(run, events.UpdateScore(5, 1, 10, 1, 600, 500, 3, 2, 3, 2, 0, "doof"));
-                var refreshed = Done(run, events.RefreshEvents(new List<long> { 5 }));
-
-                // LeaderboardEventManager.ParseEventData's steps.
-                var lbEvent = new TopEmployeeEvent();
-                lbEvent.ParseEventData(refreshed.Data.Single());
+                Done(run, App.OnlineServiceManager.GetService<EventService>().UpdateScore(5, 1, 10, 1, 600, 500, 3, 2, 3, 2, 0, "doof"));
+                // The refresh brings the result message; LeaderboardEventManager then asks /2/event
+                // and builds the TopEmployeeEvent and the TopEmployeeResult from its answer.
+                run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5");
+                var result = Assert.Single(App.Get<LeaderboardEventManager>().PendingEventRewards);
+                TopEmployeeEvent lbEvent = result.Event;
                 Assert.Equal(5, lbEvent.ID);
                 Assert.Equal(new long[] { 40, 10 }, lbEvent.LeaderboardEntries.Select(e => e.score));
                 Assert.Equal(4, lbEvent.Tiers.Count);
-                LeaderboardEntry us = refreshed.Data[0].us;
-                Assert.Equal(2, us.rank);
-                Assert.Equal(2, lbEvent.GetTierForRank(us.rank).Tier);
+                Assert.Equal(2, result.UserScore.rank);
+                Assert.Equal(2, result.UserScore.Tier);
+                Assert.Equal(new long[] { 40, 10 }, result.TopScores.Select(e => e.score));
+                Assert.Equal("leaderboard_tier_2", result.FinalReward.ChestID);
             }
         }
 
