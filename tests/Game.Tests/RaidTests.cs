@@ -43,6 +43,10 @@ namespace Game.Tests
                 monster.Adopt();
                 Assert.True(setup.AssignDefender(monster, 0, id == "ogre" ? 0 : 1));
             }
+            var trap = App.Get<TrapManager>().GetTrapByStringId("spike_pit");
+            trap.Adopt();
+            Assert.True(setup.AssignTrap("spike_pit", 0, 0));
+            int charges = trap.Charges;
             Assert.True(App.Get<AuditManager>().StartAudit(0));
             run.Type("wait 1");
             Assert.Equal(Raid.State.Raiding, App.RaidManager.GetCurrentAudit().CurrentState);
@@ -50,6 +54,7 @@ namespace Game.Tests
 
             var audit = RunAudit(run);
             Assert.True(audit.IsDefeated());
+            Assert.True(trap.Charges < charges);
             Assert.Equal(0, audit.CurrencyLost);
             Assert.Equal(1, App.RaidManager.AuditRaidsWonThisPrestige);
             // The chest waits for the summary to close.
