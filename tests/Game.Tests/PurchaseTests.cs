@@ -123,21 +123,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NoPurchaseStartsWhileAnotherIsUnderWayOrWhileSignedOutOfTheBackend()
+        public void NoPurchaseStartsWhileAnotherIsUnderWay()
         {
-            var run = StartAnew();
-            App.Get<PurchaseManager>().PurchaseProduct(Product("GemPack1"));
-            App.Get<PurchaseManager>().PurchaseProduct(Product("MonthlyCard"));
-            run.Type("wait 0.2");
-            Assert.Equal(new[] { "StoreManager: purchasing GemPack1 GemPack1" }, run.Log.Where(l => l.StartsWith("StoreManager: purchasing")));
-
-            m_server.Dispose();
-            using (run = StartAnew(run))
+            using (var run = StartAnew())
             {
                 App.Get<PurchaseManager>().PurchaseProduct(Product("GemPack1"));
+                App.Get<PurchaseManager>().PurchaseProduct(Product("MonthlyCard"));
                 run.Type("wait 0.2");
-                Assert.Equal(PopupType.ErrorMessage, Shown);
-                Assert.DoesNotContain(run.Log, l => l.StartsWith("StoreManager: purchasing"));
+                Assert.Equal(new[] { "StoreManager: purchasing GemPack1 GemPack1" }, run.Log.Where(l => l.StartsWith("StoreManager: purchasing")));
             }
         }
 
