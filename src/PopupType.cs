@@ -43,4 +43,5 @@ public enum PopupType
     NotEnoughGems,
     MonthlyCardUpsell,
     ChestInfo,
+    EnergyPurchase,
 }

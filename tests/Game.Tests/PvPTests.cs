@@ -85,21 +85,32 @@ namespace Game.Tests
                 var gems = Profile.Instance.GetWallet(Currency.PremiumCurrency);
                 gems.Add(energy.RefillCost + 10);
 
-                // EnergyPurchasePopup.ResetEnergyCoroutine's steps.
-                Assert.True(energy.CanAffordEnergyReset(gems));
-                var reset = Done(run, App.OnlineServiceManager.GetService<EventService>().ResetEnergy());
-                Assert.True(reset.Data.Reset);
-                energy.PurchaseEnergyReset(gems);
+                // The popup's reset button asks the server, spends the gems and closes.
+                var popup = ShowEnergyPurchase(run);
+                popup._ResetButtonPressed();
+                run.Type("wait 0.5");
+                Assert.Equal(EnergyPurchasePopup.Result.Purchase, popup.PopupResult);
                 Assert.Equal(10, gems.Value);
                 Assert.False(energy.IsTimerActive);
                 Assert.Equal(0, energy.KeysEarned);
+                Assert.Equal(PopupType.None, App.SceneManager.CurrentPopupType);
 
                 // The next raid starts a new period, which 10 gems cannot end.
                 Matchmake(run);
                 Assert.True(energy.IsTimerActive);
-                Assert.False(energy.CanAffordEnergyReset(gems));
+                ShowEnergyPurchase(run)._ResetButtonPressed();
+                run.Type("wait 0.1");
+                Assert.Equal(PopupType.NotEnoughGems, App.SceneManager.CurrentPopupType);
+                Assert.True(energy.IsTimerActive);
                 Assert.Equal(10, gems.Value);
             }
+        }
+
+        static EnergyPurchasePopup ShowEnergyPurchase(GameRun run)
+        {
+            App.SceneManager.ShowPopup(PopupType.EnergyPurchase);
+            run.Type("wait 0.1");
+            return App.SceneManager.GetCurrentPopup<EnergyPurchasePopup>();
         }
 
         [Fact]
