@@ -202,6 +202,20 @@ public class CharacterDefinition : DatabaseDefinition {
 		}
 	}
 
+	/// <summary>
+	/// What a placed trap stands as on a raid: the trap's id, rarity, top level and spell, and 1
+	/// health, which nothing takes, since raiders fight defenders only.
+	/// </summary>
+	public static CharacterDefinition FromTrap(TrapDefinition trap) {
+		CharacterDefinition def = new CharacterDefinition();
+		def.m_monsterId = trap.ID;
+		def.m_rarity = trap.Rarity;
+		def.m_maxLevel = trap.MaxLevel;
+		def.m_spellId = trap.SpellID;
+		def.m_baseHealth = 1;
+		return def;
+	}
+
     /// <summary>
     /// Returns the PVP raid cooldown in seconds for this rarity. Any rarity other than Rare or
     /// Common, including members added later, gets the Epic value. DatabaseManager must have run

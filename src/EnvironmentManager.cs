@@ -69,8 +69,8 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
     }
 
     /// <summary>
-    /// Each floor takes its raid locators, and each room's floor its room, before the first
-    /// location is shown.
+    /// Each floor takes its raid locators, each room's floor its room, and the defenders and traps
+    /// their views, before the first location is shown.
     /// </summary>
     public void Initialise()
     {
@@ -83,6 +83,7 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
                 room.Initialise(i - 1);
             }
         }
+        m_environmentRaidManager.Initialise();
         m_isInitialised = true;
         ChangeEnvironment(m_currentEnvironmentIndex);
     }

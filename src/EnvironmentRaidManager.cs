@@ -24,6 +24,27 @@ public class EnvironmentRaidManager : MonoBehaviour
 		EnvironmentManager.Instance.OnEnvironmentIndexChanged -= ShowSpellVisuals;
 	}
 
+	/// <summary>
+	/// Each defender and trap of the collection gets its view, made from RaidManager's templates;
+	/// a view stands on its room's floor while it is placed in the shown location.
+	/// </summary>
+	public void Initialise()
+	{
+		RaidManager raidManager = ManagerCollection.Get<RaidManager>();
+		foreach (Defender defender in ManagerCollection.Get<CharacterManager>().Defenders)
+		{
+			RaidDefender view = Instantiate(raidManager.DefenderTemplate, transform, false).GetComponent<RaidDefender>();
+			view.Initialise(defender);
+			view.gameObject.SetActive(true);
+		}
+		foreach (Trap trap in ManagerCollection.Get<TrapManager>().Traps)
+		{
+			RaidTrap view = Instantiate(raidManager.TrapTemplate, transform, false).GetComponent<RaidTrap>();
+			view.Initialise(trap);
+			view.gameObject.SetActive(true);
+		}
+	}
+
 	public void AddSpellVisual(SpellVisual spellVisual)
 	{
 		m_spellVisuals.Add(spellVisual);

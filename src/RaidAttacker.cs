@@ -31,16 +31,10 @@ public class RaidAttacker : RaidCharacter
 
 	private void UpdatePosition()
 	{
-		IFloor floor = GetCurrentFloor();
-		bool show = floor != null && m_character.IsAlive() && ShouldShow(EnvironmentManager.CurrentEnvironmentIndex);
-		ShowVisuals(show);
-		if (!show)
+		RaidLocators locators = StandOnFloor(l => l.AttackerLocator);
+		if (locators != null)
 		{
-			return;
+			MoveToWorldPositionBetween(locators.EndLocator.localPosition, locators.StartLocator.localPosition, m_character.RoomPosition);
 		}
-
-		RaidLocators locators = floor.RaidLocators;
-		transform.SetParent(locators.AttackerLocator, false);
-		MoveToWorldPositionBetween(locators.EndLocator.localPosition, locators.StartLocator.localPosition, m_character.RoomPosition);
 	}
 }

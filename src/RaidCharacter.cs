@@ -75,6 +75,25 @@ public class RaidCharacter : MonoBehaviour
 		return EnvironmentManager.GetFloor(m_character.RoomIndex);
 	}
 
+	/// <summary>
+	/// While the character lives in its room of the shown location, it shows under the locator
+	/// that picks of that room's floor, and the floor's locators are returned; else its look is
+	/// hidden and null is returned.
+	/// </summary>
+	protected RaidLocators StandOnFloor(System.Func<RaidLocators, Transform> locator)
+	{
+		IFloor floor = GetCurrentFloor();
+		bool show = floor != null && m_character.IsAlive() && ShouldShow(EnvironmentManager.CurrentEnvironmentIndex);
+		ShowVisuals(show);
+		if (!show)
+		{
+			return null;
+		}
+
+		transform.SetParent(locator(floor.RaidLocators), false);
+		return floor.RaidLocators;
+	}
+
 	protected void ShowVisuals(bool show)
 	{
 		if (m_visuals != null)

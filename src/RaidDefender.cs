@@ -4,4 +4,14 @@
 /// </summary>
 public class RaidDefender : RaidCharacter
 {
+	public void Initialise(Defender defender)
+	{
+		m_character = defender;
+		InitialiseVisualsFromDefinition(defender.Definition.ID, SpawnFacingDirection.Right, CharacterType.Attacker);
+	}
+
+	private void Update()
+	{
+		StandOnFloor(locators => locators.DefenderLocator);
+	}
 }

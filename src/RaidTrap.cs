@@ -10,5 +10,12 @@ public class RaidTrap : RaidCharacter
 	public void Initialise(Trap trap)
 	{
 		m_trap = trap;
+		m_character = new TrapCharacter(trap);
+	}
+
+	private void Update()
+	{
+		m_character.SetLevel(m_trap.Level);
+		StandOnFloor(locators => locators.TrapLocator);
 	}
 }

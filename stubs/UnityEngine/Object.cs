@@ -444,6 +444,8 @@ namespace UnityEngine
             m_parent?.Children.Remove(this);
             m_parent = newParent;
             newParent?.Children.Add(this);
+            // Kept local: the object stands at its local position from the new parent.
+            if (!worldPositionStays && newParent != null) m_Position = newParent.position + localPosition;
         }
         public void DetachChildren() { foreach (var c in Children.ToArray()) c.SetParent(null); }
         public Transform Find(string n)

@@ -160,6 +160,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TappingADefenderOrATrapInTheOwnDungeonPokesItWithItsPokeSound()
+        {
+            using (var run = Start())
+            {
+                var imp = App.Get<CharacterManager>().GetDefenderByStringId("imp");
+                imp.Adopt();
+                App.Get<TrapManager>().GetTrapByStringId("spike_pit").Adopt();
+                var setup = App.Get<DefenseSetupManager>().GetCurrentDefenseSetup();
+                setup.AssignDefender(imp, 0, 0);
+                setup.AssignTrap("spike_pit", 0, 0);
+                run.Type("wait 0.1");
+                var floor = (RoomUI)EnvironmentManager.GetFloor(0);
+                System.Func<string[]> clips = () => App.SoundManager.GetComponents<AudioSource>().Where(s => s.clip != null).Select(s => s.clip.name).ToArray();
+
+                Assert.True(floor.TapRoom(floor.RaidLocators.DefenderLocator.position));
+                Assert.Contains(clips(), clip => clip.StartsWith("imp_poke"));
+                run.Type("wait 0.2");
+                Assert.True(floor.TapRoom(floor.RaidLocators.TrapLocator.position));
+                Assert.Contains("spike_pit_poke", clips());
+            }
+        }
+
+        [Fact]
         public void ARoomsButtonsBuyAndUpgradeItAndTheTopBarsArrowsMoveBetweenLocations()
         {
             using (var run = Start())
