@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace Player
@@ -81,7 +82,7 @@ namespace Player
                 Debug.LogError("Type <Object> <Method> [argument], wait <seconds>, key <KeyCode> or quit");
                 return;
             }
-            var target = GameObject.Find(words[0]);
+            var target = FindTarget(words[0]);
             if (target == null)
             {
                 Debug.LogError("No object named " + words[0]);
@@ -99,6 +100,22 @@ namespace Player
                 Debug.LogError(words[0] + "." + words[1] + " failed: " + (e.InnerException ?? e).Message);
             }
             PlayerLoop.RunFrame(FrameSeconds);
+        }
+
+        /// <summary>
+        /// The active object of that name; "Name#n" is the n-th of its copies, counted from 1 in the
+        /// order they were made.
+        /// </summary>
+        static GameObject FindTarget(string name)
+        {
+            int hash = name.LastIndexOf('#');
+            int n;
+            if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out n))
+            {
+                return GameObject.Find(name);
+            }
+            string copyName = name.Substring(0, hash);
+            return UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.name == copyName).Skip(n - 1).FirstOrDefault();
         }
 
         public void Quit()

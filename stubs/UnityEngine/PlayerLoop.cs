@@ -44,6 +44,13 @@ namespace UnityEngine
         {
             if (value == null || type.IsInstanceOfType(value)) return value;
             if (type.IsEnum) return value is string s ? Enum.Parse(type, s, true) : Enum.ToObject(type, value);
+            if (value is string point && (type == typeof(Vector2) || type == typeof(Vector3)))
+            {
+                // A typed point: "x,y" or "x,y,z".
+                float[] xyz = point.Split(',').Select(c => float.Parse(c, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                var vector = new Vector3(xyz[0], xyz[1], xyz.Length > 2 ? xyz[2] : 0f);
+                return type == typeof(Vector2) ? (object)new Vector2(vector.x, vector.y) : vector;
+            }
             return Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
         }
 

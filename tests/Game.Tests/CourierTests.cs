@@ -54,7 +54,9 @@ namespace Game.Tests
                 double rate = App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.OnlineSpellOrTrophy);
                 double gold = Wallet(Currency.SoftCurrency), gems = Wallet(Currency.PremiumCurrency);
 
-                Assert.True(presents.TapPresent(courier.transform.position));
+                var at = courier.transform.position;
+                run.Type(System.FormattableString.Invariant($"PresentManager TapPresent {at.x},{at.y},{at.z}"));
+                Assert.True(courier.Tapped);
                 Assert.Equal(CourierPresent.BoxState.Dropping, courier.CurrentBoxState);
                 run.Type("wait 1");
                 Assert.True(courier.RewardGiven);

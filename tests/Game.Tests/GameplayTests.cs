@@ -174,7 +174,8 @@ namespace Game.Tests
                 var floor = (RoomUI)EnvironmentManager.GetFloor(0);
                 System.Func<string[]> clips = () => App.SoundManager.GetComponents<AudioSource>().Where(s => s.clip != null).Select(s => s.clip.name).ToArray();
 
-                Assert.True(floor.TapRoom(floor.RaidLocators.DefenderLocator.position));
+                var at = floor.RaidLocators.DefenderLocator.position;
+                run.Type(System.FormattableString.Invariant($"Room0 TapRoom {at.x},{at.y}"));
                 Assert.Contains(clips(), clip => clip.StartsWith("imp_poke"));
                 run.Type("wait 0.2");
                 Assert.True(floor.TapRoom(floor.RaidLocators.TrapLocator.position));
