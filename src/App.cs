@@ -231,6 +231,8 @@ public class App : MonoBehaviour, IProfileDelegate
             updatableManager.AddTime(DKCTime.UtcNowTimestamp - m_lastSeenTimestamp);
         }
         SetLoadStep(LoadStep.Complete);
+        // The bars show once the game has loaded, as over the dungeon when no popup is up.
+        SceneManager.ToggleUI(SceneTransitionManager.UIState.ShowBothBars);
     }
 
     /// <summary>

@@ -18,6 +18,7 @@ public class MissionTracker : MonoBehaviour
         // the same instances fetched here, or the handlers stay attached.
         ManagerCollection.Get<CurrencyGeneratorManager>().OnGeneratorGroupPurchased += OnLocationUnlocked;
         ManagerCollection.Get<CurrencyGeneratorManager>().OnRoomRarityChanged += OnRoomRarityChanged;
+        ManagerCollection.Get<CurrencyGeneratorManager>().OnGeneratorPurchased += OnRoomCountChanged;
 
         SingletonInstance<Profile>.Instance.GetWallet(Currency.RaidKeyCurrency).OnCurrencyAdded += RaidKeyCurrencyChanged;
     }
@@ -26,6 +27,7 @@ public class MissionTracker : MonoBehaviour
     {
         ManagerCollection.Get<CurrencyGeneratorManager>().OnGeneratorGroupPurchased -= OnLocationUnlocked;
         ManagerCollection.Get<CurrencyGeneratorManager>().OnRoomRarityChanged -= OnRoomRarityChanged;
+        ManagerCollection.Get<CurrencyGeneratorManager>().OnGeneratorPurchased -= OnRoomCountChanged;
 
         SingletonInstance<Profile>.Instance.GetWallet(Currency.RaidKeyCurrency).OnCurrencyAdded -= RaidKeyCurrencyChanged;
     }
@@ -110,7 +112,7 @@ public class MissionTracker : MonoBehaviour
         UpgradeMissionsOfType(1, (uint)MissionDefinition.Type.PurchaseAnyArtifact);
     }
 
-    public void OnRoomCountChanged(CurrencyGenerator generator, double changeChangeAmount)
+    public void OnRoomCountChanged(CurrencyGenerator generator, int changeChangeAmount)
     {
         UpgradeMissionsOfType(1, (uint)MissionDefinition.Type.UpgradeAnyRoom);
     }

@@ -41,8 +41,8 @@ public static class TutorialActionFactory
 			case TutorialActionTypes.NavigateDungeonTo:
 				return new TutorialNavigateDungeonAction(int.Parse(p[0]), int.Parse(p[1]));
 			default:
-				// The popup steps need SceneTransitionManager, ForceNextRaid needs RaidManager and
-				// the game area steps need locking in GameAreaManager; none is built yet.
+				// A step is built once a tutorial of the data uses it; none uses the popup, game
+				// area or ForceNextRaid steps.
 				throw new NotSupportedException("No tutorial action for " + data.ActionType);
 		}
 	}

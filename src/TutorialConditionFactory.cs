@@ -19,7 +19,8 @@ public static class TutorialConditionFactory
 			case TutorialConditionTypes.UpgradesSinceLastStep:
 				return new TutorialUpgradesCondition(int.Parse(p[0]));
 			default:
-				// CurrentPopup reads SceneTransitionManager, which is not built yet.
+				// A condition is built once a tutorial of the data uses it; none uses CurrentPopup or
+				// TutorialCompleted.
 				throw new NotSupportedException("No tutorial condition for " + data.ConditionType);
 		}
 	}

@@ -118,6 +118,9 @@ public class TutorialManager : MonoBehaviour, IDataLoadable, IProfileDelegate, I
 	{
 		m_activeTutorial.OnComplete -= OnActiveTutorialComplete;
 		m_activeTutorial = null;
+		// Unread speech goes with the popup, so the back key reaches the game again.
+		while (m_speechQueue.PopText() != null) { }
+		m_viewController.HidePopup();
 		m_viewController.HideDarkenator();
 		m_viewController.HideFinger();
 		m_viewController.ResetOverrides();

@@ -55,6 +55,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheBottomBarsDailyLoginButtonShowsItsBadgeWhileARewardIsDue()
+        {
+            using (var run = Start())
+            {
+                var exclaim = UnityEngine.GameObject.Find("DailyLoginButton").transform.Find("Exclaim").gameObject;
+                Assert.True(exclaim.activeSelf);
+                run.Type("DailyLoginManager ClaimReward", "wait 0.2");
+                Assert.False(exclaim.activeSelf);
+            }
+        }
+
+        [Fact]
         public void ADailyLoginEventMessageStartsTheNextCalendarWithItsId()
         {
             using (var run = Start())

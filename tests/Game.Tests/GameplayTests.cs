@@ -199,8 +199,6 @@ namespace Game.Tests
                 Assert.Equal(2, CurrencyGeneratorManager.Instance.GetGenerator(0, 0).Count);
                 Assert.Equal("2", TextOf(floor, "Purchased/Info/Count"));
 
-                App.SceneManager.ToggleUI(SceneTransitionManager.UIState.ShowBothBars);
-                run.Type("wait 0.1");
                 var bar = Object.FindObjectOfType<TopBarInEnvironmentLayer>();
                 Assert.Equal("1. Crypt", TextOf(bar, "Name"));
                 run.Type("TopBarInEnvironmentLayer NavigationRightPressed");
