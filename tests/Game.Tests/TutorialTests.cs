@@ -78,7 +78,10 @@ namespace Game.Tests
             run.Type("wait 1", "TutorialManager Skip");
             Assert.False(Tutorials.IsTutorialActive());
             Assert.True(Tutorials.IsTutorialFinished("FirstRoom"));
-            run.Type("wait 1");
+            // The popup closes with it, so the back key offers exit.
+            run.Type("key Escape", "wait 0.1");
+            Assert.False(Shown("TutorialPopup"));
+            Assert.Equal(PopupType.ExitConfirmation, App.SceneManager.CurrentPopupType);
             using (run = run.Restart())
             {
                 run.Type("wait 1");
@@ -123,6 +126,17 @@ namespace Game.Tests
             using (run = run.Restart())
             {
                 Assert.True(Missions.Missions.First(m => m.Definition.ID == "CRYPT_RARITY").IsCompleted);
+            }
+        }
+
+        [Fact]
+        public void EachRoomPurchaseCountsForTheRoomUpgradesMission()
+        {
+            using (var run = new GameRun())
+            {
+                Profile.Instance.GetWallet(Currency.SoftCurrency).Add(1e4);
+                run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
+                Assert.Equal(3, Missions.Missions.First(m => m.Definition.ID == "ROOM_UPGRADES").CurrentStageProgress());
             }
         }
 
