@@ -35,6 +35,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheDebugMenuShowsThePlayersOnlineIdAndState()
+        {
+            using (var run = Start())
+            {
+                run.Type("DebugMenuTrigger Toggle", "wait 0.1");
+                Assert.Equal("1000", GameObject.Find("DebugPCubedID").GetComponent<UnityEngine.UI.Text>().text);
+                string state = GameObject.Find("OnlineStateDisplay").GetComponent<UnityEngine.UI.Text>().text;
+                Assert.True(state.StartsWith("Internet: True\nPCubed: True") && state.EndsWith("PCubedID: 1000"), state);
+            }
+        }
+
+        [Fact]
         public void DailyLoginDataComesBackParsedAndANewCalendarStartsOnlyOnce()
         {
             using (var run = Start())

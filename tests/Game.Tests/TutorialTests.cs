@@ -206,5 +206,24 @@ namespace Game.Tests
                 Assert.False(Shown("DebugMissionScreen") || Shown("DebugNufScreen"));
             }
         }
+
+        [Fact]
+        public void DebugMenuShowsItsOfferInboxStatsTrapsLoadAndMatchmakingParts()
+        {
+            using (var run = new GameRun())
+            {
+                run.Type("wait 1", "DebugMenuTrigger Toggle", "wait 0.1");
+                Assert.True(new[] { "DebugOfferScreen", "DebugInboxScreen", "DebugMatchMakingItem", "DebugMenuOverlay" }.All(Shown));
+                Assert.Equal("Complete", Field<Text>(GameObject.Find("DebugLoadScreenInfo").GetComponent<DebugLoadScreenInfo>(), "m_stepText").text);
+                var stats = GameObject.Find("DebugStatsScreen").GetComponent<DebugStatsScreen>();
+                run.Type("DebugStatsScreen ShowPurchasesButtonPressed");
+                Assert.True(Field<GameObject>(stats, "m_purchasesToShowContainer").activeSelf);
+
+                var traps = GameObject.Find("DebugTrapsScreen").GetComponent<DebugTrapsScreen>();
+                Assert.Equal("No", Field<Text>(traps, "m_ownedText").text);
+                run.Type("DebugTrapsScreen BuyTrap");
+                Assert.Equal("Yes", Field<Text>(traps, "m_ownedText").text);
+            }
+        }
     }
 }
