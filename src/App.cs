@@ -228,6 +228,10 @@ public class App : MonoBehaviour, IProfileDelegate
         updatableManager.StartUpdating();
         if (m_lastSeenTimestamp > 0)
         {
+            // App.LastSeen is in the server's time, which the first refresh syncs.
+            var refresher = OnlineServiceManager.Refresher;
+            yield return new WaitUntil(() => refresher.LastRefreshTime != default(DateTime));
+            Get<SecurityScoreManager>().OnTimeTravel(DKCTime.ToDateTime(m_lastSeenTimestamp), DKCTime.UtcNow);
             updatableManager.AddTime(DKCTime.UtcNowTimestamp - m_lastSeenTimestamp);
         }
         SetLoadStep(LoadStep.Complete);

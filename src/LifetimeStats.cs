@@ -5,7 +5,7 @@ using MelriLor.Core.Storage;
 /// <summary>
 /// Counts kept over the player's whole time in the game and saved with the profile: time played,
 /// time the clock was turned back, currency gained, raids, upgrades, prestiges and purchases, and
-/// the highest places reached. Play time is saved with the rest of the profile (on pause and quit).
+/// the highest places reached. They are saved with the rest of the profile (on pause and quit).
 /// </summary>
 public class LifetimeStats : SingletonInstance<LifetimeStats>, IProfileDelegate, IInitialised, IUpdatable
 {
@@ -110,7 +110,6 @@ public class LifetimeStats : SingletonInstance<LifetimeStats>, IProfileDelegate,
     void Add(string key, double amount)
     {
         m_counts[key] = Get(key) + amount;
-        ManagerCollection.Get<Profile>().QueueSave(this);
     }
 
     public void SaveProfile()

@@ -122,6 +122,7 @@ public class Profile : SingletonInstance<Profile>
             }
         }
         KeyValueStorage.Flush();
+        TrackingStorage.Flush();
         m_nextAutoSave = Time.time + AutoSaveSeconds;
         var remoteSettings = ManagerCollection.Get<RemoteSettingsManager>();
         if (saveBackup && remoteSettings != null && remoteSettings.RemoteSettings.Settings != null && remoteSettings.RemoteSettings.Settings.IsSavingProfileBackup)

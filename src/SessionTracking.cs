@@ -5,7 +5,7 @@ using UnityEngine;
 /// Follows the player's sessions: one starts when the game has booted (a cold boot) or comes back
 /// from the background, and ends when it goes to the background or quits. Each start counts a
 /// session and, on a new day, an active day; each end adds its minutes to the playtime. All are
-/// kept in TrackingStorage, flushed when a session ends.
+/// kept in TrackingStorage, flushed when a session ends or the profile is saved.
 /// </summary>
 public class SessionTracking : MonoBehaviour, IInitialised
 {
@@ -71,6 +71,7 @@ public class SessionTracking : MonoBehaviour, IInitialised
             TrackingStorage.SetInt(TrackingStorage.OverallValue.ActiveDays, TrackingStorage.GetInt(TrackingStorage.OverallValue.ActiveDays) + 1);
             TrackingStorage.SetInt(TrackingStorage.OverallValue.LastActiveDay, today);
         }
+        Tracking.SessionStart();
     }
 
     private void EndSession()
@@ -83,6 +84,7 @@ public class SessionTracking : MonoBehaviour, IInitialised
         float minutes = (float)(SecondsSinceSessionStart / 60);
         TrackingStorage.SetFloat(TrackingStorage.OverallValue.Playtime, TrackingStorage.GetFloat(TrackingStorage.OverallValue.Playtime) + minutes);
         TrackingStorage.SetDouble(LastSessionEndKey, DKCTime.UtcNowTimestamp);
+        Tracking.SessionEnd();
         TrackingStorage.Flush();
     }
 }

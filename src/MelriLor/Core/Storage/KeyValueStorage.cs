@@ -39,12 +39,21 @@ public class KeyValueStorage
     }
 
     /// <summary>
-    /// Forgets what is in memory and reads the stored journal again.
+    /// Forgets what is in memory and reads the stored journal again, or its backup when the journal
+    /// can't be read.
     /// </summary>
     public static void Load()
     {
         s_instance = new KeyValueStorage();
-        s_instance.ReadFile(FilePath);
+        try
+        {
+            s_instance.ReadFile(FilePath);
+        }
+        catch (System.Text.Json.JsonException)
+        {
+            s_instance = new KeyValueStorage();
+            s_instance.ReadFile(FilePath + ".bak");
+        }
         s_instance.ExportToFile(FilePath);
     }
 
