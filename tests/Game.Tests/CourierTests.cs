@@ -63,6 +63,8 @@ namespace Game.Tests
                 // Minutes of the rooms' output, beside the second the rooms earned themselves.
                 Assert.InRange(Wallet(Currency.SoftCurrency) - gold, reward.SoftCurrencyMinutesMin * 60 * rate, (reward.SoftCurrencyMinutesMax * 60 + 1.1) * rate);
                 Assert.InRange(Wallet(Currency.PremiumCurrency) - gems, reward.PremiumCurrencyMin, reward.PremiumCurrencyMax);
+                // Honest rewards stay under the premium threshold.
+                Assert.Equal(0, App.Get<SecurityScoreManager>().SecurityScore);
 
                 gold = Wallet(Currency.SoftCurrency);
                 gems = Wallet(Currency.PremiumCurrency);

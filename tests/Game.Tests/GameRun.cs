@@ -21,6 +21,7 @@ namespace Game.Tests
         public GameRun(string saveFolder = null)
         {
             SaveFolder = saveFolder ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            MelriLor.Core.Parameters.SecurityScore = 0; // as a new process starts
             Debug.OnLog += Record;
             Driver.Start(SaveFolder);
         }

@@ -109,6 +109,30 @@ namespace Game.Tests
             DKCTime.SyncServerTime(DateTime.UtcNow);
         }
 
+        /// <summary>Starts again as a new process does, its clock the device's until it syncs.</summary>
+        GameRun Restart(GameRun run, int serverHoursAhead)
+        {
+            run.Dispose();
+            DKCTime.SyncServerTime(DateTime.UtcNow);
+            m_server.ClockOffset = TimeSpan.FromHours(serverHoursAhead);
+            return Start(new GameRun(run.SaveFolder));
+        }
+
+        [Fact]
+        public void TimeAwayIsPaidByTheServerClockAndAClockTurnedBackIsFlagged()
+        {
+            m_server.ClockOffset = TimeSpan.FromHours(3);
+            var run = Start();
+            run.Type("EnvironmentManager PurchaseRoom 0");
+            run = Restart(run, 4);
+            Assert.Contains(run.Log, l => l.StartsWith("Rooms earned ") && l.Contains(" in 360"));
+            Assert.Equal(0, App.Get<SecurityScoreManager>().SecurityScore);
+            using (run = Restart(run, 0))
+            {
+                Assert.Equal((int)SecurityScoreManager.CheaterFlag.SuspiciousSoftCurrency, App.Get<SecurityScoreManager>().SecurityScore);
+            }
+        }
+
         [Fact]
         public void SupportMessagesAndGlobalGiftsAreClaimedOnceAndUnknownOnesFail()
         {
@@ -191,7 +215,7 @@ namespace Game.Tests
         {
             using (var run = Start())
             {
-                Profile.Instance.GetWallet(Currency.PremiumCurrency).Add(10, EconomyTracking.Context.Courier);
+                Profile.Instance.GetWallet(Currency.PremiumCurrency).Add(100001, EconomyTracking.Context.Courier);
                 var security = App.Get<SecurityScoreManager>();
                 Assert.Equal((int)SecurityScoreManager.CheaterFlag.SuspiciousPremiumCurrency, security.SecurityScore);
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using MelriLor.CloudSave;
 using MelriLor.Core;
 using MelriLor.Social;
@@ -106,25 +105,19 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CloudProfileUIShowsPlayTimeAndCurrenciesAndDashesForNoProfile()
+        public void TheCloudConflictPopupShowsBothSavesAndHandsTheChosenOneToTheCallback()
         {
-            using (new GameRun())
+            using (var run = new GameRun())
             {
-                var ui = new GameObject("Profile").AddComponent<CloudProfileUI>();
-                var texts = new[] { "m_timeText", "m_premiumCurrencyText", "m_cashText" }.Select(field =>
-                {
-                    var text = new GameObject(field).AddComponent<Text>();
-                    typeof(CloudProfileUI).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ui, text);
-                    return text;
-                }).ToArray();
+                CloudProfile chosen = null, cloud = new CloudProfile(new DKCCloudSaveIdentifier(3725, 150, 1234567));
+                App.Get<DKCCloudSaveHelper>().CurrentConflict = new DKCCloudSaveHelper.CloudConflict(null, cloud, p => chosen = p);
+                run.Type("SceneTransitionManager ShowPopup CloudConflict", "wait 0.5");
+                Func<string, string[]> texts = name => GameObject.Find(name).GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+                Assert.Equal(new[] { TimeFormatter.TimeToString(3725, 0), "150", NumberFormatter.NumberToString(1234567, 2) }, texts("CloudSave"));
+                Assert.Equal(new[] { "--", "--", "--" }, texts("LocalSave"));
 
-                ui.SetProfile(new CloudProfile(new DKCCloudSaveIdentifier(3725, 150, 1234567)));
-                Assert.Equal(TimeFormatter.TimeToString(3725, 0), texts[0].text);
-                Assert.Equal("150", texts[1].text);
-                Assert.Equal(NumberFormatter.NumberToString(1234567, 2), texts[2].text);
-
-                ui.SetProfile(null);
-                Assert.All(texts, text => Assert.Equal("--", text.text));
+                run.Type("CloudConflictPopup SelectCloudSave", "CloudConflictPopup ConfirmSelection", "wait 0.5");
+                Assert.Same(cloud, chosen);
             }
         }
     }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using Clicker.Core;
 using MelriLor.Core.Storage;
 using Xunit;
 
@@ -46,6 +47,22 @@ namespace Game.Tests
                 Assert.Equal(10, wallet.Value);
                 Assert.True(wallet.Spend(10, EconomyTracking.Context.FOMO));
                 Assert.Equal(0, wallet.Value);
+            }
+        }
+
+        [Fact]
+        public void EarningWritesNothingUntilTheProfileSavesAndAProfileCutOffIsReadFromItsBackup()
+        {
+            var run = new GameRun();
+            run.Type("EnvironmentManager PurchaseRoom 0", "wait 0.5");
+            int lines = File.ReadAllLines(KeyValueStorage.FilePath).Length;
+            run.Type("wait 1");
+            Assert.Equal(lines, File.ReadAllLines(KeyValueStorage.FilePath).Length);
+            run.Dispose();
+            File.AppendAllText(KeyValueStorage.FilePath, "[{\"s\":\"SSET\"},{\"s\":\"cut");
+            using (run = new GameRun(run.SaveFolder))
+            {
+                Assert.True(App.Get<CurrencyGeneratorManager>().IsGeneratorOwned(0, 0));
             }
         }
     }

@@ -25,5 +25,22 @@ namespace Game.Tests
                 Assert.Contains(run.Log, l => l.StartsWith("AppsFlyer event LevelEnd {RaidType=Audit, WorldIndex=0, LevelIndex=1, ") && l.Contains(" Looters=2, ") && l.Contains(" Result=0, "));
             }
         }
+
+        [Fact]
+        public void SessionsSendTheirEventsAndAProfileSaveKeepsTheCountWhenTheProcessEndsWithoutQuitting()
+        {
+            AnalyticsTests.ForgetTrackingStorageCache();
+            var first = new GameRun();
+            // What the exit prompt's Confirm does before it ends the process.
+            first.Type("Profile SaveAll", "wait 0.1");
+            AnalyticsTests.ForgetTrackingStorageCache();
+            using (var run = new GameRun(first.SaveFolder))
+            {
+                Assert.Equal(2, TrackingStorage.GetInt(TrackingStorage.OverallValue.Sessions));
+                run.Type("quit");
+                Assert.Contains("Analytics event SessionStart Coldboot=True", run.Log);
+                Assert.Contains(run.Log, l => l.StartsWith("Analytics event SessionEnd ") && l.Contains(" OvSessions=2 "));
+            }
+        }
     }
 }
