@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// The details panel of one item on the PvP hub's attacker page: its rarity, and a button that
-/// adds the raider shown to the picked raiders or takes it out.
+/// adds the raider or spell card shown to the picked ones or takes it out.
 /// </summary>
 public abstract class ASelectStats<T> : MonoBehaviour where T : class
 {
@@ -41,6 +41,11 @@ public abstract class ASelectStats<T> : MonoBehaviour where T : class
         if (character != null)
         {
             m_raiderPicker.TogglePicked(character);
+        }
+        SpellCard card = m_item as SpellCard;
+        if (card != null)
+        {
+            ManagerCollection.Get<SpellCardManager>().TogglePicked(card);
         }
         Populate();
     }

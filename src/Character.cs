@@ -50,6 +50,7 @@ public abstract class Character : ISpellCaster, ISpellTarget
 	private float m_regenCarry;
 	private readonly Queue<ProjectileSpawn> m_projectiles = new Queue<ProjectileSpawn>();
 	private float m_roomPosition;
+	private double m_stunRemaining;
 	protected readonly ISpell m_activeSpell;
 	protected readonly ISpell m_passiveSpell;
 
@@ -144,12 +145,30 @@ public abstract class Character : ISpellCaster, ISpellTarget
 
 	public float DetermineAttackCooldown()
 	{
-		return m_definition.AttackCooldown * LevelMultiplier(l => l.AttackCooldownMultiplier);
+		return m_definition.AttackCooldown * LevelMultiplier(l => l.AttackCooldownMultiplier) * RoomEffect(CharacterEffectManager.EffectType.AttackCooldown);
 	}
 
 	public float DetermineMovementSpeed()
 	{
-		return m_definition.MovementSpeed * LevelMultiplier(l => l.MovementSpeedMultipler);
+		return m_definition.MovementSpeed * LevelMultiplier(l => l.MovementSpeedMultipler) * RoomEffect(CharacterEffectManager.EffectType.MovementSpeed);
+	}
+
+	/// <summary>
+	/// The product of the spell multipliers of that type in force in the character's room.
+	/// </summary>
+	public float RoomEffect(CharacterEffectManager.EffectType type)
+	{
+		return ManagerCollection.Get<CharacterEffectManager>().Product(type, EnvironmentIndex, RoomIndex);
+	}
+
+	/// <summary>
+	/// A stunned character neither attacks nor walks until its stun runs out.
+	/// </summary>
+	public bool IsStunned { get { return m_stunRemaining > 0.0; } }
+
+	public void Stun(double seconds)
+	{
+		m_stunRemaining = System.Math.Max(m_stunRemaining, seconds);
 	}
 
 	public float DetermineHealthRegenPerSecond()
@@ -290,11 +309,12 @@ public abstract class Character : ISpellCaster, ISpellTarget
 		}
 
 		m_attackCooldown = System.Math.Max(0.0, m_attackCooldown - deltaTime);
+		m_stunRemaining -= deltaTime;
 	}
 
 	public bool IsAttackReady()
 	{
-		return IsAlive() && m_attackCooldown <= 0.0;
+		return IsAlive() && !IsStunned && m_attackCooldown <= 0.0;
 	}
 
 	/// <summary>

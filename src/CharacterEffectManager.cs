@@ -2,8 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The effects in force on the whole dungeon or on one room: tap damage multipliers, and the
-/// multiplier and per-raid add-ons of the prestige currency (dungeon dollars). Each source (an
+/// The effects in force on the whole dungeon or on one room: tap damage multipliers, the
+/// multiplier and per-raid add-ons of the prestige currency (dungeon dollars), and the spell
+/// multipliers of the monsters' attack damage, attack cooldown and movement speed in a room. Each source (an
 /// artifact, a spell) sets its own value for a type and removes it when it ends.
 /// </summary>
 public class CharacterEffectManager : MonoBehaviour
@@ -14,7 +15,10 @@ public class CharacterEffectManager : MonoBehaviour
 		PvPTapDamage,
 		DungeonDollars,
 		DungeonDollarsAddOn,
-		PvPDungeonDollarsAddOn
+		PvPDungeonDollarsAddOn,
+		AttackDamage,
+		AttackCooldown,
+		MovementSpeed
 	}
 
 	private class Effect
@@ -87,7 +91,7 @@ public class CharacterEffectManager : MonoBehaviour
 		return total;
 	}
 
-	private float Product(EffectType type, int environmentIndex, int roomIndex)
+	public float Product(EffectType type, int environmentIndex, int roomIndex)
 	{
 		float product = 1.0f;
 		foreach (Effect effect in m_effects)

@@ -14,6 +14,7 @@ public interface ISpell
 	void AddTime(double deltaTime);
 
 	bool HasOngoingEffects();
+	bool IsOnCooldown();
 	void StopAllEffects();
 	void StopEffect(ulong id);
 	float TapDamageMultiplier();

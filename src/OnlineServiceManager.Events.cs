@@ -113,11 +113,11 @@ public partial class OnlineServiceManager
     }
 
     /// <summary>
-    /// Matchmakes and raids in the current event with the picked raiders (no spell cards).
+    /// Matchmakes and raids in the current event with the picked raiders and spell cards.
     /// </summary>
     public Coroutine GoRaiding(List<Character> raiders)
     {
-        return m_attackRaidManager.StartCoroutine(m_attackRaidManager.GoRaiding(m_leaderboardEventManager.CurrentEventID, raiders, new List<SpellCard>()));
+        return m_attackRaidManager.StartCoroutine(m_attackRaidManager.GoRaiding(m_leaderboardEventManager.CurrentEventID, raiders, ManagerCollection.Get<SpellCardManager>().PickedSpellCards));
     }
 
     /// <summary>

@@ -26,6 +26,7 @@ public class PVPRaid : Raid
 	public void Begin(List<Character> raiders, List<SpellCard> spellCards, RaidingParty raidingParty, PvPRaidSetup setup)
 	{
 		BeginBasic(raidingParty, setup);
+		ManagerCollection.Get<SpellCardManager>().BeginRaid(spellCards);
 
 		m_raidSetup = setup;
 		m_timeRemaining = setup.TimeLimit;

@@ -174,7 +174,7 @@ public class Projectile : Character
 		if (m_target.IsTargetable() && m_target.RoomIndex == RoomIndex && m_target.EnvironmentIndex == EnvironmentIndex)
 		{
 			DamageType type = m_attacker is Raider ? DamageType.Raider : DamageType.Defender;
-			m_target.Damage(new DamageInfo(m_attacker.GenerateRandomUnmodifiedAttackDamage(), type));
+			m_target.Damage(new DamageInfo(Mathf.FloorToInt(m_attacker.GenerateRandomUnmodifiedAttackDamage() * m_attacker.RoomEffect(CharacterEffectManager.EffectType.AttackDamage)), type));
 			HasHitTarget = true;
 			HasKilledTarget = !m_target.IsAlive();
 		}

@@ -224,7 +224,7 @@ public class RaidingParty
 	/// </summary>
 	private void Walk(Raider raider, double deltaTime)
 	{
-		if (!raider.IsAlive() || raider.CurrentState != Raider.State.Walking)
+		if (!raider.IsAlive() || raider.IsStunned || raider.CurrentState != Raider.State.Walking)
 		{
 			return;
 		}

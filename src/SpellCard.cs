@@ -323,9 +323,12 @@ public class SpellCard : ISpellCaster, IProfileDelegate, ICollectable, ISpellLoc
 		get { return ManagerCollection.Get<CharacterManager>().InOwnDungeon ? Teams.Defender : Teams.Attacker; }
 	}
 
+	/// <summary>
+	/// Only an owned card whose spell is off its cooldown casts.
+	/// </summary>
 	public bool IsAllowedToCastSpells()
 	{
-		return true;
+		return IsOwned && !m_activeSpell.IsOnCooldown();
 	}
 
 	public bool ShouldAutoCastCastableSpells()
@@ -431,6 +434,11 @@ public class SpellCard : ISpellCaster, IProfileDelegate, ICollectable, ISpellLoc
 
 	public void CastSpell()
 	{
+		if (!IsAllowedToCastSpells())
+		{
+			DKCLog.Info("{0} is refused: not owned or cooling down", this);
+			return;
+		}
 		m_activeSpell.PlayerCast();
 		ManagerCollection.Get<CollectionSoundManager>().PlaySound(CollectionAudioKey.Attack, this);
 	}

@@ -3,8 +3,12 @@ using UnityEngine;
 
 /// <summary>
 /// How effect values and durations grow with the caster's level, and what an applied effect does:
-/// generated gold is paid into the soft currency wallet at once, and a lasting effect's gold
-/// production multipliers join the rooms' own (as Spell multipliers) while it is in force.
+/// generated gold is paid into the soft currency wallet at once, the nuke and curse (times the
+/// caster's least damage) hurt, the stun stops and the push sends back the raiders of the room it
+/// was cast in, and the heal (times the caster's health) heals that room's defender. A lasting
+/// effect's gold production multipliers join the rooms' own (as Spell multipliers), its attack and
+/// movement multipliers those of the monsters in its room, its dungeon dollar bonus the add-ons of
+/// each audit, while it is in force.
 /// </summary>
 public static class SpellEffects
 {
@@ -39,24 +43,68 @@ public static class SpellEffects
 			double perSecond = CurrencyGeneratorManager.Instance.CalculateTotalMultipliedOutputPerSecond(GenerateGoldTypes);
 			Profile.Instance.GetWallet(Currency.SoftCurrency).Add(effect.LevelledValue(seconds) * perSecond);
 		}
+
+		SpellEffectDefinition definition = effect.Definition;
+		int damage = effect.Caster.DetermineMinDamage();
+		var raiders = ManagerCollection.Get<RaidManager>().RaidersInRoom(effect.CastEnvironmentIndex, effect.CastRoomIndex);
+		while (raiders.MoveNext())
+		{
+			Raider raider = raiders.Current;
+			Hit(raider, effect.LevelledValue(definition.Nuke) * damage, DamageType.Spell);
+			Hit(raider, effect.LevelledValue(definition.Curse) * damage, DamageType.Curse);
+			raider.Stun(effect.LevelledValue(definition.StunDurationSeconds));
+			raider.SetRoomPosition(Mathf.Max(0.0f, raider.RoomPosition - effect.LevelledValue(definition.PushDistance)));
+		}
+		Defender defender = ManagerCollection.Get<CharacterManager>().GetDefender(effect.CastEnvironmentIndex, effect.CastRoomIndex);
+		if (defender != null)
+		{
+			Hit(defender, effect.LevelledValue(definition.Heal) * effect.Caster.MaxHealth, DamageType.Heal);
+		}
+	}
+
+	private static void Hit(ISpellTarget target, float amount, DamageType type)
+	{
+		if (amount >= 1.0f)
+		{
+			target.Damage(new DamageInfo(Mathf.FloorToInt(amount), type));
+		}
 	}
 
 	/// <summary>
 	/// Adds the lasting effect's value and speed multipliers to the rooms, until its time left runs
-	/// out (for good when it lasts until stopped). Returns them for TakeOutOfForce.
+	/// out (for good when it lasts until stopped), and its monster multipliers to its room. Returns
+	/// them for TakeOutOfForce.
 	/// </summary>
 	public static CurrencyGeneratorMultiplier[] PutInForce(OngoingEffect effect)
 	{
 		var rooms = CurrencyGeneratorManager.Instance;
-		return new CurrencyGeneratorMultiplier[]
+		var multipliers = new CurrencyGeneratorMultiplier[]
 		{
 			AddMultiplier(effect, effect.Definition.GoldProductionMultiplier, rooms.ValueMultipliers),
 			AddMultiplier(effect, effect.Definition.GoldProductionSpeedMultiplier, rooms.SpeedMultipliers),
 		};
+		// The monster multipliers are kept under the returned array, which TakeOutOfForce is given.
+		SetRoomEffect(multipliers, effect, CharacterEffectManager.EffectType.AttackDamage, effect.Definition.AttackDamageMultiplier);
+		SetRoomEffect(multipliers, effect, CharacterEffectManager.EffectType.AttackCooldown, effect.Definition.AttackCooldownMultiplier);
+		SetRoomEffect(multipliers, effect, CharacterEffectManager.EffectType.MovementSpeed, effect.Definition.MovementSpeedMultiplier);
+		if (effect.Definition.DungeonDollarBonusIncrease > 0)
+		{
+			ManagerCollection.Get<CharacterEffectManager>().SetEffect(multipliers, CharacterEffectManager.EffectType.DungeonDollarsAddOn, effect.LevelledValue(effect.Definition.DungeonDollarBonusIncrease));
+		}
+		return multipliers;
+	}
+
+	private static void SetRoomEffect(object source, OngoingEffect effect, CharacterEffectManager.EffectType type, float value)
+	{
+		if (SpellHelper.IsValidMultiplier(value))
+		{
+			ManagerCollection.Get<CharacterEffectManager>().SetEffect(source, type, 1.0f + effect.LevelledValue(value), effect.CastEnvironmentIndex, effect.CastRoomIndex);
+		}
 	}
 
 	public static void TakeOutOfForce(CurrencyGeneratorMultiplier[] multipliers)
 	{
+		ManagerCollection.Get<CharacterEffectManager>().RemoveEffects(multipliers);
 		var rooms = CurrencyGeneratorManager.Instance;
 		rooms.ValueMultipliers.TimedMultipliers.Remove(multipliers[0]);
 		rooms.SpeedMultipliers.TimedMultipliers.Remove(multipliers[1]);

@@ -312,16 +312,21 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
+                var raider = SpellTests.RaiderInTheDragonsRoom(run);
                 var dragon = Monster("dragon");
                 var hurt = new List<int>();
                 dragon.Hurt += info => hurt.Add(info.Amount);
+                int health = raider.Health;
                 dragon.OnTap();
-                Assert.True(dragon.ActiveSpell.HasOngoingEffects());
+                Assert.Equal(health - 18, raider.Health);
+                dragon.ActiveSpell.UpdateTime(0.6);
+                Assert.True(raider.IsStunned);
                 Assert.False(Monster("imp").ActiveSpell.HasOngoingEffects());
 
+                health = dragon.Health;
                 dragon.Damage(new DamageInfo(100, DamageType.Tap));
                 dragon.Damage(new DamageInfo(30, DamageType.Heal));
-                Assert.Equal(180, dragon.Health);
+                Assert.Equal(health - 70, dragon.Health);
                 dragon.Damage(new DamageInfo(500, DamageType.Raider));
                 dragon.Damage(new DamageInfo(30, DamageType.Heal));
                 Assert.Equal(0, dragon.Health);

@@ -45,7 +45,6 @@ namespace Game.Tests
             using (var run = new GameRun())
             {
                 run.Type("TutorialManager Skip", "EnvironmentManager PurchaseRoom 0");
-                ((SpellCard)App.Get<SpellCardManager>().GetCollectableById("SC_FIREBALL")).Unlock();
                 Chest chest;
                 var summary = ObtainChestAndShowIt(run, out chest).gameObject;
                 Assert.Equal(PopupType.ChestSummary, App.SceneManager.CurrentPopupType);
@@ -117,28 +116,29 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CastingASpellCardRunsItsSpellAndItsStatsShowItsDescription()
+        public void ASpellCardPickedInTheHubIsCastInThePvPRaidOnItsRoomsRaidersAndRefusedOnCooldown()
         {
-            using (var run = new GameRun())
+            using (var run = Start())
             {
-                var card = (SpellCard)App.Get<SpellCardManager>().GetCollectableById("SC_FIREBALL");
-                var effect = Build<SpellCardEffect>("\"SpellCardEffect\": {\"m_effects\": \"Effects\"}", Child("Effects"));
-                effect.Initialize(card);
-                var effects = effect.transform.Find("Effects").gameObject;
-                Assert.False(effects.activeSelf);
-                effect.TriggerEffect();
-                Assert.True(effects.activeSelf);
-                Assert.True(card.ActiveSpell.HasOngoingEffects());
-                effect.SpellEffectFinished();
-                Assert.False(effects.activeSelf);
-
-                var stats = Build<SpellCardSelectStats>(
-                    "\"MonsterRarityImage\": {\"m_textLabels\": []}, \"SpellCardFrameDisplay\": {\"m_levelText\": \"Level/UnityEngine.UI.Text\"},"
-                    + " \"SpellCardSelectStats\": {\"m_monsterRarity\": \"MonsterRarityImage\", \"m_frameDisplay\": \"SpellCardFrameDisplay\", \"m_descriptionText\": \"Description/SmartText\"}",
-                    Child("Level", TextComponent) + ", " + Child("Description", "\"SmartText\": {}"));
-                stats.Show(card);
-                Assert.Equal("1", Text(stats.gameObject, "Level"));
-                Assert.Equal("Hurls a fireball that stuns the raiders it hits.", Text(stats.gameObject, "Description"));
+                var dragon = App.Get<CharacterManager>().GetDefenderByStringId("dragon");
+                dragon.Adopt();
+                ((SpellCard)App.Get<SpellCardManager>().GetCollectableById("SC_FIREBALL")).Adopt();
+                run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked", "SpellCards OnPressed", "SpellCards AssignPressed");
+                var stats = GameObject.Find("SpellCards");
+                Assert.Equal("1", Text(stats, "Level"));
+                Assert.Equal("Hurls a fireball that stuns the raiders it hits.", Text(stats, "Description"));
+                App.SceneManager.GetCurrentPopup<PvPHubPopup>().RaiderPicker.TogglePicked(dragon);
+                run.Type("PvPHubPopup RaiderPickerReadyClicked", "wait 4", "RaidManager SpawnNextPvPRaider", "wait 0.5");
+                var raider = App.RaidManager.GetCurrentPvPRaid().RaidingParty.AliveRaiders[0];
+                int health = raider.Health;
+                run.Type("SpellCardEffect(Clone) TriggerEffect");
+                Assert.Equal(health - 60, raider.Health);
+                run.Type("wait 0.6");
+                Assert.True(raider.IsStunned);
+                health = raider.Health;
+                run.Type("SpellCardEffect(Clone) TriggerEffect");
+                Assert.Contains("SpellCard SC_FIREBALL is refused: not owned or cooling down", run.Log);
+                Assert.Equal(health, raider.Health);
             }
         }
 

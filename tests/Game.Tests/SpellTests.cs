@@ -107,19 +107,36 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Guards the first of two rooms with the dragon and starts an audit, whose raider (30 health) comes in.</summary>
+        internal static Raider RaiderInTheDragonsRoom(GameRun run)
+        {
+            Profile.Instance.GetWallet(Currency.SoftCurrency).Add(2000, EconomyTracking.Context.None);
+            run.Type("TutorialManager Skip", "EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
+            var dragon = App.Get<CharacterManager>().GetDefenderByStringId("dragon");
+            dragon.Adopt();
+            App.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignDefender(dragon, 0, 0);
+            run.Type("AuditManager StartAudit 0", "wait 0.1");
+            return App.RaidManager.GetCurrentAudit().RaidingParty.AliveRaiders[0];
+        }
+
         [Fact]
         public void ASpellCastsOnlyOnItsTriggerAndOffCooldownAndItsTimedEffectEnds()
         {
             using (var run = new GameRun())
             {
-                var caster = new NonCharacterCaster();
-                var fireball = SpellFactory.CreateFromDefinitionID(caster, "FIREBALL");
+                var raider = RaiderInTheDragonsRoom(run);
+                var fireball = SpellFactory.CreateFromDefinitionID(App.Get<CharacterManager>().GetDefenderByStringId("dragon"), "FIREBALL");
                 fireball.OnTimer();
                 Assert.False(fireball.HasOngoingEffects());
+                int health = raider.Health;
                 fireball.PlayerCast();
-                // The nuke is applied at once; the stun waits 0.5 s, then lasts 2 s.
-                Assert.True(fireball.HasOngoingEffects());
-                fireball.UpdateTime(2.4);
+                // The nuke (1.5 times the dragon's least damage, 12) hurts the room's raider at once;
+                // the stun waits 0.5 s, then lasts 2 s.
+                Assert.Equal(health - 18, raider.Health);
+                Assert.False(raider.IsStunned);
+                fireball.UpdateTime(0.6);
+                Assert.True(raider.IsStunned);
+                fireball.UpdateTime(1.8);
                 Assert.True(fireball.HasOngoingEffects());
                 fireball.UpdateTime(0.2);
                 Assert.False(fireball.HasOngoingEffects());
@@ -161,6 +178,10 @@ namespace Game.Tests
             using (var run = new GameRun())
             {
                 var card = (SpellCard)App.Get<SpellCardManager>().GetCollectableById("SC_FIREBALL");
+                card.CastSpell();
+                Assert.Contains("SpellCard SC_FIREBALL is refused: not owned or cooling down", run.Log);
+                Assert.False(card.ActiveSpell.HasOngoingEffects());
+                card.Adopt();
                 card.CastSpell();
                 // The stun begins after 0.5 s and lasts 2 s; its visual stands in the room cast in.
                 run.Type("wait 1");

@@ -46,7 +46,7 @@ namespace MelriLor.Assets.Scripts.Spells
 
 		private void TryCast(SpellDefinition.Triggers trigger)
 		{
-			if (m_definition == null || m_caster == null || m_definition.Trigger != trigger || m_cooldownRemaining > 0)
+			if (m_definition == null || m_caster == null || m_definition.Trigger != trigger || IsOnCooldown())
 			{
 				return;
 			}
@@ -104,6 +104,11 @@ namespace MelriLor.Assets.Scripts.Spells
 		public void AddTime(double deltaTime)
 		{
 			UpdateTime(deltaTime);
+		}
+
+		public bool IsOnCooldown()
+		{
+			return m_cooldownRemaining > 0;
 		}
 
 		public bool HasOngoingEffects()
