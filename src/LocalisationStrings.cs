@@ -45,12 +45,20 @@ public static class LocalisationStrings
     /// </summary>
     public static string GetFullSpellDescription(Trap trap, SpellDefinition spell)
     {
+        return GetFullSpellDescription(new NonCharacterCaster(), spell);
+    }
+
+    /// <summary>
+    /// A spell described in the current language, its values filled in as the caster casts it.
+    /// </summary>
+    public static string GetFullSpellDescription(ISpellCaster caster, SpellDefinition spell)
+    {
         if (spell == null)
         {
             return "-";
         }
         string format = MelriLor.Core.Singleton<MelriLor.Localisation.Localisation>.Instance.Translate(GetSpellDescription(spell.ID));
-        return SpellFormatter.GetSpellDescription(new NonCharacterCaster(), spell, format);
+        return SpellFormatter.GetSpellDescription(caster, spell, format);
     }
 
     public static string GetSpellCardName(string spellCardId)

@@ -173,6 +173,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheLevelPopupShowsTheLevelTheXpTowardsTheNextAndEachLevelsPerk()
+        {
+            using (var run = new GameRun())
+            {
+                run.Type("TutorialManager Skip", "PlayerLevel AddXP 130", "SceneTransitionManager ShowPopup PlayerLevel", "wait 1.5");
+                var details = UnityEngine.GameObject.Find("PlayerLevelDetails").transform;
+                Assert.Equal("level_2", details.Find("Emblem").GetComponent<UnityEngine.UI.Image>().sprite.name);
+                Assert.Equal(new[] { "30/200", "Level 2: Rooms earn 10% more gold.", "Level 3: Rooms earn 30% faster." },
+                    System.Linq.Enumerable.Select(details.GetComponentsInChildren<UnityEngine.UI.Text>(), text => text.text));
+            }
+        }
+
+        [Fact]
         public void CastingASpellCardShowsItsEffectsVisualInTheRoomItWasCastInUntilTheEffectEnds()
         {
             using (var run = new GameRun())
