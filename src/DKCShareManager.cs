@@ -69,7 +69,10 @@ public class DKCShareManager : MonoBehaviour
 
     public void EndShare()
     {
-        Destroy(CurrentShare.gameObject);
+        if (CurrentShare != null)
+        {
+            Destroy(CurrentShare.gameObject);
+        }
         CurrentShare = null;
         Destroy(m_camera.targetTexture);
         m_camera.targetTexture = null;

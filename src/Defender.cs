@@ -326,13 +326,14 @@ public partial class Defender : Character, ICollectable, IProfileDelegate
 	}
 
 	/// <summary>
-	/// Back to full health; the revive timer stops.
+	/// Back to full health; the revive timer stops and the views of its status refresh.
 	/// </summary>
 	public void Revive()
 	{
 		m_reviveSecondsRemaining = 0;
 		m_health = MaxHealth;
 		SingletonInstance<Profile>.Instance.QueueSave(this);
+		RaiseNewStatusChanged();
 	}
 
 	protected override void OnDied()

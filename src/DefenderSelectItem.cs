@@ -49,7 +49,7 @@ public class DefenderSelectItem : MonoBehaviour
 		
 		// Tutorials find this entry by the defender's definition ID appended to
 		// "defender_picker_".
-		gameObject.RequireComponent<TutorialVisualTarget>().SetTargetId("defender_picker_" + defender.Definition.ID);
+		gameObject.RequireComponent<TutorialVisualTarget>().SetTargetId("defender_picker_" + defender?.Definition.ID);
 		
 		RegisterEvents();
 		NewStatusChanged();

@@ -8,9 +8,10 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// Stands in for the content of the popup and section scenes, which are not written: when a scene
 /// named in SceneTransitionManager's table loads, it gets one root object holding a Canvas and the
-/// Popup class named like the scene, or a plain Popup when there is no such class, with its
-/// serialized fields from Resources/Settings/&lt;scene&gt; when that file exists; the objects those
-/// fields hold belong to the scene.
+/// Popup class named like the scene (or the one its settings name in "m_Script", as a scene's
+/// object names its script), or a plain Popup when there is no such class, with its serialized
+/// fields from Resources/Settings/&lt;scene&gt; when that file exists; the objects those fields hold
+/// belong to the scene.
 /// </summary>
 public static class PopupScenes
 {
@@ -45,7 +46,9 @@ public static class PopupScenes
         {
             return;
         }
-        Type type = typeof(Popup).Assembly.GetType(scene.name);
+        TextAsset settings = Resources.Load<TextAsset>("Settings/" + scene.name);
+        string script = settings != null ? (string)System.Text.Json.Nodes.JsonNode.Parse(settings.text)["m_Script"] : null;
+        Type type = typeof(Popup).Assembly.GetType(script ?? scene.name);
         if (type == null || !typeof(Popup).IsAssignableFrom(type))
         {
             type = typeof(Popup);
@@ -55,7 +58,6 @@ public static class PopupScenes
         SceneManager.MoveGameObjectToScene(root, scene);
         root.AddComponent<Canvas>();
         Component popup = root.AddComponent(type);
-        TextAsset settings = Resources.Load<TextAsset>("Settings/" + scene.name);
         if (settings != null)
         {
             JsonUtility.FromJsonOverwrite(settings.text, popup);

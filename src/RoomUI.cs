@@ -16,6 +16,7 @@ public class RoomUI : AFloor
     private Animator m_pvpRewardAnimator;
     private AudioProducer m_audioController;
     private RaidLocators m_raidLocators;
+    private RoomUIDefenderStatus m_defenderStatus;
 
     private Clicker.Core.CurrencyGenerator m_generator;
     /// <summary>
@@ -60,6 +61,10 @@ public class RoomUI : AFloor
         m_purchasedState = GetComponentInChildren<RoomUIPurchasedState>();
         m_unpurchasedState = GetComponentInChildren<RoomUIUnpurchasedState>();
         m_darkenator = GetComponentInChildren<EnvironmentDarkenator>();
+        m_defenderStatus = GetComponentInChildren<RoomUIDefenderStatus>();
+        // A raid hides the revive and recharge offers; they show again once it has ended.
+        ManagerCollection.Get<RaidManager>().OnRaidStarted += raid => m_defenderStatus.SetHasBeenVisitedByRaidState(true);
+        ManagerCollection.Get<RaidManager>().OnRaidEnded += raid => m_defenderStatus.SetHasBeenVisitedByRaidState(false);
         // A missing "3D" child makes Find return null and throws here, so the warning only covers
         // a missing Animator, not a missing child.
         m_content3DAnimator = transform.Find("3D").GetComponentInChildren<Animator>();
@@ -196,6 +201,14 @@ public class RoomUI : AFloor
             // fromEvent is false here so a plain environment switch sets rarity without the
             // upgrade effect.
             RefreshRoomRarity(m_generator.CurrentLevel.Rarity, false);
+
+            // The defender status follows this room's generator and shows what stands in it now.
+            int environmentIndex = m_generator.List.Index;
+            DefenseSetup setup = ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup();
+            m_defenderStatus.Unregister();
+            m_defenderStatus.Initialise(m_generator);
+            m_defenderStatus.OnDefenderChanged(setup.GetAssignedDefender(environmentIndex, m_generatorIndex), environmentIndex, m_generatorIndex);
+            m_defenderStatus.OnTrapChanged(setup.GetAssignedTrap(environmentIndex, m_generatorIndex), environmentIndex, m_generatorIndex);
         }
     }
 

@@ -320,6 +320,14 @@ public class RoomUIDefenderStatus : MonoBehaviour
         ManagerCollection.Get<TrapManager>().RechargeTrap(m_currentTrap, "Room");
     }
 
+    /// <summary>
+    /// The portrait and the empty room's button open the defender picker for this room.
+    /// </summary>
+    public void _SelectDefender()
+    {
+        StartCoroutine(DefenderSelection.Show(m_generator.List.Index, m_generator.Index));
+    }
+
     public void ToggleTrapChargeUI()
     {
         m_showTrapChargeRevive = !m_showTrapChargeRevive;

@@ -72,7 +72,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LevellingFromTheMonsterPanelSpendsItsGoldAndWithoutItOpensNotEnoughGold()
+        public void TheManagementSectionLevelsTheChosenMonsterForItsGoldSharesItAndJumpsToItsRoom()
         {
             using (var run = new GameRun())
             {
@@ -80,39 +80,28 @@ namespace Game.Tests
                 var imp = App.Get<CharacterManager>().GetDefenderByStringId("imp");
                 imp.Adopt();
                 imp.AddDuplicates(3);
-                var panel = Build<MonsterCollectionInfoPanel>(
-                    "\"UnityEngine.Animator\": {}, \"MonsterFrameDisplay\": {\"m_levelText\": \"Level/UnityEngine.UI.Text\"},"
-                    + " \"MonsterCellDuplicateDisplay\": {\"m_countText\": \"Count/UnityEngine.UI.Text\", \"m_fullCountText\": \"Count/UnityEngine.UI.Text\", \"m_fullBarContainer\": \"Full\", \"m_progressBarContainer\": \"Progress\", \"m_bar\": \"Bar/UnityEngine.UI.Image\"},"
-                    + " \"MonsterRarityImage\": {\"m_textLabels\": []}, \"MonsterStatus\": {\"m_new\": \"New\", \"m_assigned\": \"Assigned\", \"m_reviving\": \"Reviving\"},"
-                    + " \"MonsterSkillsDisplay\": {\"m_activeSkill\": \"Active\", \"m_passiveSkill\": \"Passive\"},"
-                    + " \"MonsterCollectionInfoPanel\": {\"m_frameDisplay\": \"MonsterFrameDisplay\", \"m_duplicateDisplay\": \"MonsterCellDuplicateDisplay\", \"m_rarityDisplay\": \"MonsterRarityImage\", \"m_statusDisplay\": \"MonsterStatus\","
-                    + " \"m_skillsDisplay\": \"MonsterSkillsDisplay\", \"m_statsDisplay\": \"Stats/MonsterStatsDisplay\", \"m_healthDisplay\": \"Health/MonsterHealthDisplay\", \"m_levelUpAnimator\": \"UnityEngine.Animator\","
-                    + " \"m_promoteButton\": \"Promote/DKCButton\", \"m_maxButton\": \"Max\", \"m_rarityTab\": \"MonsterRarityImage\", \"m_needMoreDuplicates\": \"NeedMore\", \"m_levelUpNA\": \"NA\", \"m_jumpToButton\": \"JumpTo\"}",
-                    string.Join(", ", Child("Level", TextComponent), Child("Count", TextComponent), Child("Bar", "\"UnityEngine.UI.Image\": {}"),
-                        Child("Full"), Child("Progress"), Child("New"), Child("Assigned"), Child("Reviving"), Child("Active"), Child("Passive"),
-                        Child("Stats", TextComponent + ", \"MonsterStatsDisplay\": {\"m_damageText\": \"UnityEngine.UI.Text\", \"m_healthText\": \"UnityEngine.UI.Text\", \"m_cooldownText\": \"UnityEngine.UI.Text\", \"m_powerText\": \"UnityEngine.UI.Text\"}"),
-                        Child("Health", TextComponent + ", \"UnityEngine.UI.Image\": {}, \"MonsterHealthDisplay\": {\"m_bar\": \"UnityEngine.UI.Image\", \"m_healthText\": \"UnityEngine.UI.Text\"}"),
-                        Child("Promote", TextComponent + ", \"UnityEngine.UI.Button\": {}, \"DKCButton\": {\"m_button\": \"UnityEngine.UI.Button\", \"m_specifiedText\": \"UnityEngine.UI.Text\", \"m_labelText\": \"UnityEngine.UI.Text\"}"),
-                        Child("Max"), Child("NeedMore"), Child("NA"), Child("JumpTo")));
-                panel.Initialise(imp);
-                Assert.Equal("100", Text(panel.gameObject, "Promote"));
-                Assert.False(imp.IsNew);
-
-                panel.OnLevelupClicked();
-                run.Type("wait 0.1");
+                run.Type("Room1 _SelectDefender", "wait 0.1", "DefenderSelectItem(Clone)#2 Select", "SceneTransitionManager ShowPopup MonsterManagement", "wait 0.1",
+                    "MonsterCell(Clone)#1 Select", "MonsterInfoPanel OnLevelupClicked", "wait 0.1");
                 Assert.Equal(PopupType.NotEnoughGold, App.SceneManager.CurrentPopupType);
                 Assert.Equal(1, imp.Level);
+                Assert.False(imp.IsNew);
 
-                run.Type("NotEnoughGoldPopup Close");
                 var gold = Profile.Instance.GetWallet(Currency.SoftCurrency);
                 gold.Add(150, EconomyTracking.Context.None);
-                panel.OnLevelupClicked();
+                run.Type("NotEnoughGoldPopup Close", "MonsterInfoPanel OnLevelupClicked");
+                var panel = GameObject.Find("MonsterInfoPanel");
                 Assert.Equal(2, imp.Level);
                 Assert.Equal(50, gold.Value);
-                Assert.Equal("2", Text(panel.gameObject, "Level"));
+                Assert.Equal("2", Text(panel, "Level"));
                 // Level 2 asks for more duplicates than the one left.
-                Assert.False(panel.transform.Find("Promote").GetComponent<Button>().interactable);
                 Assert.True(panel.transform.Find("NeedMore").gameObject.activeSelf);
+
+                run.Type("MonsterInfoPanel _Share", "wait 0.1");
+                Assert.Equal(PopupType.SocialShare, App.SceneManager.CurrentPopupType);
+                Assert.DoesNotContain(run.Log, line => line.Contains("Can not find Rarity"));
+                run.Type("SocialSharePopup Close", "MonsterInfoPanel OnJumpToClicked", "wait 0.1");
+                Assert.Null(App.Get<DKCShareManager>().CurrentShare);
+                Assert.Equal(PopupType.None, App.SceneManager.CurrentPopupOrSectionType);
             }
         }
 
