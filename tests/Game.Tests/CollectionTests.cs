@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -86,7 +88,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ADeadDefenderIsRevivedForItsCostAndASpentTrapRechargedForItsCost()
+        public void TheRoomsStatusRevivesADeadDefenderAndRechargesASpentTrapForGemsAndRefusesWithout()
         {
             using (var run = new GameRun())
             {
@@ -94,24 +96,27 @@ namespace Game.Tests
                 var trap = TrapById("spike_pit");
                 imp.Adopt();
                 trap.Adopt();
-                App.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignDefender(imp, 0, 0);
-                Wallet(Currency.PremiumCurrency).Add(100, EconomyTracking.Context.None);
+                run.Type("Room0 _SelectDefender", "wait 0.1", "DefenderSelectItem(Clone)#2 Select");
+                App.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignTrap("spike_pit", 0, 0);
+                var room = GameObject.Find("Room0").transform;
+                Assert.True(room.Find("Portrait").gameObject.activeSelf);
+                Assert.False(room.Find("SelectDefender").gameObject.activeSelf);
 
                 imp.ApplyDamage(imp.MaxHealth);
-                Assert.False(imp.IsAlive());
-                Assert.Equal(10, imp.DetermineCostToReviveNow());
-                run.Type("UpdatableManager AddTime 60");
-                Assert.Equal(540, imp.DetermineTimeToRevive());
-                Assert.True(App.Get<CharacterManager>().ReviveDefender(0, 0, "Room"));
-                Assert.Equal(91, Wallet(Currency.PremiumCurrency).Value);
-                Assert.Equal(imp.MaxHealth, imp.Health);
-
                 while (trap.UseCharge()) { }
+                run.Type("Room0 ToggleTrapChargeUI", "Room0 _PurchaseRevive", "Room0 _PurchaseTrapRecharge");
+                Assert.Equal("10", room.Find("Revive/Cost").GetComponent<Text>().text);
+                Assert.Equal("30", room.Find("TrapCharges/Cost").GetComponent<Text>().text);
+                Assert.False(imp.IsAlive());
                 Assert.Equal(0, trap.Charges);
-                Assert.Equal(30, trap.CalculateTotalRechargePrice());
-                Assert.True(App.Get<TrapManager>().RechargeTrap(trap, "Room"));
-                Assert.Equal(61, Wallet(Currency.PremiumCurrency).Value);
+
+                Wallet(Currency.PremiumCurrency).Add(100, EconomyTracking.Context.None);
+                run.Type("UpdatableManager AddTime 60", "Room0 _PurchaseRevive", "Room0 _PurchaseTrapRecharge");
+                // A minute less to wait on each: 9 and 29 gems.
+                Assert.Equal(62, Wallet(Currency.PremiumCurrency).Value);
+                Assert.Equal(imp.MaxHealth, imp.Health);
                 Assert.Equal(3, trap.Charges);
+                Assert.False(room.Find("Revive").gameObject.activeSelf);
             }
         }
 

@@ -37,12 +37,11 @@ namespace Game.Tests
         {
             var run = StartWithTwoRooms();
             var setup = App.Get<DefenseSetupManager>().GetCurrentDefenseSetup();
-            foreach (var id in new[] { "ogre", "dragon" })
-            {
-                var monster = App.Get<CharacterManager>().GetDefenderByStringId(id);
-                monster.Adopt();
-                Assert.True(setup.AssignDefender(monster, 0, id == "ogre" ? 0 : 1));
-            }
+            App.Get<CharacterManager>().GetDefenderByStringId("ogre").Adopt();
+            App.Get<CharacterManager>().GetDefenderByStringId("dragon").Adopt();
+            // Each room's picker: the empty slot, then the ogre and the dragon.
+            run.Type("Room0 _SelectDefender", "wait 0.1", "DefenderSelectItem(Clone)#2 Select", "Room1 _SelectDefender", "wait 0.1", "DefenderSelectItem(Clone)#3 Select");
+            Assert.Equal("dragon", setup.GetAssignedDefender(0, 1).Id);
             var trap = App.Get<TrapManager>().GetTrapByStringId("spike_pit");
             trap.Adopt();
             Assert.True(setup.AssignTrap("spike_pit", 0, 0));

@@ -151,6 +151,11 @@ namespace Game.Tests
                 popup.Close();
                 Assert.Null(manager.CurrentShare);
                 Assert.False(App.SceneManager.IsPopupVisible);
+
+                // Shown with no share, it closes all the same.
+                run.Type("SceneTransitionManager ShowPopup SocialShare", "wait 0.1", "SocialSharePopup Close");
+                Assert.False(App.SceneManager.IsPopupVisible);
+                Assert.DoesNotContain(run.Log, line => line.Contains("Close failed"));
             }
         }
 
