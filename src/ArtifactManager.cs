@@ -3,17 +3,16 @@ using MelriLor.Core.Storage;
 using UnityEngine;
 
 /// <summary>
-/// The dungeon's artifacts: one per row of the ArtifactDatabase. Buying one, or its next level,
-/// costs the prestige currency the ArtifactStoreDatabase asks for that level; each unlocked
-/// artifact sets its effect in the CharacterEffectManager. An opponent's artifacts stand in for
-/// the player's while a PvP raid is fought in their dungeon.
+/// The dungeon's artifacts: one per row of the ArtifactDatabase, unlocked and levelled as the
+/// inbox's relic rewards give them; each unlocked artifact sets its effect in the
+/// CharacterEffectManager. An opponent's artifacts stand in for the player's while a PvP raid is
+/// fought in their dungeon.
 /// </summary>
 public class ArtifactManager : MonoBehaviour, IDataLoadable, IProfileDelegate
 {
 	private const string ProfileKey = "Artifacts";
 
 	private ArtifactDatabase m_artifactDatabase;
-	private ArtifactStoreDatabase m_storeDatabase;
 	private readonly List<Artifact> m_artifacts = new List<Artifact>();
 	private Dictionary<Artifact, int> m_localLevels;
 
@@ -27,7 +26,6 @@ public class ArtifactManager : MonoBehaviour, IDataLoadable, IProfileDelegate
 	public void LoadData(IDataLoader loader)
 	{
 		loader.Load(ArtifactDatabase.ResourcesDataFile, ref m_artifactDatabase);
-		loader.Load(ArtifactStoreDatabase.ResourcesDataFile, ref m_storeDatabase);
 
 		m_artifacts.Clear();
 		for (int i = 0; i < m_artifactDatabase.Count; i++)
@@ -39,44 +37,6 @@ public class ArtifactManager : MonoBehaviour, IDataLoadable, IProfileDelegate
 	public Artifact GetArtifactByID(string id)
 	{
 		return m_artifacts.Find(a => a.Definition.ID == id);
-	}
-
-	/// <summary>
-	/// The prestige currency the store asks to take the artifact to its next level (level 1 being
-	/// its unlock); -1 at the top level or past the store's rows.
-	/// </summary>
-	public int GetPurchaseCost(Artifact artifact)
-	{
-		if (artifact.IsLevelMaxed)
-		{
-			return -1;
-		}
-
-		ArtifactStoreDefinition row = m_storeDatabase.GetDataForLevel(artifact.Level + 1);
-		return row != null ? row.UnlockCost : -1;
-	}
-
-	/// <summary>
-	/// Buys the artifact, or its next level when it is unlocked, for its cost. False when there is
-	/// no next level or the currency is not there; nothing is then spent.
-	/// </summary>
-	public bool PurchaseArtifact(Artifact artifact)
-	{
-		int cost = GetPurchaseCost(artifact);
-		if (cost < 0 || !Profile.Instance.GetWallet(Currency.PrestigeCurrency).Spend(cost, EconomyTracking.Context.None, artifact.Definition.ID))
-		{
-			return false;
-		}
-
-		if (artifact.IsUnlocked)
-		{
-			ManagerCollection.Get<MissionManager>().Tracker.OnArtifactUpgraded();
-			return LevelArtifact(artifact);
-		}
-
-		UnlockArtifact(artifact);
-		ManagerCollection.Get<MissionManager>().Tracker.OnArtifactPurchased();
-		return true;
 	}
 
 	/// <summary>

@@ -120,33 +120,6 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void BuyingAndLevellingAnArtifactSpendsTheStoreCostAndChangesItsMultiplier()
-        {
-            var run = new GameRun();
-            var artifacts = App.Get<ArtifactManager>();
-            var idol = artifacts.GetArtifactByID("golden_idol");
-            var effects = App.Get<CharacterEffectManager>();
-            Assert.Equal(1f, effects.GlobalDungeonDollarsPrestigeMultiplier());
-            Wallet(Currency.PrestigeCurrency).Add(50, EconomyTracking.Context.None);
-
-            Assert.True(artifacts.PurchaseArtifact(idol));
-            Assert.Equal(40, Wallet(Currency.PrestigeCurrency).Value);
-            Assert.Equal(1.1f, effects.GlobalDungeonDollarsPrestigeMultiplier(), 4);
-            Assert.True(artifacts.PurchaseArtifact(idol));
-            Assert.Equal(15, Wallet(Currency.PrestigeCurrency).Value);
-            Assert.Equal(1.15f, effects.GlobalDungeonDollarsPrestigeMultiplier(), 4);
-            Assert.False(artifacts.PurchaseArtifact(idol));
-            Assert.Equal(2, idol.Level);
-            Assert.Equal(15, Wallet(Currency.PrestigeCurrency).Value);
-
-            run = run.Restart();
-            using (run)
-            {
-                Assert.Equal(2, App.Get<ArtifactManager>().GetArtifactByID("golden_idol").Level);
-                Assert.Equal(1.15f, App.Get<CharacterEffectManager>().GlobalDungeonDollarsPrestigeMultiplier(), 4);
-            }
-        }
             [Fact]
         public void DuplicatesAreIgnoredWhileLockedAdoptWhenUnownedAndStopAtTheTopLevelOrWhileDead()
         {
@@ -308,7 +281,6 @@ namespace Game.Tests
                 Assert.Equal(1f, effects.RoomTapDamageMultiplier(0, 0));
                 Assert.Equal(15f, effects.GlobalDungeonDollarsAddOn());
                 Assert.Equal(0f, effects.GlobalDungeonDollarsAddOn(isPVP: true));
-                Assert.Equal(-1, artifacts.GetPurchaseCost(map));
                 Assert.Equal(2, artifacts.OwnedArtifacts.Count);
             }
         }
