@@ -117,6 +117,11 @@ namespace Game.Tests
                 Assert.Equal(imp.MaxHealth, imp.Health);
                 Assert.Equal(3, trap.Charges);
                 Assert.False(room.Find("Revive").gameObject.activeSelf);
+
+                // The picker's empty slot clears the room.
+                run.Type("Room0 _SelectDefender", "wait 0.1", "DefenderSelectItem(Clone)#1 Select");
+                Assert.Null(App.Get<CharacterManager>().GetDefender(0, 0));
+                Assert.True(room.Find("SelectDefender").gameObject.activeSelf);
             }
         }
 
