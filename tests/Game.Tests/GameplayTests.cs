@@ -149,13 +149,16 @@ namespace Game.Tests
                 Assert.False(floor.TapRoom(Vector3.zero));
                 Assert.Equal(before - 2, health());
 
-                // Five rooms (LVL002) tap for 4.
-                EnvironmentManager.Context.MultiBuyValue = 4;
-                run.Type("EnvironmentManager PurchaseRoom 0", "wait 0.2");
-                before = health();
-                Assert.True(before > 0);
-                Assert.True(floor.TapRoom(Vector3.zero));
-                Assert.Equal(before - 4, health());
+                // Five rooms (LVL002) tap for 4, 25 (LVL004) for 16, 50 (LVL005) for 32 (the raider has 8 left).
+                foreach (var (buy, damage) in new[] { (4, 4), (20, 16), (25, 32) })
+                {
+                    EnvironmentManager.Context.MultiBuyValue = buy;
+                    run.Type("EnvironmentManager PurchaseRoom 0", "wait 0.2");
+                    before = health();
+                    Assert.True(before > 0);
+                    Assert.True(floor.TapRoom(Vector3.zero));
+                    Assert.Equal(System.Math.Max(0, before - damage), health());
+                }
             }
         }
 

@@ -99,6 +99,8 @@ namespace Game.Tests
                 run.Type("EnvironmentManager PurchaseRoom 2");
                 Assert.Equal(CurrencyGeneratorRarity.Silver, trophies.GetLowestRarity());
                 Assert.Equal(new[] { CurrencyGeneratorRarity.Count, CurrencyGeneratorRarity.Count, CurrencyGeneratorRarity.Silver }, earned);
+                // 20 + 200 + 2000 a second, times the Silver trophy's 1.5
+                Assert.Equal(3330, Rooms.CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.AllOnline), 6);
             }
         }
 

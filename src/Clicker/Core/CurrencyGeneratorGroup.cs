@@ -78,7 +78,8 @@ namespace Clicker.Core
 
         public double GetMultiplier(MultiplierTypes types, double time)
         {
-            return m_valueMultipliers.GetMultiplier(types, time) * m_speedMultipliers.GetMultiplier(types, time);
+            return m_valueMultipliers.GetMultiplier(types, time) * m_speedMultipliers.GetMultiplier(types, time)
+                * ((types & MultiplierTypes.Trophy) != 0 ? GetTrophyMultiplier() : 1);
         }
 
         public int RoomsUnlockedCount()
