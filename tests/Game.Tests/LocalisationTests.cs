@@ -22,6 +22,7 @@ namespace Game.Tests
                 run.Type("Localisation SetLanguage german");
                 Assert.Equal("Rang #5", localisation.TranslateWithParameter("PVP_TIER_RANK", 5));
                 Assert.Equal("Waffenkammer", localisation.Translate(LocalisationStrings.GetRoomName(0, 1)));
+                Assert.Equal("4. Thronhalle", localisation.Translate(LocalisationStrings.GetLocationNameNumbered(3)));
                 Assert.Equal("Rang #3", text.text);
                 text.SetLocalisedTextParams(4);
                 Assert.Equal("Rang #4", text.text);

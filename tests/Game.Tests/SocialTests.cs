@@ -48,6 +48,11 @@ namespace Game.Tests
                 Assert.False(share);
                 Assert.Null(manager.Camera.targetTexture);
                 Assert.False(manager.Camera.gameObject.activeSelf);
+
+                run.Type("Localisation SetLanguage german");
+                manager.ShareCharacter(App.Get<CharacterManager>().GetDefenderByStringId("imp"));
+                Assert.Equal("Mein Verlies", manager.CurrentShare.Title);
+                Assert.Equal("Mein Kobold bewacht mein Verlies. Wagst du einen Überfall?", manager.CurrentShare.Message);
             }
         }
 
