@@ -11,6 +11,7 @@ public class EnvironmentRaidManager : MonoBehaviour
 	private RaidLocators m_raidLocators;
 
 	private readonly List<SpellVisual> m_spellVisuals = new List<SpellVisual>();
+	private readonly Dictionary<Projectile, RaidProjectile> m_projectiles = new Dictionary<Projectile, RaidProjectile>();
 
 	public RaidLocators RaidLocators { get { return m_raidLocators; } }
 
@@ -43,6 +44,35 @@ public class EnvironmentRaidManager : MonoBehaviour
 			view.Initialise(trap);
 			view.gameObject.SetActive(true);
 		}
+		raidManager.OnProjectileAdded += AddProjectile;
+		raidManager.OnProjectileRemoved += projectile => { Destroy(m_projectiles[projectile].gameObject); m_projectiles.Remove(projectile); };
+		raidManager.OnProjectileImpactAdded += AddProjectileImpact;
+		raidManager.OnProjectileImpactRemoved += impact => Destroy(impact.gameObject);
+	}
+
+	/// <summary>
+	/// A shot shows as a copy of RaidManager's projectile template, from its attacker's place on
+	/// the floor of its room, until it is done.
+	/// </summary>
+	private void AddProjectile(Projectile projectile)
+	{
+		RaidLocators locators = EnvironmentManager.GetFloor(projectile.RoomIndex).RaidLocators;
+		RaidProjectile view = Instantiate(ManagerCollection.Get<RaidManager>().ProjectileTemplate, transform, false).GetComponent<RaidProjectile>();
+		view.gameObject.SetActive(true);
+		view.Initialise(projectile, RaidCharacter.CalculatePosition(locators.StartLocator.localPosition, locators.EndLocator.localPosition, projectile.RoomPosition));
+		m_projectiles[projectile] = view;
+	}
+
+	/// <summary>
+	/// Its impact, the template's RaidProjectileImpact, shows where it hit until its animation ends.
+	/// </summary>
+	private void AddProjectileImpact(Projectile projectile, Vector3 position)
+	{
+		GameObject template = ManagerCollection.Get<RaidManager>().ProjectileTemplate.GetComponentInChildren<RaidProjectileImpact>(true).gameObject;
+		RaidProjectileImpact impact = Instantiate(template, EnvironmentManager.GetFloor(projectile.RoomIndex).RaidLocators.AttackerLocator, false).GetComponent<RaidProjectileImpact>();
+		impact.transform.localPosition = position;
+		impact.Initialise(projectile.EnvironmentIndex);
+		impact.gameObject.SetActive(true);
 	}
 
 	public void AddSpellVisual(SpellVisual spellVisual)

@@ -163,6 +163,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnArchersShotShowsWhileItFliesAndItsImpactWhereItHitsUntilTheImpactEnds()
+        {
+            using (var run = Start())
+            {
+                Profile.Instance.GetWallet(Currency.SoftCurrency).Add(1e6);
+                run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
+                var archer = App.Get<CharacterManager>().GetDefenderByStringId("goblin_archer");
+                archer.Adopt();
+                App.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignDefender(archer, 0, 0);
+                Assert.True(App.Get<AuditManager>().StartAudit(0));
+                RaidProjectile shot = null;
+                for (int i = 0; i < 200 && shot == null; i++) { run.Type("wait 0.05"); shot = Object.FindObjectOfType<RaidProjectile>(); }
+                Assert.Same(archer, shot.Projectile.Attacker);
+                System.Func<RaidProjectileImpact> impact = () => Object.FindObjectsOfType<RaidProjectileImpact>().FirstOrDefault(v => v.gameObject.activeInHierarchy);
+                for (int i = 0; i < 20 && impact() == null; i++) run.Type("wait 0.05");
+                var shown = impact();
+                Assert.Equal(0, shown.EnvironmentIndex);
+                run.Type("wait 0.2");
+                Assert.False(shot);
+                Assert.True(shown);
+                run.Type("wait 1");
+                Assert.False(shown);
+            }
+        }
+
+        [Fact]
         public void TappingADefenderOrATrapInTheOwnDungeonPokesItWithItsPokeSound()
         {
             using (var run = Start())
