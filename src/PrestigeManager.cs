@@ -28,6 +28,7 @@ public class PrestigeManager : MonoBehaviour, IDataLoadable
     private bool m_alwaysAllowPrestige;
 
     [SerializeField] private PrestigeVisualDatabase m_visualDatabase;
+    [SerializeField] private PrestigeSequenceLoader m_sequenceLoader;
 
     //Anywhere this total is used, the sum is calculated and rounded down.
     //n real = (n * (n + 1) / 2) * n (where n is total rooms or total stars or total challenges won)
@@ -42,6 +43,7 @@ public class PrestigeManager : MonoBehaviour, IDataLoadable
 
     void Awake()
     {
+        OnPrestigeVisualPass += () => m_sequenceLoader.Load();
     }
 
     /// <summary>

@@ -129,8 +129,11 @@ namespace Game.Tests
                 Assert.Equal(1 + 9, reward.Upgrades);
                 Assert.Equal(24, reward.Audits);
                 Assert.Equal(23, reward.Raids);
+                var scroll = UnityEngine.GameObject.Find("Scroll").GetComponent<UnityEngine.UI.Image>();
+                Assert.Null(scroll.sprite);
                 run.Type("PrestigeManager Prestige");
                 Assert.Equal(57, Value(Currency.PrestigeCurrency));
+                Assert.Equal("PrestigeScroll", scroll.sprite.name);
                 Assert.Equal(Profile.DefaultSoftCurrency, Value(Currency.SoftCurrency));
                 Assert.Equal(0, App.Get<CurrencyGeneratorManager>().CalculateTotalRoomLevel());
                 Assert.Equal(0, App.RaidManager.TotalRaidsWonThisPrestige);
