@@ -27,6 +27,8 @@ namespace Game.Tests
                 Assert.True(SceneManager.GetSceneByName("DefenderSelectPopup").isLoaded);
                 // One offset above the popup under it, and the bars hidden as its row says.
                 Assert.Equal(200, scenes.CurrentPopup.PopupCanvas.sortingOrder);
+                // Its canvas draws with the UI camera (CanvasSetup).
+                Assert.Same(App.Get<Cameras>().UICamera, scenes.CurrentPopup.PopupCanvas.worldCamera);
                 Assert.Null(GameObject.Find("BottomBar"));
 
                 run.Type("DefenderSelectPopup Close");
