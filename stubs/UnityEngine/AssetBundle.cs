@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's AssetBundle: a bundle is JSON text, one entry per asset name
 // holding that asset's fields (a TextAsset's text is its entry); LoadAsset makes the asset from them
-// as Resources.Load does from a data file. No bundle is written, so loading one from a missing file
-// gives null, as Unity does.
+// as Resources.Load does from a data file. Loading one from a missing file gives null, as Unity does
+// (the localisation bundles ship as blank placeholders in player/StreamingAssets).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -33,18 +33,10 @@ namespace Game.Tests
         public void ChangingLanguageSwapsArtAndCultureAndIsKept()
         {
             var run = new GameRun();
-            var holder = new GameObject("Logo");
-            holder.SetActive(false);
-            var image = holder.AddComponent<Image>();
-            holder.AddComponent<LocaliseImage>().Key = "Logo";
-            var sprite = new GameObject("LogoSprite").AddComponent<SpriteRenderer>();
-            sprite.transform.SetParent(holder.transform);
-            sprite.gameObject.AddComponent<LocaliseSpriteRenderer>().Key = "Logo";
-            var renderer = new GameObject("LogoMesh").AddComponent<Renderer>();
-            renderer.transform.SetParent(holder.transform);
-            renderer.material = Resources.Load<Material>("Localisation/Art/logo_material_english");
-            renderer.gameObject.AddComponent<LocaliseMaterial>().Key = "Logo";
-            holder.SetActive(true);
+            // The prestige sequence's title: a localised image, sprite and material.
+            var image = GameObject.Find("PrestigeTitle").GetComponent<Image>();
+            var sprite = GameObject.Find("PrestigeTitleSprite").GetComponent<SpriteRenderer>();
+            var renderer = GameObject.Find("PrestigeTitleMesh").GetComponent<Renderer>();
             run.Type("wait 0.1");
             Assert.Equal("logo_english", image.sprite.name);
             Assert.Equal("en-US", LocalisationCultureInfo.CultureInfo.Name);
@@ -54,6 +46,8 @@ namespace Game.Tests
             Assert.Equal("logo_material_german", sprite.material.name);
             Assert.Equal("logo_material_german", renderer.material.name);
             Assert.Equal("de-DE", LocalisationCultureInfo.CultureInfo.Name);
+            // Each language's image and material bundles open.
+            Assert.DoesNotContain(run.Log, l => l.Contains("Unable to open archive file"));
             using (run = run.Restart())
             {
                 Assert.Equal("german", Localisation.Instance.CurrentLanguage);
