@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// The raid side of the dungeon view: its raid locators give the floors' measures (the floors are
-/// alike), and the spell visuals playing in the dungeon show only while their location is shown.
+/// alike), the spell visuals playing in the dungeon show only while their location is shown, and
+/// the raid's shots and their impacts show.
 /// </summary>
 public class EnvironmentRaidManager : MonoBehaviour
 {

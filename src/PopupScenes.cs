@@ -8,8 +8,8 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// Stands in for the content of the popup and section scenes, which are not written: when a scene
 /// named in SceneTransitionManager's table loads, it gets one root object holding a Canvas (set up
-/// for the UI camera by CanvasSetup) and the
-/// Popup class named like the scene, or a plain Popup when there is no such class, with its
+/// for the UI camera by CanvasSetup) and the Popup class named like the scene, or a plain Popup
+/// when there is no such class, with its
 /// serialized fields from Resources/Settings/&lt;scene&gt; when that file exists; the objects those
 /// fields hold belong to the scene.
 /// </summary>
