@@ -149,13 +149,42 @@ namespace Game.Tests
                 Assert.False(floor.TapRoom(Vector3.zero));
                 Assert.Equal(before - 2, health());
 
-                // Five rooms (LVL002) tap for 4.
-                EnvironmentManager.Context.MultiBuyValue = 4;
-                run.Type("EnvironmentManager PurchaseRoom 0", "wait 0.2");
-                before = health();
-                Assert.True(before > 0);
-                Assert.True(floor.TapRoom(Vector3.zero));
-                Assert.Equal(before - 4, health());
+                // Five rooms (LVL002) tap for 4, 25 (LVL004) for 16, 50 (LVL005) for 32 (the raider has 8 left).
+                foreach (var (buy, damage) in new[] { (4, 4), (20, 16), (25, 32) })
+                {
+                    EnvironmentManager.Context.MultiBuyValue = buy;
+                    run.Type("EnvironmentManager PurchaseRoom 0", "wait 0.2");
+                    before = health();
+                    Assert.True(before > 0);
+                    Assert.True(floor.TapRoom(Vector3.zero));
+                    Assert.Equal(System.Math.Max(0, before - damage), health());
+                }
+            }
+        }
+
+        [Fact]
+        public void AnArchersShotShowsWhileItFliesAndItsImpactWhereItHitsUntilTheImpactEnds()
+        {
+            using (var run = Start())
+            {
+                Profile.Instance.GetWallet(Currency.SoftCurrency).Add(1e6);
+                run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
+                var archer = App.Get<CharacterManager>().GetDefenderByStringId("goblin_archer");
+                archer.Adopt();
+                App.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignDefender(archer, 0, 0);
+                Assert.True(App.Get<AuditManager>().StartAudit(0));
+                RaidProjectile shot = null;
+                for (int i = 0; i < 200 && shot == null; i++) { run.Type("wait 0.05"); shot = Object.FindObjectOfType<RaidProjectile>(); }
+                Assert.Same(archer, shot.Projectile.Attacker);
+                System.Func<RaidProjectileImpact> impact = () => Object.FindObjectsOfType<RaidProjectileImpact>().FirstOrDefault(v => v.gameObject.activeInHierarchy);
+                for (int i = 0; i < 20 && impact() == null; i++) run.Type("wait 0.05");
+                var shown = impact();
+                Assert.Equal(0, shown.EnvironmentIndex);
+                run.Type("wait 0.2");
+                Assert.False(shot);
+                Assert.True(shown);
+                run.Type("wait 1");
+                Assert.False(shown);
             }
         }
 

@@ -95,6 +95,9 @@ namespace Game.Tests
                 // About 1000 gold: a tenth, then a tenth of the rest.
                 Assert.InRange(audit.CurrencyLost, 185, 215);
                 Assert.Equal(0, App.RaidManager.AuditRaidsWonThisPrestige);
+                var texts = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Select(t => t.text).ToList();
+                Assert.Contains("Raiders defeated: <color=FF0000>0</color>/2", texts);
+                Assert.Contains("Crypt audits", texts);
 
                 run.Type("RaidSummaryScreen OkayButtonPressed", "wait 0.5");
                 Assert.Equal(PopupType.None, Shown);
@@ -125,8 +128,11 @@ namespace Game.Tests
                 Assert.Equal(1 + 9, reward.Upgrades);
                 Assert.Equal(24, reward.Audits);
                 Assert.Equal(23, reward.Raids);
+                var scroll = UnityEngine.GameObject.Find("Scroll").GetComponent<UnityEngine.UI.Image>();
+                Assert.Null(scroll.sprite);
                 run.Type("PrestigeManager Prestige");
                 Assert.Equal(57, Value(Currency.PrestigeCurrency));
+                Assert.Equal("PrestigeScroll", scroll.sprite.name);
                 Assert.Equal(Profile.DefaultSoftCurrency, Value(Currency.SoftCurrency));
                 Assert.Equal(0, App.Get<CurrencyGeneratorManager>().CalculateTotalRoomLevel());
                 Assert.Equal(0, App.RaidManager.TotalRaidsWonThisPrestige);

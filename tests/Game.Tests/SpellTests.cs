@@ -107,7 +107,7 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Guards the first of two rooms with the dragon and starts an audit, whose raider (30 health) comes in.</summary>
+        /// <summary>Guards the first of two rooms with the dragon and starts an audit, whose raider (30 health) comes in, before the dragon's first shot lands.</summary>
         internal static Raider RaiderInTheDragonsRoom(GameRun run)
         {
             Profile.Instance.GetWallet(Currency.SoftCurrency).Add(2000, EconomyTracking.Context.None);
@@ -115,7 +115,7 @@ namespace Game.Tests
             var dragon = App.Get<CharacterManager>().GetDefenderByStringId("dragon");
             dragon.Adopt();
             App.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignDefender(dragon, 0, 0);
-            run.Type("AuditManager StartAudit 0", "wait 0.1");
+            run.Type("AuditManager StartAudit 0", "wait 0.05");
             return App.RaidManager.GetCurrentAudit().RaidingParty.AliveRaiders[0];
         }
 
