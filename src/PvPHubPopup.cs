@@ -255,6 +255,7 @@ public class PvPHubPopup : Popup
         {
             // Active raids will be moved into the character offline state if the player confirmed continuing (on the conflict popup).
             App.RaidManager.PostponeActiveRaids();
+            m_attackerPicker.Populate();
             ShowPage(Page.AttackerPicker);
         }
     }

@@ -9,10 +9,36 @@ public class RaiderPicker : MonoBehaviour
 {
     [SerializeField]
     private int m_maxPicked = 5;
+    [SerializeField]
+    private RaiderPickerItem m_itemTemplate = null;
+    [SerializeField]
+    private RaiderSelectStats m_stats = null;
 
     private readonly List<Character> m_picked = new List<Character>();
+    private readonly List<RaiderPickerItem> m_items = new List<RaiderPickerItem>();
 
     public List<Character> Picked { get { return m_picked; } }
+
+    /// <summary>
+    /// Lists the player's owned monsters, a copy of the item template each.
+    /// </summary>
+    public void Populate()
+    {
+        m_items.ForEach(item => Destroy(item.gameObject));
+        m_items.Clear();
+        foreach (Defender defender in ManagerCollection.Get<CharacterManager>().Defenders.FindAll(d => d.IsOwned))
+        {
+            RaiderPickerItem item = Instantiate(m_itemTemplate, transform);
+            item.Initialise(defender);
+            item.MarkPicked(m_picked);
+            m_items.Add(item);
+        }
+    }
+
+    public void ShowStats(Character character)
+    {
+        m_stats.Show(character);
+    }
 
     public bool IsThisCharacterPicked(Character character)
     {
@@ -30,15 +56,12 @@ public class RaiderPicker : MonoBehaviour
     /// </summary>
     public bool TogglePicked(Character character)
     {
-        if (m_picked.Remove(character))
+        bool picked = !m_picked.Remove(character) && !isPickedListFull();
+        if (picked)
         {
-            return false;
+            m_picked.Add(character);
         }
-        if (isPickedListFull())
-        {
-            return false;
-        }
-        m_picked.Add(character);
-        return true;
+        m_items.ForEach(item => item.MarkPicked(m_picked));
+        return picked;
     }
 }

@@ -99,9 +99,8 @@ namespace Game.Tests
                 var dragon = App.Get<CharacterManager>().GetDefenderByStringId("dragon");
                 dragon.Adopt();
                 var raids = App.OnlineServiceManager.AttackRaidManager;
-                run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked");
-                App.SceneManager.GetCurrentPopup<PvPHubPopup>().RaiderPicker.TogglePicked(dragon);
-                run.Type("PvPHubPopup RaiderPickerReadyClicked", "wait 4");
+                run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked",
+                    "RaiderPickerItem(Clone)#1 Select", "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4");
                 Assert.Equal(PVPAttackRaidManager.State.Raiding, raids.CurrentState);
                 run.Type("RaidManager SpawnNextPvPRaider", "wait 20");
                 Assert.Equal(PVPAttackRaidManager.State.DisplayingRaidResults, raids.CurrentState);
