@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Clicker.Core;
 using UnityEngine;
@@ -125,11 +126,15 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
     }
 
     /// <summary>
-    /// Shows an opponent's dungeon at the location the raid is set up in; false when that is no
-    /// location.
+    /// Shows an opponent's dungeon at the location the raid is set up in, or, for an opponent who
+    /// set none, the first where they bought a room; false when that is no location.
     /// </summary>
     public bool LoadRemoteDungeon(AppServer.UserState opponent, PvPRaidSetup raidSetup)
     {
+        if (raidSetup.EnvironmentIndex < 0)
+        {
+            raidSetup.EnvironmentIndex = Math.Max(0, Array.FindIndex(opponent.loc, rooms => Array.Exists(rooms, level => level > 0)));
+        }
         if (CurrencyGeneratorManager.Instance.GetCurrencyGeneratorGroup(raidSetup.EnvironmentIndex) == null)
         {
             return false;

@@ -122,6 +122,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APlayerWhoSetNoLocationHasTheDungeonTheyUploadedLoaded()
+        {
+            // Three alike, nearer the dragon's power than any bot, so the match-up is one of them.
+            for (int i = 0; i < 3; i++) m_server.AddPlayer("Rival", "{\"loc\": [[0, 0, 0], [1, 0, 0]], \"dloc\": -1, \"def_pow\": 60}");
+            using (var run = Start())
+            {
+                App.Get<CharacterManager>().GetDefenderByStringId("dragon").Adopt();
+                run.Type("PVPAttackRaidManager SkipBots", "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked",
+                    "RaiderPickerItem(Clone)#1 Select", "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4");
+                // Loaded where the rooms were bought; with no defender there, it is not raided.
+                Assert.DoesNotContain("Error: Failed to load remote dungeon!", run.Log);
+                Assert.Contains("Error: Opponent had no raidable dungeons!", run.Log);
+            }
+        }
+
+        [Fact]
         public void ACancelledMatchUpOrAForfeitedRaidSubmitsNothing()
         {
             using (var run = Start())
