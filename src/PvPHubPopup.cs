@@ -326,6 +326,23 @@ public class PvPHubPopup : Popup
         }
     }
 
+    /// <summary>
+    /// Buys the hub's key chest, RaidChestManager's current one, for raid keys; without enough
+    /// keys the not-enough-keys popup shows instead.
+    /// </summary>
+    public void KeyChestClicked()
+    {
+        RaidChestManager chests = App.Get<RaidChestManager>();
+        if (chests.CanAffordPurchase())
+        {
+            StartCoroutine(chests.PurchaseChestRoutine(chests.CurrentChest));
+        }
+        else
+        {
+            App.SceneManager.ShowPopup(PopupType.NotEnoughRaidKeys);
+        }
+    }
+
     public void SkipResultsSequenceStep()
     {
         m_skip = true;

@@ -178,10 +178,14 @@ public class RaidChestManager : MonoBehaviour, IInitialised, IProfileDelegate, I
 
     /// <summary>
     /// The server decides whether the chest may open; either way its unlock timestamp becomes the
-    /// new reset time.
+    /// new reset time. Without a chest nothing is asked.
     /// </summary>
     public IEnumerator PurchaseChestRoutine(Chest chest)
     {
+        if (chest == null)
+        {
+            yield break;
+        }
         var events = ManagerCollection.Get<OnlineServiceManager>().GetService<EventService>();
         var asyncOp = events.OpenChest(EventID, GetNextChestDefinition().KeyChestCooldownSeconds);
         yield return StartCoroutine(asyncOp.RetryableWait());

@@ -163,19 +163,25 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheKeyChestIsBoughtWhenTheServerAllowsAndNothingIsSpentWhenItRefuses()
+        public void TheHubsKeyChestIsBoughtForKeysWhenTheServerAllowsAndRefusedWithoutKeys()
         {
             using (var run = Start())
             {
-                Keys.Add(12);
                 var chests = App.Get<RaidChestManager>();
                 Assert.Equal(1, chests.EventID);
-                Assert.Equal(1, RunClosingChests(run, chests.PurchaseChestRoutine(chests.CurrentChest)));
+                // Neither without a chest nor without keys is the server asked.
+                run.Type("RaidChestManager PurchaseChestRoutine", "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup KeyChestClicked", "wait 0.5");
+                Assert.NotNull(App.SceneManager.GetCurrentPopup<NotEnoughRaidKeysPopup>());
+                Assert.Equal(0, chests.TimeRemaining);
+
+                Keys.Add(12);
+                run.Type("key Escape", "wait 0.2", "PvPHubPopup KeyChestClicked", "wait 0.5", "ChestOpenScreen Close", "wait 0.2");
                 Assert.Equal(7, Keys.Value);
                 Assert.InRange(chests.TimeRemaining, 3590, 3600);
 
                 // The next chest waits out the hour the server set.
-                Assert.Equal(0, RunClosingChests(run, chests.PurchaseChestRoutine(chests.CurrentChest)));
+                run.Type("PvPHubPopup KeyChestClicked", "wait 0.5");
+                Assert.Null(App.SceneManager.GetCurrentPopup<ChestOpenScreen>());
                 Assert.Equal(7, Keys.Value);
             }
         }
