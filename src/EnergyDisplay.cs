@@ -68,6 +68,14 @@ public class EnergyDisplay : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// A tap on the keys opens the popup that resets the key timer.
+	/// </summary>
+	public void _ButtonPressed()
+	{
+		ManagerCollection.Get<SceneTransitionManager>().ShowPopup(PopupType.EnergyPurchase);
+	}
+
 	private void OnEnergyTimerExpired()
 	{
 		Refresh();

@@ -106,6 +106,36 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void TheHubShowsTheKeysStillToFindAndTheirTimerWhoseTapOpensTheResetPopup()
+        {
+            using (var run = Start())
+            {
+                Matchmake(run);
+                WinStars(6);
+                run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 1.5");
+                Transform bar = GameObject.Find("RaidingBar").transform;
+                Assert.Equal("9", bar.Find("Quantity").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.True(bar.Find("Timer").gameObject.activeSelf);
+                run.Type("RaidingBar _ButtonPressed", "wait 0.1");
+                Assert.NotNull(App.SceneManager.GetCurrentPopup<EnergyPurchasePopup>());
+            }
+        }
+
+        [Fact]
+        public void FindingTheLastKeyShowsTheBonusWhoseCollectionGivesStarsAndXP()
+        {
+            using (var run = Start())
+            {
+                run.Type("LeaderboardEventManager UpdateEnergyAndKeys 15", "wait 0.2");
+                Assert.Equal("+5", GameObject.Find("Quantity").GetComponent<UnityEngine.UI.Text>().text);
+                run.Type("EnergyBonusPopup _CollectButtonPressed", "wait 0.2");
+                Assert.Equal(20, App.Get<StarManager>().AttackStarWallet.Value);
+                Assert.Equal(20, App.Get<PlayerLevel>().TotalXP);
+                Assert.True(App.Get<EnergyManager>().HasCollectedBonus);
+            }
+        }
+
         static EnergyPurchasePopup ShowEnergyPurchase(GameRun run)
         {
             App.SceneManager.ShowPopup(PopupType.EnergyPurchase);
