@@ -79,6 +79,19 @@ public class Popup : MonoBehaviour, IAnimationStateCompleteListener
 
     public virtual void OnPopupFocused()
     {
+        StartCoroutine(RefreshOnceLoaded());
+    }
+
+    /// <summary>
+    /// A popup focused by its own load refreshes once the load has finished, so that Refresh may
+    /// load other popups.
+    /// </summary>
+    private IEnumerator RefreshOnceLoaded()
+    {
+        while (SingletonInstance<SceneTransitionManager>.Instance.IsLoadInProgress)
+        {
+            yield return null;
+        }
         Refresh();
     }
 

@@ -84,11 +84,12 @@ public class TopEmployeeResult
 		UserScore.Tier = LeaderboardEventManagerUtilities.GetTierIdFromLeaderboardEntry(UserScore);
 
         var tehDaRewards = new LeaderboardDailyRewardsData();
+        // Each tier keeps the event's final reward; the player's own are added to them.
+        tehDaRewards.FinalRewards = new List<LeaderboardDailyReward>(Event.FinalRewards ?? new List<LeaderboardDailyReward>());
 
         // If there are any rewards at all.
         if (result.Reward != null && result.Reward.Items.Count > 0)
         {
-            tehDaRewards.FinalRewards = new List<LeaderboardDailyReward>();
             tehDaRewards.UnclaimedDailyRewards = new List<LeaderboardDailyReward>();
             for (int i = 0; i < result.Reward.Items.Count; ++i)
             {

@@ -237,5 +237,20 @@ namespace Game.Tests
                 Assert.Equal(3, Keys.Value);
             }
         }
+
+        [Fact]
+        public void AnEndedEventsStandingsShowWhenTheHubIsOpenedLaterAndEachTierItsOwnFinalChest()
+        {
+            using (var run = Start())
+            {
+                Score(run, 0, 10);
+                MoveClocks(run, TimeSpan.FromDays(7.01));
+                run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 0.5");
+                Assert.NotNull(App.SceneManager.GetCurrentPopup<TopEmployeeEventResultPopup>());
+                Assert.DoesNotContain(run.Log, line => line.Contains("at PrizeTierPopulator.Populate"));
+                run.Type("TopEmployeeEventResultPopup Close", "wait 0.5", "ChestOpenScreen Close", "wait 0.5", "PrizeTier(Clone)#3 OnChestPressed", "wait 0.2");
+                Assert.Equal("leaderboard_tier_3", App.SceneManager.GetCurrentPopup<ChestInfoPopup>().Chest.Definition.ID);
+            }
+        }
     }
 }
