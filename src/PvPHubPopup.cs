@@ -600,6 +600,7 @@ public class PvPHubPopup : Popup
 
         var leaderboard = App.OnlineServiceManager.LeaderboardEntries;
         PopulateTopThree(leaderboard, m_topEntry1, m_topEntry2, m_topEntry3);
+        m_leaderboard.GetComponent<LeaderboardPopulator>().Populate(leaderboard);
     }
 
 

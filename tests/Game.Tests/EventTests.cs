@@ -92,6 +92,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheHubShowsTheWholeLeaderboardBelowItsTopThreeWithThePlayersOwnRow()
+        {
+            using (var run = Start())
+            {
+                for (int score = 20; score <= 50; score += 10)
+                    Done(run, Events.SetUserLeaderboardData("1", m_server.AddPlayer("Rival" + score, "{}").ToString(), "{\"score\": " + score + "}"));
+                Score(run, 0, 10);
+                run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5", "SceneTransitionManager ShowPopup PvPHub", "wait 1");
+                Assert.Equal("RIVAL20", UnityEngine.GameObject.Find("Entry(Clone)").transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.Equal("#5", UnityEngine.GameObject.Find("Local").transform.Find("Rank").GetComponent<UnityEngine.UI.Text>().text);
+            }
+        }
+
+        [Fact]
         public void ARaidWithPickedRaidersSubmitsItsScoreAndTurnsStarsIntoKeysAndXP()
         {
             using (var run = Start())
