@@ -255,6 +255,7 @@ public class PvPHubPopup : Popup
         {
             // Active raids will be moved into the character offline state if the player confirmed continuing (on the conflict popup).
             App.RaidManager.PostponeActiveRaids();
+            m_attackerPicker.Populate();
             ShowPage(Page.AttackerPicker);
         }
     }
@@ -322,6 +323,23 @@ public class PvPHubPopup : Popup
             {
                 Close();
             }
+        }
+    }
+
+    /// <summary>
+    /// Buys the hub's key chest, RaidChestManager's current one, for raid keys; without enough
+    /// keys the not-enough-keys popup shows instead.
+    /// </summary>
+    public void KeyChestClicked()
+    {
+        RaidChestManager chests = App.Get<RaidChestManager>();
+        if (chests.CanAffordPurchase())
+        {
+            StartCoroutine(chests.PurchaseChestRoutine(chests.CurrentChest));
+        }
+        else
+        {
+            App.SceneManager.ShowPopup(PopupType.NotEnoughRaidKeys);
         }
     }
 
@@ -582,6 +600,7 @@ public class PvPHubPopup : Popup
 
         var leaderboard = App.OnlineServiceManager.LeaderboardEntries;
         PopulateTopThree(leaderboard, m_topEntry1, m_topEntry2, m_topEntry3);
+        m_leaderboard.GetComponent<LeaderboardPopulator>().Populate(leaderboard);
     }
 
 

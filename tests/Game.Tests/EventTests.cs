@@ -92,6 +92,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheHubShowsTheWholeLeaderboardBelowItsTopThreeWithThePlayersOwnRow()
+        {
+            using (var run = Start())
+            {
+                for (int score = 20; score <= 50; score += 10)
+                    Done(run, Events.SetUserLeaderboardData("1", m_server.AddPlayer("Rival" + score, "{}").ToString(), "{\"score\": " + score + "}"));
+                Score(run, 0, 10);
+                run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5", "SceneTransitionManager ShowPopup PvPHub", "wait 1");
+                Assert.Equal("RIVAL20", UnityEngine.GameObject.Find("Entry(Clone)").transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.Equal("#5", UnityEngine.GameObject.Find("Local").transform.Find("Rank").GetComponent<UnityEngine.UI.Text>().text);
+            }
+        }
+
+        [Fact]
         public void ARaidWithPickedRaidersSubmitsItsScoreAndTurnsStarsIntoKeysAndXP()
         {
             using (var run = Start())
@@ -99,9 +113,8 @@ namespace Game.Tests
                 var dragon = App.Get<CharacterManager>().GetDefenderByStringId("dragon");
                 dragon.Adopt();
                 var raids = App.OnlineServiceManager.AttackRaidManager;
-                run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked");
-                App.SceneManager.GetCurrentPopup<PvPHubPopup>().RaiderPicker.TogglePicked(dragon);
-                run.Type("PvPHubPopup RaiderPickerReadyClicked", "wait 4");
+                run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked",
+                    "RaiderPickerItem(Clone)#1 Select", "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4");
                 Assert.Equal(PVPAttackRaidManager.State.Raiding, raids.CurrentState);
                 run.Type("RaidManager SpawnNextPvPRaider", "wait 20");
                 Assert.Equal(PVPAttackRaidManager.State.DisplayingRaidResults, raids.CurrentState);
@@ -119,6 +132,22 @@ namespace Game.Tests
                 Assert.False(App.Get<FomoStoreManager>().PurchaseOffer(App.Get<FomoStoreManager>().Offers[0]));
                 run.Type("wait 0.2");
                 Assert.NotNull(App.SceneManager.GetCurrentPopup<NotEnoughRaidKeysPopup>());
+            }
+        }
+
+        [Fact]
+        public void APlayerWhoSetNoLocationHasTheDungeonTheyUploadedLoaded()
+        {
+            // Three alike, nearer the dragon's power than any bot, so the match-up is one of them.
+            for (int i = 0; i < 3; i++) m_server.AddPlayer("Rival", "{\"loc\": [[0, 0, 0], [1, 0, 0]], \"dloc\": -1, \"def_pow\": 60}");
+            using (var run = Start())
+            {
+                App.Get<CharacterManager>().GetDefenderByStringId("dragon").Adopt();
+                run.Type("PVPAttackRaidManager SkipBots", "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked",
+                    "RaiderPickerItem(Clone)#1 Select", "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4");
+                // Loaded where the rooms were bought; with no defender there, it is not raided.
+                Assert.DoesNotContain("Error: Failed to load remote dungeon!", run.Log);
+                Assert.Contains("Error: Opponent had no raidable dungeons!", run.Log);
             }
         }
 
@@ -148,19 +177,25 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheKeyChestIsBoughtWhenTheServerAllowsAndNothingIsSpentWhenItRefuses()
+        public void TheHubsKeyChestIsBoughtForKeysWhenTheServerAllowsAndRefusedWithoutKeys()
         {
             using (var run = Start())
             {
-                Keys.Add(12);
                 var chests = App.Get<RaidChestManager>();
                 Assert.Equal(1, chests.EventID);
-                Assert.Equal(1, RunClosingChests(run, chests.PurchaseChestRoutine(chests.CurrentChest)));
+                // Neither without a chest nor without keys is the server asked.
+                run.Type("RaidChestManager PurchaseChestRoutine", "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup KeyChestClicked", "wait 0.5");
+                Assert.NotNull(App.SceneManager.GetCurrentPopup<NotEnoughRaidKeysPopup>());
+                Assert.Equal(0, chests.TimeRemaining);
+
+                Keys.Add(12);
+                run.Type("key Escape", "wait 0.2", "PvPHubPopup KeyChestClicked", "wait 0.5", "ChestOpenScreen Close", "wait 0.2");
                 Assert.Equal(7, Keys.Value);
                 Assert.InRange(chests.TimeRemaining, 3590, 3600);
 
                 // The next chest waits out the hour the server set.
-                Assert.Equal(0, RunClosingChests(run, chests.PurchaseChestRoutine(chests.CurrentChest)));
+                run.Type("PvPHubPopup KeyChestClicked", "wait 0.5");
+                Assert.Null(App.SceneManager.GetCurrentPopup<ChestOpenScreen>());
                 Assert.Equal(7, Keys.Value);
             }
         }
@@ -214,6 +249,21 @@ namespace Game.Tests
                 run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5");
                 Assert.Null(App.SceneManager.GetCurrentPopup<TopEmployeeEventResultPopup>());
                 Assert.Equal(3, Keys.Value);
+            }
+        }
+
+        [Fact]
+        public void AnEndedEventsStandingsShowWhenTheHubIsOpenedLaterAndEachTierItsOwnFinalChest()
+        {
+            using (var run = Start())
+            {
+                Score(run, 0, 10);
+                MoveClocks(run, TimeSpan.FromDays(7.01));
+                run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 0.5");
+                Assert.NotNull(App.SceneManager.GetCurrentPopup<TopEmployeeEventResultPopup>());
+                Assert.DoesNotContain(run.Log, line => line.Contains("at PrizeTierPopulator.Populate"));
+                run.Type("TopEmployeeEventResultPopup Close", "wait 0.5", "ChestOpenScreen Close", "wait 0.5", "PrizeTier(Clone)#3 OnChestPressed", "wait 0.2");
+                Assert.Equal("leaderboard_tier_3", App.SceneManager.GetCurrentPopup<ChestInfoPopup>().Chest.Definition.ID);
             }
         }
     }
