@@ -212,14 +212,8 @@ public class App : MonoBehaviour, IProfileDelegate
         {
             profile.Register(profileDelegate);
         }
+        // Profile.Load runs the Initialise pass from App's PostLoadProfile, before the others'.
         profile.Load();
-        yield return null;
-
-        SetLoadStep(LoadStep.Initialise);
-        foreach (var initialised in Managers<IInitialised>())
-        {
-            initialised.Initialise();
-        }
         var updatableManager = Get<UpdatableManager>();
         foreach (var updatable in Managers<IUpdatable>())
         {
@@ -331,7 +325,16 @@ public class App : MonoBehaviour, IProfileDelegate
         m_lastSeenTimestamp = (double)KeyValueStorage.GetValue(LastSeenKey, 0.0);
     }
 
+    /// <summary>
+    /// App is the first delegate: the managers initialise once every profile part is loaded and
+    /// before any PostLoadProfile casts the saved perks or tells listeners, with no frame between.
+    /// </summary>
     public void PostLoadProfile()
     {
+        SetLoadStep(LoadStep.Initialise);
+        foreach (var initialised in Managers<IInitialised>())
+        {
+            initialised.Initialise();
+        }
     }
 }

@@ -166,6 +166,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASavedKeyChestTimeLoadsWithoutAnErrorAtTheNextStart()
+        {
+            var run = Start();
+            Keys.Add(5);
+            RunClosingChests(run, App.Get<RaidChestManager>().PurchaseChestRoutine(App.Get<RaidChestManager>().CurrentChest));
+            using (run = Start(run.Restart()))
+            {
+                Assert.InRange(App.Get<RaidChestManager>().TimeRemaining, 3500, 3600);
+                Assert.DoesNotContain(run.Log, l => l.Contains("RaidChestManager.Update"));
+            }
+        }
+
+        [Fact]
         public void RaidsOnThePlayersDungeonBecomeDefenceResultsAndReadingThemMarksThemRead()
         {
             var run = Start();

@@ -197,5 +197,28 @@ namespace Game.Tests
                 Assert.Equal(0, App.Get<MonthlyGemCardManager>().DailyRewardsRemaining);
             }
         }
+
+        [Fact]
+        public void APaidMonthlyCardAndSubscriptionLoadAfterARestartAndKeepTheirPerks()
+        {
+            com.melrilor.AndroidStore.AccountPays = true;
+            m_server.SetRemoteConfig(12, "RemoteSettings", NoRemoteVerification);
+            var run = StartAnew();
+            run.Type("EnvironmentManager PurchaseRoom 0");
+            App.Get<PurchaseManager>().PurchaseProduct(Product("MonthlyCard"));
+            run.Type("wait 0.5", "ThankYouPopup Close", "wait 0.5");
+            // The receipt check, which the server stand-in refuses, would give these times.
+            var times = new Dictionary<string, object> { { "start_timestamp", DKCTime.UtcNowTimestamp }, { "expiry_timestamp", DKCTime.UtcNowTimestamp + DKCTime.SECONDS_PER_DAY } };
+            App.Get<SubscriptionManager>().AddSubscription(Subscription.ConstructFromDataTree("InvestmentScheme", "{\"orderId\": \"GPA.1\"}", times));
+            // PERK_GOLD: a tenth more gold.
+            Assert.Equal(1.1, App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.AllOnline), 4);
+            using (run = StartAnew(run))
+            {
+                Assert.True(App.HasInitialized);
+                Assert.True(App.Get<SubscriptionManager>().IsActive("InvestmentScheme"));
+                Assert.Equal(1.1, App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.AllOnline), 4);
+                Assert.DoesNotContain(run.Log, l => l.Contains("No spell definition found"));
+            }
+        }
     }
 }
