@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -10,10 +11,15 @@ public class ChestOpenScreen : Popup
     private ChestOpenSummary m_summary;
 
     /// <summary>
-    /// Lists what the chest gave.
+    /// Lists what the chest gave; an inbox claim-all's also its monthly card payouts.
     /// </summary>
-    public void Show(Chest chest)
+    public void Show(Chest chest, List<RewardContent> monthlyRewards = null)
     {
+        if (monthlyRewards != null)
+        {
+            m_summary.InitialiseFromClaimAll(chest.Rewards, monthlyRewards);
+            return;
+        }
         m_summary.Initialise(chest.Rewards, null);
     }
 }

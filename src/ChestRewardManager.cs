@@ -17,7 +17,7 @@ public class ChestRewardManager : MonoBehaviour
     /// <summary>
     /// A missing chest (an id the table lacks) is reported and grants nothing.
     /// </summary>
-    public IEnumerator ObtainChestRoutine(Chest chest, EconomyTracking.Context context, LimitedTimeOffer offer)
+    public IEnumerator ObtainChestRoutine(Chest chest, EconomyTracking.Context context, LimitedTimeOffer offer, List<RewardContent> monthlyRewards = null)
     {
         if (chest == null)
         {
@@ -29,7 +29,7 @@ public class ChestRewardManager : MonoBehaviour
         var sceneManager = ManagerCollection.Get<SceneTransitionManager>();
         yield return sceneManager.LoadPopupAysnc(PopupType.ChestSummary);
         ChestOpenScreen screen = sceneManager.GetCurrentPopup<ChestOpenScreen>();
-        screen.Show(chest);
+        screen.Show(chest, monthlyRewards);
         yield return screen.WaitForClose();
     }
 
@@ -99,12 +99,11 @@ public class ChestRewardManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Grants the inbox claim's combined chest (each part under its own context). The other two
-    /// arguments are what the claim summary shows: the non-monthly totals and one payout per
-    /// monthly card message.
+    /// Grants the inbox claim's combined chest (each part under its own context), then the claim
+    /// summary shows what it granted and one payout per monthly card message.
     /// </summary>
     public void ObtainInboxMultipleRewards(FakeChest chest, List<RewardContent> monthlyRewards, Chest fakeChest)
     {
-        CollectChestRewards(chest);
+        StartCoroutine(ObtainChestRoutine(chest, EconomyTracking.Context.Inbox, null, monthlyRewards));
     }
 }

@@ -237,7 +237,7 @@ public class InboxManager : MonoBehaviour, IProfileDelegate, IInitialised
 
     /// <summary>
     /// After the refresher's Messages step: the backend's messages replace the online ones held,
-    /// keeping the ones already taken in.
+    /// keeping the ones already taken in; a new one marked AutoClaim is claimed at once.
     /// </summary>
     void RefreshStepCompleted(OnlineServiceRefresher.RefreshStep step)
     {
@@ -262,6 +262,10 @@ public class InboxManager : MonoBehaviour, IProfileDelegate, IInitialised
             {
                 m_messages.Add(message);
                 changed = true;
+                if (message.IsBoolToggled(Fields.AutoClaim))
+                {
+                    ClaimMessage(message);
+                }
             }
         }
         changed |= m_messages.RemoveAll(message => message is OnlineInboxMessage && !guids.Contains(message.GUID)) > 0;

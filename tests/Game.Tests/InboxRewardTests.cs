@@ -63,6 +63,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACommandMessageMarkedAutoClaimRunsAtTheRefreshThatBringsIt()
+        {
+            using (var run = Start())
+            {
+                Send("gold", 6, "\"command\": 4, \"command_parameter\": \"777\", \"auto_claim\": \"true\"");
+                run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5");
+                Assert.Equal(777, Value(Currency.SoftCurrency));
+                Assert.Empty(App.Get<InboxManager>().GetMessages(InboxMessageType.CommandMessage));
+            }
+        }
+
+        [Fact]
+        public void ClaimingAllShowsTheSummaryOfWhatWasGranted()
+        {
+            Send("a", 0, "\"premium_currency\": 25");
+            Send("b", 0, "\"premium_currency\": 5, \"raid_key_currency\": 2");
+            using (var run = Start())
+            {
+                run.Type("InboxManager ClaimAllRewardMessages", "wait 0.2");
+                Assert.Equal(30, Value(Currency.PremiumCurrency));
+                var summary = UnityEngine.Object.FindObjectOfType<ChestOpenSummary>().transform;
+                Assert.Equal("+<img=premium/>30", summary.Find("CustomerService/Currency/Premium/Text").GetComponent<SmartText>().text);
+                Assert.Equal("+<img=attack_key/>2", summary.Find("CustomerService/Currency/RaidKey/Text").GetComponent<SmartText>().text);
+                Assert.False(summary.Find("MonthlyCard").gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
         public void AMessageNamingAnUnknownChestOrCollectableTypeGrantsNothingAndACommandWithoutParameterDoesNothing()
         {
             Send("chest", 0, "\"premium_currency\": 25, \"chest_id\": \"no_such_chest\"");

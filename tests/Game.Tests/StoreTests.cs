@@ -60,6 +60,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AfterARejectedBackendCatalogueTheSavedProductsArePriced()
+        {
+            var run = Start();
+            m_server.SetRemoteConfig(12, "ProductCatalogue", BackendCatalogue(6));
+            using (run = Start(run.Restart()))
+            {
+                Assert.Contains("ProductCatalogue: load failed, version mismatch - catalogue ignored", run.Log);
+                Assert.Equal("$4.99", Catalogue["ChestBundle1"].PurchaseInformation.Pricing.GetLocalisedPrice());
+            }
+        }
+
+        [Fact]
         public void APurchaseIsRefusedUnpaidAndNothingIsGrantedOrSavedAsBought()
         {
             using (var run = Start())

@@ -8,7 +8,7 @@ namespace MelriLor.Store
 	/// <summary>
 	/// The store: keeps the product catalogue (the profile's copy first, then the backend's) and the
 	/// platform's in-app purchase manager (Google Play's on Android, the stub in the editor), asks
-	/// the store for the products' prices whenever the catalogue is updated, passes purchases on and
+	/// the store for the products' prices whenever the catalogue is updated or its update fails, passes purchases on and
 	/// tells listeners how each one ends.
 	/// </summary>
 	public class StoreManager : MonoBehaviour, IInitialised
@@ -54,6 +54,7 @@ namespace MelriLor.Store
 		public void Initialise()
 		{
 			m_catalogue.CatalogueUpdated += m_iapManager.RequestInfoForProducts;
+			m_catalogue.CatalogueUpdateFailed += m_iapManager.RequestInfoForProducts;
 			m_catalogue.Start();
 			m_catalogue.Downloader = new RemoteConfigCatalogueDownloader(m_catalogue, ManagerCollection.Get<RemoteConfigManager>());
 		}
@@ -66,6 +67,7 @@ namespace MelriLor.Store
 			if (m_iapManager != null)
 			{
 				m_catalogue.CatalogueUpdated -= m_iapManager.RequestInfoForProducts;
+				m_catalogue.CatalogueUpdateFailed -= m_iapManager.RequestInfoForProducts;
 				m_iapManager.ProductInformationRequestSucceeded -= OnProductInformationRequestSucceeded;
 				m_iapManager.ProductInformationRequestFailed -= OnProductInformationRequestFailed;
 				m_iapManager.PurchaseSucceeded -= OnPurchaseSucceeded;

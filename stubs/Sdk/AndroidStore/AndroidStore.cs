@@ -1,5 +1,5 @@
 // Stand-in for the Java store plugin com.melrilor.AndroidStore (Google Play billing), reached through
-// AndroidJavaObject. It lists the app's products with their prices as the Play Store would, and the
+// AndroidJavaObject. It lists the products the game asks about with their prices as the Play Store would, and the
 // device's account owns nothing and cannot pay: every purchase comes back cancelled, consuming finds
 // nothing owned and no purchase verifies. Only a test may set AccountPays: then a listed product is
 // bought, the purchase is signed here, verifies, and is owned until consumed. Replies go, as
@@ -13,7 +13,7 @@ namespace com.melrilor
 {
     public class AndroidStore
     {
-        /// <summary>The Play Store's listing of the app's products: id, type, price in micros of USD, title.</summary>
+        /// <summary>The prices and titles the Play Store gives some of the app's products: id, type, price in micros of USD, title.</summary>
         private static readonly (string id, string type, long micros, string title)[] s_listing =
         {
             ("gempack_1", "inapp", 990000, "Pile of Gems"),
@@ -27,6 +27,8 @@ namespace com.melrilor
 
         private string m_messageObject;
         private MessageQueue m_messages;
+        /// <summary>The products the game asked about, by id, with their type: the Play Store lists them.</summary>
+        private readonly Dictionary<string, string> m_listed = new Dictionary<string, string>();
         private string[] m_iapDetails = new string[0];
         private string[] m_subsDetails = new string[0];
         private string m_purchaseFailedMessage;
@@ -60,7 +62,7 @@ namespace com.melrilor
             return this;
         }
 
-        /// <summary>Details of the asked products the listing has; the others are left out.</summary>
+        /// <summary>Details of the asked products, which are listed from then on.</summary>
         public void RequestProductInfo(string[] inAppIds, string[] subscriptionIds)
         {
             m_iapDetails = Details(inAppIds, "inapp");
@@ -70,7 +72,7 @@ namespace com.melrilor
 
         public void Purchase(string productId, bool subscription)
         {
-            bool listed = System.Array.Exists(s_listing, p => p.id == productId && p.type == (subscription ? "subs" : "inapp"));
+            bool listed = m_listed.TryGetValue(productId, out string type) && type == (subscription ? "subs" : "inapp");
             if (listed && AccountPays)
             {
                 string token = System.Guid.NewGuid().ToString("N");
@@ -123,23 +125,24 @@ namespace com.melrilor
         PurchaseData GetSinglePurchaseData() { return m_purchase; }
         ConsumeData GetConsumeData() { return m_consumed; }
 
-        static string[] Details(string[] ids, string type)
+        /// <summary>An asked product the table does not price costs $1.99 under its own id.</summary>
+        string[] Details(string[] ids, string type)
         {
             var details = new List<string>();
-            foreach (var product in s_listing)
+            foreach (var id in ids)
             {
-                if (product.type == type && System.Array.IndexOf(ids, product.id) >= 0)
+                m_listed[id] = type;
+                var product = System.Array.Find(s_listing, p => p.id == id);
+                long micros = product.id != null ? product.micros : 1990000;
+                details.Add(MiniJSON.Json.Serialize(new Dictionary<string, object>
                 {
-                    details.Add(MiniJSON.Json.Serialize(new Dictionary<string, object>
-                    {
-                        { "productId", product.id },
-                        { "type", product.type },
-                        { "price", "$" + (product.micros / 1000000m).ToString("0.00", CultureInfo.InvariantCulture) },
-                        { "price_amount_micros", product.micros },
-                        { "price_currency_code", "USD" },
-                        { "title", product.title },
-                    }));
-                }
+                    { "productId", id },
+                    { "type", type },
+                    { "price", "$" + (micros / 1000000m).ToString("0.00", CultureInfo.InvariantCulture) },
+                    { "price_amount_micros", micros },
+                    { "price_currency_code", "USD" },
+                    { "title", product.title ?? id },
+                }));
             }
             return details.ToArray();
         }
