@@ -26,8 +26,6 @@ public class DailyPayoutTimerDisplay : MonoBehaviour
 
     private void RefreshPaydayTimer()
     {
-        List<LeaderboardDailyReward> rewards = m_leaderboardManager.CurrentEvent.TodaysDailyRewards;
-
         int timerSeconds = m_leaderboardManager.SecondsUntilNextDailyRewardPayout;
 
         // The text is rebuilt only when the second count changes, not every frame.

@@ -15,11 +15,10 @@ namespace Game.Tests
         static MelriLor.Core.Wallet Keys { get { return Profile.Instance.GetWallet(Currency.RaidKeyCurrency); } }
         static double Wallet(Currency currency) { return Profile.Instance.GetWallet(currency).Value; }
 
-        /// <summary>Presses buy on an offer and confirms, as FomoItemPopulator and the popup do.</summary>
-        static void Buy(GameRun run, FomoOffer offer)
+        /// <summary>Presses buy on the store section's first offer and confirms.</summary>
+        static void Buy(GameRun run)
         {
-            App.Get<FomoStoreManager>().OpenPurchaseConfirmation(offer);
-            run.Type("wait 0.1", "ConfirmCollectablePurchasePopup ConfirmPressed", "wait 0.1");
+            run.Type("Offer1 OnBuyPressed", "wait 0.1", "ConfirmCollectablePurchasePopup ConfirmPressed", "wait 0.1");
         }
 
         [Fact]
@@ -32,11 +31,13 @@ namespace Game.Tests
             Assert.False(common.IsOwned);
 
             Keys.Add(20);
-            Buy(run, offers[0]);
+            run.Type("SceneTransitionManager ShowPopup Store", "wait 0.1");
+            Buy(run);
             Assert.Equal(15, Keys.Value);
             Assert.True(common.IsOwned);
+            Assert.Equal("10", GameObject.Find("Offer1").transform.Find("Price").GetComponent<UnityEngine.UI.Text>().text);
             int duplicates = common.Duplicates;
-            Buy(run, offers[0]);
+            Buy(run);
             Assert.Equal(5, Keys.Value);
             Assert.Equal(duplicates + 1, common.Duplicates);
             string[] ids = offers.Select(o => o.Id).ToArray();
@@ -47,7 +48,8 @@ namespace Game.Tests
                 Assert.Equal(ids, offers.Select(o => o.Id));
                 Assert.Equal(2, offers[0].PurchaseCount);
                 // The third costs 15: with 5 keys nothing is spent and the not-enough-keys popup opens.
-                Buy(run, offers[0]);
+                run.Type("SceneTransitionManager ShowPopup Store", "wait 0.1");
+                Buy(run);
                 Assert.Equal(5, Keys.Value);
                 Assert.Equal(2, offers[0].PurchaseCount);
                 Assert.Equal(PopupType.NotEnoughRaidKeys, App.SceneManager.CurrentPopupType);

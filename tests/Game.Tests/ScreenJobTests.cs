@@ -200,23 +200,17 @@ namespace Game.Tests
         {
             using (var run = Start())
             {
-                var product = Singleton<StoreManager>.Instance.Catalogue["MonthlyCard"];
-                var panel = Build<MonthlyCardPopulator>(
-                    "\"MonthlyCardPopulator\": {\"m_expectedProductIdentifier\": \"MonthlyCard\", \"m_titleText\": \"Title/MelriLor.Localisation.LocaliseText\", \"m_totalText\": \"Total/UnityEngine.UI.Text\","
-                    + " \"m_costText\": \"Cost/StoreItemText\", \"m_extendText\": \"Extend\", \"m_normalArea\": \"Normal\", \"m_remainingArea\": \"Remaining\", \"m_daysRemaining\": \"Days/UnityEngine.UI.Text\","
-                    + " \"m_nextPayoutTime\": \"Payout/UnityEngine.UI.Text\", \"m_collectButton\": \"Collect/DKCButton\"}",
-                    string.Join(", ", Child("Title", TextComponent + ", \"MelriLor.Localisation.LocaliseText\": {}"), Child("Total", TextComponent),
-                        Child("Cost", TextComponent + ", \"StoreItemText\": {\"m_text\": \"UnityEngine.UI.Text\"}"), Child("Extend"), Child("Normal"), Child("Remaining"),
-                        Child("Days", TextComponent), Child("Payout", TextComponent),
-                        Child("Collect", "\"UnityEngine.UI.Button\": {}, \"DKCButton\": {\"m_button\": \"UnityEngine.UI.Button\"}")));
-                panel.Populate(product);
+                run.Type("SceneTransitionManager ShowPopup Store", "wait 0.1");
+                var panel = GameObject.Find("MonthlyCard").GetComponent<MonthlyCardPopulator>();
                 Assert.Equal("Monthly Card", Text(panel.gameObject, "Title"));
                 Assert.Equal("$4.99", Text(panel.gameObject, "Cost"));
                 Assert.Equal("300", Text(panel.gameObject, "Total"));
                 Assert.False(panel.transform.Find("Days").gameObject.activeSelf);
+                // The week's event ends in a week, its daily rewards pay out in a day.
+                Assert.Equal("6d 23h", Text(panel.gameObject, "Payday"));
+                Assert.Equal("23h 59m", Text(panel.gameObject, "DailyPayout/Timer"));
 
-                panel.Purchase();
-                run.Type("wait 0.5");
+                run.Type("MonthlyCard Purchase", "wait 0.5");
                 Assert.Contains(run.Log, l => l.EndsWith("StoreManager: purchase failed: Purchase cancelled: the account has no way to pay"));
                 Assert.Empty(App.Get<LifetimeStats>().LifetimePurchaseStats.Purchases);
                 Assert.Null(App.Get<MonthlyCardManager>().GetMonthlyCard("MonthlyCard"));
@@ -225,7 +219,7 @@ namespace Game.Tests
                 // A verified purchase would add the card; only the investment plan's card makes an investor.
                 App.Get<MonthlyCardManager>().AddMonthly("MonthlyCard");
                 Assert.False(App.Get<InvestorManager>().IsInvestor);
-                panel.Populate(product);
+                run.Type("StoreSection Refresh");
                 Assert.True(panel.transform.Find("Days").gameObject.activeSelf);
                 Assert.Equal("30", Text(panel.gameObject, "Days"));
             }

@@ -86,8 +86,9 @@ namespace Game.Tests
                 try
                 {
                     var product = Catalogue["GemPack1"];
-                    Assert.True(Singleton<StoreManager>.Instance.PurchaseProduct(product, null));
-                    run.Type("wait 0.1");
+                    run.Type("SceneTransitionManager ShowPopup Store", "wait 0.1");
+                    Assert.Equal("$0.99", UnityEngine.GameObject.Find("GemPack1").transform.Find("Price").GetComponent<UnityEngine.UI.Text>().text);
+                    run.Type("GemPack1 Purchase", "wait 0.5");
                     Assert.Equal(new[] { "Purchase cancelled: the account has no way to pay" }, failures);
                     Assert.Empty(successes);
                     Assert.Equal(0, product.PurchaseCount);
