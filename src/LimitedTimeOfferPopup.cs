@@ -1,5 +1,6 @@
 using MelriLor.Core;
 using MelriLor.Store;
+using UnityEngine;
 
 /// <summary>
 /// The popup of the running limited-time offer: its visuals show the bundle offered now, and buying
@@ -7,6 +8,9 @@ using MelriLor.Store;
 /// </summary>
 public class LimitedTimeOfferPopup : Popup
 {
+	[SerializeField]
+	private LimitedTimeOfferPopupVisuals m_visuals;
+
 	private LimitedTimeOffer m_offer;
 
 	public LimitedTimeOffer Offer { get { return m_offer; } }
@@ -14,15 +18,20 @@ public class LimitedTimeOfferPopup : Popup
 	protected override void Awake()
 	{
 		base.Awake();
-		foreach (LimitedTimeOfferPopupVisuals visuals in GetComponentsInChildren<LimitedTimeOfferPopupVisuals>(true))
-		{
-			visuals.Popup = this;
-		}
+		m_visuals.Popup = this;
 	}
 
+	/// <summary>
+	/// Takes the running offer; its chest shows the price of the bundle offered now.
+	/// </summary>
 	public override void Refresh()
 	{
 		m_offer = ManagerCollection.Get<LimitedTimeOfferManager>().GetMostRecentOffer();
+		StoreProduct product;
+		if (m_offer != null && Singleton<StoreManager>.Instance.Catalogue.TryGetProduct(m_offer.ProductID, out product))
+		{
+			m_visuals.ChestStoreItemPopulator.Populate(product, product.ProductPurchasing[m_offer.BundleIndex]);
+		}
 	}
 
 	/// <summary>

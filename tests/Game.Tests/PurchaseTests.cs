@@ -123,6 +123,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheOfferPopupShowsItsBundlesPriceAndItsPurchaseIsRefusedUnpaid()
+        {
+            m_server.AddMessage(1000, "{\"guid\": \"lto\", \"data\": {\"message_type_enum\": 4, \"event_id\": \"lto_imp_week\", \"product_id\": \"LTOImpWeek\"}}");
+            using (var run = StartAnew())
+            {
+                run.Type("SceneTransitionManager ShowPopup LimitedTimeOffer", "wait 0.1");
+                Assert.Equal("$1.99", UnityEngine.GameObject.Find("OfferVisuals").transform.Find("Chest/Price").GetComponent<UnityEngine.UI.Text>().text);
+                run.Type("OfferVisuals _Purchase", "wait 0.5");
+                Assert.Contains("Warning: StoreManager: purchase failed: Purchase cancelled: the account has no way to pay", run.Log);
+            }
+        }
+
+        [Fact]
         public void NoPurchaseStartsWhileAnotherIsUnderWay()
         {
             using (var run = StartAnew())

@@ -11,6 +11,19 @@ namespace Game.Tests
     public class ScreenPopupTests
     {
         [Fact]
+        public void TheSuperChargerPopupsWheelSpinsOntoASlotOfTheMultiplierWon()
+        {
+            using (var run = new GameRun())
+            {
+                run.Type("SceneTransitionManager ShowPopup SuperCharger", "wait 0.1", "IVIWheel SpinWheelSequence 3", "wait 10");
+                var wheel = GameObject.Find("IVIWheel");
+                Assert.True(wheel.GetComponent<Animator>().GetBool("Glow3x"));
+                // The 3x slots are the odd ones, 45 degrees apart.
+                Assert.Equal(45, wheel.transform.Find("Wheel").localRotation.eulerAngles.z % 90, 1);
+            }
+        }
+
+        [Fact]
         public void ShowingAPopupLoadsAndPushesItsSceneAndClosingPopsIt()
         {
             using (var run = new GameRun())
