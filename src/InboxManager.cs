@@ -245,7 +245,8 @@ public class InboxManager : MonoBehaviour, IProfileDelegate, IInitialised
         {
             return;
         }
-        var backendMessages = m_onlineServiceManager.GetPCubedService<MessagingService>().AllMessages;
+        // A copy: claiming a message marks it read, which takes it out of the service's list.
+        var backendMessages = new List<PCubedMessage>(m_onlineServiceManager.GetPCubedService<MessagingService>().AllMessages);
         var guids = new HashSet<string>();
         bool changed = false;
         foreach (var backendMessage in backendMessages)

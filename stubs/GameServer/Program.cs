@@ -1,5 +1,6 @@
 // Stand-in for the game server and the PCubed backend: dotnet run --project stubs/GameServer [port]
-// serves on 127.0.0.1 (default port 8470) until it is stopped.
+// serves on 127.0.0.1 (default port 8470) until it is stopped. A line "message <pcubed id> <json>" on
+// its standard input holds a backend message for that player.
 using System;
 using System.Threading;
 
@@ -14,6 +15,15 @@ namespace GameServer
             {
                 server.Start();
                 Console.WriteLine("Game server stand-in on " + server.Url);
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                {
+                    string[] words = line.Split(' ', 3);
+                    if (words.Length == 3 && words[0] == "message")
+                    {
+                        server.AddMessage(long.Parse(words[1]), words[2]);
+                    }
+                }
                 Thread.Sleep(Timeout.Infinite);
             }
             return 0;
