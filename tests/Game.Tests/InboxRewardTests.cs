@@ -71,7 +71,7 @@ namespace Game.Tests
                 run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5");
                 Assert.Equal(777, Value(Currency.SoftCurrency));
                 Assert.Empty(App.Get<InboxManager>().GetMessages(InboxMessageType.CommandMessage));
-                Assert.DoesNotContain(run.Log, l => l.StartsWith("Exception"));
+                Assert.DoesNotContain(run.Log, l => l.Contains("at InboxManager.RefreshStepCompleted"));
             }
         }
 

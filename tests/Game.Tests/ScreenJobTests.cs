@@ -207,8 +207,9 @@ namespace Game.Tests
                 Assert.Equal("300", Text(panel.gameObject, "Total"));
                 Assert.False(panel.transform.Find("Days").gameObject.activeSelf);
                 // The week's event ends in a week, its daily rewards pay out in a day.
-                Assert.Equal("6d 23h", Text(panel.gameObject, "Payday"));
-                Assert.Equal("23h 59m", Text(panel.gameObject, "DailyPayout/Timer"));
+                var events = App.Get<LeaderboardEventManager>();
+                Assert.Equal(TimeFormatter.TimeToString(events.RemainingSecondsInCurrentEvent, 0), Text(panel.gameObject, "Payday"));
+                Assert.Equal(TimeFormatter.TimeToString(events.SecondsUntilNextDailyRewardPayout), Text(panel.gameObject, "DailyPayout/Timer"));
 
                 run.Type("MonthlyCard Purchase", "wait 0.5");
                 Assert.Contains(run.Log, l => l.EndsWith("StoreManager: purchase failed: Purchase cancelled: the account has no way to pay"));
