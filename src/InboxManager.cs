@@ -237,7 +237,7 @@ public class InboxManager : MonoBehaviour, IProfileDelegate, IInitialised
 
     /// <summary>
     /// After the refresher's Messages step: the backend's messages replace the online ones held,
-    /// keeping the ones already taken in.
+    /// keeping the ones already taken in; a new one marked AutoClaim is claimed at once.
     /// </summary>
     void RefreshStepCompleted(OnlineServiceRefresher.RefreshStep step)
     {
@@ -245,7 +245,8 @@ public class InboxManager : MonoBehaviour, IProfileDelegate, IInitialised
         {
             return;
         }
-        var backendMessages = m_onlineServiceManager.GetPCubedService<MessagingService>().AllMessages;
+        // A copy: claiming a message marks it read, which takes it out of the service's list.
+        var backendMessages = new List<PCubedMessage>(m_onlineServiceManager.GetPCubedService<MessagingService>().AllMessages);
         var guids = new HashSet<string>();
         bool changed = false;
         foreach (var backendMessage in backendMessages)
@@ -262,6 +263,10 @@ public class InboxManager : MonoBehaviour, IProfileDelegate, IInitialised
             {
                 m_messages.Add(message);
                 changed = true;
+                if (message.IsBoolToggled(Fields.AutoClaim))
+                {
+                    ClaimMessage(message);
+                }
             }
         }
         changed |= m_messages.RemoveAll(message => message is OnlineInboxMessage && !guids.Contains(message.GUID)) > 0;

@@ -123,6 +123,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheOfferPopupShowsItsBundlesPriceAndItsPurchaseIsRefusedUnpaid()
+        {
+            m_server.AddMessage(1000, "{\"guid\": \"lto\", \"data\": {\"message_type_enum\": 4, \"event_id\": \"lto_imp_week\", \"product_id\": \"LTOImpWeek\"}}");
+            using (var run = StartAnew())
+            {
+                run.Type("SceneTransitionManager ShowPopup LimitedTimeOffer", "wait 0.1");
+                Assert.Equal("$1.99", UnityEngine.GameObject.Find("OfferVisuals").transform.Find("Chest/Price").GetComponent<UnityEngine.UI.Text>().text);
+                run.Type("OfferVisuals _Purchase", "wait 0.5");
+                Assert.Contains("Warning: StoreManager: purchase failed: Purchase cancelled: the account has no way to pay", run.Log);
+            }
+        }
+
+        [Fact]
         public void NoPurchaseStartsWhileAnotherIsUnderWay()
         {
             using (var run = StartAnew())
@@ -195,6 +208,29 @@ namespace Game.Tests
                 Assert.Equal(0, card.DailyRewardsRemaining);
                 Assert.Null(cards.GetMonthlyCard("MonthlyCard"));
                 Assert.Equal(0, App.Get<MonthlyGemCardManager>().DailyRewardsRemaining);
+            }
+        }
+
+        [Fact]
+        public void APaidMonthlyCardAndSubscriptionLoadAfterARestartAndKeepTheirPerks()
+        {
+            com.melrilor.AndroidStore.AccountPays = true;
+            m_server.SetRemoteConfig(12, "RemoteSettings", NoRemoteVerification);
+            var run = StartAnew();
+            run.Type("EnvironmentManager PurchaseRoom 0");
+            App.Get<PurchaseManager>().PurchaseProduct(Product("MonthlyCard"));
+            run.Type("wait 0.5", "ThankYouPopup Close", "wait 0.5");
+            // The receipt check, which the server stand-in refuses, would give these times.
+            var times = new Dictionary<string, object> { { "start_timestamp", DKCTime.UtcNowTimestamp }, { "expiry_timestamp", DKCTime.UtcNowTimestamp + DKCTime.SECONDS_PER_DAY } };
+            App.Get<SubscriptionManager>().AddSubscription(Subscription.ConstructFromDataTree("InvestmentScheme", "{\"orderId\": \"GPA.1\"}", times));
+            // PERK_GOLD: a tenth more gold.
+            Assert.Equal(1.1, App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.AllOnline), 4);
+            using (run = StartAnew(run))
+            {
+                Assert.True(App.HasInitialized);
+                Assert.True(App.Get<SubscriptionManager>().IsActive("InvestmentScheme"));
+                Assert.Equal(1.1, App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.AllOnline), 4);
+                Assert.DoesNotContain(run.Log, l => l.Contains("No spell definition found"));
             }
         }
     }
