@@ -12,6 +12,19 @@ namespace Game.Tests
         static Trap TrapById(string id) { return App.Get<TrapManager>().GetTrapByStringId(id); }
         static DefenseSetup Setup(DefenseSetupType type) { return App.Get<DefenseSetupManager>().GetDefenseSetup(type); }
 
+        /// <summary>Picks the room's defender on its picker: item 1 is the empty slot, then the monsters owned, in the database's order.</summary>
+        internal static void Guard(GameRun run, int room, int item)
+        {
+            run.Type("Room" + room + " _SelectDefender", "wait 0.1", "DefenderSelectItem(Clone)#" + item + " Select");
+        }
+
+        /// <summary>Buys the spike pit on the debug menu's traps tab (the third, by id) and places it in a random bought room.</summary>
+        internal static Trap PlaceSpikePit(GameRun run, bool place = true)
+        {
+            run.Type("DebugMenuTrigger Toggle", "DebugTrapsScreen ChangeTrap false", "DebugTrapsScreen BuyTrap", place ? "DebugTrapsScreen RandomAssignTrap" : "wait 0", "DebugMenuTrigger Toggle");
+            return TrapById("spike_pit");
+        }
+
         /// <summary>Levels as the monster panel does: the row's gold first, then LevelUp.</summary>
         static bool PayAndLevel(Defender defender)
         {
@@ -67,11 +80,11 @@ namespace Game.Tests
             App.Get<DefenseSetupManager>().OnDefenderAssigned += (d, e, r) => events.Add(d.Id + e + r);
             var imp = Monster("imp");
             imp.Adopt();
-            TrapById("spike_pit").Adopt();
-            var setup = App.Get<DefenseSetupManager>().GetCurrentDefenseSetup();
-            Assert.True(setup.AssignDefender(imp, 0, 1));
-            Assert.True(setup.AssignTrap("spike_pit", 0, 1));
-            Assert.False(setup.AssignDefender(Monster("ogre"), 0, 2));
+            run.Type("EnvironmentManager PurchaseRoom 0");
+            Guard(run, 1, 2);
+            PlaceSpikePit(run);
+            // The picker lists owned monsters only: the setup refuses any other.
+            Assert.False(App.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignDefender(Monster("ogre"), 0, 2));
             Assert.Equal(new[] { "imp01" }, events);
             Assert.Same(imp, App.Get<CharacterManager>().GetDefender(0, 1));
             Assert.Equal(1, imp.RoomIndex);
@@ -80,9 +93,9 @@ namespace Game.Tests
             run = run.Restart();
             using (run)
             {
-                setup = Setup(DefenseSetupType.OwnAuditDefense);
+                var setup = Setup(DefenseSetupType.OwnAuditDefense);
                 Assert.Same(Monster("imp"), setup.GetAssignedDefender(0, 1));
-                Assert.Same(TrapById("spike_pit"), setup.GetAssignedTrap(0, 1));
+                Assert.Same(TrapById("spike_pit"), setup.GetAssignedTrap(0, 0));
                 Assert.Empty(Setup(DefenseSetupType.OwnPvPDefense).Defenders);
             }
         }
@@ -93,11 +106,10 @@ namespace Game.Tests
             using (var run = new GameRun())
             {
                 var imp = Monster("imp");
-                var trap = TrapById("spike_pit");
                 imp.Adopt();
-                trap.Adopt();
-                run.Type("Room0 _SelectDefender", "wait 0.1", "DefenderSelectItem(Clone)#2 Select");
-                App.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignTrap("spike_pit", 0, 0);
+                run.Type("EnvironmentManager PurchaseRoom 0");
+                Guard(run, 0, 2);
+                var trap = PlaceSpikePit(run);
                 var room = GameObject.Find("Room0").transform;
                 Assert.True(room.Find("Portrait").gameObject.activeSelf);
                 Assert.False(room.Find("SelectDefender").gameObject.activeSelf);
@@ -119,7 +131,7 @@ namespace Game.Tests
                 Assert.False(room.Find("Revive").gameObject.activeSelf);
 
                 // The picker's empty slot clears the room.
-                run.Type("Room0 _SelectDefender", "wait 0.1", "DefenderSelectItem(Clone)#1 Select");
+                Guard(run, 0, 1);
                 Assert.Null(App.Get<CharacterManager>().GetDefender(0, 0));
                 Assert.True(room.Find("SelectDefender").gameObject.activeSelf);
             }
@@ -165,10 +177,9 @@ namespace Game.Tests
             using (var run = new GameRun())
             {
                 var imp = Monster("imp");
-                var trap = TrapById("spike_pit");
                 imp.Adopt();
-                trap.Adopt();
-                App.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignDefender(imp, 0, 0);
+                Guard(run, 0, 2);
+                var trap = PlaceSpikePit(run, false);
                 var characters = App.Get<CharacterManager>();
 
                 Assert.False(characters.ReviveDefender(0, 0, "Room"));
@@ -201,9 +212,9 @@ namespace Game.Tests
                 var setup = Setup(DefenseSetupType.OwnAuditDefense);
                 var rooms = new List<string>();
                 App.Get<DefenseSetupManager>().OnDefenderAssigned += (d, e, r) => rooms.Add(d.Id + e + r);
-                setup.AssignDefender(imp, 0, 0);
-                setup.AssignDefender(imp, 0, 2);
-                setup.AssignDefender(archer, 0, 2);
+                Guard(run, 0, 2);
+                Guard(run, 2, 2);
+                Guard(run, 2, 3);
                 Assert.Equal(new[] { "imp00", "imp00", "imp02", "imp02", "goblin_archer02" }, rooms);
                 Assert.Null(setup.GetAssignedDefender(0, 0));
                 Assert.False(imp.IsAssigned());

@@ -171,7 +171,7 @@ namespace Game.Tests
                 run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
                 var archer = App.Get<CharacterManager>().GetDefenderByStringId("goblin_archer");
                 archer.Adopt();
-                App.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignDefender(archer, 0, 0);
+                CollectionTests.Guard(run, 0, 2);
                 Assert.True(App.Get<AuditManager>().StartAudit(0));
                 RaidProjectile shot = null;
                 for (int i = 0; i < 200 && shot == null; i++) { run.Type("wait 0.05"); shot = Object.FindObjectOfType<RaidProjectile>(); }
@@ -193,12 +193,10 @@ namespace Game.Tests
         {
             using (var run = Start())
             {
-                var imp = App.Get<CharacterManager>().GetDefenderByStringId("imp");
-                imp.Adopt();
-                App.Get<TrapManager>().GetTrapByStringId("spike_pit").Adopt();
-                var setup = App.Get<DefenseSetupManager>().GetCurrentDefenseSetup();
-                setup.AssignDefender(imp, 0, 0);
-                setup.AssignTrap("spike_pit", 0, 0);
+                App.Get<CharacterManager>().GetDefenderByStringId("imp").Adopt();
+                run.Type("EnvironmentManager PurchaseRoom 0");
+                CollectionTests.Guard(run, 0, 2);
+                CollectionTests.PlaceSpikePit(run);
                 run.Type("wait 0.1");
                 var floor = (RoomUI)EnvironmentManager.GetFloor(0);
                 System.Func<string[]> clips = () => App.SoundManager.GetComponents<AudioSource>().Where(s => s.clip != null).Select(s => s.clip.name).ToArray();

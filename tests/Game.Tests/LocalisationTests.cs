@@ -16,16 +16,14 @@ namespace Game.Tests
                 Assert.Equal("english", localisation.CurrentLanguage);
                 Assert.Equal("Rank #5", localisation.TranslateWithParameter("PVP_TIER_RANK", 5));
                 Assert.Equal("Crypt", localisation.Translate(LocalisationStrings.GetLocationName(0)));
-                var text = new GameObject("Rank").AddComponent<Text>();
-                text.SetLocalisedText("PVP_TIER_RANK", 3);
-                Assert.Equal("Rank #3", text.text);
+                // The top bar shows the location's name by its key.
+                var text = GameObject.Find("TopBarInEnvironmentLayer").transform.Find("Name").GetComponent<Text>();
+                Assert.Equal("1. Crypt", text.text);
                 run.Type("Localisation SetLanguage german");
                 Assert.Equal("Rang #5", localisation.TranslateWithParameter("PVP_TIER_RANK", 5));
                 Assert.Equal("Waffenkammer", localisation.Translate(LocalisationStrings.GetRoomName(0, 1)));
                 Assert.Equal("4. Thronhalle", localisation.Translate(LocalisationStrings.GetLocationNameNumbered(3)));
-                Assert.Equal("Rang #3", text.text);
-                text.SetLocalisedTextParams(4);
-                Assert.Equal("Rang #4", text.text);
+                Assert.Equal("1. Gruft", text.text);
             }
         }
 

@@ -13,15 +13,7 @@ namespace Game.Tests
         static double Value(Currency currency) { return Profile.Instance.GetWallet(currency).Value; }
         static PopupType Shown { get { return App.Get<SceneTransitionManager>().CurrentPopupOrSectionType; } }
 
-        /// <summary>A player past the first tutorial with the first location's first two rooms.</summary>
-        static GameRun StartWithTwoRooms()
-        {
-            var run = Start();
-            run.Type("TutorialManager Skip");
-            Profile.Instance.GetWallet(Currency.SoftCurrency).Add(2000, EconomyTracking.Context.None);
-            run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
-            return run;
-        }
+
 
         /// <summary>Runs the started audit until its summary shows.</summary>
         static Audit RunAudit(GameRun run)
@@ -35,16 +27,20 @@ namespace Game.Tests
         [Fact]
         public void AnAuditTheDefendersBeatShowsItsSummaryThenGrantsItsChestAndTheWinIsSaved()
         {
-            var run = StartWithTwoRooms();
+            // Past the first tutorial, the spike pit in the first room, then the second room bought.
+            var run = Start();
+            run.Type("TutorialManager Skip", "EnvironmentManager PurchaseRoom 0");
+            var trap = CollectionTests.PlaceSpikePit(run);
+            Profile.Instance.GetWallet(Currency.SoftCurrency).Add(2000, EconomyTracking.Context.None);
+            run.Type("EnvironmentManager PurchaseRoom 1");
             var setup = App.Get<DefenseSetupManager>().GetCurrentDefenseSetup();
+            Assert.Same(trap, setup.GetAssignedTrap(0, 0));
             App.Get<CharacterManager>().GetDefenderByStringId("ogre").Adopt();
             App.Get<CharacterManager>().GetDefenderByStringId("dragon").Adopt();
             // Each room's picker: the empty slot, then the ogre and the dragon.
-            run.Type("Room0 _SelectDefender", "wait 0.1", "DefenderSelectItem(Clone)#2 Select", "Room1 _SelectDefender", "wait 0.1", "DefenderSelectItem(Clone)#3 Select");
+            CollectionTests.Guard(run, 0, 2);
+            CollectionTests.Guard(run, 1, 3);
             Assert.Equal("dragon", setup.GetAssignedDefender(0, 1).Id);
-            var trap = App.Get<TrapManager>().GetTrapByStringId("spike_pit");
-            trap.Adopt();
-            Assert.True(setup.AssignTrap("spike_pit", 0, 0));
             int charges = trap.Charges;
             Assert.True(App.Get<AuditManager>().StartAudit(0));
             run.Type("wait 1");

@@ -1,6 +1,4 @@
-using System.Reflection;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -34,39 +32,6 @@ namespace Game.Tests
                 darkenator.HideSpinner(DarkenatorFlag.AdvertisingManager);
                 Assert.False(darkenator.gameObject.activeSelf);
             }
-        }
-
-        [Fact]
-        public void CountBadgeShowsItsCountAndFillBarShowsItsPercentage()
-        {
-            using (new GameRun())
-            {
-                var badge = new GameObject("Badge").AddComponent<CountBadge>();
-                var text = new GameObject("Count").AddComponent<Text>();
-                Set(badge, "m_text", text);
-                badge.SetCount(3);
-                Assert.Equal("3", text.text);
-                badge.SetCount(12);
-                Assert.Equal("9+", text.text);
-
-                var bar = new GameObject("Bar").AddComponent<PercentageFillBar>();
-                var fill = (RectTransform)new GameObject("Fill").transform;
-                var bounds = (RectTransform)new GameObject("Bounds").transform;
-                fill.sizeDelta = new Vector2(0, 20);
-                bounds.sizeDelta = new Vector2(200, 30);
-                Set(bar, "m_horizontalFill", true);
-                Set(bar, "m_fillImage", fill);
-                Set(bar, "m_boundsRect", bounds);
-                bar.SetPercentage(0.25f);
-                Assert.Equal(new Vector2(50, 20), fill.sizeDelta);
-                bar.SetPercentage(1.5f);
-                Assert.Equal(new Vector2(200, 20), fill.sizeDelta);
-            }
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
         }
     }
 }

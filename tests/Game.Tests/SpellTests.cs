@@ -112,9 +112,8 @@ namespace Game.Tests
         {
             Profile.Instance.GetWallet(Currency.SoftCurrency).Add(2000, EconomyTracking.Context.None);
             run.Type("TutorialManager Skip", "EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
-            var dragon = App.Get<CharacterManager>().GetDefenderByStringId("dragon");
-            dragon.Adopt();
-            App.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignDefender(dragon, 0, 0);
+            App.Get<CharacterManager>().GetDefenderByStringId("dragon").Adopt();
+            CollectionTests.Guard(run, 0, 2);
             run.Type("AuditManager StartAudit 0", "wait 0.05");
             return App.RaidManager.GetCurrentAudit().RaidingParty.AliveRaiders[0];
         }

@@ -16,17 +16,6 @@ namespace Game.Tests
 
         static bool Shown(string name) { return GameObject.Find(name) != null; }
 
-        /// <summary>The first room's tap area, registered as a tutorial target the way the room's UI does.</summary>
-        static void AddFirstRoomTarget()
-        {
-            var canvas = new GameObject("Rooms").AddComponent<Canvas>();
-            canvas.worldCamera = Cameras.Instance.UICamera;
-            var room = new GameObject("GuardRoom");
-            room.transform.SetParent(canvas.transform);
-            room.AddComponent<HitArea>();
-            room.AddComponent<TutorialVisualTarget>().SetTargetId("room_hit_area_0");
-        }
-
         static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
@@ -36,7 +25,6 @@ namespace Game.Tests
         public void FirstTutorialSpeaksHighlightsTheRoomWaitsForItAndIsSaved()
         {
             var run = new GameRun();
-            AddFirstRoomTarget();
             run.Type("wait 1");
             Assert.Equal("FirstRoom", Tutorials.ActiveTutorialID);
             Assert.Equal("Welcome to your dungeon!", Speech);

@@ -40,7 +40,8 @@ namespace UnityEngine.UI
         }
 
         public void AddOptions(List<string> texts) { foreach (var t in texts) m_Options.Add(new OptionData(t)); }
-        public void ClearOptions() { m_Options.Clear(); m_Value = 0; }
+        /// <summary>Keeps the chosen index, as the engine of the game's time does.</summary>
+        public void ClearOptions() { m_Options.Clear(); }
     }
 
     public class InputField : Selectable
