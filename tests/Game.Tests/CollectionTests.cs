@@ -150,9 +150,11 @@ namespace Game.Tests
                 var ogre = Monster("ogre");
                 var rooms = App.Get<Clicker.Core.CurrencyGeneratorManager>();
                 Wallet(Currency.SoftCurrency).Add(1e6, EconomyTracking.Context.None);
-                Assert.True(rooms.PurchaseGenerator(rooms.GetGenerator(0, 0), 1));
+                run.Type("EnvironmentManager PurchaseRoom 0");
+                Assert.True(rooms.GetGenerator(0, 0).IsPurchased);
                 Assert.True(ogre.CanBeUnlocked);
-                Assert.True(rooms.PurchaseGenerator(rooms.GetGenerator(1, 0), 1));
+                run.Type("EnvironmentManager ChangeEnvironment 1", "EnvironmentManager PurchaseRoom 0");
+                Assert.True(rooms.GetGenerator(1, 0).IsPurchased);
                 ogre.AddDuplicates(3);
                 Assert.True(ogre.IsOwned);
                 Assert.Equal(2, ogre.Duplicates);
