@@ -15,20 +15,6 @@ namespace Game.Tests
     /// </summary>
     public sealed class ScreenJobTests : ServerTests
     {
-        [Serializable]
-        class Holder<T> { public T m; }
-
-        /// <summary>A scene object built from its fields, as the screen's scene would hold it.</summary>
-        static T Build<T>(string components, string children)
-        {
-            var json = "{\"m\": {\"name\": \"" + typeof(T).Name + "\", \"active\": true, \"components\": {" + components + "}, \"children\": [" + children + "]}}";
-            return JsonUtility.FromJson<Holder<T>>(json).m;
-        }
-
-        static string Child(string name, string components = "") { return "{\"name\": \"" + name + "\", \"components\": {" + components + "}}"; }
-
-        const string TextComponent = "\"UnityEngine.UI.Text\": {}";
-
         static string Text(GameObject root, string path) { return root.transform.Find(path).GetComponent<Text>().text; }
 
         static ChestOpenSummary ObtainChestAndShowIt(GameRun run, out Chest chest)
@@ -116,8 +102,7 @@ namespace Game.Tests
                 var stats = GameObject.Find("SpellCards");
                 Assert.Equal("1", Text(stats, "Level"));
                 Assert.Equal("Hurls a fireball that stuns the raiders it hits.", Text(stats, "Description"));
-                App.SceneManager.GetCurrentPopup<PvPHubPopup>().RaiderPicker.TogglePicked(dragon);
-                run.Type("PvPHubPopup RaiderPickerReadyClicked", "wait 4", "RaidManager SpawnNextPvPRaider", "wait 0.5");
+                run.Type("RaiderPickerItem(Clone)#1 Select", "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4", "RaidManager SpawnNextPvPRaider", "wait 0.5");
                 var raider = App.RaidManager.GetCurrentPvPRaid().RaidingParty.AliveRaiders[0];
                 int health = raider.Health;
                 run.Type("SpellCardEffect(Clone) TriggerEffect");
