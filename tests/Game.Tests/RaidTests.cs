@@ -138,5 +138,29 @@ namespace Game.Tests
                 Assert.Equal(0, (int)KeyValueStorage.GetValue("RaidManager_RaidsWonThisPrestige", -1));
             }
         }
+
+        /// <summary>Only the summary's own menu shows, and no text waits for its figures.</summary>
+        static void ShowsOnly(string menu, string other)
+        {
+            Assert.NotNull(UnityEngine.GameObject.Find(menu));
+            Assert.Null(UnityEngine.GameObject.Find(other));
+            Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>(), t => t.text.Contains("{0}"));
+        }
+
+        [Fact]
+        public void AWonAndALostAuditEachShowOnlyTheirOwnMenuWithItsTextsFilled()
+        {
+            using (var run = Start())
+            {
+                run.Type("TutorialManager Skip", "EnvironmentManager PurchaseRoom 0", "UpdatableManager AddTime 3000", "EnvironmentManager PurchaseRoom 1", "AuditManager StartAudit 0");
+                RunAudit(run);
+                ShowsOnly("RaidSummaryDefeatedMenu", "RaidSummaryVictoryMenu");
+                // The third day's chest brings the dragon, the last monster on the picker.
+                run.Type("RaidSummaryScreen OkayButtonPressed", "DailyLoginManager DEBUG_SetNextRewardIndex 2", "DailyLoginManager ClaimReward", "wait 0.5", "ChestOpenScreen Close", "Room0 _SelectDefender", "wait 0.1");
+                run.Type("DefenderSelectItem(Clone)#" + UnityEngine.Object.FindObjectsOfType<DefenderSelectItem>().Length + " Select", "AuditManager StartAudit 0");
+                RunAudit(run);
+                ShowsOnly("RaidSummaryVictoryMenu", "RaidSummaryDefeatedMenu");
+            }
+        }
     }
 }

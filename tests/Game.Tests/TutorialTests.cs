@@ -213,5 +213,31 @@ namespace Game.Tests
                 Assert.Equal("Yes", Field<Text>(traps, "m_ownedText").text);
             }
         }
+
+        [Fact]
+        public void TheDebugTabsShowTheirLabelsAndLists()
+        {
+            using (var run = new GameRun())
+            {
+                run.Type("wait 1", "DebugMenuTrigger Toggle");
+                System.Func<string, string> text = name => GameObject.Find(name).GetComponent<Text>().text;
+                Assert.Equal("0 / 3", text("MissionStars"));
+                Assert.Equal("FirstRoom", text("CurrentTutorial"));
+                Assert.Equal("No", text("TrapOwned"));
+                Assert.Equal("0", text("Prestiges"));
+                Assert.Equal(Missions.Missions.Count, GameObject.Find("MissionDropdown").GetComponent<Dropdown>().options.Count);
+            }
+        }
+
+        [Fact]
+        public void TheRoomsHighlightShowsTheDarkenatorsHole()
+        {
+            using (var run = new GameRun())
+            {
+                run.Type("wait 1", "TutorialPopup OnInteraction", "wait 1", "TutorialPopup OnInteraction", "wait 1");
+                Assert.True(Shown("TutorialDarkenator") && Shown("Hole"));
+                Assert.False(Shown("Hole2"));
+            }
+        }
     }
 }
