@@ -33,5 +33,20 @@ namespace Game.Tests
                 Assert.False(darkenator.gameObject.activeSelf);
             }
         }
+
+        [Fact]
+        public void TheSettingsSectionMutesTheMusicAndTheNextStartKeepsIt()
+        {
+            var run = new GameRun();
+            run.Type("wait 1", "TutorialManager Skip", "TopBarInEnvironmentLayer OnSettingsClicked", "wait 0.5", "SettingsSection MuteMusic true");
+            Assert.NotNull(GameObject.Find("MusicMuted"));
+            Assert.Null(GameObject.Find("SoundsMuted"));
+            using (run = run.Restart())
+            {
+                run.Type("wait 1", "TopBarInEnvironmentLayer OnSettingsClicked", "wait 0.5");
+                Assert.NotNull(GameObject.Find("MusicMuted"));
+                Assert.Equal("100%", GameObject.Find("SoundsVolume").GetComponent<UnityEngine.UI.Text>().text);
+            }
+        }
     }
 }
