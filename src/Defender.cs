@@ -16,6 +16,7 @@ public partial class Defender : Character, ICollectable, IProfileDelegate
 	private bool m_isNew;
 	private bool m_hasSeenInCollection;
 	private double m_reviveSecondsRemaining;
+	private bool m_isRemote;
 
 	public Action NewStatusChanged;
 	public Action DuplicatesChanged;
@@ -370,8 +371,15 @@ public partial class Defender : Character, ICollectable, IProfileDelegate
 		}
 	}
 
+	/// <summary>
+	/// Skipped while the defender holds a remote dungeon's state, until LoadProfile.
+	/// </summary>
 	public void SaveProfile()
 	{
+		if (m_isRemote)
+		{
+			return;
+		}
 		DictionaryValue value = KeyValueStorage.GrabDictionary(m_profileKey);
 		value.BulkClear();
 		value.BulkSet("LockState", (int)m_lockState);
@@ -391,6 +399,7 @@ public partial class Defender : Character, ICollectable, IProfileDelegate
 	/// </summary>
 	public void LoadProfile()
 	{
+		m_isRemote = false;
 		DictionaryValue value;
 		if (KeyValueStorage.TryGetKeyValue(m_profileKey, out value))
 		{
@@ -426,6 +435,7 @@ public partial class Defender : Character, ICollectable, IProfileDelegate
 	/// </summary>
 	public void SetRemoteState(bool owned, int level)
 	{
+		m_isRemote = true;
 		m_lockState = owned ? LockState.Owned : LockState.Locked;
 		m_level = Mathf.Min(Mathf.Max(level, 1), MaxLevel);
 		m_health = MaxHealth;

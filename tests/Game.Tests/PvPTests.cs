@@ -230,5 +230,30 @@ namespace Game.Tests
             Assert.Equal("a", lbEvent.UnclaimedDailyRewards.Single().ChestID);
             Assert.Equal(1800000000, lbEvent.NextDailyRewardsTimestamp);
         }
+
+        static string Monsters()
+        {
+            return string.Join(" ", App.Get<CharacterManager>().Defenders.Select(d => d.Id + (d.IsOwned ? "+" : "-") + d.Level + "/" + d.Health));
+        }
+
+        [Fact]
+        public void RaidsOnBotsAndAQuitMidRaidLeaveThePlayersMonstersAsTheyWere()
+        {
+            var run = Start();
+            App.Get<CharacterManager>().GetDefenderByStringId("dragon").Adopt();
+            App.Get<CharacterManager>().GetDefenderByStringId("imp").Adopt();
+            string before = Monsters();
+            // The practice bots' imps stand in the player's imp (the second bot's at level 2); the second raid is quit.
+            string[] raid = { "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked", "RaiderPickerItem(Clone)#1 Select",
+                "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4", "RaidManager SpawnNextPvPRaider", "wait 1" };
+            run.Type(raid);
+            run.Type("wait 20", "AttackResultsPopup CloseNow", "wait 1");
+            Assert.Equal(before, Monsters());
+            run.Type(raid);
+            using (run = Start(run.Restart()))
+            {
+                Assert.Equal(before, Monsters());
+            }
+        }
     }
 }
