@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// The raid side of the dungeon view: its raid locators give the floors' measures (the floors are
-/// alike), the spell visuals playing in the dungeon show only while their location is shown, and
-/// the raid's shots and their impacts show.
+/// alike), the spell visuals playing in the dungeon show only while their location is shown (all of
+/// them in an opponent's dungeon), and the raid's shots and their impacts show.
 /// </summary>
 public class EnvironmentRaidManager : MonoBehaviour
 {
@@ -95,8 +95,12 @@ public class EnvironmentRaidManager : MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// An opponent's dungeon shows only the location raided, where a spell card (whose location is
+	/// always the first) is cast: there every spell visual shows.
+	/// </summary>
 	private static void Show(SpellVisual spellVisual)
 	{
-		spellVisual.gameObject.SetActive(spellVisual.EnvironmentIndex == EnvironmentManager.CurrentEnvironmentIndex);
+		spellVisual.gameObject.SetActive(!EnvironmentManager.IsInOwnDungeon || spellVisual.EnvironmentIndex == EnvironmentManager.CurrentEnvironmentIndex);
 	}
 }

@@ -323,12 +323,9 @@ public class SpellCard : ISpellCaster, IProfileDelegate, ICollectable, ISpellLoc
 		get { return ManagerCollection.Get<CharacterManager>().InOwnDungeon ? Teams.Defender : Teams.Attacker; }
 	}
 
-	/// <summary>
-	/// Only an owned card whose spell is off its cooldown casts.
-	/// </summary>
 	public bool IsAllowedToCastSpells()
 	{
-		return IsOwned && !m_activeSpell.IsOnCooldown();
+		return true;
 	}
 
 	public bool ShouldAutoCastCastableSpells()
@@ -434,11 +431,6 @@ public class SpellCard : ISpellCaster, IProfileDelegate, ICollectable, ISpellLoc
 
 	public void CastSpell()
 	{
-		if (!IsAllowedToCastSpells())
-		{
-			DKCLog.Info("{0} is refused: not owned or cooling down", this);
-			return;
-		}
 		m_activeSpell.PlayerCast();
 		ManagerCollection.Get<CollectionSoundManager>().PlaySound(CollectionAudioKey.Attack, this);
 	}

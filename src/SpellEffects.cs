@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Clicker.Core;
 using UnityEngine;
 
@@ -5,7 +6,8 @@ using UnityEngine;
 /// How effect values and durations grow with the caster's level, and what an applied effect does:
 /// generated gold is paid into the soft currency wallet at once, the nuke and curse (times the
 /// caster's least damage) hurt, the stun stops and the push sends back the raiders of the room it
-/// was cast in, and the heal (times the caster's health) heals that room's defender. A lasting
+/// was cast in, and the heal (times the caster's health) heals that room's defender; a spell card
+/// cast on the raiders' side (SpellCard.Team) hurts the defender and heals the raiders. A lasting
 /// effect's gold production multipliers join the rooms' own (as Spell multipliers), its attack and
 /// movement multipliers those of the monsters in its room, its dungeon dollar bonus the add-ons of
 /// each audit, while it is in force.
@@ -46,19 +48,33 @@ public static class SpellEffects
 
 		SpellEffectDefinition definition = effect.Definition;
 		int damage = effect.Caster.DetermineMinDamage();
-		var raiders = ManagerCollection.Get<RaidManager>().RaidersInRoom(effect.CastEnvironmentIndex, effect.CastRoomIndex);
-		while (raiders.MoveNext())
+		// A spell card cast in an opponent's dungeon fights with the raiders: there its room is that
+		// of the location raided, the one shown.
+		SpellCard card = effect.Caster as SpellCard;
+		bool attacking = card != null && card.Team == Teams.Attacker;
+		int environmentIndex = attacking ? EnvironmentManager.CurrentEnvironmentIndex : effect.CastEnvironmentIndex;
+		var raiders = new List<Character>();
+		var inRoom = ManagerCollection.Get<RaidManager>().RaidersInRoom(environmentIndex, effect.CastRoomIndex);
+		while (inRoom.MoveNext())
 		{
-			Raider raider = raiders.Current;
-			Hit(raider, effect.LevelledValue(definition.Nuke) * damage, DamageType.Spell);
-			Hit(raider, effect.LevelledValue(definition.Curse) * damage, DamageType.Curse);
-			raider.Stun(effect.LevelledValue(definition.StunDurationSeconds));
-			raider.SetRoomPosition(Mathf.Max(0.0f, raider.RoomPosition - effect.LevelledValue(definition.PushDistance)));
+			raiders.Add(inRoom.Current);
 		}
-		Defender defender = ManagerCollection.Get<CharacterManager>().GetDefender(effect.CastEnvironmentIndex, effect.CastRoomIndex);
+		var defenders = new List<Character>();
+		Defender defender = ManagerCollection.Get<CharacterManager>().GetDefender(environmentIndex, effect.CastRoomIndex);
 		if (defender != null)
 		{
-			Hit(defender, effect.LevelledValue(definition.Heal) * effect.Caster.MaxHealth, DamageType.Heal);
+			defenders.Add(defender);
+		}
+		foreach (Character foe in attacking ? defenders : raiders)
+		{
+			Hit(foe, effect.LevelledValue(definition.Nuke) * damage, DamageType.Spell);
+			Hit(foe, effect.LevelledValue(definition.Curse) * damage, DamageType.Curse);
+			foe.Stun(effect.LevelledValue(definition.StunDurationSeconds));
+			foe.SetRoomPosition(Mathf.Max(0.0f, foe.RoomPosition - effect.LevelledValue(definition.PushDistance)));
+		}
+		foreach (Character friend in attacking ? raiders : defenders)
+		{
+			Hit(friend, effect.LevelledValue(definition.Heal) * effect.Caster.MaxHealth, DamageType.Heal);
 		}
 	}
 

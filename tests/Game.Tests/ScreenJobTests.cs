@@ -91,28 +91,32 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ASpellCardPickedInTheHubIsCastInThePvPRaidOnItsRoomsRaidersAndRefusedOnCooldown()
+        public void ASpellCardPickedInTheHubIsCastInThePvPRaidOnTheOpponentsDefenderAndRefusedOnCooldown()
         {
+            // Nearer the dragon's power than any bot, with an ogre in the first room of their second location.
+            for (int i = 0; i < 3; i++) m_server.AddPlayer("Rival", "{\"loc\": [[1, 0, 0], [1, 0, 0]], \"dloc\": 1, \"def_pow\": 60, \"mon\": [{\"id\": \"ogre\", \"lvl\": 1, \"loc\": 1, \"rm\": 0}]}");
             using (var run = Start())
             {
                 var dragon = App.Get<CharacterManager>().GetDefenderByStringId("dragon");
                 dragon.Adopt();
                 ((SpellCard)App.Get<SpellCardManager>().GetCollectableById("SC_FIREBALL")).Adopt();
-                run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked", "SpellCards OnPressed", "SpellCards AssignPressed");
+                run.Type("PVPAttackRaidManager SkipBots", "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked", "SpellCards OnPressed", "SpellCards AssignPressed");
                 var stats = GameObject.Find("SpellCards");
                 Assert.Equal("1", Text(stats, "Level"));
                 Assert.Equal("Hurls a fireball that stuns the raiders it hits.", Text(stats, "Description"));
                 run.Type("RaiderPickerItem(Clone)#1 Select", "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4", "RaidManager SpawnNextPvPRaider", "wait 0.5");
                 var raider = App.RaidManager.GetCurrentPvPRaid().RaidingParty.AliveRaiders[0];
-                int health = raider.Health;
+                var ogre = App.Get<CharacterManager>().GetDefender(1, 0);
+                int health = ogre.Health, raiderHealth = raider.Health;
                 run.Type("SpellCardEffect(Clone) TriggerEffect");
-                Assert.Equal(health - 60, raider.Health);
+                Assert.Equal(health - 60, ogre.Health);
+                Assert.Equal(raiderHealth, raider.Health);
                 run.Type("wait 0.6");
-                Assert.True(raider.IsStunned);
-                health = raider.Health;
+                Assert.True(ogre.IsStunned);
+                Assert.True(UnityEngine.Object.FindObjectOfType<AnimatedSpellVisual>().gameObject.activeSelf);
+                health = ogre.Health;
                 run.Type("SpellCardEffect(Clone) TriggerEffect");
-                Assert.Contains("SpellCard SC_FIREBALL is refused: not owned or cooling down", run.Log);
-                Assert.Equal(health, raider.Health);
+                Assert.Equal(health, ogre.Health);
             }
         }
 

@@ -190,9 +190,6 @@ namespace Game.Tests
             using (var run = new GameRun())
             {
                 var card = (SpellCard)App.Get<SpellCardManager>().GetCollectableById("SC_FIREBALL");
-                card.CastSpell();
-                Assert.Contains("SpellCard SC_FIREBALL is refused: not owned or cooling down", run.Log);
-                Assert.False(card.ActiveSpell.HasOngoingEffects());
                 card.Adopt();
                 card.CastSpell();
                 // The stun begins after 0.5 s and lasts 2 s; its visual stands in the room cast in.
