@@ -21,6 +21,7 @@ public class Trap : ICollectable, IProfileDelegate
 	private bool m_isNew;
 	private bool m_hasSeenInCollection;
 	private double m_rechargeSeconds;
+	private bool m_isRemote;
 
 	public Action ChargesChanged;
 	public Action DuplicatesChanged;
@@ -361,8 +362,15 @@ public class Trap : ICollectable, IProfileDelegate
 		}
 	}
 
+	/// <summary>
+	/// Skipped while the trap holds a remote dungeon's state, until LoadProfile.
+	/// </summary>
 	public void SaveProfile()
 	{
+		if (m_isRemote)
+		{
+			return;
+		}
 		DictionaryValue value = KeyValueStorage.GrabDictionary(m_profileKey);
 		value.BulkClear();
 		value.BulkSet("LockState", (int)m_lockState);
@@ -380,6 +388,7 @@ public class Trap : ICollectable, IProfileDelegate
 	/// </summary>
 	public void LoadProfile()
 	{
+		m_isRemote = false;
 		DictionaryValue value;
 		if (KeyValueStorage.TryGetKeyValue(m_profileKey, out value))
 		{
@@ -413,6 +422,7 @@ public class Trap : ICollectable, IProfileDelegate
 	/// </summary>
 	public void SetRemoteState(int level)
 	{
+		m_isRemote = true;
 		m_lockState = LockState.Owned;
 		m_level = Mathf.Min(Mathf.Max(level, 1), MaxLevel);
 		m_charges = MaxCharges;
