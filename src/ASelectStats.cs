@@ -33,10 +33,15 @@ public abstract class ASelectStats<T> : MonoBehaviour where T : class
     }
 
     /// <summary>
-    /// A raider is picked or unpicked; the panel then shows its new state.
+    /// A raider is picked or unpicked; the panel then shows its new state. With nothing shown it
+    /// does nothing.
     /// </summary>
     public virtual void AssignPressed()
     {
+        if (m_item == null)
+        {
+            return;
+        }
         Character character = m_item as Character;
         if (character != null)
         {

@@ -44,9 +44,25 @@ public class DefenseSetupManager : MonoBehaviour, IProfileDelegate
 		return GetDefenseSetup(m_setupType);
 	}
 
+	/// <summary>
+	/// The player's own PvP defence is arranged on its screen, the rooms showing that setup.
+	/// </summary>
 	public void ChangeActiveSetupType(DefenseSetupType type)
 	{
 		m_setupType = type;
+		if (type == DefenseSetupType.OwnPvPDefense)
+		{
+			UserInterfaceManager.Instance.PVPDefenseSetupUI.gameObject.SetActive(true);
+			ShowCurrentSetup();
+		}
+	}
+
+	/// <summary>
+	/// The rooms read the current setup again, as they do when the shown location changes.
+	/// </summary>
+	public void ShowCurrentSetup()
+	{
+		EnvironmentManager.Instance.ChangeEnvironment(EnvironmentManager.CurrentEnvironmentIndex);
 	}
 
 	/// <summary>
@@ -76,12 +92,14 @@ public class DefenseSetupManager : MonoBehaviour, IProfileDelegate
 	}
 
 	/// <summary>
-	/// The setups are read once the defenders and traps have loaded, so only owned ones are placed.
+	/// The setups are read once the defenders and traps have loaded, so only owned ones are placed;
+	/// the rooms, initialised before, then show them.
 	/// </summary>
 	public void PostLoadProfile()
 	{
 		Load(DefenseSetupType.OwnAuditDefense);
 		Load(DefenseSetupType.OwnPvPDefense);
+		ShowCurrentSetup();
 	}
 
 	private void Load(DefenseSetupType type)

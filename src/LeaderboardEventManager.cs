@@ -226,6 +226,8 @@ public sealed class LeaderboardEventManager : MonoBehaviour, IInitialised, IProf
 
         MelriLor.PCubed.Services.UserService user_service = m_onlineServiceManager.GetPCubedService<MelriLor.PCubed.Services.UserService>();
         user_service.LoginChanged += HandleLoginChanged;
+        // The login at the start comes before this subscription.
+        HandleLoginChanged(user_service.CurrentUser);
 
         m_limitedTimeOfferManager.OnOffersUpdated += UpdateBadge;
 

@@ -102,6 +102,14 @@ public class MonthlyCardManager : MonoBehaviour, IUpdatable, IProfileDelegate, I
                 AddTime(deltaTime);
             }
 
+            // The active cards' perks run, as the subscriptions' do.
+            for (int i = 0; i < m_monthlyCards.Count; i++)
+            {
+                if (m_monthlyCards[i].DailyRewardsRemaining > 0)
+                {
+                    m_monthlyCards[i].UpdateTime(deltaTime);
+                }
+            }
         }
     }
 

@@ -2,13 +2,16 @@ using UnityEngine;
 
 /// <summary>
 /// The screen over the dungeon while the player arranges the defence other players attack; Done
-/// ends that setup and goes back to the defence against audits.
+/// ends that setup, goes back to the defence against audits and uploads the dungeon.
 /// </summary>
 public class PVPDefenseSetupUI : MonoBehaviour
 {
     public void DoneClicked()
     {
-        ManagerCollection.Get<DefenseSetupManager>().ChangeActiveSetupType(DefenseSetupType.OwnAuditDefense);
+        DefenseSetupManager manager = ManagerCollection.Get<DefenseSetupManager>();
+        manager.ChangeActiveSetupType(DefenseSetupType.OwnAuditDefense);
         gameObject.SetActive(false);
+        manager.ShowCurrentSetup();
+        ManagerCollection.Get<OnlineServiceManager>().SubmitDungeonState();
     }
 }

@@ -328,5 +328,26 @@ namespace Game.Tests
                 Assert.Equal(new[] { 100, 30, 500, 30 }, hurt);
             }
         }
+
+        [Fact]
+        public void AfterARestartTheRoomStillOffersItsSavedDefendersReviveAndItsTrapsRecharge()
+        {
+            var run = new GameRun();
+            var imp = Monster("imp");
+            imp.Adopt();
+            run.Type("EnvironmentManager PurchaseRoom 0");
+            Guard(run, 0, 2);
+            var trap = PlaceSpikePit(run);
+            imp.ApplyDamage(imp.MaxHealth);
+            while (trap.UseCharge()) { }
+            using (run = run.Restart())
+            {
+                Wallet(Currency.PremiumCurrency).Add(100, EconomyTracking.Context.None);
+                Assert.True(GameObject.Find("Room0").transform.Find("Revive").gameObject.activeSelf);
+                run.Type("Room0 _PurchaseRevive", "Room0 _PurchaseTrapRecharge");
+                Assert.True(Monster("imp").IsAlive());
+                Assert.Equal(3, TrapById("spike_pit").Charges);
+            }
+        }
 }
 }

@@ -279,5 +279,19 @@ namespace Game.Tests
                 Assert.Equal("leaderboard_tier_3", App.SceneManager.GetCurrentPopup<ChestInfoPopup>().Chest.Definition.ID);
             }
         }
+
+        [Fact]
+        public void TheHubShowsTheRowsJustAboveAndBelowThePlayer()
+        {
+            using (var run = Start())
+            {
+                foreach (int score in new[] { 20, 5 })
+                    Done(run, Events.SetUserLeaderboardData("1", m_server.AddPlayer("Rival" + score, "{}").ToString(), "{\"score\": " + score + "}"));
+                Score(run, 0, 10);
+                run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5", "SceneTransitionManager ShowPopup PvPHub", "wait 1");
+                Assert.Equal("RIVAL20", UnityEngine.GameObject.Find("AboveEntry").transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.Equal("RIVAL5", UnityEngine.GameObject.Find("BelowEntry").transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text);
+            }
+        }
     }
 }

@@ -233,5 +233,19 @@ namespace Game.Tests
                 Assert.DoesNotContain(run.Log, l => l.Contains("No spell definition found"));
             }
         }
+
+        [Fact]
+        public void APaidMonthlyCardsPerkRaisesTheGoldRate()
+        {
+            com.melrilor.AndroidStore.AccountPays = true;
+            m_server.SetRemoteConfig(12, "RemoteSettings", NoRemoteVerification);
+            using (var run = StartAnew())
+            {
+                run.Type("EnvironmentManager PurchaseRoom 0");
+                App.Get<PurchaseManager>().PurchaseProduct(Product("MonthlyCard"));
+                run.Type("wait 0.5", "ThankYouPopup Close", "wait 3");
+                Assert.True(App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.AllOnline) > 1);
+            }
+        }
     }
 }

@@ -230,5 +230,54 @@ namespace Game.Tests
             Assert.Equal("a", lbEvent.UnclaimedDailyRewards.Single().ChestID);
             Assert.Equal(1800000000, lbEvent.NextDailyRewardsTimestamp);
         }
+
+        [Fact]
+        public void APvPDefenceArrangedOnItsScreenIsUploadedAtDoneRaidedByAnotherPlayerAndItsResultsCollected()
+        {
+            var defender = Start();
+            App.Get<CharacterManager>().GetDefenderByStringId("dragon").Adopt();
+            defender.Type("EnvironmentManager PurchaseRoom 0", "DefenseSetupManager ChangeActiveSetupType OwnPvPDefense");
+            CollectionTests.Guard(defender, 0, 2);
+            defender.Type("PVPDefenseSetupUI DoneClicked", "wait 0.5");
+            defender.Dispose();
+            // Two whose unknown monster drops them from the match-ups, so the one left near the dragon's power is the player.
+            for (int i = 0; i < 2; i++) m_server.AddPlayer("Gone", "{\"def_pow\": 70, \"mon\": [{\"id\": \"gone\"}]}");
+            using (var attacker = Start())
+            {
+                App.Get<CharacterManager>().GetDefenderByStringId("dragon").Adopt();
+                attacker.Type("PVPAttackRaidManager SkipBots", "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked",
+                    "RaiderPickerItem(Clone)#1 Select", "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4", "RaidManager SpawnNextPvPRaider", "wait 60", "AttackResultsPopup CloseNow", "wait 1");
+            }
+            using (var run = Start(new GameRun(defender.SaveFolder)))
+            {
+                var result = Assert.Single(App.Get<LeaderboardEventManager>().UnreadDefenseResults);
+                Assert.Equal("Player1003", result.AttackerAlias);
+                run.Type("SceneTransitionManager ShowPopup PvPDefenseResults", "wait 0.2", "DefenseResultsPopup Close", "wait 0.2");
+                Assert.Equal(result.GetScore(), App.Get<StarManager>().DefenseStarWallet.Value);
+            }
+        }
+
+        [Fact]
+        public void TheRaidingBarsTimerSaysWhenNewKeysCome()
+        {
+            using (var run = Start())
+            {
+                Matchmake(run);
+                WinStars(6);
+                run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 1.5");
+                Assert.Matches(@"^New keys in \d", GameObject.Find("RaidingBar").transform.Find("Timer/Text").GetComponent<UnityEngine.UI.Text>().text);
+            }
+        }
+
+        [Fact]
+        public void AssigningOnThePickerBeforeAnythingIsShownDoesNothing()
+        {
+            using (var run = Start())
+            {
+                run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked", "AttackerPicker AssignPressed", "SpellCards AssignPressed");
+                Assert.DoesNotContain(run.Log, line => line.Contains("AssignPressed failed"));
+                Assert.Empty(App.Get<SpellCardManager>().PickedSpellCards);
+            }
+        }
     }
 }
