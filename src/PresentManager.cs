@@ -56,6 +56,7 @@ public class PresentManager : MonoBehaviour, IDataLoadable, IProfileDelegate, II
             if (present != null)
             {
                 m_basicPresents.Add(present);
+                RefreshVisibility();
             }
         }
         if (m_presentFactory.CanSpawnIVIPresent && m_presentFactory.CreateIVIPresents(m_iviPresents))

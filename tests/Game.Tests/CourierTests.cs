@@ -91,5 +91,28 @@ namespace Game.Tests
                 Assert.True(courier.Tapped);
             }
         }
+
+        [Fact]
+        public void EachCourierOfASessionCanBeTappedAndPays()
+        {
+            using (var run = new GameRun())
+            {
+                run.Type("EnvironmentManager PurchaseRoom 0");
+                double rate = App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.OnlineSpellOrTrophy);
+                for (int paid = 0, seconds = 0; paid < 3; seconds++)
+                {
+                    Assert.True(seconds < 400);
+                    run.Type("wait 1");
+                    var courier = System.Linq.Enumerable.FirstOrDefault(Object.FindObjectsOfType<BasicCourierPresent>(), c => !c.Tapped);
+                    if (courier == null) continue;
+                    double gold = Wallet(Currency.SoftCurrency), gems = Wallet(Currency.PremiumCurrency);
+                    var at = courier.transform.position;
+                    run.Type(System.FormattableString.Invariant($"PresentManager TapPresent {at.x},{at.y},{at.z}"), "wait 1");
+                    // A minute or more of the rooms' output, or gems.
+                    Assert.True(Wallet(Currency.SoftCurrency) - gold > 30 * rate || Wallet(Currency.PremiumCurrency) > gems);
+                    paid++;
+                }
+            }
+        }
     }
 }
