@@ -47,7 +47,7 @@ public class LifetimeStats : SingletonInstance<LifetimeStats>, IProfileDelegate,
     public int LifetimeHighestOnlineRank { get { return (int)Get("HighestOnlineRank"); } }
 
     /// <summary>
-    /// Currency gained from now on (not what the profile loaded) is counted.
+    /// Currency gained and rooms bought from now on (not what the profile loaded) are counted.
     /// </summary>
     public void Initialise()
     {
@@ -65,6 +65,12 @@ public class LifetimeStats : SingletonInstance<LifetimeStats>, IProfileDelegate,
                 }
             };
         }
+        ManagerCollection.Get<CurrencyGeneratorManager>().OnGeneratorPurchased += (generator, amount) =>
+        {
+            Add("RoomUpgrades", amount);
+            m_counts["HighestOwnedEnvironment"] = System.Math.Max(HighestOwnedEnvironment, generator.List.Index);
+            m_counts["HighestRoomIndex"] = System.Math.Max(HighestRoomIndex, generator.Index);
+        };
     }
 
     /// <summary>

@@ -176,5 +176,15 @@ namespace Game.Tests
                 Assert.Equal("LVL000", room.CurrentLevel.ID);
             }
         }
+
+        [Fact]
+        public void RoomPurchasesAndTheHighestRoomAndLocationCountInTheSavedLifetimeStats()
+        {
+            new GameRun().Type("EnvironmentManager PurchaseRoom 0", "UpdatableManager AddTime 20000", "EnvironmentManager PurchaseRoom 1",
+                "EnvironmentManager PurchaseRoom 0", "UpdatableManager AddTime 20000", "EnvironmentManager ChangeEnvironment 1", "wait 1", "EnvironmentManager PurchaseRoom 0", "quit");
+            KeyValueStorage.Load();
+            var stats = KeyValueStorage.GrabDictionary("LifetimeStats");
+            Assert.Equal(new[] { 4, 1, 1 }, new[] { (int)stats["RoomUpgrades"], (int)stats["HighestRoomIndex"], (int)stats["HighestOwnedEnvironment"] });
+        }
     }
 }
