@@ -180,8 +180,9 @@ namespace Game.Tests
         [Fact]
         public void RoomPurchasesAndTheHighestRoomAndLocationCountInTheSavedLifetimeStats()
         {
-            new GameRun().Type("EnvironmentManager PurchaseRoom 0", "UpdatableManager AddTime 20000", "EnvironmentManager PurchaseRoom 1",
-                "EnvironmentManager PurchaseRoom 0", "UpdatableManager AddTime 20000", "EnvironmentManager ChangeEnvironment 1", "wait 1", "EnvironmentManager PurchaseRoom 0", "quit");
+            using (var run = new GameRun())
+                run.Type("EnvironmentManager PurchaseRoom 0", "UpdatableManager AddTime 20000", "EnvironmentManager PurchaseRoom 1",
+                    "EnvironmentManager PurchaseRoom 0", "UpdatableManager AddTime 20000", "EnvironmentManager ChangeEnvironment 1", "wait 1", "EnvironmentManager PurchaseRoom 0");
             KeyValueStorage.Load();
             var stats = KeyValueStorage.GrabDictionary("LifetimeStats");
             Assert.Equal(new[] { 4, 1, 1 }, new[] { (int)stats["RoomUpgrades"], (int)stats["HighestRoomIndex"], (int)stats["HighestOwnedEnvironment"] });
