@@ -178,14 +178,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RoomPurchasesAndTheHighestRoomAndLocationCountInTheSavedLifetimeStats()
+        public void TheDebugStatsTabCountsTheRoomPurchasesAndTheHighestRoomAndLocation()
         {
             using (var run = new GameRun())
+            {
                 run.Type("EnvironmentManager PurchaseRoom 0", "UpdatableManager AddTime 20000", "EnvironmentManager PurchaseRoom 1",
-                    "EnvironmentManager PurchaseRoom 0", "UpdatableManager AddTime 20000", "EnvironmentManager ChangeEnvironment 1", "wait 1", "EnvironmentManager PurchaseRoom 0");
-            KeyValueStorage.Load();
-            var stats = KeyValueStorage.GrabDictionary("LifetimeStats");
-            Assert.Equal(new[] { 4, 1, 1 }, new[] { (int)stats["RoomUpgrades"], (int)stats["HighestRoomIndex"], (int)stats["HighestOwnedEnvironment"] });
+                    "EnvironmentManager PurchaseRoom 0", "UpdatableManager AddTime 20000", "EnvironmentManager ChangeEnvironment 1", "wait 1", "EnvironmentManager PurchaseRoom 0", "DebugMenuTrigger Toggle");
+                System.Func<string, string> text = name => UnityEngine.GameObject.Find(name).GetComponent<UnityEngine.UI.Text>().text;
+                Assert.Equal(new[] { "4", "1", "1" }, new[] { text("RoomUpgrades"), text("HighestRoom"), text("HighestEnvironment") });
+            }
         }
     }
 }
