@@ -40,6 +40,23 @@ namespace Game.Tests
             return new GameRun(SaveFolder);
         }
 
+        /// <summary>
+        /// Runs player/ as a process of its own on the save folder, as a player starts the game, types
+        /// the lines and returns what it logs.
+        /// </summary>
+        public static string Play(string saveFolder, params string[] lines)
+        {
+            var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
+            start.ArgumentList.Add(saveFolder);
+            using (var player = System.Diagnostics.Process.Start(start))
+            {
+                player.StandardInput.WriteLine(string.Join("\n", lines));
+                player.StandardInput.Close();
+                return player.StandardOutput.ReadToEnd();
+            }
+        }
+
         public void Dispose()
         {
             Driver.Quit();

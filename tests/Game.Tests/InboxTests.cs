@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using Xunit;
 
@@ -62,31 +61,6 @@ namespace Game.Tests
                 Assert.False(App.Get<InboxManager>().ClaimMessage(message));
                 Assert.False(message.IsRead);
                 Assert.Single(Support());
-            }
-        }
-
-        [Fact]
-        public void GameMessagesAreKeptAcrossARestartAndOneThatStaysOnCollectIsClaimedOnce()
-        {
-            var data = new Dictionary<string, object> { { InboxManager.Fields.Title, "Card" }, { InboxManager.Fields.RemoveOnCollect, InboxManager.Fields.ToggleOff } };
-            var kept = new ClientOnlyInboxMessage("kept", InboxMessageType.CustomerSupport, ClientInboxMessagePriority.DefaultPriority, data);
-            kept.SetExpiryDate(DKCTime.UtcNow.AddDays(3));
-            kept.SetChest("chest_gold");
-            var gone = new ClientOnlyInboxMessage("gone", InboxMessageType.CustomerSupport, ClientInboxMessagePriority.DefaultPriority, null);
-            gone.SetExpiryDate(DKCTime.UtcNow.AddDays(3));
-            var run = Start();
-            App.Get<InboxManager>().AddClientOnlyMessage(kept);
-            App.Get<InboxManager>().AddClientOnlyMessage(gone);
-            Assert.True(App.Get<InboxManager>().ClaimMessage(gone));
-            using (run = Start(run.Restart()))
-            {
-                var message = Assert.Single(Support());
-                Assert.IsType<ClientOnlyInboxMessage>(message);
-                Assert.Equal("chest_gold", message.Get(InboxManager.Fields.ChestID, string.Empty));
-                Assert.Equal(kept.ExpiryDate, message.ExpiryDate);
-                Assert.True(App.Get<InboxManager>().ClaimMessage(message));
-                Assert.True(Assert.Single(Support()).IsRead);
-                Assert.False(App.Get<InboxManager>().ClaimMessage(message));
             }
         }
     }

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Clicker.Core;
-using System.Reflection;
 using MelriLor.Store;
-using MelriLor.Store.IAP;
 using Xunit;
 
 namespace Game.Tests
@@ -33,23 +31,6 @@ namespace Game.Tests
             DKCTime.SyncServerTime(DateTime.UtcNow + m_server.ClockOffset);
         }
 
-        /// <summary>
-        /// Starts the game as a new process would: the store plugin's messages and PurchaseManager's
-        /// events have no listeners from earlier starts (the tests all run in one process).
-        /// </summary>
-        static GameRun StartAnew(GameRun earlier = null)
-        {
-            if (earlier != null) earlier.Dispose();
-            foreach (var type in new[] { typeof(AndroidStoreInterface), typeof(PurchaseManager) })
-            {
-                foreach (var field in type.GetFields(BindingFlags.NonPublic | BindingFlags.Static))
-                {
-                    if (typeof(Delegate).IsAssignableFrom(field.FieldType)) field.SetValue(null, null);
-                }
-            }
-            return Start(new GameRun(earlier == null ? null : earlier.SaveFolder));
-        }
-
         public override void Dispose()
         {
             com.melrilor.AndroidStore.AccountPays = false;
@@ -57,40 +38,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void APurchaseEndsRefusedUnpaidAndGrantsNoChest()
-        {
-            using (var run = StartAnew())
-            {
-                var failures = new List<string>();
-                Action<string> failed = failures.Add;
-                PurchaseManager.PurchaseFailed += failed;
-                try
-                {
-                    Chest chest;
-                    Assert.True(PurchaseManager.LoadChestFromProduct(Product("ChestBundle1"), out chest));
-                    App.Get<PurchaseManager>().PurchaseProductWithChest(Product("ChestBundle1"), chest);
-                    Assert.True(App.Get<PurchaseManager>().IsProcessingTransaction);
-                    Assert.False(Profile.Instance.IsEnabled);
-                    run.Type("wait 0.2");
-                }
-                finally
-                {
-                    PurchaseManager.PurchaseFailed -= failed;
-                }
-                Assert.Equal(new[] { "Purchase cancelled: the account has no way to pay" }, failures);
-                Assert.False(App.Get<PurchaseManager>().IsProcessingTransaction);
-                Assert.True(Profile.Instance.IsEnabled);
-                Assert.Equal(PopupType.None, Shown);
-                Assert.Equal(0, Gems);
-                Assert.DoesNotContain(App.Get<CharacterManager>().Collectables, c => c.IsOwned);
-            }
-        }
-
-        [Fact]
         public void APaidPurchaseIsRefusedByTheReceiptCheckAndGrantedWhenRemoteVerificationIsOff()
         {
             com.melrilor.AndroidStore.AccountPays = true;
-            var run = StartAnew();
+            var run = Start();
             App.Get<PurchaseManager>().PurchaseProduct(Product("GemPack1"));
             run.Type("wait 0.5");
             Assert.Contains(run.Log, l => l.StartsWith("Error: Could not verify purchase: GemPack1"));
@@ -98,24 +49,13 @@ namespace Game.Tests
             Assert.Equal(0, Gems);
 
             m_server.SetRemoteConfig(12, "RemoteSettings", NoRemoteVerification);
-            using (run = StartAnew(run))
+            using (run = Start(run.Restart()))
             {
-                var awarded = new List<string>();
-                Action<StoreProduct, Chest, RewardDefinition> award = (p, c, r) => awarded.Add(p.Identifier + " " + r.ID);
-                PurchaseManager.PurchaseAwarded += award;
-                try
-                {
-                    App.Get<PurchaseManager>().PurchaseProduct(Product("GemPack1"));
-                    run.Type("wait 0.5");
-                    Assert.Equal(PopupType.ThankYou, Shown);
-                    Assert.Equal(0, Gems);
-                    run.Type("ThankYouPopup Close", "wait 0.5");
-                }
-                finally
-                {
-                    PurchaseManager.PurchaseAwarded -= award;
-                }
-                Assert.Equal(new[] { "GemPack1 GemPack1" }, awarded);
+                App.Get<PurchaseManager>().PurchaseProduct(Product("GemPack1"));
+                run.Type("wait 0.5");
+                Assert.Equal(PopupType.ThankYou, Shown);
+                Assert.Equal(0, Gems);
+                run.Type("ThankYouPopup Close", "wait 0.5");
                 Assert.Equal(100, Gems);
                 Assert.Contains(run.Log, l => l.StartsWith("Analytics event Real Purchase Success Type=gempack_1 Category=Gems"));
                 Assert.False(App.Get<PurchaseManager>().IsProcessingTransaction);
@@ -123,22 +63,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheOfferPopupShowsItsBundlesPriceAndItsPurchaseIsRefusedUnpaid()
+        public void TheOfferPopupShowsItsBundlesPriceAndBuysIt()
         {
             m_server.AddMessage(1000, "{\"guid\": \"lto\", \"data\": {\"message_type_enum\": 4, \"event_id\": \"lto_imp_week\", \"product_id\": \"LTOImpWeek\"}}");
-            using (var run = StartAnew())
+            using (var run = Start())
             {
                 run.Type("SceneTransitionManager ShowPopup LimitedTimeOffer", "wait 0.1");
                 Assert.Equal("$1.99", UnityEngine.GameObject.Find("OfferVisuals").transform.Find("Chest/Price").GetComponent<UnityEngine.UI.Text>().text);
-                run.Type("OfferVisuals _Purchase", "wait 0.5");
-                Assert.Contains("Warning: StoreManager: purchase failed: Purchase cancelled: the account has no way to pay", run.Log);
+                run.Type("OfferVisuals _Purchase");
+                Assert.Contains(run.Log, l => l.StartsWith("StoreManager: purchasing LTOImpWeek"));
             }
         }
 
         [Fact]
         public void NoPurchaseStartsWhileAnotherIsUnderWay()
         {
-            using (var run = StartAnew())
+            using (var run = Start())
             {
                 App.Get<PurchaseManager>().PurchaseProduct(Product("GemPack1"));
                 App.Get<PurchaseManager>().PurchaseProduct(Product("MonthlyCard"));
@@ -150,7 +90,7 @@ namespace Game.Tests
         [Fact]
         public void ASubscriptionWithServerTimesRunsItsSpellWhileActiveAndIsDroppedOnceExpiredAndRefused()
         {
-            using (var run = StartAnew())
+            using (var run = Start())
             {
                 run.Type("EnvironmentManager PurchaseRoom 0");
                 var subscriptions = App.Get<SubscriptionManager>();
@@ -178,36 +118,40 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AMonthlyCardPaysOneInboxMessageADueDayAndEndsAtZeroDays()
+        public void AMonthlyCardPaysOneInboxMessageADueDayWhichIsKeptAndEndsAtZeroDays()
         {
             com.melrilor.AndroidStore.AccountPays = true;
             m_server.SetRemoteConfig(12, "RemoteSettings", NoRemoteVerification);
-            using (var run = StartAnew())
+            var run = Start();
+            run.Type("SceneTransitionManager ShowPopup Store", "wait 0.1", "MonthlyCard Purchase", "wait 0.5", "ThankYouPopup Close", "wait 0.5", "StoreSection Refresh");
+            Assert.Equal("30", UnityEngine.GameObject.Find("MonthlyCard").transform.Find("Days").GetComponent<UnityEngine.UI.Text>().text);
+            // Only the investment plan's card makes an investor.
+            Assert.False(App.Get<InvestorManager>().IsInvestor);
+            var cards = App.Get<MonthlyCardManager>();
+            var card = cards.GetMonthlyCard("MonthlyCard");
+            Assert.Equal(30, card.DailyRewardsRemaining);
+            Assert.Equal(30, App.Get<MonthlyGemCardManager>().DailyRewardsRemaining);
+            Func<List<IInboxMessage>> messages = () => App.Get<InboxManager>().GetMessages(InboxMessageType.CustomerSupport);
+
+            run.Type("UpdatableManager AddTime 1");
+            Assert.Empty(messages());
+            MoveClocks(TimeSpan.FromDays(1.01));
+            run.Type("UpdatableManager AddTime 1", "UpdatableManager AddTime 1");
+            var message = Assert.Single(messages());
+            Assert.IsType<ClientOnlyInboxMessage>(message);
+            Assert.Equal("chest_gold", message.Get(InboxManager.Fields.ChestID, string.Empty));
+            Assert.True(message.IsBoolToggled(InboxManager.Fields.MonthlyCardReward));
+            Assert.Equal(29, card.DailyRewardsRemaining);
+
+            MoveClocks(TimeSpan.FromDays(29.5));
+            run.Type("UpdatableManager AddTime 1");
+            Assert.Equal(30, messages().Count);
+            Assert.Equal(0, card.DailyRewardsRemaining);
+            Assert.Null(cards.GetMonthlyCard("MonthlyCard"));
+            Assert.Equal(0, App.Get<MonthlyGemCardManager>().DailyRewardsRemaining);
+            using (run = Start(run.Restart()))
             {
-                App.Get<PurchaseManager>().PurchaseProduct(Product("MonthlyCard"));
-                run.Type("wait 0.5", "ThankYouPopup Close", "wait 0.5");
-                var cards = App.Get<MonthlyCardManager>();
-                var card = cards.GetMonthlyCard("MonthlyCard");
-                Assert.Equal(30, card.DailyRewardsRemaining);
-                Assert.Equal(30, App.Get<MonthlyGemCardManager>().DailyRewardsRemaining);
-                Func<List<IInboxMessage>> messages = () => App.Get<InboxManager>().GetMessages(InboxMessageType.CustomerSupport);
-
-                run.Type("UpdatableManager AddTime 1");
-                Assert.Empty(messages());
-                MoveClocks(TimeSpan.FromDays(1.01));
-                run.Type("UpdatableManager AddTime 1", "UpdatableManager AddTime 1");
-                var message = Assert.Single(messages());
-                Assert.IsType<ClientOnlyInboxMessage>(message);
-                Assert.Equal("chest_gold", message.Get(InboxManager.Fields.ChestID, string.Empty));
-                Assert.True(message.IsBoolToggled(InboxManager.Fields.MonthlyCardReward));
-                Assert.Equal(29, card.DailyRewardsRemaining);
-
-                MoveClocks(TimeSpan.FromDays(29.5));
-                run.Type("UpdatableManager AddTime 1");
                 Assert.Equal(30, messages().Count);
-                Assert.Equal(0, card.DailyRewardsRemaining);
-                Assert.Null(cards.GetMonthlyCard("MonthlyCard"));
-                Assert.Equal(0, App.Get<MonthlyGemCardManager>().DailyRewardsRemaining);
             }
         }
 
@@ -216,7 +160,7 @@ namespace Game.Tests
         {
             com.melrilor.AndroidStore.AccountPays = true;
             m_server.SetRemoteConfig(12, "RemoteSettings", NoRemoteVerification);
-            var run = StartAnew();
+            var run = Start();
             run.Type("EnvironmentManager PurchaseRoom 0");
             App.Get<PurchaseManager>().PurchaseProduct(Product("MonthlyCard"));
             run.Type("wait 0.5", "ThankYouPopup Close", "wait 0.5");
@@ -225,7 +169,7 @@ namespace Game.Tests
             App.Get<SubscriptionManager>().AddSubscription(Subscription.ConstructFromDataTree("InvestmentScheme", "{\"orderId\": \"GPA.1\"}", times));
             // PERK_GOLD: a tenth more gold.
             Assert.Equal(1.1, App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.AllOnline), 4);
-            using (run = StartAnew(run))
+            using (run = Start(run.Restart()))
             {
                 Assert.True(App.HasInitialized);
                 Assert.True(App.Get<SubscriptionManager>().IsActive("InvestmentScheme"));

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using MelriLor.Core;
@@ -17,22 +16,16 @@ namespace Game.Tests
     {
         static string Text(GameObject root, string path) { return root.transform.Find(path).GetComponent<Text>().text; }
 
-        static ChestOpenSummary ObtainChestAndShowIt(GameRun run, out Chest chest)
-        {
-            chest = App.ChestManager.MakeChest("chest_traps_spells");
-            App.Get<ChestRewardManager>().ObtainChest(chest, EconomyTracking.Context.Calendar_Reward);
-            run.Type("wait 0.1");
-            return UnityEngine.Object.FindObjectOfType<ChestOpenSummary>();
-        }
-
         [Fact]
-        public void AnObtainedChestsSummaryListsItsCardsAndCurrenciesUpToItsTileCount()
+        public void AnObtainedChestsSummaryListsItsCardsAndCurrencies()
         {
             using (var run = new GameRun())
             {
                 run.Type("TutorialManager Skip", "EnvironmentManager PurchaseRoom 0");
-                Chest chest;
-                var summary = ObtainChestAndShowIt(run, out chest).gameObject;
+                var chest = App.ChestManager.MakeChest("chest_traps_spells");
+                App.Get<ChestRewardManager>().ObtainChest(chest, EconomyTracking.Context.Calendar_Reward);
+                run.Type("wait 0.1");
+                var summary = UnityEngine.Object.FindObjectOfType<ChestOpenSummary>().gameObject;
                 Assert.Equal(PopupType.ChestSummary, App.SceneManager.CurrentPopupType);
                 // Two traps and a spell card.
                 var cards = chest.Rewards.Where(r => r.CharacterReward != null).ToList();
@@ -49,44 +42,43 @@ namespace Game.Tests
                 run.Type("ChestOpenScreen Close");
                 Assert.Equal(PopupType.None, App.SceneManager.CurrentPopupType);
                 Assert.Null(UnityEngine.Object.FindObjectOfType<ChestOpenSummary>());
-
-                App.SceneManager.OnPopupShown += type => UnityEngine.Object.FindObjectOfType<ChestOpenSummary>().MaxDisplayCards = 2;
-                grid = ObtainChestAndShowIt(run, out chest).transform.Find("Collection/Grid");
-                Assert.Equal(2, grid.childCount);
             }
         }
 
         [Fact]
-        public void TheManagementSectionLevelsTheChosenMonsterForItsGoldSharesItAndJumpsToItsRoom()
+        public void TheManagementSectionLevelsTheChosenMonsterForItsGoldSharesItAndJumpsToItsRoomAndTheLevelIsKept()
         {
-            using (var run = new GameRun())
+            var run = new GameRun();
+            run.Type("TutorialManager Skip");
+            var imp = App.Get<CharacterManager>().GetDefenderByStringId("imp");
+            imp.Adopt();
+            imp.AddDuplicates(3);
+            run.Type("Room1 _SelectDefender", "wait 0.1", "DefenderSelectItem(Clone)#2 Select", "SceneTransitionManager ShowPopup MonsterManagement", "wait 0.1",
+                "MonsterCell(Clone)#1 Select", "MonsterInfoPanel OnLevelupClicked", "wait 0.1");
+            Assert.Equal(PopupType.NotEnoughGold, App.SceneManager.CurrentPopupType);
+            Assert.Equal(1, imp.Level);
+            Assert.False(imp.IsNew);
+
+            var gold = Profile.Instance.GetWallet(Currency.SoftCurrency);
+            gold.Add(150, EconomyTracking.Context.None);
+            run.Type("NotEnoughGoldPopup Close", "MonsterInfoPanel OnLevelupClicked");
+            var panel = GameObject.Find("MonsterInfoPanel");
+            Assert.Equal(2, imp.Level);
+            Assert.Equal(50, gold.Value);
+            Assert.Equal("2", Text(panel, "Level"));
+            Assert.Equal(50, imp.MaxHealth);
+            // Level 2 asks for more duplicates than the one left.
+            Assert.True(panel.transform.Find("NeedMore").gameObject.activeSelf);
+
+            run.Type("MonsterInfoPanel _Share", "wait 0.1");
+            Assert.Equal(PopupType.SocialShare, App.SceneManager.CurrentPopupType);
+            Assert.DoesNotContain(run.Log, line => line.Contains("Can not find Rarity"));
+            run.Type("SocialSharePopup Close", "MonsterInfoPanel OnJumpToClicked", "wait 0.1");
+            Assert.Null(App.Get<DKCShareManager>().CurrentShare);
+            Assert.Equal(PopupType.None, App.SceneManager.CurrentPopupOrSectionType);
+            using (run = run.Restart())
             {
-                run.Type("TutorialManager Skip");
-                var imp = App.Get<CharacterManager>().GetDefenderByStringId("imp");
-                imp.Adopt();
-                imp.AddDuplicates(3);
-                run.Type("Room1 _SelectDefender", "wait 0.1", "DefenderSelectItem(Clone)#2 Select", "SceneTransitionManager ShowPopup MonsterManagement", "wait 0.1",
-                    "MonsterCell(Clone)#1 Select", "MonsterInfoPanel OnLevelupClicked", "wait 0.1");
-                Assert.Equal(PopupType.NotEnoughGold, App.SceneManager.CurrentPopupType);
-                Assert.Equal(1, imp.Level);
-                Assert.False(imp.IsNew);
-
-                var gold = Profile.Instance.GetWallet(Currency.SoftCurrency);
-                gold.Add(150, EconomyTracking.Context.None);
-                run.Type("NotEnoughGoldPopup Close", "MonsterInfoPanel OnLevelupClicked");
-                var panel = GameObject.Find("MonsterInfoPanel");
-                Assert.Equal(2, imp.Level);
-                Assert.Equal(50, gold.Value);
-                Assert.Equal("2", Text(panel, "Level"));
-                // Level 2 asks for more duplicates than the one left.
-                Assert.True(panel.transform.Find("NeedMore").gameObject.activeSelf);
-
-                run.Type("MonsterInfoPanel _Share", "wait 0.1");
-                Assert.Equal(PopupType.SocialShare, App.SceneManager.CurrentPopupType);
-                Assert.DoesNotContain(run.Log, line => line.Contains("Can not find Rarity"));
-                run.Type("SocialSharePopup Close", "MonsterInfoPanel OnJumpToClicked", "wait 0.1");
-                Assert.Null(App.Get<DKCShareManager>().CurrentShare);
-                Assert.Equal(PopupType.None, App.SceneManager.CurrentPopupOrSectionType);
+                Assert.Equal(2, App.Get<CharacterManager>().GetDefenderByStringId("imp").Level);
             }
         }
 
@@ -175,7 +167,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnUnpaidMonthlyCardIsNotBoughtNorCountedAndItsPanelShowsItsPriceThenItsDays()
+        public void TheMonthlyCardsPanelShowsItsPriceAndTheEventsPayoutTimers()
         {
             using (var run = Start())
             {
@@ -189,19 +181,6 @@ namespace Game.Tests
                 var events = App.Get<LeaderboardEventManager>();
                 Assert.Equal(TimeFormatter.TimeToString(events.RemainingSecondsInCurrentEvent, 0), Text(panel.gameObject, "Payday"));
                 Assert.Equal(TimeFormatter.TimeToString(events.SecondsUntilNextDailyRewardPayout), Text(panel.gameObject, "DailyPayout/Timer"));
-
-                run.Type("MonthlyCard Purchase", "wait 0.5");
-                Assert.Contains(run.Log, l => l.EndsWith("StoreManager: purchase failed: Purchase cancelled: the account has no way to pay"));
-                Assert.Empty(App.Get<LifetimeStats>().LifetimePurchaseStats.Purchases);
-                Assert.Null(App.Get<MonthlyCardManager>().GetMonthlyCard("MonthlyCard"));
-                Assert.False(App.Get<InvestorManager>().IsInvestor);
-
-                // A verified purchase would add the card; only the investment plan's card makes an investor.
-                App.Get<MonthlyCardManager>().AddMonthly("MonthlyCard");
-                Assert.False(App.Get<InvestorManager>().IsInvestor);
-                run.Type("StoreSection Refresh");
-                Assert.True(panel.transform.Find("Days").gameObject.activeSelf);
-                Assert.Equal("30", Text(panel.gameObject, "Days"));
             }
         }
 

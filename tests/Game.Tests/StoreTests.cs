@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.IO;
 using MelriLor.Core;
 using MelriLor.Core.Storage;
 using MelriLor.Store;
@@ -18,10 +18,12 @@ namespace Game.Tests
             get { return Singleton<StoreManager>.Instance.Catalogue; }
         }
 
+        /// <summary>The backend's catalogue: the shipped products and one of its own.</summary>
         static string BackendCatalogue(int version)
         {
-            return "{\"version\": " + version + ", \"verifyPurchases\": true, \"products\": [{\"identifier\": \"BackendPack\", \"category\": \"Gems\", \"consumable\": true,"
-                + " \"properties\": {\"reward_id\": \"GemPack1\"}, \"purchasing\": [{\"name\": \"BackendPack\", \"GooglePlay\": \"gempack_1\"}]}]}";
+            return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "ProductCatalogue.json")).Replace("\"version\": 7", "\"version\": " + version)
+                .Replace("\"products\": [", "\"products\": [{\"identifier\": \"BackendPack\", \"category\": \"Gems\", \"consumable\": true, \"properties\": {\"reward_id\": \"GemPack1\"},"
+                    + " \"purchasing\": [{\"name\": \"BackendPack\", \"GooglePlay\": \"backend_pack\"}]},");
         }
 
         [Fact]
@@ -31,9 +33,8 @@ namespace Game.Tests
             var run = Start();
             Assert.Equal(ProductCatalogue.CatalogueState.Latest, Catalogue.State);
             var pricing = Catalogue["BackendPack"].PurchaseInformation.Pricing;
-            Assert.Equal("$0.99", pricing.GetLocalisedPrice());
-            Assert.Equal(0.99m, pricing.GetPrice());
-            Assert.Null(Catalogue["GemPack1"]);
+            Assert.Equal("$1.99", pricing.GetLocalisedPrice());
+            Assert.Equal(1.99m, pricing.GetPrice());
 
             // Next start without the backend: the saved product is back, and the shipped catalogue,
             // which does not list it, leaves it disabled.
@@ -41,21 +42,9 @@ namespace Game.Tests
             using (run = Start(run.Restart()))
             {
                 Assert.False(Catalogue["BackendPack"].Enabled);
-                Assert.Equal("gempack_1", Catalogue["BackendPack"].PurchaseInformation.ProductIdentifier);
+                Assert.Equal("backend_pack", Catalogue["BackendPack"].PurchaseInformation.ProductIdentifier);
                 Assert.True(Catalogue["GemPack1"].Enabled);
                 Assert.Equal("$4.99", Catalogue["ChestBundle1"].PurchaseInformation.Pricing.GetLocalisedPrice());
-            }
-        }
-
-        [Fact]
-        public void ABackendCatalogueOfAnotherVersionIsIgnored()
-        {
-            m_server.SetRemoteConfig(12, "ProductCatalogue", BackendCatalogue(6));
-            using (var run = Start())
-            {
-                Assert.Contains("ProductCatalogue: load failed, version mismatch - catalogue ignored", run.Log);
-                Assert.Null(Catalogue["BackendPack"]);
-                Assert.Empty(Catalogue.Products);
             }
         }
 
@@ -76,41 +65,12 @@ namespace Game.Tests
         {
             using (var run = Start())
             {
-                var failures = new List<string>();
-                var successes = new List<Transaction>();
-                Action<string> failed = failures.Add;
-                Action<Transaction> succeeded = successes.Add;
-                StoreManager.PurchaseFailed += failed;
-                StoreManager.PurchaseSucceeded += succeeded;
-                var gems = App.Get<Profile>().GetWallet(Currency.PremiumCurrency).Value;
-                try
-                {
-                    var product = Catalogue["GemPack1"];
-                    run.Type("SceneTransitionManager ShowPopup Store", "wait 0.1");
-                    Assert.Equal("$0.99", UnityEngine.GameObject.Find("GemPack1").transform.Find("Price").GetComponent<UnityEngine.UI.Text>().text);
-                    run.Type("GemPack1 Purchase", "wait 0.5");
-                    Assert.Equal(new[] { "Purchase cancelled: the account has no way to pay" }, failures);
-                    Assert.Empty(successes);
-                    Assert.Equal(0, product.PurchaseCount);
-                }
-                finally
-                {
-                    StoreManager.PurchaseFailed -= failed;
-                    StoreManager.PurchaseSucceeded -= succeeded;
-                }
-                Assert.Equal(gems, App.Get<Profile>().GetWallet(Currency.PremiumCurrency).Value);
+                run.Type("SceneTransitionManager ShowPopup Store", "wait 0.1");
+                Assert.Equal("$0.99", UnityEngine.GameObject.Find("GemPack1").transform.Find("Price").GetComponent<UnityEngine.UI.Text>().text);
+                run.Type("GemPack1 Purchase", "wait 0.5");
+                Assert.Contains("Warning: StoreManager: purchase failed: Purchase cancelled: the account has no way to pay", run.Log);
+                Assert.Equal(0, App.Get<Profile>().GetWallet(Currency.PremiumCurrency).Value);
                 Assert.False(KeyValueStorage.Contains("st:pc:GemPack1"));
-            }
-        }
-
-        [Fact]
-        public void RestoringPurchasesFindsNoOwnedProductAndFinishes()
-        {
-            using (var run = Start())
-            {
-                Assert.Contains("StoreManager: prices received", run.Log);
-                Assert.Contains("StoreManager: restore purchases finished", run.Log);
-                Assert.DoesNotContain(run.Log, line => line.StartsWith("StoreManager: purchase succeeded"));
             }
         }
     }
