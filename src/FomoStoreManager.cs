@@ -222,7 +222,6 @@ public class FomoStoreManager : MonoBehaviour, IInitialised, IProfileDelegate, I
 
     public void PostLoadProfile()
     {
-        // The collectable managers are needed here already, before Initialise runs.
         m_trapManager = ManagerCollection.Get<TrapManager>();
         m_spellCardManager = ManagerCollection.Get<SpellCardManager>();
         m_characterManager = ManagerCollection.Get<CharacterManager>();

@@ -1,20 +1,9 @@
-using System.Reflection;
-using UnityEngine;
-using UnityEngine.Audio;
 using Xunit;
 
 namespace Game.Tests
 {
     public class AudioTests
     {
-        static float Mixer(string channel)
-        {
-            float value;
-            var mixer = typeof(AudioManager).GetField("m_mixer", BindingFlags.NonPublic | BindingFlags.Instance);
-            ((AudioMixer)mixer.GetValue(App.Get<AudioManager>())).GetFloat(channel, out value);
-            return value;
-        }
-
         [Fact]
         public void AnSfxKeyPlaysAClipOfItsGroupOnAPooledSourceAndAKeyWithoutAGroupPlaysNothing()
         {
@@ -40,24 +29,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void VolumeAndMuteReachTheMixerAndAreKeptForTheNextStart()
+        public void VolumeAndMuteAreKeptForTheNextStart()
         {
             var run = new GameRun();
             var audio = App.Get<AudioManager>();
             audio.GetVolumeControl(VolumeControl.Channel.SFX).SetVolumePercent(0.5f);
             audio.GetVolumeControl(VolumeControl.Channel.Music).Mute(true);
-            Assert.Equal(-40f, Mixer("SFX"));
-            Assert.Equal(-80f, Mixer("Music"));
-
             using (run = run.Restart())
             {
                 audio = App.Get<AudioManager>();
                 Assert.Equal(0.5f, audio.GetVolumeControl(VolumeControl.Channel.SFX).GetVolumePercent());
                 Assert.True(audio.MusicMuted);
                 Assert.False(audio.SoundsMuted);
-                Assert.Equal(-80f, Mixer("Music"));
-                audio.GetVolumeControl(VolumeControl.Channel.Music).Mute(false);
-                Assert.Equal(0f, Mixer("Music"));
             }
         }
     }

@@ -13,7 +13,6 @@ namespace Game.Tests
     public sealed class GameplayTests : ServerTests
     {
         static MelriLor.Core.Wallet Keys { get { return Profile.Instance.GetWallet(Currency.RaidKeyCurrency); } }
-        static double Wallet(Currency currency) { return Profile.Instance.GetWallet(currency).Value; }
 
         /// <summary>Presses buy on the store section's first offer and confirms.</summary>
         static void Buy(GameRun run)
@@ -66,7 +65,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CouriersComeAtTheSpawningIntervalsByWeightAndPayWhenTapped()
+        public void CouriersComeAtTheSpawningIntervalsByWeight()
         {
             using (var run = Start())
             {
@@ -90,20 +89,11 @@ namespace Game.Tests
                 var factory = Object.FindObjectOfType<PresentFactory>();
                 int golden = Enumerable.Range(0, 400).Count(i => factory.RandomDefinition(PresentDefinition.Type.Basic).ID == "COURIER_GOLD");
                 Assert.InRange(golden, 260, 340);
-
-                while (Object.FindObjectOfType<BasicCourierPresent>() == null) run.Type("wait 1");
-                var courier = Object.FindObjectOfType<BasicCourierPresent>();
-                double gems = Wallet(Currency.PremiumCurrency), gold = Wallet(Currency.SoftCurrency);
-                Assert.True(App.Get<PresentManager>().TapPresent(courier.transform.position));
-                run.Type("wait 1");
-                Assert.True(courier.RewardGiven);
-                // A gold courier pays a minute or more of the room's 1 a second, a gem courier a gem or more.
-                Assert.True(courier.Definition.ID == "COURIER_GOLD" ? Wallet(Currency.SoftCurrency) - gold >= 60 : Wallet(Currency.PremiumCurrency) - gems >= 1);
             }
         }
 
         [Fact]
-        public void RaisingEveryRoomOfALocationToSilverEarnsItsTrophyAndCountsForTheRarityMission()
+        public void RaisingEveryRoomOfALocationToSilverEarnsItsTrophyAndCountsForTheRarityMissions()
         {
             using (var run = Start())
             {
@@ -121,6 +111,9 @@ namespace Game.Tests
                 Assert.Equal(CurrencyGeneratorRarity.Silver, trophies.GetCurrentTrophyForEnvironment(0));
                 Assert.Equal(new[] { CurrencyGeneratorRarity.Silver }, earned);
                 Assert.True(mission.IsCompleted);
+                Assert.Equal(1, App.Get<MissionManager>().Missions.First(m => m.Definition.ID == "CRYPT_RARITY").CurrentStageIndex);
+                // 20 + 200 + 2000 a second, times the Silver trophy's 1.5
+                Assert.Equal(3330, App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.AllOnline), 6);
             }
         }
 

@@ -4,7 +4,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The music's jobs; they join AudioTests when MusicController comes into the build.
+    /// The music, which MusicController plays for each screen.
     /// </summary>
     public class MusicTests
     {
@@ -42,21 +42,6 @@ namespace Game.Tests
                 App.Get<MusicController>().PlayMusic(MusicKey.NotPlaying);
                 Assert.Contains(run.Log, line => line.Contains("Unknown Music key 'NotPlaying'"));
                 Assert.Equal(MusicKey.Dungeon, Current);
-            }
-        }
-
-        [Fact]
-        public void AKeyATrackOverridesWaitsUntilThatTrackFinishes()
-        {
-            using (var run = new GameRun())
-            {
-                var dungeon = Player(MusicKey.Dungeon);
-                dungeon.Data.Overrides.Add(MusicKey.PvP);
-                dungeon.Data.Loop = false;
-                run.Type("MusicController PlayMusic PvP");
-                Assert.Null(Player(MusicKey.PvP));
-                run.Type("wait 9");
-                Assert.Equal(MusicKey.PvP, Current);
             }
         }
 

@@ -13,8 +13,6 @@ namespace Game.Tests
         static double Value(Currency currency) { return Profile.Instance.GetWallet(currency).Value; }
         static PopupType Shown { get { return App.Get<SceneTransitionManager>().CurrentPopupOrSectionType; } }
 
-
-
         /// <summary>Runs the started audit until its summary shows.</summary>
         static Audit RunAudit(GameRun run)
         {
@@ -25,7 +23,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnAuditTheDefendersBeatShowsItsSummaryThenGrantsItsChestAndTheWinIsSaved()
+        public void AnAuditTheDefendersBeatShowsItsSummaryThenGrantsItsChestAndTheWinIsSavedUntilPrestigePaysForIt()
         {
             // Past the first tutorial, the spike pit in the first room, then the second room bought.
             var run = Start();
@@ -65,6 +63,10 @@ namespace Game.Tests
                 Assert.Equal(1, App.RaidManager.AuditRaidsWonThisPrestige);
                 int earlier;
                 Assert.Equal(1, App.Get<AuditManager>().DetermineAuditLegProgressionForEnvironment(0, out earlier));
+                // Prestige pays for the win, 1*2/2*1 * 0.5 + 1*5, and resets the count.
+                Assert.Equal(5, App.Get<PrestigeManager>().GetCurrentPrestigeReward().Audits);
+                run.Type("PrestigeManager Prestige");
+                Assert.Equal(0, App.RaidManager.TotalRaidsWonThisPrestige);
             }
         }
 
@@ -103,39 +105,29 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PrestigingPaysForRoomsLevelsAndWinsThenResetsGoldAndRoomsAndSavesAtOnce()
+        public void PrestigingPaysForRoomsAndLevelsThenResetsGoldAndRoomsAndSavesAtOnce()
         {
-            var run = Start();
-            Profile.Instance.GetWallet(Currency.SoftCurrency).Add(20000, EconomyTracking.Context.None);
-            run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1", "EnvironmentManager PurchaseRoom 2");
-            EnvironmentManager.Context.MultiBuyValue = 9;
-            run.Type("EnvironmentManager PurchaseRoom 0");
-            EnvironmentManager.Context.MultiBuyValue = 1;
-            run.Dispose();
-            KeyValueStorage.SetValue("RaidManager_RaidsWonThisPrestige", 3);
-            KeyValueStorage.SetValue("RaidManager_PVPRaidsWonThisPrestige", 2);
-            KeyValueStorage.Flush();
-
-            using (run = Start(new GameRun(run.SaveFolder)))
+            using (var run = Start())
             {
+                Profile.Instance.GetWallet(Currency.SoftCurrency).Add(20000, EconomyTracking.Context.None);
+                run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1", "EnvironmentManager PurchaseRoom 2");
+                EnvironmentManager.Context.MultiBuyValue = 9;
+                run.Type("EnvironmentManager PurchaseRoom 0");
+                EnvironmentManager.Context.MultiBuyValue = 1;
                 var reward = App.Get<PrestigeManager>().GetCurrentPrestigeReward();
-                // Three rooms: floor(3*4/2*3 * 0.1); twelve levels: floor(12*13/2*12 * 0.01);
-                // three audits: 3*4/2*3 * 0.5 + 3*5; two PvP wins: 2*3/2*2 * 0.5 + 2*10.
+                // Three rooms: floor(3*4/2*3 * 0.1); twelve levels: floor(12*13/2*12 * 0.01); no wins.
                 Assert.Equal(1 + 9, reward.Upgrades);
-                Assert.Equal(24, reward.Audits);
-                Assert.Equal(23, reward.Raids);
+                Assert.Equal(0, reward.Audits + reward.Raids);
                 var scroll = UnityEngine.GameObject.Find("Scroll").GetComponent<UnityEngine.UI.Image>();
                 Assert.Null(scroll.sprite);
                 run.Type("PrestigeManager Prestige");
-                Assert.Equal(57, Value(Currency.PrestigeCurrency));
+                Assert.Equal(10, Value(Currency.PrestigeCurrency));
                 Assert.Equal("PrestigeScroll", scroll.sprite.name);
                 Assert.Equal(Profile.DefaultSoftCurrency, Value(Currency.SoftCurrency));
                 Assert.Equal(0, App.Get<CurrencyGeneratorManager>().CalculateTotalRoomLevel());
-                Assert.Equal(0, App.RaidManager.TotalRaidsWonThisPrestige);
 
                 KeyValueStorage.Load();
-                Assert.Equal(57.0, (double)KeyValueStorage.GetValue("wallet:PrestigeCurrency", 0.0));
-                Assert.Equal(0, (int)KeyValueStorage.GetValue("RaidManager_RaidsWonThisPrestige", -1));
+                Assert.Equal(10.0, (double)KeyValueStorage.GetValue("wallet:PrestigeCurrency", 0.0));
             }
         }
     }

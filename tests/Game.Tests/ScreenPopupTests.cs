@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The jobs of SceneTransitionManager; they join ScreenTests when it comes into the build.
+    /// The jobs of SceneTransitionManager.
     /// </summary>
     public class ScreenPopupTests
     {

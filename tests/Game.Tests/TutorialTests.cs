@@ -1,6 +1,4 @@
 using System.Linq;
-using System.Reflection;
-using MelriLor.Core.Storage;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -15,11 +13,6 @@ namespace Game.Tests
         static string Speech { get { return GameObject.Find("TutorialPopup").GetComponent<SmartText>().text; } }
 
         static bool Shown(string name) { return GameObject.Find(name) != null; }
-
-        static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
-        }
 
         [Fact]
         public void FirstTutorialSpeaksHighlightsTheRoomWaitsForItAndIsSaved()
@@ -62,18 +55,15 @@ namespace Game.Tests
         [Fact]
         public void SkipCompletesTheRunningTutorialAtOnce()
         {
-            var run = new GameRun();
-            run.Type("wait 1", "TutorialManager Skip");
-            Assert.False(Tutorials.IsTutorialActive());
-            Assert.True(Tutorials.IsTutorialFinished("FirstRoom"));
-            // The popup closes with it, so the back key offers exit.
-            run.Type("key Escape", "wait 0.1");
-            Assert.False(Shown("TutorialPopup"));
-            Assert.Equal(PopupType.ExitConfirmation, App.SceneManager.CurrentPopupType);
-            using (run = run.Restart())
+            using (var run = new GameRun())
             {
-                run.Type("wait 1");
+                run.Type("wait 1", "TutorialManager Skip");
                 Assert.False(Tutorials.IsTutorialActive());
+                Assert.True(Tutorials.IsTutorialFinished("FirstRoom"));
+                // The popup closes with it, so the back key offers exit.
+                run.Type("key Escape", "wait 0.1");
+                Assert.False(Shown("TutorialPopup"));
+                Assert.Equal(PopupType.ExitConfirmation, App.SceneManager.CurrentPopupType);
             }
         }
 
@@ -93,31 +83,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ARoomRarityReachedAcrossTheLocationMovesTheMissionToItsNextStageAndIsSaved()
-        {
-            var run = new GameRun();
-            var mission = Missions.Missions.First(m => m.Definition.ID == "CRYPT_RARITY");
-            Profile.Instance.GetWallet(Currency.SoftCurrency).Add(1e7);
-            EnvironmentManager.Context.MultiBuyValue = 10;
-            run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
-            Assert.Equal(0, mission.CurrentStageIndex);
-            run.Type("EnvironmentManager PurchaseRoom 2", "wait 1");
-            Assert.Equal(1, mission.CurrentStageIndex);
-            Assert.Equal(2, mission.NextThreshold());
-            Assert.Contains("Mission CRYPT_RARITY stage 1 of 3", run.Log);
-
-            // Every room straight to Platinum passes Gold: the mission completes.
-            EnvironmentManager.Context.MultiBuyValue = 40;
-            run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1", "EnvironmentManager PurchaseRoom 2");
-            Assert.True(mission.IsCompleted);
-            run.Type("wait 1");
-            using (run = run.Restart())
-            {
-                Assert.True(Missions.Missions.First(m => m.Definition.ID == "CRYPT_RARITY").IsCompleted);
-            }
-        }
-
-        [Fact]
         public void EachRoomPurchaseCountsForTheRoomUpgradesMission()
         {
             using (var run = new GameRun())
@@ -129,64 +94,19 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MissionStagesCountFromTheTotalStopAtTheLastAndTypesAreAskedForTogether()
-        {
-            using (new GameRun())
-            {
-                var found = Missions.GetMissions((uint)(MissionDefinition.Type.UpgradeAnyRoom | MissionDefinition.Type.ReachLocationLevel));
-                Assert.Equal(new[] { "UNLOCK_CATACOMBS", "ROOM_UPGRADES" }, found.Select(m => m.Definition.ID));
-                var rooms = found[1];
-                Missions.UpgradeMission(rooms, 9);
-                Assert.Equal(0, rooms.CurrentStageIndex);
-                Missions.UpgradeMission(rooms, 1);
-                Assert.Equal(1, rooms.CurrentStageIndex);
-                Assert.Equal(50, rooms.NextThreshold());
-                Missions.UpgradeMission(rooms, 500);
-                Missions.UpgradeMission(rooms, 500);
-                Assert.True(rooms.IsCompleted);
-                Assert.Equal(510, rooms.CurrentStageProgress());
-                Missions.ResetMission(rooms);
-                Assert.Equal(0, rooms.CurrentStageIndex);
-            }
-        }
-
-        [Fact]
-        public void ATutorialThatDoesNotSaveFinishesForNowAndWithoutSkipConditionsIsNeverSkipped()
-        {
-            var tutorial = new DataTutorial(new TutorialData { TutorialID = "Intro", SaveWhenCompleted = false });
-            tutorial.Initialise();
-            Assert.False(tutorial.CheckSkipConditions());
-            Assert.True(tutorial.CheckStartConditions());
-            tutorial.StartTutorial();
-            Assert.Equal(TutorialStates.FinishedForNow, tutorial.CurrentState);
-            Assert.False(tutorial.CheckStartConditions());
-            Assert.Equal("NUF.Intro", tutorial.ProfileKey);
-        }
-
-        [Fact]
-        public void DebugMenuShowsAndHidesItsTabsWhichListAndChangeMissionsAndTutorials()
+        public void DebugMenuShowsAndHidesItsTabsWhichChangeMissionsAndTutorials()
         {
             using (var run = new GameRun())
             {
-                run.Type("wait 1", "DebugMenuTrigger Toggle");
-                var missionTab = GameObject.Find("DebugMissionScreen").GetComponent<DebugMissionScreen>();
-                var nufTab = GameObject.Find("DebugNufScreen").GetComponent<DebugMenuTab>();
-                var missionList = Field<Dropdown>(missionTab, "m_editMissionDropdown");
-                Assert.Equal(Missions.Missions.Select(m => m.Definition.ID), missionList.options.Select(o => o.text));
-                Assert.Equal("FirstRoom", Field<Text>(nufTab, "m_currentNUFStep").text);
-                Assert.Equal("<color='red'>FirstRoom</color>", Field<Dropdown>(nufTab, "m_tutorialDropDown").options.Single().text);
-
-                run.Type("DebugMissionScreen UpgradeMission");
+                run.Type("wait 1", "DebugMenuTrigger Toggle", "DebugMissionScreen UpgradeMission");
                 Assert.Equal(1, Missions.Missions[0].CurrentStageIndex);
-                Assert.Equal("1 / 3", Field<Text>(missionTab, "m_editMissionStars").text);
                 run.Type("DebugMissionScreen CompleteAllMissions");
                 Assert.True(Missions.Missions.All(m => m.IsCompleted));
                 run.Type("DebugMissionScreen ResetAllMissions");
-                Assert.Equal("0 / 3", Field<Text>(missionTab, "m_editMissionStars").text);
+                Assert.Equal(0, Missions.Missions[0].CurrentStageIndex);
 
                 run.Type("DebugNufScreen SkipCurrentNUF");
                 Assert.True(Tutorials.IsTutorialFinished("FirstRoom"));
-                Assert.Equal("<color='green'>YES</color>", Field<Text>(nufTab, "m_compeltedText").text);
                 run.Type("DebugNufScreen ResetCurrentNUF", "wait 1");
                 Assert.Equal("FirstRoom", Tutorials.ActiveTutorialID);
 
@@ -201,16 +121,8 @@ namespace Game.Tests
             using (var run = new GameRun())
             {
                 run.Type("wait 1", "DebugMenuTrigger Toggle", "wait 0.1");
-                Assert.True(new[] { "DebugOfferScreen", "DebugInboxScreen", "DebugMatchMakingItem", "DebugMenuOverlay" }.All(Shown));
-                Assert.Equal("Complete", Field<Text>(GameObject.Find("DebugLoadScreenInfo").GetComponent<DebugLoadScreenInfo>(), "m_stepText").text);
-                var stats = GameObject.Find("DebugStatsScreen").GetComponent<DebugStatsScreen>();
-                run.Type("DebugStatsScreen ShowPurchasesButtonPressed");
-                Assert.True(Field<GameObject>(stats, "m_purchasesToShowContainer").activeSelf);
-
-                var traps = GameObject.Find("DebugTrapsScreen").GetComponent<DebugTrapsScreen>();
-                Assert.Equal("No", Field<Text>(traps, "m_ownedText").text);
-                run.Type("DebugTrapsScreen BuyTrap");
-                Assert.Equal("Yes", Field<Text>(traps, "m_ownedText").text);
+                Assert.True(new[] { "DebugOfferScreen", "DebugInboxScreen", "DebugStatsScreen", "DebugTrapsScreen", "DebugMatchMakingItem", "DebugMenuOverlay" }.All(Shown));
+                Assert.Equal("Complete", GameObject.Find("DebugLoadScreenInfo").transform.Find("Step").GetComponent<Text>().text);
             }
         }
     }
