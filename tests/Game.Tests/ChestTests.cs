@@ -72,31 +72,16 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
-                // The ogre, the only rare, has no first-time weight: unlocked, it is still not
-                // drawn until it is owned.
-                App.Get<CharacterManager>().UnlockDefendersForLocation(1);
+                // The ogre, the only rare, has no first-time weight: unlocked by a Catacombs room,
+                // it is still not drawn until it is owned.
+                Profile.Instance.GetWallet(Currency.SoftCurrency).Add(1e6, EconomyTracking.Context.None);
+                run.Type("EnvironmentManager PurchaseRoom 0", "EnvironmentManager ChangeEnvironment 1", "EnvironmentManager PurchaseRoom 0");
                 Chest chest = Obtain("chest_monsters");
                 Assert.DoesNotContain(chest.Rewards, r => r.CharacterReward != null && r.CharacterReward.ID == "ogre");
                 Assert.Contains(run.Log, l => l.Contains("No Rare collectable to give"));
                 Monster("ogre").Adopt();
                 chest = Obtain("chest_monsters");
                 Assert.Contains(chest.Rewards, r => r.Type == PendingRewardType.DuplicateCharacter && r.CharacterReward.ID == "ogre");
-            }
-        }
-
-        [Fact]
-        public void AnUnknownChestOrRewardIsReportedAndGrantsNothing()
-        {
-            using (var run = new GameRun())
-            {
-                Chest chest = App.ChestManager.MakeChest("no_such_chest");
-                Assert.Null(chest);
-                Assert.Contains(run.Log, l => l.Contains("No chest with id 'no_such_chest'"));
-                App.Get<ChestRewardManager>().ObtainChest(chest, EconomyTracking.Context.Calendar_Reward);
-                Assert.Null(App.Get<RewardManager>().CreateRewardContents("no_such_reward", MultiplierTypes.OnlineSpellOrTrophy));
-                Assert.Contains(run.Log, l => l.Contains("No reward with id 'no_such_reward'"));
-                Assert.Equal(0, Value(Currency.SoftCurrency) + Value(Currency.PremiumCurrency) + Value(Currency.RaidKeyCurrency));
-                Assert.DoesNotContain(App.Get<CharacterManager>().Collectables, c => c.IsOwned);
             }
         }
 

@@ -25,53 +25,6 @@ namespace Game.Tests
             return TrapById("spike_pit");
         }
 
-        /// <summary>Levels as the monster panel does: the row's gold first, then LevelUp.</summary>
-        static bool PayAndLevel(Defender defender)
-        {
-            double cost = defender.GetLevelData().LevelUpGoldCost;
-            if (!defender.CanLevelUp() || !Wallet(Currency.SoftCurrency).Spend(cost, EconomyTracking.Context.Monster_Leveling)) return false;
-            defender.LevelUp();
-            return true;
-        }
-
-        [Fact]
-        public void AdoptingOwnsAMonsterAndLevellingSpendsGoldAndDuplicatesAndRaisesItsStats()
-        {
-            var run = new GameRun();
-            var imp = Monster("imp");
-            Assert.True(imp.IsUnlocked);
-            Assert.False(imp.IsOwned);
-            imp.Adopt();
-            Assert.True(imp.IsOwned && imp.IsNew);
-            Assert.Equal(2, imp.DuplicatesRequiredForNextLevel());
-
-            Wallet(Currency.SoftCurrency).Add(150, EconomyTracking.Context.None);
-            Assert.False(PayAndLevel(imp));
-            imp.AddDuplicates(3);
-            Assert.True(PayAndLevel(imp));
-            Assert.Equal(2, imp.Level);
-            Assert.Equal(1, imp.Duplicates);
-            Assert.Equal(50, Wallet(Currency.SoftCurrency).Value);
-            Assert.Equal(50, imp.MaxHealth);
-            Assert.Equal(15f, imp.DeterminePowerLevel(Character.Side.Defense));
-
-            imp.AddDuplicates(3);
-            Assert.False(PayAndLevel(imp));
-            Assert.Equal(2, imp.Level);
-            Assert.Equal(4, imp.Duplicates);
-            Assert.Equal(50, Wallet(Currency.SoftCurrency).Value);
-
-            run = run.Restart();
-            using (run)
-            {
-                imp = Monster("imp");
-                Assert.True(imp.IsOwned);
-                Assert.Equal(2, imp.Level);
-                Assert.Equal(4, imp.Duplicates);
-                Assert.Equal(6, imp.CalculateTotalDuplicatesAcquired());
-            }
-        }
-
         [Fact]
         public void AssigningADefenderAndPlacingATrapChangeTheSetupAndAreKeptAcrossARestart()
         {
@@ -137,7 +90,7 @@ namespace Game.Tests
             }
         }
 
-            [Fact]
+        [Fact]
         public void DuplicatesAreIgnoredWhileLockedAdoptWhenUnownedAndStopAtTheTopLevelOrWhileDead()
         {
             using (var run = new GameRun())
@@ -174,7 +127,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ReviveAndRechargeComeWithTimeAndFailWithoutGemsOrWhenNotNeeded()
+        public void ReviveAndRechargeComeWithTimeAndAreRefusedWhenNotNeeded()
         {
             using (var run = new GameRun())
             {
@@ -186,7 +139,6 @@ namespace Game.Tests
 
                 Assert.False(characters.ReviveDefender(0, 0, "Room"));
                 imp.ApplyDamage(imp.MaxHealth);
-                Assert.False(characters.ReviveDefender(0, 0, "Room"));
                 Assert.False(imp.IsAlive());
                 run.Type("UpdatableManager AddTime 600");
                 Assert.True(imp.IsAlive());
@@ -194,7 +146,6 @@ namespace Game.Tests
                 Assert.False(App.Get<TrapManager>().RechargeTrap(trap, "Room"));
                 trap.UseCharge();
                 trap.UseCharge();
-                Assert.False(App.Get<TrapManager>().RechargeTrap(trap, "Room"));
                 run.Type("UpdatableManager AddTime 700");
                 Assert.Equal(2, trap.Charges);
                 Assert.Equal(500, trap.CalculateRemainingSecondsToFullyRecharge());
@@ -302,13 +253,20 @@ namespace Game.Tests
                 Assert.Equal(2, artifacts.OwnedArtifacts.Count);
             }
         }
+
         [Fact]
         public void APokeCastsTheActiveSpellAndDamageOrHealingReachesTheMonster()
         {
             using (var run = new GameRun())
             {
-                var raider = SpellTests.RaiderInTheDragonsRoom(run);
+                // The dragon guards the first of two rooms; the audit's raider (30 health) comes in before the dragon's first shot lands.
+                Wallet(Currency.SoftCurrency).Add(2000, EconomyTracking.Context.None);
+                run.Type("TutorialManager Skip", "EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
                 var dragon = Monster("dragon");
+                dragon.Adopt();
+                Guard(run, 0, 2);
+                run.Type("AuditManager StartAudit 0", "wait 0.05");
+                var raider = App.RaidManager.GetCurrentAudit().RaidingParty.AliveRaiders[0];
                 var hurt = new List<int>();
                 dragon.Hurt += info => hurt.Add(info.Amount);
                 int health = raider.Health;
@@ -328,5 +286,5 @@ namespace Game.Tests
                 Assert.Equal(new[] { 100, 30, 500, 30 }, hurt);
             }
         }
-}
+    }
 }

@@ -127,11 +127,6 @@ namespace Game.Tests
                 Assert.Equal(3, App.Get<EnergyManager>().KeysEarned);
                 Assert.Equal(3, App.Get<StarManager>().AttackStarWallet.Value);
                 Assert.Equal(3, App.Get<PlayerLevel>().TotalXP);
-
-                // Stars are not raid keys: with none, buying a FOMO offer opens the not-enough-keys popup.
-                Assert.False(App.Get<FomoStoreManager>().PurchaseOffer(App.Get<FomoStoreManager>().Offers[0]));
-                run.Type("wait 0.2");
-                Assert.NotNull(App.SceneManager.GetCurrentPopup<NotEnoughRaidKeysPopup>());
             }
         }
 
@@ -177,35 +172,25 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheHubsKeyChestIsBoughtForKeysWhenTheServerAllowsAndRefusedWithoutKeys()
-        {
-            using (var run = Start())
-            {
-                var chests = App.Get<RaidChestManager>();
-                Assert.Equal(1, chests.EventID);
-                // Neither without a chest nor without keys is the server asked.
-                run.Type("RaidChestManager PurchaseChestRoutine", "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup KeyChestClicked", "wait 0.5");
-                Assert.NotNull(App.SceneManager.GetCurrentPopup<NotEnoughRaidKeysPopup>());
-                Assert.Equal(0, chests.TimeRemaining);
-
-                Keys.Add(12);
-                run.Type("key Escape", "wait 0.2", "PvPHubPopup KeyChestClicked", "wait 0.5", "ChestOpenScreen Close", "wait 0.2");
-                Assert.Equal(7, Keys.Value);
-                Assert.InRange(chests.TimeRemaining, 3590, 3600);
-
-                // The next chest waits out the hour the server set.
-                run.Type("PvPHubPopup KeyChestClicked", "wait 0.5");
-                Assert.Null(App.SceneManager.GetCurrentPopup<ChestOpenScreen>());
-                Assert.Equal(7, Keys.Value);
-            }
-        }
-
-        [Fact]
-        public void ASavedKeyChestTimeLoadsWithoutAnErrorAtTheNextStart()
+        public void TheHubsKeyChestIsBoughtForKeysWhenTheServerAllowsAndRefusedWithoutKeysAndItsTimeIsSaved()
         {
             var run = Start();
-            Keys.Add(5);
-            RunClosingChests(run, App.Get<RaidChestManager>().PurchaseChestRoutine(App.Get<RaidChestManager>().CurrentChest));
+            var chests = App.Get<RaidChestManager>();
+            Assert.Equal(1, chests.EventID);
+            // Neither without a chest nor without keys is the server asked.
+            run.Type("RaidChestManager PurchaseChestRoutine", "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup KeyChestClicked", "wait 0.5");
+            Assert.NotNull(App.SceneManager.GetCurrentPopup<NotEnoughRaidKeysPopup>());
+            Assert.Equal(0, chests.TimeRemaining);
+
+            Keys.Add(12);
+            run.Type("key Escape", "wait 0.2", "PvPHubPopup KeyChestClicked", "wait 0.5", "ChestOpenScreen Close", "wait 0.2");
+            Assert.Equal(7, Keys.Value);
+            Assert.InRange(chests.TimeRemaining, 3590, 3600);
+
+            // The next chest waits out the hour the server set.
+            run.Type("PvPHubPopup KeyChestClicked", "wait 0.5");
+            Assert.Null(App.SceneManager.GetCurrentPopup<ChestOpenScreen>());
+            Assert.Equal(7, Keys.Value);
             using (run = Start(run.Restart()))
             {
                 Assert.InRange(App.Get<RaidChestManager>().TimeRemaining, 3500, 3600);

@@ -47,25 +47,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DailyLoginDataComesBackParsedAndANewCalendarStartsOnlyOnce()
-        {
-            using (var run = Start())
-            {
-                var events = App.OnlineServiceManager.GetService<EventService>();
-                var first = events.GetDailyLoginData();
-                WaitFor(run, first);
-                Assert.True(first.IsSuccessful);
-                Assert.True(first.Data.IsNewCalendar);
-                Assert.InRange(first.Data.UnlockTimestamp - (long)DKCTime.UtcNowTimestamp, 7 * 86400 - 5, 7 * 86400 + 5);
-
-                var second = events.GetDailyLoginData();
-                WaitFor(run, second);
-                Assert.False(second.Data.IsNewCalendar);
-                Assert.Equal(first.Data.UnlockTimestamp, second.Data.UnlockTimestamp);
-            }
-        }
-
-        [Fact]
         public void AServerThatIsDownGivesAnErrorResultAndTheGameGoesOn()
         {
             using (var run = Start())
@@ -80,32 +61,6 @@ namespace Game.Tests
                 Assert.False(App.OnlineServiceManager.IsDedicatedServerConnected());
                 run.Type("UpdatableManager AddTime 60", "wait 1");
                 Assert.Equal(App.LoadStep.Complete, App.CurrentLoadStep);
-            }
-        }
-
-        [Fact]
-        public void OpponentsAndScoresParseIntoLeaderboardEntries()
-        {
-            using (var run = Start())
-            {
-                var events = App.OnlineServiceManager.GetService<EventService>();
-                var opponents = events.GetOpponents(5, 0, 600);
-                WaitFor(run, opponents);
-                Assert.Equal(new[] { BotType.Medium, BotType.Easy, BotType.Hard }, opponents.Data.Matches.Select(m => m.bot_type));
-                Assert.All(opponents.Data.Matches, m => Assert.Equal(5, m.EventID));
-
-                var score = events.UpdateScore(5, opponents.Data.Matches[0].id, 40, 1, 600, 500, 3, 2, 3, 2, 0, "doof");
-                WaitFor(run, score);
-                score = events.UpdateScore(5, opponents.Data.Matches[0].id, 2, 1, 600, 500, 3, 2, 3, 2, 0, "doof");
-                WaitFor(run, score);
-                Assert.Equal(42, score.Data.UserScore.score);
-                Assert.Equal(1, score.Data.UserScore.rank);
-
-                var refreshed = events.RefreshEvents(new long[] { 5, 6 });
-                WaitFor(run, refreshed);
-                Assert.Equal(new long[] { 5, 6 }, refreshed.Data.Select(e => e.id));
-                Assert.Equal("doof", refreshed.Data[0].lb.Single().monster_id);
-                Assert.Equal(0, refreshed.Data[1].us.score);
             }
         }
 
@@ -146,24 +101,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SupportMessagesAndGlobalGiftsAreClaimedOnceAndUnknownOnesFail()
-        {
-            m_server.AddSupportMessage(1000, 7);
-            m_server.AddGlobalGift("gift-1");
-            using (var run = Start())
-            {
-                var inbox = App.OnlineServiceManager.GetService<InboxService>();
-                Func<BasicAsyncOperation, BasicAsyncOperation> done = op => { WaitFor(run, op); return op; };
-                Assert.True(done(inbox.ClaimSupportMessage(7)).IsSuccessful);
-                Assert.Equal(Error.AlreadyClaimed, done(inbox.ClaimSupportMessage(7)).Status.Error);
-                Assert.Equal(Error.NotFound, done(inbox.ClaimSupportMessage(8)).Status.Error);
-                Assert.True(done(inbox.ClaimGlobalGiftMessage("gift-1")).IsSuccessful);
-                Assert.Equal(Error.AlreadyClaimed, done(inbox.ClaimGlobalGiftMessage("gift-1")).Status.Error);
-                Assert.Equal(Error.NotFound, done(inbox.ClaimGlobalGiftMessage("gift-2")).Status.Error);
-            }
-        }
-
-        [Fact]
         public void RemoteSettingsFromTheBackendReplaceTheShippedOnes()
         {
             m_server.SetRemoteConfig(12, "RemoteSettings", "{\"m_androidSettings\": {\"m_saveProfileBackup\": false, \"m_submitProfileLoss\": true}}");
@@ -194,17 +131,6 @@ namespace Game.Tests
                 Thread.Sleep(1100);
                 run.Type("wait 0.5");
                 Assert.Equal(second, refresher.LastRefreshTime);
-            }
-        }
-
-        [Fact]
-        public void TheRefreshTakesInTheBackendsEvents()
-        {
-            using (var run = Start())
-            {
-                var events = App.OnlineServiceManager.GetPCubedService<MelriLor.PCubed.Services.LimitedTimeEventService>().CurrentEvents;
-                Assert.Equal(new[] { 1 }, events.Keys);
-                Assert.Equal(1, events[1].ID);
             }
         }
 

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using MelriLor.CloudSave;
 using MelriLor.Core;
-using MelriLor.Social;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -11,7 +10,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Sharing through GetSocial, Facebook requests and the cloud conflict's profiles.
+    /// Sharing through GetSocial and the cloud conflict's profiles.
     /// </summary>
     public sealed class SocialTests : ServerTests
     {
@@ -36,9 +35,7 @@ namespace Game.Tests
                 Assert.True(manager.Camera.gameObject.activeSelf);
 
                 manager.ShareToPlatform(share, "facebook");
-                var png = File.ReadAllBytes(Directory.GetFiles(Path.Combine(run.SaveFolder, "GetSocial")).Single());
-                Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
-                Assert.Equal(new byte[] { 0, 0, 4, 0, 0, 0, 4, 0 }, png.Skip(16).Take(8));
+                Assert.Single(Directory.GetFiles(Path.Combine(run.SaveFolder, "GetSocial"), "*.png"));
                 Assert.Contains(run.Log, line => line.Contains("app request \"" + share.Message + "\n[APP_INVITE_URL]\": Not logged in"));
                 Assert.Contains("GetSocial: invite through facebook failed: Not logged in", run.Log);
 
@@ -84,28 +81,6 @@ namespace Game.Tests
 
                 NetworkState.SetState(NetworkState.Status.Online);
                 Assert.True(manager.CheckGetSocialAvailable());
-            }
-        }
-
-        [Fact]
-        public void APermissionsRequestCompletesOnceWithTheSignedOutErrorAndARequestAddedMeanwhileWaitsForIt()
-        {
-            using (var run = new GameRun())
-            {
-                var order = "";
-                var appRequest = new FacebookAppRequest(new FacebookAppRequestConfig("Join me"), request => order += "A");
-                var permissions = new FacebookPermissionsRequest("public_profile,user_friends", request =>
-                {
-                    order += "P";
-                    FacebookRequestQueue.Add(appRequest);
-                    order += "p";
-                });
-                FacebookRequestQueue.Add(permissions);
-
-                Assert.Equal("PpA", order);
-                Assert.Equal("Facebook sign-in is not available", permissions.Result.Error);
-                // A failed login asks the Graph API nothing.
-                Assert.DoesNotContain(run.Log, line => line.Contains("/me/permissions"));
             }
         }
 

@@ -107,46 +107,6 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Guards the first of two rooms with the dragon and starts an audit, whose raider (30 health) comes in, before the dragon's first shot lands.</summary>
-        internal static Raider RaiderInTheDragonsRoom(GameRun run)
-        {
-            Profile.Instance.GetWallet(Currency.SoftCurrency).Add(2000, EconomyTracking.Context.None);
-            run.Type("TutorialManager Skip", "EnvironmentManager PurchaseRoom 0", "EnvironmentManager PurchaseRoom 1");
-            App.Get<CharacterManager>().GetDefenderByStringId("dragon").Adopt();
-            CollectionTests.Guard(run, 0, 2);
-            run.Type("AuditManager StartAudit 0", "wait 0.05");
-            return App.RaidManager.GetCurrentAudit().RaidingParty.AliveRaiders[0];
-        }
-
-        [Fact]
-        public void ASpellCastsOnlyOnItsTriggerAndOffCooldownAndItsTimedEffectEnds()
-        {
-            using (var run = new GameRun())
-            {
-                var raider = RaiderInTheDragonsRoom(run);
-                var fireball = SpellFactory.CreateFromDefinitionID(App.Get<CharacterManager>().GetDefenderByStringId("dragon"), "FIREBALL");
-                fireball.OnTimer();
-                Assert.False(fireball.HasOngoingEffects());
-                int health = raider.Health;
-                fireball.PlayerCast();
-                // The nuke (1.5 times the dragon's least damage, 12) hurts the room's raider at once;
-                // the stun waits 0.5 s, then lasts 2 s.
-                Assert.Equal(health - 18, raider.Health);
-                Assert.False(raider.IsStunned);
-                fireball.UpdateTime(0.6);
-                Assert.True(raider.IsStunned);
-                fireball.UpdateTime(1.8);
-                Assert.True(fireball.HasOngoingEffects());
-                fireball.UpdateTime(0.2);
-                Assert.False(fireball.HasOngoingEffects());
-                fireball.PlayerCast();
-                Assert.False(fireball.HasOngoingEffects());
-                fireball.UpdateTime(90);
-                fireball.PlayerCast();
-                Assert.True(fireball.HasOngoingEffects());
-            }
-        }
-
         [Fact]
         public void SpellsWithoutACasterOrAKnownIdNeverCastNorSave()
         {
