@@ -17,6 +17,8 @@ public partial class Defender : Character, ICollectable, IProfileDelegate
 	private bool m_hasSeenInCollection;
 	private double m_reviveSecondsRemaining;
 	private bool m_isRemote;
+	private int m_ownLevel;
+	private int m_ownHealth;
 
 	public Action NewStatusChanged;
 	public Action DuplicatesChanged;
@@ -430,11 +432,23 @@ public partial class Defender : Character, ICollectable, IProfileDelegate
 	}
 
 	/// <summary>
+	/// The player's own level and health, also while the defender holds a remote dungeon's state:
+	/// those a PvP raider of it has.
+	/// </summary>
+	public int OwnLevel { get { return m_isRemote ? m_ownLevel : m_level; } }
+	public int OwnHealth { get { return m_isRemote ? m_ownHealth : m_health; } }
+
+	/// <summary>
 	/// Makes this the defender of a remote dungeon: owned, at the given level, at full health.
 	/// Nothing is saved; RestoreLocalDungeon loads the player's own state again.
 	/// </summary>
 	public void SetRemoteState(bool owned, int level)
 	{
+		if (!m_isRemote)
+		{
+			m_ownLevel = m_level;
+			m_ownHealth = m_health;
+		}
 		m_isRemote = true;
 		m_lockState = owned ? LockState.Owned : LockState.Locked;
 		m_level = Mathf.Min(Mathf.Max(level, 1), MaxLevel);

@@ -73,10 +73,11 @@ public class RaidingParty
 
 		for (int i = 0; i < characters.Count; i++)
 		{
-			Character character = characters[i];
-			Raider raider = new Raider(character.Definition, character.Level, environment.Index);
-			raider.ApplyDamage(raider.MaxHealth - character.Health);
-			Queue(raider, character);
+			// The opponent's dungeon is loaded by now: the player's own level and health count.
+			Defender defender = (Defender)characters[i];
+			Raider raider = new Raider(defender.Definition, defender.OwnLevel, environment.Index);
+			raider.ApplyDamage(raider.MaxHealth - defender.OwnHealth);
+			Queue(raider, defender);
 		}
 	}
 
