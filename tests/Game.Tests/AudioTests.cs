@@ -27,21 +27,5 @@ namespace Game.Tests
                 Assert.NotNull(App.SoundManager.PlaySoundType(SFXAudioKey.AttackHit_Tap, alwaysPlay: true));
             }
         }
-
-        [Fact]
-        public void VolumeAndMuteAreKeptForTheNextStart()
-        {
-            var run = new GameRun();
-            var audio = App.Get<AudioManager>();
-            audio.GetVolumeControl(VolumeControl.Channel.SFX).SetVolumePercent(0.5f);
-            audio.GetVolumeControl(VolumeControl.Channel.Music).Mute(true);
-            using (run = run.Restart())
-            {
-                audio = App.Get<AudioManager>();
-                Assert.Equal(0.5f, audio.GetVolumeControl(VolumeControl.Channel.SFX).GetVolumePercent());
-                Assert.True(audio.MusicMuted);
-                Assert.False(audio.SoundsMuted);
-            }
-        }
     }
 }

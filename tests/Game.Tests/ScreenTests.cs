@@ -35,17 +35,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheSettingsSectionMutesTheMusicAndTheNextStartKeepsIt()
+        public void TheSettingsSectionMutesTheMusicAndSetsTheSoundsVolumeAndTheNextStartKeepsThem()
         {
             var run = new GameRun();
-            run.Type("wait 1", "TutorialManager Skip", "TopBarInEnvironmentLayer OnSettingsClicked", "wait 0.5", "SettingsSection MuteMusic true");
+            run.Type("wait 1", "TutorialManager Skip", "TopBarInEnvironmentLayer OnSettingsClicked", "wait 0.5", "SettingsSection MuteMusic true", "SettingsSection SetSoundsVolume 0.5");
             Assert.NotNull(GameObject.Find("MusicMuted"));
             Assert.Null(GameObject.Find("SoundsMuted"));
             using (run = run.Restart())
             {
                 run.Type("wait 1", "TopBarInEnvironmentLayer OnSettingsClicked", "wait 0.5");
                 Assert.NotNull(GameObject.Find("MusicMuted"));
-                Assert.Equal("100%", GameObject.Find("SoundsVolume").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.Null(GameObject.Find("SoundsMuted"));
+                Assert.Equal("50%", GameObject.Find("SoundsVolume").GetComponent<UnityEngine.UI.Text>().text);
             }
         }
     }
