@@ -168,7 +168,7 @@ namespace Game.Tests
             App.Get<PurchaseManager>().PurchaseProduct(Product("MonthlyCard"));
             run.Type("wait 0.5", "ThankYouPopup Close", "wait 0.5");
             // The receipt check, which the server stand-in refuses, would give these times.
-            var times = new Dictionary<string, object> { { "start_timestamp", DKCTime.UtcNowTimestamp }, { "expiry_timestamp", DKCTime.UtcNowTimestamp + DKCTime.SECONDS_PER_DAY } };
+            var times = new Dictionary<string, object> { { "start_timestamp", DKCTime.UtcNowTimestamp - 60 }, { "expiry_timestamp", DKCTime.UtcNowTimestamp + DKCTime.SECONDS_PER_DAY } };
             App.Get<SubscriptionManager>().AddSubscription(Subscription.ConstructFromDataTree("InvestmentScheme", "{\"orderId\": \"GPA.1\"}", times));
             // PERK_GOLD: a tenth more gold.
             Assert.Equal(1.1, App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.AllOnline), 4);
