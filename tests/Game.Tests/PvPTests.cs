@@ -89,13 +89,13 @@ namespace Game.Tests
             Profile.Instance.GetWallet(Currency.SoftCurrency).Add(100, EconomyTracking.Context.None);
             run.Type("SceneTransitionManager ShowPopup MonsterManagement", "wait 0.1", "MonsterCell(Clone)#1 Select", "MonsterInfoPanel OnLevelupClicked", "key Escape", "wait 0.1");
             string before = Monsters();
-            // The practice bot's imp stands in the player's imp; the second raid is quit.
+            // The practice bot's imp stands in the player's imp; the raid ends within its 90 s; the second raid is quit.
             string[] raid = { "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked", "RaiderPickerItem(Clone)#1 Select",
                 "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4", "RaidManager SpawnNextPvPRaider", "wait 1" };
             run.Type(raid);
             // The imp raids at the player's own level, not at the bot's imp's.
             Assert.Equal("imp 2", string.Join(" ", App.Get<RaidManager>().GetCurrentPvPRaid().RaidingParty.AliveRaiders.Select(r => r.Definition.ID + " " + r.Level)));
-            run.Type("wait 20", "AttackResultsPopup CloseNow", "wait 1");
+            run.Type("wait 95", "AttackResultsPopup CloseNow", "wait 1");
             Assert.Equal(before, Monsters());
             run.Type(raid);
             using (run = Start(run.Restart()))
