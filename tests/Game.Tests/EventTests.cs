@@ -113,8 +113,7 @@ namespace Game.Tests
                 var dragon = App.Get<CharacterManager>().GetDefenderByStringId("dragon");
                 dragon.Adopt();
                 var raids = App.OnlineServiceManager.AttackRaidManager;
-                run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked",
-                    "RaiderPickerItem(Clone)#1 Select", "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4");
+                run.RaidFromTheHub();
                 Assert.Equal(PVPAttackRaidManager.State.Raiding, raids.CurrentState);
                 run.Type("RaidManager SpawnNextPvPRaider", "wait 20");
                 Assert.Equal(PVPAttackRaidManager.State.DisplayingRaidResults, raids.CurrentState);
@@ -138,8 +137,8 @@ namespace Game.Tests
             using (var run = Start())
             {
                 App.Get<CharacterManager>().GetDefenderByStringId("dragon").Adopt();
-                run.Type("PVPAttackRaidManager SkipBots", "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked",
-                    "RaiderPickerItem(Clone)#1 Select", "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4");
+                run.Type("PVPAttackRaidManager SkipBots");
+                run.RaidFromTheHub();
                 // Loaded where the rooms were bought; with no defender there, it is not raided.
                 Assert.DoesNotContain("Error: Failed to load remote dungeon!", run.Log);
                 Assert.Contains("Error: Opponent had no raidable dungeons!", run.Log);

@@ -40,6 +40,13 @@ namespace Game.Tests
             return new GameRun(SaveFolder);
         }
 
+        /// <summary>Opens the PvP hub, picks the first raider offered and starts the raid, whose match-up the 4 s waited take.</summary>
+        public void RaidFromTheHub()
+        {
+            Type("SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked", "RaiderPickerItem(Clone)#1 Select", "AttackerPicker AssignPressed",
+                "PvPHubPopup RaiderPickerReadyClicked", "wait 4");
+        }
+
         /// <summary>
         /// Runs player/ as a process of its own on the save folder, as a player starts the game, types
         /// the lines and returns what it logs.

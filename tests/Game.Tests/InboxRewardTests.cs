@@ -118,8 +118,9 @@ namespace Game.Tests
             {
                 run.Type("Localisation SetLanguage german", "InboxManager ClaimAllRewardMessages", "wait 1");
                 Assert.Equal("Neues Monster!", UnityEngine.GameObject.Find("ChestOpenMonster(Clone)").transform.Find("Title").GetComponent<UnityEngine.UI.Text>().text);
-                run.Type("ChestOpenScreen Close", "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked", "RaiderPickerItem(Clone)#1 Select",
-                    "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4", "RaidManager SpawnNextPvPRaider", "wait 5");
+                run.Type("ChestOpenScreen Close");
+                run.RaidFromTheHub();
+                run.Type("RaidManager SpawnNextPvPRaider", "wait 5");
                 Assert.DoesNotContain(run.Log, l => l.Contains("missing key") || l.Contains("Missing visual prefab"));
             }
         }

@@ -14,8 +14,8 @@ namespace Game.Tests
         static void Raid(GameRun run)
         {
             App.Get<CharacterManager>().GetDefenderByStringId("dragon").Adopt();
-            run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked", "RaiderPickerItem(Clone)#1 Select", "AttackerPicker AssignPressed",
-                "PvPHubPopup RaiderPickerReadyClicked", "wait 4", "RaidManager SpawnNextPvPRaider", "wait 20", "AttackResultsPopup CloseNow", "wait 1");
+            run.RaidFromTheHub();
+            run.Type("RaidManager SpawnNextPvPRaider", "wait 20", "AttackResultsPopup CloseNow", "wait 1");
         }
 
         static Transform Bar { get { return GameObject.Find("RaidingBar").transform; } }
@@ -90,14 +90,14 @@ namespace Game.Tests
             run.Type("SceneTransitionManager ShowPopup MonsterManagement", "wait 0.1", "MonsterCell(Clone)#1 Select", "MonsterInfoPanel OnLevelupClicked", "key Escape", "wait 0.1");
             string before = Monsters();
             // The practice bot's imp stands in the player's imp; the raid ends within its 90 s; the second raid is quit.
-            string[] raid = { "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked", "RaiderPickerItem(Clone)#1 Select",
-                "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4", "RaidManager SpawnNextPvPRaider", "wait 1" };
-            run.Type(raid);
+            run.RaidFromTheHub();
+            run.Type("RaidManager SpawnNextPvPRaider", "wait 1");
             // The imp raids at the player's own level, not at the bot's imp's.
             Assert.Equal("imp 2", string.Join(" ", App.Get<RaidManager>().GetCurrentPvPRaid().RaidingParty.AliveRaiders.Select(r => r.Definition.ID + " " + r.Level)));
             run.Type("wait 95", "AttackResultsPopup CloseNow", "wait 1");
             Assert.Equal(before, Monsters());
-            run.Type(raid);
+            run.RaidFromTheHub();
+            run.Type("RaidManager SpawnNextPvPRaider", "wait 1");
             using (run = Start(run.Restart()))
             {
                 Assert.Equal(before, Monsters());
@@ -118,8 +118,9 @@ namespace Game.Tests
             using (var attacker = Start())
             {
                 App.Get<CharacterManager>().GetDefenderByStringId("dragon").Adopt();
-                attacker.Type("PVPAttackRaidManager SkipBots", "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked",
-                    "RaiderPickerItem(Clone)#1 Select", "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4", "RaidManager SpawnNextPvPRaider", "wait 60", "AttackResultsPopup CloseNow", "wait 1");
+                attacker.Type("PVPAttackRaidManager SkipBots");
+                attacker.RaidFromTheHub();
+                attacker.Type("RaidManager SpawnNextPvPRaider", "wait 60", "AttackResultsPopup CloseNow", "wait 1");
             }
             using (var run = Start(new GameRun(defender.SaveFolder)))
             {
