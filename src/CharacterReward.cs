@@ -1,7 +1,6 @@
 /// <summary>
-/// One monster, trap or spell card a reward gives, by its id: the duplicates it brings, and levels
-/// read by Type (Add: levels to add; any other: the level to reach; a chest's Purchase reward brings
-/// no levels).
+/// One monster, trap or spell card a reward gives, by its id: the duplicates it brings, and the
+/// level it is raised to (a chest's Purchase reward brings no levels).
 /// </summary>
 public class CharacterReward
 {

@@ -17,4 +17,5 @@ public interface ICollectable
 	int CalculateTotalDuplicatesAcquired();
 	void Adopt();
 	void AddDuplicates(int quantity);
+	void SetLevel(int level);
 }

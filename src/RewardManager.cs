@@ -104,7 +104,8 @@ public class RewardManager : MonoBehaviour, IDataLoadable, IInitialised
 
     /// <summary>
     /// Adds the currencies to the wallets and the collectables to their collections: one not owned
-    /// yet is adopted and its other copies become duplicates. Each grant is added to granted.
+    /// yet is adopted and its other copies become duplicates, and one a message names at a higher level
+    /// is raised to it. Each grant is added to granted.
     /// </summary>
     public void GrantRewardContents(RewardContent content, EconomyTracking.Context context, string contextId, List<PendingReward> granted)
     {
@@ -246,6 +247,10 @@ public class RewardManager : MonoBehaviour, IDataLoadable, IInitialised
             else
             {
                 collectable.AddDuplicates(reward.Duplicates);
+            }
+            if (reward.Type != CharacterReward.RewardType.Purchase && reward.Levels > collectable.Level)
+            {
+                collectable.SetLevel(reward.Levels);
             }
             granted.Add(new PendingReward(isNew ? newType : duplicateType, reward, 0.0));
         }

@@ -402,14 +402,14 @@ namespace GameServer
             return ids.Select((id, i) => Entry(eventId, (JsonObject)m_keys["user:" + id], i + 1)).ToList();
         }
 
-        /// <summary>Up to three opponents, the players with a dungeon and the bots closest to the attack power.</summary>
+        /// <summary>Up to three opponents, the players whose dungeon has a monster and the bots closest to the attack power.</summary>
         JsonArray Matches(long eventId, long userId, long attackPower)
         {
             var candidates = new List<(long power, JsonObject entry)>();
             foreach (var pair in m_keys.Where(p => p.Key.StartsWith("user:")).ToList())
             {
                 var user = (JsonObject)pair.Value;
-                if ((long)user["id"] != userId && user["state"] != null)
+                if ((long)user["id"] != userId && user["state"]?["mon"] is JsonArray monsters && monsters.Count > 0)
                 {
                     long power = user["state"]["def_pow"] == null ? 0 : (long)user["state"]["def_pow"];
                     candidates.Add((power, Entry(eventId, user, 0)));

@@ -130,18 +130,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void APlayerWhoSetNoLocationHasTheDungeonTheyUploadedLoaded()
+        public void APlayerWhoSetNoLocationIsRaidedWhereTheirMonsterStandsAndPlayersWithNoMonsterAreNotOffered()
         {
-            // Three alike, nearer the dragon's power than any bot, so the match-up is one of them.
-            for (int i = 0; i < 3; i++) m_server.AddPlayer("Rival", "{\"loc\": [[0, 0, 0], [1, 0, 0]], \"dloc\": -1, \"def_pow\": 60}");
+            // Three with no monster, then three alike with an imp in the second location, all nearer the dragon's power than any bot.
+            for (int i = 0; i < 3; i++) m_server.AddPlayer("Empty", "{\"loc\": [[0, 0, 0], [1, 0, 0]], \"dloc\": -1, \"def_pow\": 60, \"mon\": []}");
+            for (int i = 0; i < 3; i++) m_server.AddPlayer("Rival", "{\"loc\": [[0, 0, 0], [1, 0, 0]], \"dloc\": -1, \"def_pow\": 60, \"mon\": [{\"id\": \"imp\", \"lvl\": 1, \"loc\": 1, \"rm\": 0}]}");
             using (var run = Start())
             {
                 App.Get<CharacterManager>().GetDefenderByStringId("dragon").Adopt();
                 run.Type("PVPAttackRaidManager SkipBots");
                 run.RaidFromTheHub();
-                // Loaded where the rooms were bought; with no defender there, it is not raided.
-                Assert.DoesNotContain("Error: Failed to load remote dungeon!", run.Log);
-                Assert.Contains("Error: Opponent had no raidable dungeons!", run.Log);
+                Assert.Equal(PVPAttackRaidManager.State.Raiding, App.OnlineServiceManager.AttackRaidManager.CurrentState);
+                Assert.Equal(1, EnvironmentManager.CurrentEnvironmentIndex);
             }
         }
 
@@ -198,21 +198,27 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RaidsOnThePlayersDungeonBecomeDefenceResultsAndReadingThemMarksThemRead()
+        public void RaidsOnThePlayersDungeonBecomeDefenceResultsWhoseStarsOpenTheHubsDefenceChestAtItsCostAndReadingThemMarksThemRead()
         {
             var run = Start();
+            // First on the board, so in the tier whose defence chest costs three stars.
+            Score(run, 0, 10);
             run.Dispose();
             using (var attacker = Start())
             {
                 Score(attacker, 1000, 1);
+                Score(attacker, 1000, 1);
             }
             using (run = Start(new GameRun(run.SaveFolder)))
             {
-                var result = Assert.Single(Manager.UnreadDefenseResults);
+                Assert.Equal(2, Manager.UnreadDefenseResults.Count);
+                var result = Manager.UnreadDefenseResults[0];
                 Assert.Equal("Player1001", result.AttackerAlias);
                 Assert.Equal(2, result.GetScore());
-                run.Type("SceneTransitionManager ShowPopup PvPDefenseResults", "wait 0.2", "DefenseResultsPopup Close", "wait 0.2");
-                Assert.Equal(2, App.Get<StarManager>().DefenseStarWallet.Value);
+                run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup ShowDefenseResults", "wait 0.2", "DefenseResultsPopup Close", "wait 3");
+                // The two raids' four stars open the three-star chest.
+                Assert.Equal(1, App.Get<StarManager>().DefenseStarWallet.Value);
+                Assert.NotNull(App.SceneManager.GetCurrentPopup<ChestOpenScreen>());
                 Assert.Empty(Manager.UnreadDefenseResults);
                 run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5");
                 Assert.Empty(Manager.UnreadDefenseResults);

@@ -23,10 +23,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ClaimingARewardMessageGrantsItsCurrenciesChestAndCollectables()
+        public void ClaimingARewardMessageGrantsItsCurrenciesChestAndCollectablesAtItsLevels()
         {
             Send("gift", 0, "\"soft_currency\": 60, \"premium_currency\": 25, \"prestige_currency\": 3, \"raid_key_currency\": 2, \"chest_id\": \"chest_gold\","
-                + " \"defender_id\": \"imp, spike_pit\", \"defender_type\": \"defender, trap\", \"defender_level\": \"1\", \"defender_duplicates\": \"1\"");
+                + " \"defender_id\": \"imp, spike_pit\", \"defender_type\": \"defender, trap\", \"defender_level\": \"3, 99\", \"defender_duplicates\": \"1\"");
             using (var run = Start())
             {
                 run.Type("EnvironmentManager PurchaseRoom 0");
@@ -38,7 +38,10 @@ namespace Game.Tests
                 Assert.Equal(2 + 1, Value(Currency.RaidKeyCurrency));
                 Assert.InRange(Value(Currency.PoisonCurrency), 2, 3);
                 Assert.True(App.Get<CharacterManager>().GetCollectableById("imp").IsOwned);
-                Assert.True(App.Get<TrapManager>().GetCollectableById("spike_pit").IsOwned);
+                Assert.Equal(3, App.Get<CharacterManager>().GetCollectableById("imp").Level);
+                var spikePit = App.Get<TrapManager>().GetTrapByStringId("spike_pit");
+                Assert.True(spikePit.IsOwned);
+                Assert.Equal(spikePit.MaxLevel, spikePit.Level);
                 Assert.Empty(App.Get<InboxManager>().GetMessages(InboxMessageType.CustomerSupport));
             }
         }

@@ -137,8 +137,8 @@ namespace Game.Tests
         [Fact]
         public void ASubscribersLeaderboardEntryComesBackMarked()
         {
-            long subscriber = m_server.AddPlayer("Investor", "{\"sub\": true, \"def_pow\": 100}");
-            m_server.AddPlayer("Regular", "{\"sub\": false, \"def_pow\": 100}");
+            long subscriber = m_server.AddPlayer("Investor", "{\"sub\": true, \"def_pow\": 100, \"mon\": [{\"id\": \"imp\"}]}");
+            m_server.AddPlayer("Regular", "{\"sub\": false, \"def_pow\": 100, \"mon\": [{\"id\": \"imp\"}]}");
             using (var run = Start())
             {
                 var opponents = App.OnlineServiceManager.GetService<EventService>().GetOpponents(1, 0, 100);
