@@ -100,8 +100,8 @@ namespace Game.Tests
                     Done(run, Events.SetUserLeaderboardData("1", m_server.AddPlayer("Rival" + score, "{}").ToString(), "{\"score\": " + score + "}"));
                 Score(run, 0, 10);
                 run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5", "SceneTransitionManager ShowPopup PvPHub", "wait 1");
-                Assert.Equal("RIVAL20", UnityEngine.GameObject.Find("Entry(Clone)").transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text);
-                Assert.Equal("#5", UnityEngine.GameObject.Find("Local").transform.Find("Rank").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.Equal("RIVAL20", GameRun.Text(UnityEngine.GameObject.Find("Entry(Clone)"), "Name"));
+                Assert.Equal("#5", GameRun.Text(UnityEngine.GameObject.Find("Local"), "Rank"));
             }
         }
 
@@ -279,8 +279,8 @@ namespace Game.Tests
                     Done(run, Events.SetUserLeaderboardData("1", m_server.AddPlayer("Rival" + score, "{}").ToString(), "{\"score\": " + score + "}"));
                 Score(run, 0, 10);
                 run.Type("OnlineServiceManager RefreshServicesImmediately", "wait 0.5", "SceneTransitionManager ShowPopup PvPHub", "wait 1");
-                Assert.Equal("RIVAL20", UnityEngine.GameObject.Find("AboveEntry").transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text);
-                Assert.Equal("RIVAL5", UnityEngine.GameObject.Find("BelowEntry").transform.Find("Name").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.Equal("RIVAL20", GameRun.Text(UnityEngine.GameObject.Find("AboveEntry"), "Name"));
+                Assert.Equal("RIVAL5", GameRun.Text(UnityEngine.GameObject.Find("BelowEntry"), "Name"));
             }
         }
     }

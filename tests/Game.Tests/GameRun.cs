@@ -40,6 +40,9 @@ namespace Game.Tests
             return new GameRun(SaveFolder);
         }
 
+        /// <summary>The text shown by the Text at path under root.</summary>
+        public static string Text(GameObject root, string path) { return root.transform.Find(path).GetComponent<UnityEngine.UI.Text>().text; }
+
         /// <summary>Opens the PvP hub, picks the first raider offered and starts the raid, whose match-up the 4 s waited take.</summary>
         public void RaidFromTheHub()
         {

@@ -34,7 +34,7 @@ namespace Game.Tests
             Buy(run);
             Assert.Equal(15, Keys.Value);
             Assert.True(common.IsOwned);
-            Assert.Equal("10", GameObject.Find("Offer1").transform.Find("Price").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("10", GameRun.Text(GameObject.Find("Offer1"), "Price"));
             int duplicates = common.Duplicates;
             Buy(run);
             Assert.Equal(5, Keys.Value);

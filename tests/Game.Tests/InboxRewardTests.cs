@@ -120,7 +120,7 @@ namespace Game.Tests
             using (var run = Start())
             {
                 run.Type("Localisation SetLanguage german", "InboxManager ClaimAllRewardMessages", "wait 1");
-                Assert.Equal("Neues Monster!", UnityEngine.GameObject.Find("ChestOpenMonster(Clone)").transform.Find("Title").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.Equal("Neues Monster!", GameRun.Text(UnityEngine.GameObject.Find("ChestOpenMonster(Clone)"), "Title"));
                 run.Type("ChestOpenScreen Close");
                 run.RaidFromTheHub();
                 run.Type("RaidManager SpawnNextPvPRaider", "wait 5");

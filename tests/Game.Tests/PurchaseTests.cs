@@ -69,7 +69,7 @@ namespace Game.Tests
             using (var run = Start())
             {
                 run.Type("SceneTransitionManager ShowPopup LimitedTimeOffer", "wait 0.1");
-                Assert.Equal("$1.99", UnityEngine.GameObject.Find("OfferVisuals").transform.Find("Chest/Price").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.Equal("$1.99", GameRun.Text(UnityEngine.GameObject.Find("OfferVisuals"), "Chest/Price"));
                 run.Type("OfferVisuals _Purchase");
                 Assert.Contains(run.Log, l => l.StartsWith("StoreManager: purchasing LTOImpWeek"));
             }
@@ -124,7 +124,7 @@ namespace Game.Tests
             m_server.SetRemoteConfig(12, "RemoteSettings", NoRemoteVerification);
             var run = Start();
             run.Type("EnvironmentManager PurchaseRoom 0", "SceneTransitionManager ShowPopup Store", "wait 0.1", "MonthlyCard Purchase", "wait 0.5", "ThankYouPopup Close", "wait 0.5", "StoreSection Refresh");
-            Assert.Equal("30", UnityEngine.GameObject.Find("MonthlyCard").transform.Find("Days").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("30", GameRun.Text(UnityEngine.GameObject.Find("MonthlyCard"), "Days"));
             // Only the investment plan's card makes an investor.
             Assert.False(App.Get<InvestorManager>().IsInvestor);
             var cards = App.Get<MonthlyCardManager>();

@@ -14,8 +14,6 @@ namespace Game.Tests
     /// </summary>
     public sealed class ScreenJobTests : ServerTests
     {
-        static string Text(GameObject root, string path) { return root.transform.Find(path).GetComponent<Text>().text; }
-
         [Fact]
         public void AnObtainedChestsSummaryListsItsCardsAndCurrencies()
         {
@@ -33,9 +31,9 @@ namespace Game.Tests
                 Assert.Equal(3, cards.Count);
                 Assert.Equal(3, grid.childCount);
                 Assert.Equal(PendingRewardType.NewSpellCard, cards[2].Type);
-                Assert.Equal("x" + cards[0].CharacterReward.Duplicates, Text(grid.GetChild(0).gameObject, "Quantity"));
+                Assert.Equal("x" + cards[0].CharacterReward.Duplicates, GameRun.Text(grid.GetChild(0).gameObject, "Quantity"));
                 var soft = chest.Rewards.Single(r => r.Type == PendingRewardType.SoftCurrency);
-                Assert.Equal("+<img=soft/>" + soft.CurrencyReward.CurrencyToString(2), Text(summary, "Currency/Soft/Text"));
+                Assert.Equal("+<img=soft/>" + soft.CurrencyReward.CurrencyToString(2), GameRun.Text(summary, "Currency/Soft/Text"));
                 Assert.True(summary.transform.Find("Currency/Prestige").gameObject.activeSelf);
                 Assert.False(summary.transform.Find("Currency/Premium").gameObject.activeSelf);
 
@@ -65,7 +63,7 @@ namespace Game.Tests
             var panel = GameObject.Find("MonsterInfoPanel");
             Assert.Equal(2, imp.Level);
             Assert.Equal(50, gold.Value);
-            Assert.Equal("2", Text(panel, "Level"));
+            Assert.Equal("2", GameRun.Text(panel, "Level"));
             Assert.Equal(50, imp.MaxHealth);
             // Level 2 asks for more duplicates than the one left.
             Assert.True(panel.transform.Find("NeedMore").gameObject.activeSelf);
@@ -94,8 +92,8 @@ namespace Game.Tests
                 ((SpellCard)App.Get<SpellCardManager>().GetCollectableById("SC_FIREBALL")).Adopt();
                 run.Type("PVPAttackRaidManager SkipBots", "SceneTransitionManager ShowPopup PvPHub", "wait 0.5", "PvPHubPopup StartRaidClicked", "SpellCards OnPressed", "SpellCards AssignPressed");
                 var stats = GameObject.Find("SpellCards");
-                Assert.Equal("1", Text(stats, "Level"));
-                Assert.Equal("Hurls a fireball that stuns the raiders it hits.", Text(stats, "Description"));
+                Assert.Equal("1", GameRun.Text(stats, "Level"));
+                Assert.Equal("Hurls a fireball that stuns the raiders it hits.", GameRun.Text(stats, "Description"));
                 run.Type("RaiderPickerItem(Clone)#1 Select", "AttackerPicker AssignPressed", "PvPHubPopup RaiderPickerReadyClicked", "wait 4", "RaidManager SpawnNextPvPRaider", "wait 0.5");
                 var raider = App.RaidManager.GetCurrentPvPRaid().RaidingParty.AliveRaiders[0];
                 var ogre = App.Get<CharacterManager>().GetDefender(1, 0);
@@ -177,14 +175,14 @@ namespace Game.Tests
             {
                 run.Type("SceneTransitionManager ShowPopup Store", "wait 0.1");
                 var panel = GameObject.Find("MonthlyCard").GetComponent<MonthlyCardPopulator>();
-                Assert.Equal("Monthly Card", Text(panel.gameObject, "Title"));
-                Assert.Equal("$4.99", Text(panel.gameObject, "Cost"));
-                Assert.Equal("300", Text(panel.gameObject, "Total"));
+                Assert.Equal("Monthly Card", GameRun.Text(panel.gameObject, "Title"));
+                Assert.Equal("$4.99", GameRun.Text(panel.gameObject, "Cost"));
+                Assert.Equal("300", GameRun.Text(panel.gameObject, "Total"));
                 Assert.False(panel.transform.Find("Days").gameObject.activeSelf);
                 // The week's event ends in a week, its daily rewards pay out in a day.
                 var events = App.Get<LeaderboardEventManager>();
-                Assert.Equal(TimeFormatter.TimeToString(events.RemainingSecondsInCurrentEvent, 0), Text(panel.gameObject, "Payday"));
-                Assert.Equal(TimeFormatter.TimeToString(events.SecondsUntilNextDailyRewardPayout), Text(panel.gameObject, "DailyPayout/Timer"));
+                Assert.Equal(TimeFormatter.TimeToString(events.RemainingSecondsInCurrentEvent, 0), GameRun.Text(panel.gameObject, "Payday"));
+                Assert.Equal(TimeFormatter.TimeToString(events.SecondsUntilNextDailyRewardPayout), GameRun.Text(panel.gameObject, "DailyPayout/Timer"));
             }
         }
 

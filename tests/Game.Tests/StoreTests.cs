@@ -66,7 +66,7 @@ namespace Game.Tests
             using (var run = Start())
             {
                 run.Type("SceneTransitionManager ShowPopup Store", "wait 0.1");
-                Assert.Equal("$0.99", UnityEngine.GameObject.Find("GemPack1").transform.Find("Price").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.Equal("$0.99", GameRun.Text(UnityEngine.GameObject.Find("GemPack1"), "Price"));
                 run.Type("GemPack1 Purchase", "wait 0.5");
                 Assert.Contains("Warning: StoreManager: purchase failed: Purchase cancelled: the account has no way to pay", run.Log);
                 Assert.Equal(0, App.Get<Profile>().GetWallet(Currency.PremiumCurrency).Value);

@@ -122,7 +122,7 @@ namespace Game.Tests
             {
                 run.Type("wait 1", "DebugMenuTrigger Toggle", "wait 0.1");
                 Assert.True(new[] { "DebugOfferScreen", "DebugInboxScreen", "DebugStatsScreen", "DebugTrapsScreen", "DebugMatchMakingItem", "DebugMenuOverlay" }.All(Shown));
-                Assert.Equal("Complete", GameObject.Find("DebugLoadScreenInfo").transform.Find("Step").GetComponent<Text>().text);
+                Assert.Equal("Complete", GameRun.Text(GameObject.Find("DebugLoadScreenInfo"), "Step"));
             }
         }
 
