@@ -207,11 +207,11 @@ namespace AppServer
                 IDictionary<string, object> eventData = request.ResponseData["event_data"] as IDictionary<string, object>;
                 EventData parsedEvent = EventData.Parse(eventData);
                 // Only the first three entries of m are used. Any further entries are ignored.
-                if (parsedEvent.m.Count > 0)
+                if (parsedEvent.m != null && parsedEvent.m.Count > 0)
                     opponents.A = parsedEvent.m[0];
-                if (parsedEvent.m.Count > 1)
+                if (parsedEvent.m != null && parsedEvent.m.Count > 1)
                     opponents.B = parsedEvent.m[1];
-                if (parsedEvent.m.Count > 2)
+                if (parsedEvent.m != null && parsedEvent.m.Count > 2)
                     opponents.C = parsedEvent.m[2];
             }
             return opponents;
