@@ -72,10 +72,15 @@ namespace AppServer
                     }
                 }
 
+                if (user == null)
+                {
+                    s_busy = false;
+                    yield break;
+                }
+
                 // First time (anon) login. This procedure will occupy more than 1 frame
                 Error = MelriLor.PCubed.Error.None;
-                // If no stored user exists and anonymous creation returned none, user is null
-                // here.
+                // user is set here; when none was available the coroutine returned above.
                 var loginRequest = userService.Login(null, user.PrimaryAuthService.Type, user.PrimaryAuthService.Token);
                 yield return loginRequest.Wait();
 
