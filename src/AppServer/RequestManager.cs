@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 using MelriLor.Core;
@@ -68,7 +69,7 @@ namespace AppServer
             float version;
             // The version is only sent if Application.version parses as a float. A string like
             // "1.2.3" fails to parse, and the argument is then left out.
-            if (float.TryParse(Application.version, out version))
+            if (float.TryParse(Application.version, NumberStyles.Float, CultureInfo.InvariantCulture, out version))
             {
                 r.SetArgument("version", version);
             }
@@ -357,7 +358,7 @@ namespace AppServer
                         }
                         else
                         {
-                            // This parse is not guarded, so a non-JSON error body throws here.
+                            // A non-JSON error body yields null here and falls back to wwwError.
                             dict = JSON.Deserialise(body) as IDictionary<string, object>;
                             if (dict == null)
                             {
