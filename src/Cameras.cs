@@ -19,8 +19,8 @@ public class Cameras : SingletonInstance<Cameras>
 		// A full-screen safe area gives 0 and 1, which leaves the cameras untouched.
 		if (paddingTop > 0.0f || paddingBottom < 1.0f)
 		{
-			m_environmentCamera.rect = new Rect(0f, paddingTop, 1f, paddingBottom);
-			m_uiCamera.rect = new Rect(0f, paddingTop, 1f, paddingBottom);
+			m_environmentCamera.rect = new Rect(0f, safeArea.yMin / Screen.height, 1f, paddingBottom);
+			m_uiCamera.rect = new Rect(0f, safeArea.yMin / Screen.height, 1f, paddingBottom);
 			m_iPhoneXCamera.gameObject.SetActive(true);
 		}
 	}
