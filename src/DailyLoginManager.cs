@@ -151,6 +151,8 @@ public class DailyLoginManager : MonoBehaviour, IDataLoadable, IProfileDelegate,
 			// If time hasn't passed yet, we still can't claim a reward
 			if (DKCTime.UtcNowTimestamp < m_nextClaimTimeStamp)
 				yield break;
+
+			def = CurrentCalendarDefinition;
 		}
 
         // Reads the reward at the index from before the increment; Rewards must hold at least
@@ -162,6 +164,7 @@ public class DailyLoginManager : MonoBehaviour, IDataLoadable, IProfileDelegate,
 		// The next claim opens exactly one day from now, not at a fixed time of day.
 		m_nextClaimDateTime = DKCTime.UtcNow.AddSeconds(DKCTime.SECONDS_PER_DAY);
 		m_nextClaimTimeStamp = DKCTime.ToTimestamp(m_nextClaimDateTime);
+		SingletonInstance<Profile>.Instance.QueueSave(this);
 
 		// Wait until reward popup has been shown
 		yield return new WaitWhile(() => ManagerCollection.Get<SceneTransitionManager>().CurrentPopupType == PopupType.Mission);
@@ -170,8 +173,7 @@ public class DailyLoginManager : MonoBehaviour, IDataLoadable, IProfileDelegate,
 		// Reward as already been claimed, start refresh if we can't unlock another one yet
 		if (!EventIsActive)
 			StartCoroutine(RefreshData(true));
-		// Saving is queued only after the popup waits; until then the new index and timer live
-		// only in memory.
+		// Saving is queued again after the popup waits.
 		SingletonInstance<Profile>.Instance.QueueSave(this);
 
 		// Listener exceptions are logged so they cannot end the coroutine after the reward was
