@@ -688,7 +688,7 @@ public class EventService : AppServer.OnlineService
 	/// </summary>
 	private static LimitedTimeEventService.RankedRewardResult ParseRankedRewardResult(Request request, Action<LimitedTimeEventService.RankedRewardResult> callback)
 	{
-		var rankedResult = LimitedTimeEventService.RankedRewardResult.CreateFromDataTree(request.RequestData, null);
+		var rankedResult = LimitedTimeEventService.RankedRewardResult.CreateFromDataTree(request.ResponseData, null);
 		if (callback != null)
 		{
 			callback(rankedResult);
