@@ -12,6 +12,7 @@ public class FullScreenDarkenator : MonoBehaviour , IInitialised
     private GameObject m_spinnerContainer;
     // Private variables
     private uint m_disabledDarkenatorFlags;
+    private uint m_disabledSpinnerFlags;
     /// <summary>
     /// Cached so that SetActive and Toggle run only when the state actually changes.
     /// </summary>
@@ -103,8 +104,8 @@ public class FullScreenDarkenator : MonoBehaviour , IInitialised
     {
         // Clears only this flag's bits, so the spinner still stays hidden while any other flag is
         // set. For example, a mask of 6 shown with flag 2 becomes 4, which is non-zero.
-        m_disabledDarkenatorFlags &= ~( uint ) flag;
-        SetSpinnerEnabled( m_disabledDarkenatorFlags == 0 );
+        m_disabledSpinnerFlags &= ~( uint ) flag;
+        SetSpinnerEnabled( m_disabledSpinnerFlags == 0 );
     }
 
     /// <summary>
@@ -115,8 +116,8 @@ public class FullScreenDarkenator : MonoBehaviour , IInitialised
     {
         // Setting bits is idempotent: hiding with the same flag twice still needs only one show to
         // undo it, since hides are not counted.
-        m_disabledDarkenatorFlags |= ( uint ) flag;
-        SetSpinnerEnabled( m_disabledDarkenatorFlags == 0 );
+        m_disabledSpinnerFlags |= ( uint ) flag;
+        SetSpinnerEnabled( m_disabledSpinnerFlags == 0 );
     }
 
     /// <summary>
