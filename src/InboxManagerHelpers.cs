@@ -398,6 +398,7 @@ public class InboxManagerHelpers
         if (double.TryParse(commandParameter, out xp) == false)
         {
             DKCLog.Error("Can not parse " + commandParameter + " to double");
+            return false;
         }
 
         var playerLevel = ManagerCollection.Get<PlayerLevel>();
@@ -418,6 +419,7 @@ public class InboxManagerHelpers
         if (double.TryParse(commandParameter, out level) == false)
         {
             DKCLog.Error("Can not parse " + commandParameter + " to double");
+            return false;
         }
 
         var playerLevel = ManagerCollection.Get<PlayerLevel>();
@@ -441,6 +443,7 @@ public class InboxManagerHelpers
         if (double.TryParse(commandParameter, out currency) == false)
         {
             DKCLog.Error("Can not parse " + commandParameter + " to double");
+            return false;
         }
 
         var profile = SingletonInstance<Profile>.Instance;
@@ -509,13 +512,6 @@ public class InboxManagerHelpers
         rewardContent.PrestigeCurrency = message.GetOrNull<int>(InboxManager.Fields.PrestigeCurrency);
         rewardContent.RaidKeysCurrency = message.GetOrNull<int>(InboxManager.Fields.RaidKeyCurrency);
         rewardContent.PoisonCurrency = message.GetOrNull<int>(InboxManager.Fields.PoisonCurrency);
-        // Character and relic rewards are processed first. Relic levels are applied here even if a
-        // later chest or reward lookup fails the claim.
-        bool WillClaimReward = CreateCharacterRewards(message, rewardContent);
-        if (!WillClaimReward)
-        {
-            return false;
-        }
         var rewardManager = ManagerCollection.Get<RewardManager>();
         var chestType = ChestType.GiftBox;
         var chestMode = ChestMode.Inbox;
@@ -563,6 +559,14 @@ public class InboxManagerHelpers
                 Fabric.Crashlytics.Crashlytics.RecordCustomException("CanNotClaimMessageException", "Something went wrong getting the rewards", string.Empty);
                 return false;
             }
+        }
+
+        // Character and relic rewards are processed once the chest and reward lookups have
+        // succeeded.
+        bool WillClaimReward = CreateCharacterRewards(message, rewardContent);
+        if (!WillClaimReward)
+        {
+            return false;
         }
 
         for (int indx = 0; indx < rewardIDs.Count; ++indx)
@@ -617,12 +621,6 @@ public class InboxManagerHelpers
             rewardContent.PrestigeCurrency = message.GetOrNull<int>(InboxManager.Fields.PrestigeCurrency);
             rewardContent.RaidKeysCurrency = message.GetOrNull<int>(InboxManager.Fields.RaidKeyCurrency);
             rewardContent.PoisonCurrency = message.GetOrNull<int>(InboxManager.Fields.PoisonCurrency);
-            bool WillClaimReward = CreateCharacterRewards(message, rewardContent);
-            if (!WillClaimReward)
-            {
-                messages.RemoveAt(i);
-                continue;
-            }
             var rewardManager = ManagerCollection.Get<RewardManager>();
             var chestIDs = new List<Chest>();
             var chestID = message.Get(InboxManager.Fields.ChestID, string.Empty);
@@ -670,6 +668,13 @@ public class InboxManagerHelpers
                     messages.RemoveAt(i);
                     continue;
                 }
+            }
+
+            bool WillClaimReward = CreateCharacterRewards(message, rewardContent);
+            if (!WillClaimReward)
+            {
+                messages.RemoveAt(i);
+                continue;
             }
 
             for (int indx = 0; indx < rewardIDs.Count; ++indx)

@@ -95,11 +95,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AMessageNamingAnUnknownChestOrCollectableTypeGrantsNothingAndACommandWithoutParameterDoesNothing()
+        public void AMessageNamingAnUnknownChestOrCollectableTypeGrantsNothingAndACommandWithoutANumberDoesNothing()
         {
             Send("chest", 0, "\"premium_currency\": 25, \"chest_id\": \"no_such_chest\"");
             Send("type", 0, "\"premium_currency\": 25, \"defender_id\": \"imp\", \"defender_type\": \"pet\"");
             Send("empty", 6, "\"command\": 4, \"command_parameter\": \"\"");
+            Send("text", 6, "\"command\": 4, \"command_parameter\": \"lots\"");
             using (var run = Start())
             {
                 Assert.True(Claim("chest"));
@@ -108,6 +109,7 @@ namespace Game.Tests
                 Assert.False(App.Get<CharacterManager>().GetCollectableById("imp").IsOwned);
                 Profile.Instance.GetWallet(Currency.SoftCurrency).Add(5, EconomyTracking.Context.None);
                 Assert.True(Claim("empty"));
+                Claim("text");
                 Assert.Equal(5, Value(Currency.SoftCurrency));
                 Assert.Empty(App.Get<InboxManager>().GetMessages(InboxMessageType.CustomerSupport));
             }
