@@ -1005,7 +1005,7 @@ public sealed class LeaderboardEventManager : MonoBehaviour, IInitialised, IProf
 
         // Claim the server reward
         EventService eventService = ManagerCollection.Get<OnlineServiceManager>().GetService<EventService>();
-        AsyncOperation<EventService.ClaimDailyRewardsResult> request = eventService.ClaimFinalReward(CurrentEventID);
+        AsyncOperation<EventService.ClaimDailyRewardsResult> request = eventService.ClaimFinalReward(eventId);
         yield return request;
 
         if (!request.IsSuccessful)
@@ -1055,7 +1055,7 @@ public sealed class LeaderboardEventManager : MonoBehaviour, IInitialised, IProf
         m_pendingEventRewardIDs.Remove(eventId);
         for (int i = 0; i < m_serverEvents.Count; ++i)
         {
-            if (m_serverEvents[i].ID == CurrentEventID)
+            if (m_serverEvents[i].ID == eventId)
             {
                 m_serverEvents.RemoveAt(i);
                 break;
