@@ -70,7 +70,10 @@ namespace MelriLor.Localisation
         /// </summary>
         private IEnumerator Start()
         {
-            CacheComponents();
+            if (!string.IsNullOrEmpty(m_key))
+            {
+                CacheComponents();
+            }
 
             while (!LocalisationImage.Exists || !LocalisationImage.Instance.Loaded())
             {
