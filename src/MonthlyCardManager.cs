@@ -52,9 +52,10 @@ public class MonthlyCardManager : MonoBehaviour, IUpdatable, IProfileDelegate, I
         {
             DKCLog.Debug("MonthlyCardManager: Monthly Card data added via profile" + ID);
             monthlyCard = MonthlyCard.ConstructFromProfile(ID);
-            // ConstructFromProfile returns null when nothing is stored, and that null is still
+            // ConstructFromProfile returns null when nothing is stored, and that null is not
             // added to the list.
-            m_monthlyCards.Add(monthlyCard);
+            if (monthlyCard != null)
+                m_monthlyCards.Add(monthlyCard);
         }
         return monthlyCard;
     }
