@@ -191,8 +191,9 @@ public class MusicController : MonoBehaviour, IInitialised
                     player.UnMuteNow();
                 }
 
-                // Listeners are removed before they are added on players that move back, so a
-                // player that becomes current again does not report its finish twice.
+                // The listener is removed before it is added, so a player that becomes current
+                // again does not report its finish twice.
+                player.OnMusicFinishedPlaying -= MusicFinishedPlaying;
                 player.OnMusicFinishedPlaying += MusicFinishedPlaying;
             }
             else if(position <= MaxTracksPlaying && shouldFadeIn) {
