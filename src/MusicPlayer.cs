@@ -128,7 +128,7 @@ public class MusicPlayer : MonoBehaviour
                     CurrentState = PlayerState.Playing;
                 }
                 else if(m_audioSource.volume == 0){
-                    CurrentState = PlayerState.Muted;
+                    CurrentState = CurrentState == PlayerState.Muting ? PlayerState.Muted : PlayerState.Playing;
                 }
 
                 CheckSongFinished();
@@ -152,12 +152,12 @@ public class MusicPlayer : MonoBehaviour
             var fadeInTime = CurrentFadeInTime();
             var fadeOutTime = CurrentFadeOutTime();
 
-            if(fadeInTime > 0 && Math.Abs(m_audioSource.time - fadeInTime) < 0) {
+            if(fadeInTime > 0 && m_audioSource.time < fadeInTime && m_audioSource.volume < 1) {
                 CurrentState = PlayerState.Fading;
                 CurrentFadeState = FadeState.FadeIn;
                 m_fadeDelta = Mathf.Max(0, m_fadeDelta);
             }
-            else if(fadeOutTime > 0 && m_audioSource.time >= m_audioSource.clip.length - fadeOutTime) {
+            else if(fadeOutTime > 0 && m_audioSource.volume > 0 && m_audioSource.time >= m_audioSource.clip.length - fadeOutTime) {
                 CurrentState = PlayerState.Fading;
                 CurrentFadeState = FadeState.FadeOut;
                 m_fadeDelta = Mathf.Max(0, m_fadeDelta);

@@ -30,6 +30,9 @@ namespace Game.Tests
                 Assert.Equal(1f, Source(MusicKey.Dungeon).volume);
                 run.Type("wait 6");
                 Assert.Contains(App.Get<MusicController>().GetMusicData(dungeon.Data), clip => clip.Clip == Source(MusicKey.Dungeon).clip);
+                // The clip fades out at its end, and the next one fades in again.
+                run.Type("wait " + ((int)Source(MusicKey.Dungeon).clip.length + 3));
+                Assert.Equal(1f, Source(MusicKey.Dungeon).volume);
 
                 run.Type("SceneTransitionManager ShowPopup PvPHub", "wait 3");
                 Assert.Equal(MusicKey.PvP, Current);
