@@ -138,6 +138,7 @@ public sealed class PVPAttackRaidManager : MonoBehaviour, IProfileDelegate, IDat
 			// SetEnergy call leaves no opponent, and matchmaking is not tried in that case.
 			if (m_botData != null && !m_isBotsDone && m_introBotIndex < m_botData.Count)
 			{
+				m_currentOpponents = new EventService.GetOpponentsResult();
 				int cooldownSeconds = ManagerCollection.Get<EnergyManager>().CooldownSeconds;
 				var operation = m_eventService.SetEnergy(eventID, cooldownSeconds);
 				yield return StartCoroutine(operation.RetryableWait());
