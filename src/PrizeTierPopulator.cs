@@ -104,7 +104,7 @@ public class PrizeTierPopulator : MonoBehaviour
 		// finalReward must be non-null here; its chest drives the icon, the rarities and the
 		// reward lookup below.
 		Chest chest = chestManager.MakeChest(finalReward.ChestID);
-		if (m_tierIcon != null)
+		if (m_tierIcon != null && chest != null)
 		{
 			m_tierIcon.Show();
 			// The small sprite is for compact rows; otherwise the closed chest sprite is used.
