@@ -94,7 +94,8 @@ public class PurchaseStats : IInitialised, IProfileDelegate
 
 		ListValue list;
 
-		if (KeyValueStorage.TryGetKeyValue(PROFILE_KEY, out list))
+		bool hasCurrentFormat = KeyValueStorage.TryGetKeyValue(PROFILE_KEY, out list);
+		if (hasCurrentFormat)
 		{
 			for (int i = 0; i < list.Count; i++)
 			{
@@ -106,7 +107,7 @@ public class PurchaseStats : IInitialised, IProfileDelegate
 
 		// Older saves stored only product name to count. Each matched name gets a single epoch
 		// timestamp, whatever the saved count, because the real purchase times are unknown.
-		if (KeyValueStorage.TryGetKeyValue(PROFILE_KEY_OLD, out values))
+		if (!hasCurrentFormat && KeyValueStorage.TryGetKeyValue(PROFILE_KEY_OLD, out values))
 		{
 			foreach (var kvp in values)
 			{
