@@ -197,7 +197,7 @@ public sealed class RaidProjectile : RaidCharacter, IAnimationStateCompleteListe
 	public void OnAnimationComplete(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
 		m_projectile.OnAnimationComplete();
-		if (m_visuals.HideInMidRange)
+		if (m_visuals != null && m_visuals.HideInMidRange)
 		{
 			// When the target is not a raider, the attacker's slot band is used instead.
 			Range arg = ((!(m_projectile.Target is Raider)) ? ((Raider)m_projectile.Attacker).SlotRangeBand : ((Raider)m_projectile.Target).SlotRangeBand);
