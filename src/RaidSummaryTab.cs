@@ -38,7 +38,7 @@ public abstract class RaidSummaryTab : MonoBehaviour {
 		string killOrAliveColour = ColorUtility.ToHtmlStringRGB(m_killAmountColor);
 		// Shows dead over total, with the dead count coloured, e.g. 2 dead and 3 alive gives
 		// "2/5".
-		m_raidersDefeated.SetLocalisedTextParams(string.Format("<color={0}>{1}</color>/{2}", killOrAliveColour, deadRaidersAmount, totalRaidersAmount));
+		m_raidersDefeated.SetLocalisedTextParams(string.Format("<color=#{0}>{1}</color>/{2}", killOrAliveColour, deadRaidersAmount, totalRaidersAmount));
 
 		// Determine which progression for the raid in case of associated audits.
 		AuditManager auditMgr = ManagerCollection.Get<AuditManager>();

@@ -94,7 +94,7 @@ namespace Game.Tests
                 Assert.InRange(audit.CurrencyLost, 185, 215);
                 Assert.Equal(0, App.RaidManager.AuditRaidsWonThisPrestige);
                 var texts = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Select(t => t.text).ToList();
-                Assert.Contains("Raiders defeated: <color=FF0000>0</color>/2", texts);
+                Assert.Contains("Raiders defeated: <color=#FF0000>0</color>/2", texts);
                 Assert.Contains("Crypt audits", texts);
 
                 run.Type("RaidSummaryScreen OkayButtonPressed", "wait 0.5");
