@@ -28,6 +28,9 @@ public class RaidSummaryVictoryMenu : RaidSummaryTab {
 		if(prestigeEarned < 1) {
 			m_prestigeParent.Hide();
 		}
+		else {
+			m_prestigeParent.Show();
+		}
 
 		m_prestigeGainedText.SetText("<img=prestige/> " + prestigeEarned.CurrencyToString(0, true));
 
