@@ -26,8 +26,8 @@ public class RemoteSettings : ScriptableObject
         /// off.
         /// </summary>
         public bool IsSavingProfileBackup            { get { return m_saveProfileBackup; } }
-        public bool IsReportingProfileLossEnabled    { get { return m_submitProfileUpdates; } }
-        public bool IsReportingProfileUpdatesEnabled { get { return m_submitProfileLoss; } }
+        public bool IsReportingProfileLossEnabled    { get { return m_submitProfileLoss; } }
+        public bool IsReportingProfileUpdatesEnabled { get { return m_submitProfileUpdates; } }
         public bool IsRemoteVerificationEnabled      { get { return m_remoteVerification; } }
     }
 }

@@ -108,7 +108,7 @@ namespace Game.Tests
             {
                 var settings = App.Get<RemoteSettingsManager>().RemoteSettings.Settings;
                 Assert.False(settings.IsSavingProfileBackup);
-                Assert.True(settings.IsReportingProfileUpdatesEnabled);
+                Assert.True(settings.IsReportingProfileLossEnabled);
                 Assert.Contains("RemoteConfigLoading | RemoteSettings from remote config", run.Log);
             }
         }
