@@ -344,6 +344,8 @@ public sealed class SceneTransitionManager : SingletonInstance<SceneTransitionMa
         // callbacks run on the active scene instead of a new load.
         if (IsPopupAlreadyInStack(definition.Name) && ClosePopupsUntilSpecificPopupIsFound(definition.Name))
         {
+            // The popup is on top again; the post-load callback pushes it back once.
+            m_popUpStack.RemoveAt(m_popUpStack.Count - 1);
             if (preLoadCallback != null)
             {
                 preLoadCallback();
@@ -794,7 +796,7 @@ public sealed class SceneTransitionManager : SingletonInstance<SceneTransitionMa
     {
         {
             bool result = false;
-            for (int i = m_popUpStack.Count - 1; i == 0; i--)
+            for (int i = m_popUpStack.Count - 1; i >= 0; i--)
             {
                 if (m_popUpStack[i].name == screenName)
                 {
@@ -837,7 +839,14 @@ public sealed class SceneTransitionManager : SingletonInstance<SceneTransitionMa
 
     public void ClosePopup( string screenName )
     {
-        ClosePopupsUntilSpecificPopupIsFound(screenName);
+        if (!IsPopupAlreadyInStack(screenName))
+        {
+            return;
+        }
+        if (m_popUpStack[m_popUpStack.Count - 1].name != screenName)
+        {
+            ClosePopupsUntilSpecificPopupIsFound(screenName);
+        }
         CloseTopPopup();
     }
 

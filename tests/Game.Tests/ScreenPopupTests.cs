@@ -50,6 +50,13 @@ namespace Game.Tests
                 Assert.False(SceneManager.GetSceneByName("DefenderSelectPopup").isLoaded);
                 Assert.NotNull(GameObject.Find("BottomBar"));
 
+                // A popup shown again from lower in the stack is brought back, and closing the top one keeps those under it.
+                run.Type("SceneTransitionManager ShowPopup DefenderSelect", "SceneTransitionManager ShowPopup PlayerLevel");
+                Assert.Equal(PopupType.PlayerLevel, scenes.CurrentPopupType);
+                Assert.False(SceneManager.GetSceneByName("DefenderSelectPopup").isLoaded);
+                run.Type("SceneTransitionManager ShowPopup DefenderSelect", "SceneTransitionManager ClosePopupOrSection DefenderSelect");
+                Assert.Equal(PopupType.PlayerLevel, scenes.CurrentPopupType);
+
                 Assert.Equal(SceneTransitionManager.ShowPopupResult.FailedToShow, scenes.ShowPopup(PopupType.None));
                 Assert.Contains(run.Log, line => line.Contains("Tried to open Popup None but it doesn't exist."));
                 run.Type("SceneTransitionManager PopPopup");
