@@ -150,6 +150,10 @@ public class ScrollRectContentLayout : MonoBehaviour, ILayoutSelfController, ILa
                 m_populator = value;
                 // Lays out again along the main axis so visible children are queued for the new
                 // populator.
+                for (int i = 0; i < m_rectChildren.Count; i++)
+                {
+                    m_childLayout[i] = -1;
+                }
                 PositionChildrenAlongAxis(LayoutAxis);
             }
         }
@@ -310,8 +314,8 @@ public class ScrollRectContentLayout : MonoBehaviour, ILayoutSelfController, ILa
 
     private int GetLayoutElementCount()
     {
-        // Integer division: 7 entries in 2 lanes gives 3 rows.
-        int numLaneBasedElements = ElementCount / m_numLanes;
+        // Rounds up: 7 entries in 2 lanes gives 4 rows.
+        int numLaneBasedElements = (ElementCount + m_numLanes - 1) / m_numLanes;
         return numLaneBasedElements;
     }
 
