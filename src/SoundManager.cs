@@ -256,6 +256,8 @@ public class SoundManager : MonoBehaviour, IInitialised
 	public void StopSound(SFXAudioKey value, float fadeTime = 0.0f)
 	{
 		AudioDatabase.SFXClipGroup clipGroup = m_database.Find(value);
+		if (clipGroup == null)
+			return;
 
 		// The returned list is the shared m_listCache and is overwritten by the next call.
 		List<AudioSource> sources = GetAudioSource(clipGroup);
