@@ -185,8 +185,8 @@ public class SpellCard : ISpellCaster, IProfileDelegate, ICollectable, ISpellLoc
 
 
 		// We don't care about the cost for our current level, since we have enough duplicates for that. Level
-		// is one based so we check up until our current level + 1.
-		int levelsToCheck = Mathf.Min(m_level + 1, m_manager.SpellCardLevelDatabase.Count);
+		// is one based so we check up until, but not including, our current level.
+		int levelsToCheck = Mathf.Min(m_level, m_manager.SpellCardLevelDatabase.Count);
 		// Levels 1 up to m_level - 1 are summed, capped one below the database count.
 		for (int i = 1; i < levelsToCheck; i++)
 		{
