@@ -36,8 +36,12 @@ public class TutorialTargets
 
 	public static void RemoveTarget(TutorialVisualTarget target)
 	{
-		// Removes by id alone, so removing a duplicate that was ignored also drops the target that
-		// is registered.
-		s_instance.m_targets.Remove(target.TargetId);
+		// Removes only when this target is the one registered under its id, so removing a duplicate
+		// that was ignored leaves the registered target in place.
+		TutorialVisualTarget registered;
+		if (s_instance.m_targets.TryGetValue(target.TargetId, out registered) && registered == target)
+		{
+			s_instance.m_targets.Remove(target.TargetId);
+		}
 	}
 }
