@@ -91,9 +91,10 @@ namespace VALVANIA.Online
                     if (Application.internetReachability == NetworkReachability.NotReachable)
                     {
                         m_retryingConnection = true;
-                        // Blocks until something clears m_retryingConnection, such as
-                        // CancelRequestRun or the no-internet routine.
-                        yield return new WaitWhile(() => m_retryingConnection);
+                        // Blocks until the connection returns or something clears
+                        // m_retryingConnection, such as CancelRequestRun or the no-internet routine.
+                        yield return new WaitWhile(() => m_retryingConnection && Application.internetReachability == NetworkReachability.NotReachable);
+                        m_retryingConnection = false;
                         m_retryingRequest = m_retryingRequest && m_retryCount > 0;
                         continue;
                     }
