@@ -72,7 +72,7 @@ public class VolumeControl
 	private void SetVolume(float value)
 	{
 		m_volume = value;
-		m_mixer.SetFloat(m_key, m_volume);
+		m_mixer.SetFloat(m_key, m_isMute ? ZERO_VOLUME : m_volume);
 	}
 
 	public float GetVolumePercent()
