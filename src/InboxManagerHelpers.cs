@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class InboxManagerHelpers
@@ -395,7 +396,7 @@ public class InboxManagerHelpers
         }
 
         double xp = 0.0;
-        if (double.TryParse(commandParameter, out xp) == false)
+        if (double.TryParse(commandParameter, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out xp) == false)
         {
             DKCLog.Error("Can not parse " + commandParameter + " to double");
             return false;
@@ -416,7 +417,7 @@ public class InboxManagerHelpers
         }
 
         double level = 0.0;
-        if (double.TryParse(commandParameter, out level) == false)
+        if (double.TryParse(commandParameter, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out level) == false)
         {
             DKCLog.Error("Can not parse " + commandParameter + " to double");
             return false;
@@ -440,7 +441,7 @@ public class InboxManagerHelpers
         }
 
         double currency = 0.0;
-        if (double.TryParse(commandParameter, out currency) == false)
+        if (double.TryParse(commandParameter, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out currency) == false)
         {
             DKCLog.Error("Can not parse " + commandParameter + " to double");
             return false;
