@@ -719,7 +719,7 @@ public class InboxManagerHelpers
         manager.ObtainInboxMultipleRewards(chest, chestRewardContents, fakeChest);
     }
 
-    static char[] m_skipRegex = { ' ', '\n', '\t', '|', ',' };
+    static char[] m_separators = { ' ', '\n', '\t', '|', ',' };
     static List<Chest> GetChests(string chestID)
     {
         List<Chest> chests = new List<Chest>();
@@ -731,7 +731,7 @@ public class InboxManagerHelpers
         {
             // IDs may be separated by spaces, newlines, tabs, '|' or ','. Runs of separators give
             // no empty entries.
-            string[] eachChestID = chestID.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
+            string[] eachChestID = chestID.Split(m_separators, StringSplitOptions.RemoveEmptyEntries);
             for (int chestNum = 0; chestNum < eachChestID.Length; ++chestNum)
             {
                 Chest chest = ManagerCollection.Get<ChestManager>().MakeChest(eachChestID[chestNum]);
@@ -754,7 +754,7 @@ public class InboxManagerHelpers
         // Same rule as GetChests: a string of one character gives no reward IDs.
         if (rewardID.Length > 1)
         {
-            string[] eachChestID = rewardID.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
+            string[] eachChestID = rewardID.Split(m_separators, StringSplitOptions.RemoveEmptyEntries);
 
             for (int chestNum = 0; chestNum < eachChestID.Length; ++chestNum)
             {
@@ -783,10 +783,10 @@ public class InboxManagerHelpers
         string defensiveDuplicates = message.Get(InboxManager.Fields.DefenderDuplicates, "0").Trim();
         string defensiveTypes = message.Get(InboxManager.Fields.DefenderType, InboxManager.Fields.DefenderTypeDefender).Trim();
 
-        string[] defenderIDs = defensiveId.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
-        string[] defenderLevels = defensiveLevel.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
-        string[] defenderDuplicates = defensiveDuplicates.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
-        string[] defenderTypes = defensiveTypes.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
+        string[] defenderIDs = defensiveId.Split(m_separators, StringSplitOptions.RemoveEmptyEntries);
+        string[] defenderLevels = defensiveLevel.Split(m_separators, StringSplitOptions.RemoveEmptyEntries);
+        string[] defenderDuplicates = defensiveDuplicates.Split(m_separators, StringSplitOptions.RemoveEmptyEntries);
+        string[] defenderTypes = defensiveTypes.Split(m_separators, StringSplitOptions.RemoveEmptyEntries);
 
         if (defenderIDs.Length == 0)
         {
