@@ -173,8 +173,6 @@ public class DailyLoginManager : MonoBehaviour, IDataLoadable, IProfileDelegate,
 		// Reward as already been claimed, start refresh if we can't unlock another one yet
 		if (!EventIsActive)
 			StartCoroutine(RefreshData(true));
-		// Saving is queued again after the popup waits.
-		SingletonInstance<Profile>.Instance.QueueSave(this);
 
 		// Listener exceptions are logged so they cannot end the coroutine after the reward was
 		// given.
