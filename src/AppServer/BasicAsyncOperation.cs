@@ -8,10 +8,12 @@ namespace AppServer
     /// </summary>
     public class BasicAsyncOperation : CustomYieldInstruction
     {
+        private readonly RequestManager m_requestManager;
         private readonly Request m_request;
 
         public BasicAsyncOperation(RequestManager requestManager, Request request)
         {
+            m_requestManager = requestManager;
             m_request = request;
             m_request.Completed += OnCompleted;
         }
@@ -47,6 +49,14 @@ namespace AppServer
             {
                 yield return null;
             }
+        }
+
+        /// <summary>
+        /// Sends the request again; it is done once its new reply arrives.
+        /// </summary>
+        public void Resend()
+        {
+            m_requestManager.SendRequest(m_request);
         }
 
         /// <summary>

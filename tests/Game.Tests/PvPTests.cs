@@ -105,6 +105,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARaidStartedWhileTheServerIsDownAsksThreeTimesThenGoesBackToTheHub()
+        {
+            using (var run = Start())
+            {
+                App.Get<CharacterManager>().GetDefenderByStringId("dragon").Adopt();
+                m_server.Dispose();
+                run.RaidFromTheHub();
+                Assert.Equal(3, run.Log.Count(line => line.Contains("/dkc/event/set_energy\" Status: 0")));
+                Assert.Equal(PVPAttackRaidManager.State.Nothing, App.Get<PVPAttackRaidManager>().CurrentState);
+                Assert.Equal(PopupType.PvPHub, App.SceneManager.CurrentPopupOrSectionType);
+            }
+        }
+
+        [Fact]
         public void APvPDefenceArrangedOnItsScreenIsUploadedAtDoneRaidedByAnotherPlayerAndItsResultsCollected()
         {
             var defender = Start();

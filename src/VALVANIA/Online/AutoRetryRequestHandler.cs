@@ -64,7 +64,11 @@ namespace VALVANIA.Online
                 // retries follow it.
                 m_retryCount--;
 
-                // The same operation is waited on again each pass. This method never resends it.
+                // The first pass waits on the request already sent; each later pass sends it again.
+                if (m_retryCount < c_maxRetryCount - 1)
+                {
+                    m_request.Resend();
+                }
                 yield return m_request.Wait();
 
                 //Retry if we timed out
@@ -98,7 +102,7 @@ namespace VALVANIA.Online
                         m_retryingRequest = m_retryingRequest && m_retryCount > 0;
                         continue;
                     }
-                    else
+                    else if (m_showPopup)
                     {
                         yield return HandleRetryErrorDialogAndDarkenator(null);
                     }
