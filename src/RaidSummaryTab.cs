@@ -60,8 +60,8 @@ public abstract class RaidSummaryTab : MonoBehaviour {
 		if (showLegsProgress) {
 			for (int i = 0; i < m_progressIndicators.Length; i++) {
 				// Slot numbers continue from the earlier count, e.g. with 3 earlier the slots read
-				// 3, 4, 5 and so on.
-				int raidgNum = auditLegsCompletedFromPreviousPDsCount + i;
+				// 4, 5, 6 and so on.
+				int raidgNum = auditLegsCompletedFromPreviousPDsCount + i + 1;
 
 				string raidgNumStr = raidgNum.ToString();
 

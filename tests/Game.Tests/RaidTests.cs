@@ -140,7 +140,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AWonAndALostAuditEachShowOnlyTheirOwnMenuWithItsTextsFilled()
+        public void AWonAndALostAuditEachShowOnlyTheirOwnMenuWithItsTextsFilledAndTheLegsNumberedFromOne()
         {
             using (var run = Start())
             {
@@ -152,6 +152,9 @@ namespace Game.Tests
                 run.Type("DefenderSelectItem(Clone)#" + UnityEngine.Object.FindObjectsOfType<DefenderSelectItem>().Length + " Select", "AuditManager StartAudit 0");
                 RunAudit(run);
                 ShowsOnly("RaidSummaryVictoryMenu", "RaidSummaryDefeatedMenu");
+                // The first audit won is the location's first: its slot reads 1, the next 2.
+                var progress = UnityEngine.GameObject.Find("RaidSummaryVictoryMenu").transform.Find("AuditProgress").gameObject;
+                Assert.Equal(new[] { "1", "2" }, new[] { GameRun.Text(progress, "RaidNumber1"), GameRun.Text(progress, "RaidNumber2") });
             }
         }
     }
