@@ -254,7 +254,7 @@ public class AdvertisingManager : MonoBehaviour, IInitialised
             DKCLog.Log("AdvertisingManager | VideoState post waiting for reward: {0}, Award: {1}, TimedOut: {2}/{3}", m_cachedVideo.State, m_cachedVideo.AwardUser, Time.realtimeSinceStartup - timeWaitingForReward, VIDEO_REWARD_TIMEOUT);
         }
 
-        // Both branches drop the video, and CacheVideo fetches again only while it is null.
+        // Both branches drop the video, and CacheVideo below fetches the next one.
         switch (m_cachedVideo.AwardUser)
         {
             case false:
@@ -279,6 +279,8 @@ public class AdvertisingManager : MonoBehaviour, IInitialised
                 break;
 
         }
+
+        CacheVideo();
 
         m_playing   = false;
     }
