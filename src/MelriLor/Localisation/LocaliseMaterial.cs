@@ -153,7 +153,7 @@ namespace MelriLor.Localisation
         }
 
         /// <summary>
-        /// Index 0 maps to m_key and index n to m_keys[n-1], growing the array as needed; negative
+        /// Index 0 maps to m_key and index n to m_keys[n], growing the array as needed; negative
         /// indices change nothing but still re-localise. Throws if m_keys is null.
         /// </summary>
         public void SetKey(int materialIndex, string key)
@@ -164,7 +164,6 @@ namespace MelriLor.Localisation
             }
             else if(materialIndex > 0)
             {
-                materialIndex -= 1;
                 if(materialIndex >= m_keys.Length)
                 {
                     string[] temp = m_keys;
